@@ -1,0 +1,21 @@
+using Xamarin.Forms;
+using System.Linq;
+
+namespace NortaTro.Helpers
+{
+    public static class FontAwesomeHelper
+    {
+        /// <summary>
+        /// Reads the font family name for the running platform from the FontAwesomeRegular
+        /// OnPlatform resource.
+        /// </summary>
+        public static string GetNameOfFontAwesomeForCurrentPlatform()
+        {
+            var OnStyle = (OnPlatform<string>)Application.Current.Resources["FontAwesomeRegular"];
+            var platformName = Device.RuntimePlatform.ToString();
+            // Matches only the first platform name of each entry; if none matches, FirstOrDefault
+            // gives null and .Value throws.
+            return OnStyle.Platforms.Where(i => i.Platform.ElementAt(0) == platformName).FirstOrDefault().Value.ToString();
+        }
+    }
+}

@@ -1,0 +1,95 @@
+using NortaTro.Models;
+using NortaTro.Services.Database;
+using NortaTro.Services.HttpRequest;
+using Newtonsoft.Json;
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace NortaTro.Services.Data
+{
+	public class BarcodeDataService : BaseDataService
+	{
+		#region VARIABLES
+
+		IHttpRequestService _httpRequestService { get; }
+		#endregion
+
+		public BarcodeDataService(LogService logService, IDbService dbService, IHttpRequestService httpRequestService) : base(logService, dbService)
+		{
+			_httpRequestService = httpRequestService;
+		}
+        /// <summary>
+        /// Methode überträgt den Barcode über den Barcodesearch an den Client
+        /// </summary>
+		public async Task<TransferResult> PutBarcodeAsync(BarcodeSearchModel model)
+		{
+			// Success starts true and is only cleared when a 200 response carries "<Error>"; an
+			// empty token, a non-200 status or an exception still return Success true.
+			var returnValue = new TransferResult();
+			returnValue.Success = true;
+
+			try
+			{
+                string _garrilixConnectorUrl = _httpRequestService.GarrilixConnectorUrl;
+				var httpClientHandler = new HttpClientHandler();
+				using (HttpClient httpClient = new HttpClient(httpClientHandler))
+				{
+					httpClient.BaseAddress = new Uri(_garrilixConnectorUrl);
+
+					var accessToken = await _httpRequestService.GetAccessToken();
+
+					// With an empty access token no request is sent and the result stays
+					// successful with no ErrorString.
+					if (accessToken != string.Empty)
+					{
+						httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+
+						var url = string.Format($"/api/BarcodeSearch");
+
+						var jsonString = JsonConvert.SerializeObject(model);
+
+						var content = new ByteArrayContent(Encoding.UTF8.GetBytes(jsonString));
+						content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+
+						// This sets the process-wide protocol setting for every later connection
+						// in the app, not only this request.
+						ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+						HttpResponseMessage httpResponseMessage = await httpClient.PostAsync(url, content);
+
+						if (httpResponseMessage.StatusCode == HttpStatusCode.OK)
+						{
+							var resultStr = await httpResponseMessage.Content.ReadAsStringAsync();
+							// The server answers with the same model type; its ReturnMessage
+							// carries the outcome text.
+							var anlfd = JsonConvert.DeserializeObject<BarcodeSearchModel>(resultStr);
+
+                            returnValue.ErrorString = anlfd.ReturnMessage;
+							// Success is decided by the "<Error>" marker inside the message text,
+							// not by the HTTP status.
+							if (!string.IsNullOrEmpty(anlfd.ReturnMessage) && anlfd.ReturnMessage.Contains("<Error>"))
+							{
+								
+								returnValue.Success = false;
+							}
+
+							
+						}
+						else
+							returnValue.ErrorString = "Übertragung nicht erfolgreich \n" + httpResponseMessage.StatusCode.ToString();
+					}
+				}
+			}
+			catch (Exception e)
+			{
+				// Exceptions are logged and swallowed, so callers only see the current state of
+				// returnValue.
+				await _logService.WriteLogAsync(e, "C:\\TFS_Projects\\GarrilixMobilApp\\NortaTro\\Services\\Data\\BarcodeDataService.cs");
+			}
+			return returnValue;
+		}
+	}
+}

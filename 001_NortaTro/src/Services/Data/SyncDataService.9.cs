@@ -1,0 +1,259 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Threading.Tasks;
+using NortaTro.Helpers;
+using NortaTro.Models;
+using NortaTro.Models.Interfaces;
+using NortaTro.Services.HttpRequest;
+using NortaTro.ViewModels.Settings;
+using Newtonsoft.Json;
+using Xamarin.Essentials;
+using System.Net.Http;
+using NortaTro.Enums;
+using NortaTro.Data.Entities;
+using System.Net.Http.Headers;
+using NortaTro.Extensions;
+using System.Net;
+using NortaTro.ViewModels.DynamicElements;
+using NortaTro.Services.Navigation;
+using NortaTro.Controls.Dashboard;
+using Syncfusion.SfBusyIndicator.XForms;
+using NortaTro.Services.Data.Transfer;
+using NortaTro.ViewModels;
+using System.Linq;
+using NortaTro.ViewModels.Appointment;
+using NortaTro.Services.Dialog;
+using NortaTro.Services.Picture;
+
+namespace NortaTro.Services.Data
+{
+	public partial class SyncDataService : BaseDataService
+    {
+        #region UCFSync
+        //Wenn error != null -> Rückgabe SyncModel.ErrorMessage
+
+        public async Task<TransferResult> GetGarrilixData(object typeModel)
+        {
+            TransferResult singleResult = new TransferResult();
+            singleResult.Success = false;
+
+            try
+            {
+                var baseAddress = _httpRequestService.GarrilixConnectorUrl;
+
+                var handler = new HttpClientHandler();
+
+
+                using (var http = new System.Net.Http.HttpClient(handler))
+                {
+                    http.BaseAddress = new Uri(baseAddress);
+
+                    var accessToken = await _httpRequestService.GetAccessToken();
+                    if (accessToken != string.Empty)
+                    {
+                        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+                        ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
+
+                        string url = string.Empty;
+
+                        if (typeModel is DeliveryNoteModel)
+                            url = $"/api/DeliveryNotes/GetDeliveryNotes?clientId={_clientId}&staffId={_garrilixStaffId}";
+                        else if (typeModel is ProofOfPerformanceModel)
+                            url = $"/api/ProofOfPerformance/GetProofOfPerformances?clientId={_clientId}&staffId={_garrilixStaffId}";
+
+                        
+                        var result = await http.GetAsync(url);
+
+                        if (result.StatusCode == System.Net.HttpStatusCode.OK)
+                        {
+                            var json = await result.Content.ReadAsStringAsync();
+                            int posCount = 0;
+
+                            if (typeModel is DeliveryNoteModel)
+                            {
+                                var cls = JsonConvert.DeserializeObject<List<DeliveryNoteModel>>(json);
+                                posCount = 0;
+                                foreach (var item in cls)
+                                {
+                                    await SyncAddObject(item);
+                                    posCount += item.Positions.Count;
+                                    foreach (var p in item.Positions)
+                                    {
+                                        DeliveryNotePositionModel delNotPosModel = _transferDeliveryNote.PrepareDeliveryNotePositionModel(p);
+
+                                        await SyncAddObject(delNotPosModel);
+                                    }
+                                }
+
+                                await _dialogService.ShowAlertAsync("Lieferscheine: " + cls.Count.ToString() + "\nPositionen: " + posCount.ToString(), "Elemente empfangen", "OK");
+                            }
+                            else if (typeModel is ProofOfPerformanceModel)
+                            {
+                                var cls = JsonConvert.DeserializeObject<List<ProofOfPerformanceModel>>(json);
+                                posCount = 0;
+                                int assignCount = 0;
+                                foreach (var item in cls)
+                                {
+                                    posCount += item.Positions.Count;
+                                    assignCount += item.ChecklistAssigns.Count;
+                                    await SyncAddObject(item);
+                                    foreach (var pos in item.Positions)
+                                    {
+                                        await SyncAddObject(pos);
+                                    }
+                                    foreach (var a in item.ChecklistAssigns)
+                                    {
+                                        await SyncAddObject(a);
+                                    }
+                                }
+                                await _dialogService.ShowAlertAsync("Regieberichte: " + cls.Count.ToString() + "\nPositionen: " + posCount.ToString() + "\nZusatzinfos: " + assignCount.ToString(), "Elemente empfangen", "OK");
+                            }
+                        }
+                        else
+                            singleResult.ErrorString = "Übertragung nicht erfolgreich \n" + result.StatusCode.ToString();
+                    }
+                }
+            }
+            catch (Exception exc)
+            {
+                await _logService.WriteLogAsync(exc);
+            }
+            return singleResult;
+        }
+
+        public async Task<SyncReturnResult> GetGarrilixDataNew(int staffId, SyncType syncType, bool forceFirstSync, bool getStaffLocalSettings, List<object> recordsToGet)
+        {
+            SyncReturnResult n = new SyncReturnResult();
+            n.Success = false;
+
+            try
+            {
+                var baseAddress = _httpRequestService.GarrilixConnectorUrl;
+
+                var handler = new HttpClientHandler();
+
+
+                using (var http = new System.Net.Http.HttpClient(handler))
+                {
+                    http.BaseAddress = new Uri(baseAddress);
+
+                    var accessToken = await _httpRequestService.GetAccessToken();
+                    if (accessToken != string.Empty)
+                    {
+                        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+                        ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
+
+                        string url = $"/api/Sync/GetGarrilixDataNew?staffId={staffId}&syncType={(int)syncType}";
+                        url += (forceFirstSync == true) ? $"&forceFirstSync={forceFirstSync}" : "";
+                        url += (getStaffLocalSettings == true) ? $"&getStaffLocalSettings={getStaffLocalSettings}" : "";
+
+                        StringBuilder sb = new StringBuilder();
+                        sb.Append("[");
+                        foreach (var item in recordsToGet)
+                            sb.Append($"\"{item.ToString()}\",");
+
+                        if (recordsToGet.Count > 0)
+                            sb.Remove(sb.Length - 1, 1);
+
+                        sb.Append("]");
+
+                        var stringContent = new StringContent(sb.ToString(), Encoding.UTF8, "application/json");
+                        
+
+                        var result = await http.PostAsync(url, stringContent);
+
+
+                        if (result.StatusCode == System.Net.HttpStatusCode.OK)
+                        {
+                            var json = await result.Content.ReadAsStringAsync();
+
+                            var cls = JsonConvert.DeserializeObject<SyncReturnResult>(json);
+                            n = cls;
+                        }
+                        else
+                            n.ErrorString = "Übertragung nicht erfolgreich \n" + result.StatusCode.ToString();
+                    }
+                }
+            }
+            catch (Exception exc)
+            {
+                await _logService.WriteLogAsync(exc);
+            }
+            return n;
+        }
+
+        public async Task<TransferResult> PostGarrilixDatabaseSchema(string xml)
+        {
+            TransferResult singleResult = new TransferResult();
+            singleResult.Success = false;
+
+            int clientId = 0;
+            clientId = System.Convert.ToInt32(App.clientId);
+
+            try
+            {
+                SyncModel sm = new SyncModel();
+                sm.ClientId = clientId;
+                sm.DatabaseSchema = xml;
+
+                
+
+                var baseAddress = _httpRequestService.GarrilixConnectorUrl;
+
+                var handler = new HttpClientHandler();
+
+
+                using (var http = new System.Net.Http.HttpClient(handler))
+                {
+                    http.BaseAddress = new Uri(baseAddress);
+
+                    var accessToken = await _httpRequestService.GetAccessToken();
+                    if (accessToken != string.Empty)
+                    {
+                        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+
+                        string url = string.Format("/api/Sync");
+
+                        var a = JsonConvert.SerializeObject(sm);
+                        var content = new ByteArrayContent(Encoding.UTF8.GetBytes(a));
+                        content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                        ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
+
+                        var response = await http.PostAsync(url, content);
+
+                        if (response.StatusCode == System.Net.HttpStatusCode.OK)
+                        {
+                            string ret = await response.Content.ReadAsStringAsync();
+                            SyncModel r = JsonConvert.DeserializeObject<SyncModel>(ret);
+
+                            if (string.IsNullOrEmpty(r.ErrorMessage))
+                            {
+
+                                singleResult.SyncModel = r;
+                                singleResult.Success = true;
+                            }
+                            else
+                            {
+                                singleResult.ErrorString = r.ErrorMessage;
+                                singleResult.Success = false;
+                            }
+
+                        }
+                        else
+                            singleResult.ErrorString = "Übertragung nicht erfolgreich \n" + response.StatusCode.ToString();
+                    }
+                }
+            }
+            catch (Exception exc)
+            {
+                await _logService.WriteLogAsync(exc);
+            }
+
+            return singleResult;
+        }
+
+
+        #endregion
+    }
+}

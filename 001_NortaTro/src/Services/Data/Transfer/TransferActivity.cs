@@ -1,0 +1,129 @@
+using NortaTro.Data.Entities;
+using NortaTro.Enums;
+using NortaTro.Models;
+using NortaTro.Services.Database;
+using NortaTro.Services.HttpRequest;
+using System;
+using System.Threading.Tasks;
+
+namespace NortaTro.Services.Data.Transfer
+{
+    /// <summary>
+    /// Sends one queued local activity to the server and removes its queue entry only once the
+    /// server has confirmed it with a new id.
+    /// </summary>
+    public class TransferActivity : BaseDataService
+    {
+        private IHttpRequestService _httpRequestService { get; }
+        private TransferStackDataService _transferStackDataService { get; }
+
+        public TransferActivity(LogService logService
+                                , IDbService dbService
+                                , IHttpRequestService httpRequestService
+                                , TransferStackDataService transferStackDataService)
+                                       : base(logService, dbService)
+        {
+            _httpRequestService = httpRequestService;
+            _transferStackDataService = transferStackDataService;
+        }
+
+        public async Task<TransferResult> Transfer(TransferStackModel item)
+        {
+            TransferResult transferResult = new TransferResult();
+            transferResult.Success = false;
+            // The activity is looked up by its local id; if it is missing, nothing is sent and the
+            // result stays unsuccessful.
+            Activity activityEntity = await _dbService.GetItemByLocalIdAsync<Activity>(item.ObjectId);
+            if (activityEntity != null)
+                activityEntity.BaseDocumentId = activityEntity.BaseDocumentGarrilixId; //Dokument
+
+            try
+            {
+                if (activityEntity != null)
+                {
+                    int activityId = activityEntity.Id;
+                    // Setting Id to 0 makes the server create a new activity; this changes only
+                    // the in-memory entity, but it is saved with Id 0 if ActivitySetGarrilixId runs.
+                    activityEntity.Id = 0; //Neu anlegen
+
+                    var xResult = new TransferResult();
+                    // ActivityTime is built from the full tick count of the creation date and
+                    // time, so it holds the whole timestamp as a span, not just the time of day.
+                    var activity = new ActivityModel { ActivityDate = activityEntity.ActivityDate, ActivityTime = new TimeSpan(activityEntity.CreatedLocal == null ? DateTime.Now.Ticks : ((DateTime)activityEntity.CreatedLocal).Ticks)
+                      , ActivityTypeId = activityEntity.ActivityTypeId, BaseDocumentId = activityEntity.BaseDocumentId, BaseDocumentType = activityEntity.BaseDocumentType
+                      , ClientId = activityEntity.ClientId, CreateUserId = activityEntity.CreatedGarrilixStaffId, FromActivityId = activityEntity.FromActivityId, Id = activityEntity.Id
+                      , GarrilixId = activityEntity.GarrilixId, Info = activityEntity.Info, MainActivityToDocument = activityEntity.MainActivityToDocument, OrderGarrilixId = activityEntity.GarrilixOrderId
+                      , Subject = activityEntity.Subject, Type = activityEntity.Type, Valid = activityEntity.Valid, Visible = activityEntity.Visible
+                    };
+
+                    xResult = await PostGarrilixActivity(activity);
+                    transferResult.ErrorString = xResult.ErrorString;
+                    if (xResult.Success)
+                    {
+                        // A success flag alone is not enough: the queue entry is removed only when
+                        // the server also returns a positive id and no error text, otherwise the
+                        // item stays queued for another try.
+                        if(xResult.GarrilixId > 0 && String.IsNullOrEmpty(xResult.ErrorString))
+                        {
+                            // The local row is stored with the server id before the queue entry is
+                            // deleted, so a failure between the two steps leaves the item queued.
+                            await ActivitySetGarrilixId(activityEntity, (int)xResult.GarrilixId);
+                            await _transferStackDataService.DeleteTransferStackItem(item);
+                            transferResult.Success = true;
+                            transferResult.GarrilixId = (int)xResult.GarrilixId;
+                            
+                        }
+                        else
+                        {
+                            await _logService.WriteLogAsync(xResult.ErrorString, "xResult.Success = " + xResult.Success, LogLevel.Error, null);
+                        }
+                    }
+                    else
+                    {
+                        await _logService.WriteLogAsync(xResult.ErrorString, "xResult.Success = " + xResult.Success, LogLevel.Error, null);
+                    }
+                }
+            }
+            catch(Exception ex)
+            {
+                await _logService.WriteLogAsync(ex);
+            }
+
+            return transferResult;
+        }
+
+        /// <summary>
+        /// Errors are logged and not rethrown, so the caller goes on to delete the queue item even
+        /// if saving failed.
+        /// </summary>
+        public async Task ActivitySetGarrilixId(Activity activity, int garrilixId)
+        {
+            try
+            {
+                activity.GarrilixId = garrilixId;
+                await _dbService.UpdateDbEntry(activity);
+            }
+            catch (Exception ex)
+            {
+                await _logService.WriteLogAsync(ex);
+            }
+        }
+
+        /// <summary>
+        /// If the request throws, an empty result with Success false is returned.
+        /// </summary>
+        public async Task<TransferResult> PostGarrilixActivity(ActivityModel activity)
+        {
+            TransferResult transferResult = new TransferResult();
+            try
+            {
+                transferResult = await _httpRequestService.PostData(activity, "/api/Activity");
+            }
+            catch (Exception ex)
+            {
+                await _logService.WriteLogAsync(ex);
+            }
+            return transferResult;
+        }
+    }
+}
