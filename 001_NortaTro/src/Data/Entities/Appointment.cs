@@ -1,5 +1,4 @@
 using System;
-using NortaTro.ApiDataTypes;
 using SQLite;
 
 namespace NortaTro.Data.Entities

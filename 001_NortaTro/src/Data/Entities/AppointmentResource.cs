@@ -1,4 +1,3 @@
-using NortaTro.ApiDataTypes;
 using SQLite;
 
 namespace NortaTro.Data.Entities

@@ -1,0 +1,13 @@
+namespace NortaTro.Enums
+{
+    /// <summary>
+    /// Server state of an order and of a document made for it.
+    /// </summary>
+    public enum OrderState
+    {
+        ToDo = 0,
+        Local_edit = 1,
+        Completed = 2,
+        Canceled = 3
+    }
+}

@@ -1,0 +1,12 @@
+namespace NortaTro.Enums
+{
+    /// <summary>
+    /// Which wage time a rounding applies to.
+    /// </summary>
+    public enum RoundingOrigin
+    {
+        FromWageTypeSettings,
+        TimeFrom,
+        TimeTo
+    }
+}
