@@ -3,8 +3,6 @@ using NortaTro.Enums;
 using NortaTro.Helpers;
 using NortaTro.Icons;
 using NortaTro.Services.Database;
-using NortaTro.Services.Shared;
-using NortaTro.ViewModels.BaseViewModels;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;

@@ -1,5 +1,3 @@
-using NortaTro.Common.Settings;
-using NortaTro.Constants;
 using NortaTro.Data.Entities;
 using NortaTro.Models.Interfaces;
 using NortaTro.Services.Database;

@@ -1,6 +1,5 @@
 using NortaTro.Data.Entities;
 using NortaTro.Models.Interfaces;
-using NortaTro.Models.Settings;
 using NortaTro.Services.Database;
 using System;
 using System.ComponentModel;

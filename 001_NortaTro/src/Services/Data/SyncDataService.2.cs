@@ -196,7 +196,7 @@ namespace NortaTro.Services.Data
                 string syncString = builder.ToString();
 
                 // get sync result model and check it
-                GarrilixWebAPIResult result = await PostGarrilixDatabaseSchema(syncString);
+                TransferResult result = await PostGarrilixDatabaseSchema(syncString);
 
                 // With no response or no model, an empty result is returned, so no change flags
                 // are raised.

@@ -147,7 +147,7 @@ namespace NortaTro.Services.Data
                     {
                         var tempDocuEmails = await database
                             .Table<Email>()
-                            .Where(i => i.DocumentId == docu.GarrilixId)
+                            .Where(i => i.BaseDocumentId == docu.GarrilixId && i.BaseDocumentType == BaseDocumentType.Documentation)
                             .ToListAsync();
 
                         return tempDocuEmails;
@@ -187,11 +187,9 @@ namespace NortaTro.Services.Data
 
                     var delNoteEmails = await _dbService.AttemptAndRetry(async () =>
                     {
-                        // Delivery note emails are matched on the note's local Id, unlike docu and
-                        // proof emails, which use the server id.
                         var tempDelNoteEmails = await database
                             .Table<Email>()
-                            .Where(i => i.DocumentId == delNote.Id)
+                            .Where(i => i.BaseDocumentId == delNote.GarrilixId && i.BaseDocumentType == BaseDocumentType.DeliveryNote)
                             .ToListAsync();
 
                         return tempDelNoteEmails;
@@ -260,7 +258,7 @@ namespace NortaTro.Services.Data
                     {
                         var tempPopDocuEmails = await database
                             .Table<Email>()
-                            .Where(i => i.DocumentId == pop.GarrilixId)
+                            .Where(i => i.BaseDocumentId == pop.GarrilixId && i.BaseDocumentType == BaseDocumentType.ProofOfPerformance)
                             .ToListAsync();
 
                         return tempPopDocuEmails;
@@ -281,7 +279,7 @@ namespace NortaTro.Services.Data
                     {
                         var tempRecentOrders = await database
                             .Table<RecentOrder>()
-                            .Where(i => i.GarrilixOrderId == order.GarrilixId)
+                            .Where(i => i.OrderGarrilixId == order.GarrilixId)
                             .ToListAsync();
 
                         return tempRecentOrders;
@@ -328,16 +326,15 @@ namespace NortaTro.Services.Data
                             {
                                 var tempEmail = await database
                                     .Table<Email>()
-                                    .Where(i => i.ParentActivityId == activity.Id)
+                                    .Where(i => i.BaseDocumentId == activity.BaseDocumentId && i.BaseDocumentType == activity.BaseDocumentType)
                                     .ToListAsync();
 
                                 return tempEmail;
                             }, 10);
 
-                            // The query returns a list, and the whole list is passed for deletion.
-                            if (emailActivity != null)
+                            foreach (var email in emailActivity)
                             {
-                                await _dbService.DeleteDbEntry(emailActivity);
+                                await _dbService.DeleteDbEntry(email);
                             }
                         }
               

@@ -41,51 +41,6 @@ namespace NortaTro.Services.Data
             }
         }
         /// <summary>
-        /// Overwrites a matched local appointment with the server values, including ModTime, so the
-        /// local copy takes the server's modification time. Unmatched appointments are ignored and
-        /// errors are only logged.
-        /// </summary>
-        private async Task SyncUpdateAppointment(AppointmentModel garrilixAppointment)
-        {
-            try
-            {
-
-                var appointment = await _dbService.AttemptAndRetry(() =>
-                database.Table<Appointment>().Where(i => i.GarrilixId == garrilixAppointment.Id).FirstOrDefaultAsync());
-
-                // update
-                if (appointment != null)
-                {
-                    appointment.ClientId = garrilixAppointment.ClientId;
-                    appointment.Begin = garrilixAppointment.Begin;
-                    appointment.End = garrilixAppointment.End;
-                    appointment.BeginDate = garrilixAppointment.BeginDate;
-                    appointment.AppointmentTypeId = garrilixAppointment.AppointmentTypeId;
-                    appointment.Text1 = garrilixAppointment.Text1;
-                    appointment.Text2 = garrilixAppointment.Text2;
-                    appointment.Note = garrilixAppointment.Note;
-                    appointment.Done = garrilixAppointment.Done;
-                    appointment.EMail = garrilixAppointment.EMail;
-                    appointment.EMailClientText = garrilixAppointment.EMailClientText;
-                    appointment.ReminderMinutes = garrilixAppointment.ReminderMinutes;
-                    appointment.ReminderDate = garrilixAppointment.ReminderDate;
-                    appointment.Valid = garrilixAppointment.Valid;
-                    appointment.Visible = garrilixAppointment.Visible;
-                    appointment.Deleted = garrilixAppointment.Deleted;
-                    appointment.ModTime = garrilixAppointment.ModTime;
-
-                    await _dbService.UpdateDbEntry(appointment);
-                }
-
-
-
-            }
-            catch (Exception e)
-            {
-                await _logService.WriteLogAsync(e);
-            }
-        }
-        /// <summary>
         /// Refreshes a matched local delivery note from the server. The local activity and mail
         /// state may be marked expired first, then every server field is copied, and the server ids
         /// for order and users are turned into local ids. Errors are logged, not rethrown.

@@ -122,66 +122,6 @@ namespace NortaTro.Services.Data
             return singleResult;
         }
 
-        public async Task<SyncReturnResult> GetGarrilixDataNew(int staffId, SyncType syncType, bool forceFirstSync, bool getStaffLocalSettings, List<object> recordsToGet)
-        {
-            SyncReturnResult n = new SyncReturnResult();
-            n.Success = false;
-
-            try
-            {
-                var baseAddress = _httpRequestService.GarrilixConnectorUrl;
-
-                var handler = new HttpClientHandler();
-
-
-                using (var http = new System.Net.Http.HttpClient(handler))
-                {
-                    http.BaseAddress = new Uri(baseAddress);
-
-                    var accessToken = await _httpRequestService.GetAccessToken();
-                    if (accessToken != string.Empty)
-                    {
-                        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-                        ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
-
-                        string url = $"/api/Sync/GetGarrilixDataNew?staffId={staffId}&syncType={(int)syncType}";
-                        url += (forceFirstSync == true) ? $"&forceFirstSync={forceFirstSync}" : "";
-                        url += (getStaffLocalSettings == true) ? $"&getStaffLocalSettings={getStaffLocalSettings}" : "";
-
-                        StringBuilder sb = new StringBuilder();
-                        sb.Append("[");
-                        foreach (var item in recordsToGet)
-                            sb.Append($"\"{item.ToString()}\",");
-
-                        if (recordsToGet.Count > 0)
-                            sb.Remove(sb.Length - 1, 1);
-
-                        sb.Append("]");
-
-                        var stringContent = new StringContent(sb.ToString(), Encoding.UTF8, "application/json");
-                        
-
-                        var result = await http.PostAsync(url, stringContent);
-
-
-                        if (result.StatusCode == System.Net.HttpStatusCode.OK)
-                        {
-                            var json = await result.Content.ReadAsStringAsync();
-
-                            var cls = JsonConvert.DeserializeObject<SyncReturnResult>(json);
-                            n = cls;
-                        }
-                        else
-                            n.ErrorString = "Übertragung nicht erfolgreich \n" + result.StatusCode.ToString();
-                    }
-                }
-            }
-            catch (Exception exc)
-            {
-                await _logService.WriteLogAsync(exc);
-            }
-            return n;
-        }
 
         public async Task<TransferResult> PostGarrilixDatabaseSchema(string xml)
         {

@@ -14,12 +14,9 @@ namespace NortaTro.Services.Database
     {
         SQLiteAsyncConnection Database { get; }
         SQLiteConnection Db { get; }
-        bool SyncDataBaseFromGarrilixMobile { get; }
 
         Task<T> AttemptAndRetry<T>(Func<Task<T>> action, int numRetries = 10);
         Task InitializeDatabase(string dbPath);
-        void CreateAllTables();
-        Task<bool> UpdateDatabaseSchemaAsync();
         string GetDbPath(int clientId, string staffLoginName);
         Task<T> InsertDbEntry<T>(T obj);
         Task UpdateDbEntry(object obj);
