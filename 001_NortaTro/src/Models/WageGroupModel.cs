@@ -1,0 +1,39 @@
+using System.Threading.Tasks;
+using NortaTro.Data.Entities;
+using NortaTro.Models.Interfaces;
+using NortaTro.Services.Database;
+
+namespace NortaTro.Models
+{
+    public class WageGroupModel : IModelForSyncDown
+    {
+        public int Id { get; set; }
+        public int ClientId { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public int GroupNumber { get; set; }
+        public int? Sort { get; set; }
+        public string ForeignId { get; set; }
+        public bool Valid { get; set; }
+        public bool Visible { get; set; }
+
+        /// <summary>
+        /// Server Id becomes GarrilixId.
+        /// </summary>
+        public async Task<object> ConvertToEntityFromSync(IDbService dbService)
+        {
+            return new WageGroup
+            {
+                GarrilixId = Id,
+                ClientId = ClientId,
+                Name = Name,
+                Description = Description,
+                GroupNumber = GroupNumber,
+                Sort = Sort,
+                ForeignId = ForeignId,
+                Valid = Valid,
+                Visible = Visible
+            };
+        }
+    }
+}
