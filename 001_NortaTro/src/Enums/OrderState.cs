@@ -6,8 +6,8 @@ namespace NortaTro.Enums
     public enum OrderState
     {
         ToDo = 0,
-        Local_edit = 1,
-        Completed = 2,
+        Completed = 1,
+        Local_edit = 2,
         Canceled = 3
     }
 }

@@ -59,23 +59,6 @@ namespace NortaTro.Models
         public int? ModUserId { get; set; }
         #endregion
 
-        #region Fields of the second sync update variant (SyncDataService.6)
-        public DateTime? Begin { get; set; }
-        public DateTime? End { get; set; }
-        public DateTime? BeginDate { get; set; }
-        public int? AppointmentTypeId { get; set; }
-        public string Text1 { get; set; }
-        public string Text2 { get; set; }
-        public string Note { get; set; }
-        public bool Done { get; set; }
-        public string EMail { get; set; }
-        public string EMailClientText { get; set; }
-        public int? ReminderMinutes { get; set; }
-        public DateTime? ReminderDate { get; set; }
-        public string Abnormalities { get; set; }
-        public string Measurements { get; set; }
-        #endregion
-
         #region Display
         /// <summary>
         /// Date text of the appointment, e.g. "Mo 03.06.2024 08:00 bis 03.06.2024 10:00", or only

@@ -1,3 +1,4 @@
+using NortaTro.Enums;
 using NortaTro.Models;
 using SQLite;
 using System;
