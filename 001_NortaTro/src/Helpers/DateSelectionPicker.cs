@@ -1,4 +1,3 @@
-using NortaTro.Interfaces;
 using Syncfusion.SfPicker.XForms;
 using System;
 using System.Collections.Generic;

@@ -176,7 +176,7 @@ namespace NortaTro.Helpers
                 await dialogService.ShowAlertAsync("Fehler beim Erstellen des PDF", "PDF anzeigen", "OK");
                 await logService.WriteLogAsync("path doesn't exist: " + path,
                                                "documentFile.Filename: " + documentFile.Filename,
-                                               LogLevel.Error, top: null);
+                                               LogLevel.Error, timeSpan: null);
             }
         }
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using NortaTro.Contracts.Services;
 using NortaTro.Data.Entities;
 using NortaTro.Models;
 using NortaTro.Services.Database;

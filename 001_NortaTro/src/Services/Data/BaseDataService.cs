@@ -41,5 +41,11 @@ namespace NortaTro.Services.Data
 			_logService = logService;
 			_dbService = dbService;
 		}		
+
+		/// <summary>
+		/// The calling file's path and method name, for log entries.
+		/// </summary>
+		protected string GetCurrentClassFilePath([System.Runtime.CompilerServices.CallerFilePath] string path = "") => path;
+		protected string GetCurrentMethod([System.Runtime.CompilerServices.CallerMemberName] string methodName = "") => methodName;
 	}
 }

@@ -1,6 +1,5 @@
 using NortaTro.Data.Entities;
 using NortaTro.Services.Database;
-using NortaTro.Models.DataObjects;
 
 namespace NortaTro.Services.Data
 {

@@ -75,7 +75,7 @@ namespace NortaTro.Services.Data
         /// <param name="exception"></param>
         /// <param name="message"></param>
         /// <param name="logLevel"></param>
-        public async Task WriteLogAsync(string exception, string message, LogLevel logLevel, TimeSpan? duration = null, 
+        public async Task WriteLogAsync(string exception, string message = "", LogLevel logLevel = LogLevel.Info, TimeSpan? timeSpan = null, 
             [CallerFilePath] string path = "", [CallerMemberName] string methodName = "")
         {
             try
@@ -104,7 +104,7 @@ namespace NortaTro.Services.Data
                         GarrilixStaffId = App.garrilixStaffId,
                         ClassName = className,
                         MethodeName = methodName,
-                        Duration = duration
+                        Duration = timeSpan
                     };
 
                     await _dbService.InsertDbEntry(log);

@@ -2,7 +2,6 @@ using SQLite;
 using System;
 using System.Threading.Tasks;
 using NortaTro.Data.Entities;
-using NortaTro.Data.Mapping;
 using NortaTro.Services.Database;
 using NortaTro.Enums;
 

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using NortaTro.Data.Entities;
 using NortaTro.Enums;
-using NortaTro.Extensions;
-using NortaTro.Framework.Helper;
 using NortaTro.Models;
 using NortaTro.Services.Database;
 using NortaTro.Services.HttpRequest;

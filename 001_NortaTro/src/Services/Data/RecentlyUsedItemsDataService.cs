@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using NortaTro.Data.Entities;
-using NortaTro.Helper;
+using NortaTro.Enums;
 using NortaTro.Models;
 using NortaTro.Services.Database;
 
@@ -23,14 +23,14 @@ namespace NortaTro.Services.Data
         {
             try
             {
-                List<Data.Entities.RecentlyUsedItems> allRecentlyUsedItems = await GetAllRecentlyUsedItems();
+                List<NortaTro.Data.Entities.RecentlyUsedItems> allRecentlyUsedItems = await GetAllRecentlyUsedItems();
 
-                List<Data.Entities.RecentlyUsedItems> allRecentlyUsedItemsSorted = allRecentlyUsedItems.OrderByDescending(i => i.LastUsed)
+                List<NortaTro.Data.Entities.RecentlyUsedItems> allRecentlyUsedItemsSorted = allRecentlyUsedItems.OrderByDescending(i => i.LastUsed)
                     .ToList();
 
                 // Entries are keyed by type and local id together, because a local id is only
                 // unique within its own table.
-                Data.Entities.RecentlyUsedItems item = allRecentlyUsedItems.Where(i => i.ItemLocalId == localId && i.ItemType == type).FirstOrDefault();
+                NortaTro.Data.Entities.RecentlyUsedItems item = allRecentlyUsedItems.Where(i => i.ItemLocalId == localId && i.ItemType == type).FirstOrDefault();
 
                 // An existing entry only gets a new timestamp. Its record is not checked for
                 // validity again.
@@ -51,7 +51,7 @@ namespace NortaTro.Services.Data
                         case RecentlyUsedItemType.Wage:
                             var wage = await _dbService.AttemptAndRetry(() =>
                             {
-                                return database.Table<Data.Entities.Wage>().Where(i => i.Id== localId).FirstOrDefaultAsync();
+                                return database.Table<NortaTro.Data.Entities.Wage>().Where(i => i.Id== localId).FirstOrDefaultAsync();
                             });
                             if (wage != null && wage.Valid)
                             {
@@ -63,7 +63,7 @@ namespace NortaTro.Services.Data
                         case RecentlyUsedItemType.DeliveryNote:
                             var deliveryNote = await _dbService.AttemptAndRetry(() =>
                             {
-                                return database.Table<Data.Entities.DeliveryNote>().Where(i => i.Id == localId).FirstOrDefaultAsync();
+                                return database.Table<NortaTro.Data.Entities.DeliveryNote>().Where(i => i.Id == localId).FirstOrDefaultAsync();
                             });
                             if (deliveryNote != null && deliveryNote.Valid)
                             {
@@ -74,7 +74,7 @@ namespace NortaTro.Services.Data
                         case RecentlyUsedItemType.ProofOfPerformance:
                             var proofOfPerformance = await _dbService.AttemptAndRetry(() =>
                             {
-                                return database.Table<Data.Entities.ProofOfPerformance>().Where(i => i.Id == localId).FirstOrDefaultAsync();
+                                return database.Table<NortaTro.Data.Entities.ProofOfPerformance>().Where(i => i.Id == localId).FirstOrDefaultAsync();
                             });
                             if (proofOfPerformance != null && proofOfPerformance.Valid)
                             {
@@ -85,7 +85,7 @@ namespace NortaTro.Services.Data
                         case RecentlyUsedItemType.Documentation:
                             var documentation = await _dbService.AttemptAndRetry(() =>
                             {
-                                return database.Table<Data.Entities.Docu>().Where(i => i.Id == localId).FirstOrDefaultAsync();
+                                return database.Table<NortaTro.Data.Entities.Docu>().Where(i => i.Id == localId).FirstOrDefaultAsync();
                             });
                             if (documentation != null && documentation.Valid && documentation.Deleted == false)
                             {
@@ -96,7 +96,7 @@ namespace NortaTro.Services.Data
                         case RecentlyUsedItemType.Appointment:
                             var appoint = await _dbService.AttemptAndRetry(() =>
                             {
-                                return database.Table<Data.Entities.Appointment>().Where(i => i.Id == localId).FirstOrDefaultAsync();
+                                return database.Table<NortaTro.Data.Entities.Appointment>().Where(i => i.Id == localId).FirstOrDefaultAsync();
                             });
                             if (appoint != null && appoint.Valid)
                             {
@@ -108,13 +108,13 @@ namespace NortaTro.Services.Data
                         case RecentlyUsedItemType.DocuFile:
                             var docuFile = await _dbService.AttemptAndRetry(() =>
                             {
-                                return database.Table<Data.Entities.DocuFile>().Where(i => i.Id == localId).FirstOrDefaultAsync();
+                                return database.Table<NortaTro.Data.Entities.DocuFile>().Where(i => i.Id == localId).FirstOrDefaultAsync();
                             });
                             if (docuFile != null && docuFile.Valid)
                             {
                                 var docu = await _dbService.AttemptAndRetry(() =>
                                 {
-                                    return database.Table<Data.Entities.Docu>().Where(i => i.Id == docuFile.DocuId).FirstOrDefaultAsync();
+                                    return database.Table<NortaTro.Data.Entities.Docu>().Where(i => i.Id == docuFile.DocuId).FirstOrDefaultAsync();
                                 });
                                 if (docu != null)
                                 {
@@ -124,7 +124,7 @@ namespace NortaTro.Services.Data
                             }
                             break;
                         case RecentlyUsedItemType.OrderPartialGroup:
-                            var orderPartialGroup = await _dbService.GetItemByLocalIdAsync<Data.Entities.OrderPartialGroup>(localId);
+                            var orderPartialGroup = await _dbService.GetItemByLocalIdAsync<NortaTro.Data.Entities.OrderPartialGroup>(localId);
                             if (orderPartialGroup != null && orderPartialGroup.Valid)
                             {
                                 // A null ValidFrom or ValidTo leaves that side open. Both bounds
@@ -188,7 +188,7 @@ namespace NortaTro.Services.Data
         /// A typeFilterEnum of 0 returns every entry unfiltered. Any other value is compared with
         /// the item type's integer value.
         /// </summary>
-        public async Task<List<Data.Entities.RecentlyUsedItems>> GetAllRecentlyUsedItems(int typeFilterEnum = 0)
+        public async Task<List<NortaTro.Data.Entities.RecentlyUsedItems>> GetAllRecentlyUsedItems(int typeFilterEnum = 0)
         {
             try
             {
@@ -196,13 +196,13 @@ namespace NortaTro.Services.Data
                 {
                     return await _dbService.AttemptAndRetry(() =>
                     {
-                        return database.Table<Data.Entities.RecentlyUsedItems>().ToListAsync();
+                        return database.Table<NortaTro.Data.Entities.RecentlyUsedItems>().ToListAsync();
                     });
                 }
 
                 return await _dbService.AttemptAndRetry(() =>
                 {
-                    return database.Table<Data.Entities.RecentlyUsedItems>().Where(i => (int)i.ItemType == typeFilterEnum).ToListAsync();
+                    return database.Table<NortaTro.Data.Entities.RecentlyUsedItems>().Where(i => (int)i.ItemType == typeFilterEnum).ToListAsync();
                 });
             }
             catch (Exception e)

@@ -219,7 +219,7 @@ namespace NortaTro.Services.Data
                         CreateUserId = _garrilixStaffId,
                         Deleted = false,
                         GarrilixStaffId = _garrilixStaffId,
-                        StaffId = (await _staffDataService.GetStaffByGarrilixIdAsync(garrilixId: this._garrilixStaffId)).Id,
+                        StaffId = (await _staffDataService.GetStaffByGarrilixIdAsync(garrilixStaffId: this._garrilixStaffId)).Id,
                         Valid = true,
                         Visible = true,
                         Key1 = StaffLocalSettingKey.TextBlocks.ToString()

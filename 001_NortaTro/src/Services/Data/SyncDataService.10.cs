@@ -91,7 +91,7 @@ namespace NortaTro.Services.Data
                     {
                         // Written whether the sync succeeds or fails; e.g. a start at 10:00:00 and
                         // an end at 10:00:12 logs a 12 second duration.
-                        await _logService.WriteLogAsync("Duration", $"syncType: {syncType.ToString()}", logLevel: LogLevel.Debug, ts: DateTime.Now - syncStart);
+                        await _logService.WriteLogAsync("Duration", $"syncType: {syncType.ToString()}", logLevel: LogLevel.Debug, timeSpan: DateTime.Now - syncStart);
                     }
                 }
                 else

@@ -1,6 +1,5 @@
 using Acr.UserDialogs;
 using NortaTro.Data.Entities;
-using NortaTro.Data.Services.Helpers;
 using NortaTro.Enums;
 using NortaTro.Models;
 using NortaTro.Services.Dialog;
@@ -246,7 +245,7 @@ namespace NortaTro.Services.Data
                         // someone other than the current staff member. The row is read before
                         // anything is removed, and this branch itself deletes nothing.
                         if (delAppointment != null && delAppointment.ModUserId != _garrilixStaffId)
-                            await ViewModelLocator.Resolve<AppointmentDataService>().ShowNotificationForNewAppointment(delAppointment, isDeleted: true);
+                            await ViewModelLocator.Resolve<AppointmentDataService>().ShowNotificationForNewAppointment(delAppointment, delete: true);
                     }
 
                     #endregion Appointment

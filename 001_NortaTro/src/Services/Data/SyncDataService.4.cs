@@ -1,28 +1,14 @@
-using NortaTro.Common.Interfaces;
 using NortaTro.Data.Entities;
-using NortaTro.Exceptions;
-using NortaTro.Extensions;
 using NortaTro.Helpers;
-using NortaTro.Interfaces;
+using NortaTro.Exceptions;
 using NortaTro.Models;
 using NortaTro.Models.Interfaces;
-using NortaTro.Services.Data.Interfaces;
 using NortaTro.ViewModels.Base;
-using NortaTro.Config.Constants;
-using NortaTro.Controls.Buttons;
-using NortaTro.Common.Warnings;
-using NortaTro.Common.SettingsManager;
-using NortaTro.Resx;
-using Plugin.Permissions.Abstractions;
 using Polly;
-using Syncfusion.SfBusyIndicator.XForms;
-using Syncfusion.XForms.Buttons;
 using System;
 using Xamarin.Forms;
 using System.Linq;
 using System.Threading.Tasks;
-using NortaTro.Common.Interface.Synchronization;
-using NortaTro.Common.Interface;
 
 namespace NortaTro.Services.Data
 {

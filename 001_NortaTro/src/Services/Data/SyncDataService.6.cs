@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using NortaTro.Data.Entities;
 using NortaTro.Helpers;
 using NortaTro.Models;
-using NortaTro.Validation;
 
 namespace NortaTro.Services.Data
 {

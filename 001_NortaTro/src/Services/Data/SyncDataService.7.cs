@@ -4,7 +4,6 @@ using NortaTro.Data.Entities;
 using NortaTro.Exceptions;
 using NortaTro.Helpers;
 using NortaTro.Models;
-using NortaTro.Resources;
 using NortaTro.ViewModels;
 using System;
 using System.Linq;

@@ -6,25 +6,17 @@ using NortaTro.Helpers;
 using NortaTro.Models;
 using NortaTro.Models.Interfaces;
 using NortaTro.Services.HttpRequest;
-using NortaTro.ViewModels.Settings;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using System.Net.Http;
 using NortaTro.Enums;
 using NortaTro.Data.Entities;
 using System.Net.Http.Headers;
-using NortaTro.Extensions;
 using System.Net;
-using NortaTro.ViewModels.DynamicElements;
-using NortaTro.Services.Navigation;
-using NortaTro.Controls.Dashboard;
-using Syncfusion.SfBusyIndicator.XForms;
 using NortaTro.Services.Data.Transfer;
 using NortaTro.ViewModels;
 using System.Linq;
-using NortaTro.ViewModels.Appointment;
 using NortaTro.Services.Dialog;
-using NortaTro.Services.Picture;
 
 namespace NortaTro.Services.Data
 {

@@ -13,7 +13,6 @@ using Xamarin.Essentials;
 using NortaTro.Services.Database;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
-using NortaTro.Utils;
 
 namespace NortaTro.Services.Data
 {

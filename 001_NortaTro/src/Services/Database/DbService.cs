@@ -295,6 +295,14 @@ namespace NortaTro.Services.Database
         }
 
         /// <summary>
+        /// The local docus that belong to the docu with this server id.
+        /// </summary>
+        public async Task<List<Docu>> GetDocusByGarrilixIdAsync(int garrilixId)
+        {
+            return await Database.Table<Docu>().Where(i => i.GarrilixParentId == garrilixId).ToListAsync();
+        }
+
+        /// <summary>
         /// Get an item from the db
         /// </summary>
         /// <param name="id">The local id of the item to retrieve</param>

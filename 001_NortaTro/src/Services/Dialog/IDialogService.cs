@@ -16,13 +16,5 @@ namespace NortaTro.Services.Dialog
                                       string accept = "OK", string cancel = "",
                                       string placeholder = "", int maxLength = -1, string initialValue = "");
 
-        /// <summary>
-        /// Question with an accept and a cancel button; true for accept. DialogService has no
-        /// such method, so the interface carries it: the same page alert as MessageService.
-        /// </summary>
-        Task<bool> ShowMessage(string caption, string message, string buttonOK, string buttonCancel)
-        {
-            return Application.Current.MainPage.DisplayAlert(caption, message, buttonOK, buttonCancel);
-        }
     }
 }

@@ -11,7 +11,6 @@ using NortaTro.Data.Entities;
 using NortaTro.Enums;
 using NortaTro.Helpers;
 using NortaTro.Models;
-using NortaTro.Models.Factories;
 using NortaTro.Models.Interfaces;
 using NortaTro.Services.Database;
 using NortaTro.Services.Dialog;

@@ -4,7 +4,6 @@ using NortaTro.Helpers;
 using NortaTro.Models;
 using NortaTro.Services.Database;
 using NortaTro.Services.Dialog;
-using NortaTro.Services.Encryption;
 using NortaTro.Services.HttpRequest;
 using Newtonsoft.Json;
 using System;

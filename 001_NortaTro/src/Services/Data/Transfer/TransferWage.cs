@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using NortaTro.Data.Entities;
 using NortaTro.Models;
-using NortaTro.Services.Data.Helper;
 
 /// <summary>
 /// Uploads one wage entry, then spreads the returned server id to proof-of-performance lines and

@@ -1,4 +1,4 @@
-namespace NortaTro.Enums
+namespace NortaTro.Helpers
 {
     /// <summary>
     /// Which wage time a rounding applies to.
