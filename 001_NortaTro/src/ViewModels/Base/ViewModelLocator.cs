@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using Microsoft.Extensions.DependencyInjection;
+using NortaTro.ViewModels;
 
 namespace NortaTro.ViewModels.Base
 {
@@ -12,6 +14,29 @@ namespace NortaTro.ViewModels.Base
         private static IServiceProvider _container;
 
         public static IServiceCollection Services { get; private set; } = new ServiceCollection();
+
+        /// <summary>
+        /// Registers the app's services as single instances, each also under the app's
+        /// interfaces it implements, and the view models as new instances on every resolve.
+        /// </summary>
+        public static void RegisterDependencies()
+        {
+            Services = new ServiceCollection();
+            var types = typeof(ViewModelLocator).Assembly.GetTypes()
+                .Where(t => t.IsClass && !t.IsAbstract && t.IsPublic && t.GetConstructors().Any());
+
+            foreach (var type in types.Where(t => t.Namespace?.StartsWith("NortaTro.Services") == true))
+            {
+                Services.AddSingleton(type);
+                foreach (var contract in type.GetInterfaces().Where(i => i.Namespace?.StartsWith("NortaTro") == true))
+                    Services.AddSingleton(contract, provider => provider.GetService(type));
+            }
+
+            foreach (var type in types.Where(t => t.IsSubclassOf(typeof(ViewModelBase))))
+                Services.AddTransient(type);
+
+            BuildContainer();
+        }
 
         /// <summary>
         /// Builds the container from the registrations made so far.

@@ -1,0 +1,129 @@
+// Stand-in for Xamarin.Essentials: the device services the app calls. The device stand-in sets
+// the network state and the location fix; launcher calls print what they would open.
+using System;
+using System.Threading.Tasks;
+
+namespace Xamarin.Essentials
+{
+    public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
+
+    public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted }
+
+    public enum GeolocationAccuracy { Default, Lowest, Low, Medium, High, Best }
+
+    public class ConnectivityChangedEventArgs : EventArgs
+    {
+        public ConnectivityChangedEventArgs(NetworkAccess access) { NetworkAccess = access; }
+        public NetworkAccess NetworkAccess { get; }
+    }
+
+    public static class Connectivity
+    {
+        private static NetworkAccess _networkAccess = NetworkAccess.Internet;
+
+        public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
+
+        public static NetworkAccess NetworkAccess => _networkAccess;
+
+        /// <summary>
+        /// The device's input: the network goes on or off.
+        /// </summary>
+        public static void SetNetworkAccess(NetworkAccess access)
+        {
+            _networkAccess = access;
+            ConnectivityChanged?.Invoke(null, new ConnectivityChangedEventArgs(access));
+        }
+    }
+
+    public static class DeviceInfo
+    {
+        public static string Name => "NortaTro-Device";
+        public static string Model => "Android stand-in";
+        public static string VersionString => "10";
+    }
+
+    public class FeatureNotSupportedException : NotSupportedException
+    {
+    }
+
+    public class FeatureNotEnabledException : InvalidOperationException
+    {
+    }
+
+    public class PermissionException : UnauthorizedAccessException
+    {
+    }
+
+    public class Location
+    {
+        public Location(double latitude, double longitude)
+        {
+            Latitude = latitude;
+            Longitude = longitude;
+            Timestamp = DateTimeOffset.Now;
+        }
+
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+        public double? Accuracy { get; set; }
+        public DateTimeOffset Timestamp { get; set; }
+        public bool IsFromMockProvider { get; set; }
+    }
+
+    public class GeolocationRequest
+    {
+        public GeolocationRequest(GeolocationAccuracy accuracy, TimeSpan timeout)
+        {
+            DesiredAccuracy = accuracy;
+            Timeout = timeout;
+        }
+
+        public GeolocationAccuracy DesiredAccuracy { get; set; }
+        public TimeSpan Timeout { get; set; }
+    }
+
+    public static class Geolocation
+    {
+        /// <summary>
+        /// The device's fix, set by the device stand-in (its --location setting); null without a fix.
+        /// </summary>
+        public static Location DeviceLocation { get; set; }
+
+        public static Task<Location> GetLocationAsync(GeolocationRequest request)
+        {
+            var location = DeviceLocation == null ? null : new Location(DeviceLocation.Latitude, DeviceLocation.Longitude) { Accuracy = DeviceLocation.Accuracy ?? 5 };
+            return Task.FromResult(location);
+        }
+    }
+
+    public class ReadOnlyFile
+    {
+        public ReadOnlyFile(string fullPath) { FullPath = fullPath; }
+        public string FullPath { get; }
+    }
+
+    public class OpenFileRequest
+    {
+        public ReadOnlyFile File { get; set; }
+    }
+
+    public static class Launcher
+    {
+        public static Task OpenAsync(string uri) => Open(uri);
+        public static Task OpenAsync(Uri uri) => Open(uri.ToString());
+        public static Task OpenAsync(OpenFileRequest request) => Open(request.File.FullPath);
+
+        private static Task Open(string what)
+        {
+            Console.WriteLine("open: " + what);
+            return Task.CompletedTask;
+        }
+    }
+
+    public static class Vibration
+    {
+        public static void Vibrate()
+        {
+        }
+    }
+}
