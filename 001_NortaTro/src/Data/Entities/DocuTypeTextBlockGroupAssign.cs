@@ -3,12 +3,13 @@ using SQLite;
 namespace NortaTro.Data.Entities
 {
     /// <summary>
-    /// Assigns a text block group to a document type. Unlike its sibling tables, this one declares
-    /// no primary key column.
+    /// Assigns a text block group to a document type.
     /// </summary>
     [Table("DocuTypeTextBlockGroupAssign")]
     public class DocuTypeTextBlockGroupAssign
     {
+        [PrimaryKey, AutoIncrement]
+        public int Id { get; set; }
 
         public int GarrilixId { get; set; }
 

@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using ConnectorServer;
+using Microsoft.AspNetCore.Builder;
+using NortaTro.Device;
+using NortaTro.Helpers;
+using NortaTro.Services.Database;
+using NortaTro.ViewModels.Base;
+using Xamarin.Forms;
+using Xunit;
+
+namespace NortaTro.Tests
+{
+    [CollectionDefinition("app")]
+    public class AppCollection
+    {
+    }
+
+    /// <summary>
+    /// The app as it runs after a login: the headless device, App with its properties, the
+    /// services from the locator, a fresh database, and a fresh connector stand-in on loopback.
+    /// </summary>
+    public sealed class AppHost : IAsyncDisposable
+    {
+        private static HeadlessPlatform _platform;
+
+        public WebApplication Server { get; private set; }
+        public ConnectorStore Store => Connector.StoreOf(Server);
+        public string Url { get; private set; }
+        public string Folder { get; private set; }
+
+        public static async Task<AppHost> StartAsync(int garrilixStaffId = 1, string password = "geheim")
+        {
+            var host = new AppHost { Folder = Directory.CreateTempSubdirectory("nortatro").FullName };
+            _platform ??= HeadlessPlatform.Init(Path.Combine(host.Folder, "device"));
+            Application.Current = new App();
+            DependencyService.RegisterSingleton<IFileHelper>(new FolderFileHelper(Path.Combine(host.Folder, "files")));
+
+            host.Server = Connector.Build(new[] { "--urls", "http://127.0.0.1:0", "--data", Path.Combine(host.Folder, "server") });
+            await host.Server.StartAsync();
+            host.Url = host.Server.Urls.First();
+
+            Application.Current.Properties.Clear();
+            Application.Current.Properties["kplusconnectorurl"] = host.Url;
+            foreach (var key in new[] { "enable_Logging", "enable_LoggingInfo", "enable_LoggingDebug" })
+                Application.Current.Properties[key] = Environment.GetEnvironmentVariable("NORTATRO_TEST_LOG") ?? "False";
+            App.InitializeProperties();
+            App.clientId = 1;
+            App.garrilixStaffId = garrilixStaffId;
+            App.staffLoginPassword = KPMCryptography.Cryptography.EncryptLoginPassword(password);
+            App.SyncFromIsBusy = App.SyncToIsBusy = false;
+
+            ViewModelLocator.RegisterDependencies();
+            await ViewModelLocator.Resolve<IDbService>().InitializeDatabase(Path.Combine(host.Folder, "test.db3"));
+            return host;
+        }
+
+        public static T Get<T>() => ViewModelLocator.Resolve<T>();
+
+        /// <summary>
+        /// The platform's file locations, in the test's folder (the Android head's own comes with the head).
+        /// </summary>
+        private class FolderFileHelper : IFileHelper
+        {
+            private readonly string _folder;
+            public FolderFileHelper(string folder) { _folder = folder; Directory.CreateDirectory(folder); }
+            public string GetLocalPath() => _folder;
+            public string GetLocalFilePath(string fileName) => Path.Combine(_folder, fileName);
+            public void LaunchFolder(string path) { }
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            await Server.StopAsync();
+        }
+    }
+}
