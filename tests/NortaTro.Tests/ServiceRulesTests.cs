@@ -79,5 +79,57 @@ namespace NortaTro.Tests
             Assert.Equal(expected, result.GarrilixId);
             Assert.Equal("LS7", result.GarrilixDocumentNumber);
         }
-    }
+    
+        [Fact]
+        public async Task Sync_UpdatesChangedRows_DeletesCompositeRows_AndAnOrderDeleteTakesItsDeliveryNotes()
+        {
+            await using var host = await AppHost.StartAsync();
+            var sync = AppHost.Get<SyncDataService>();
+            var db = AppHost.Get<IDbService>();
+            await sync.SyncGetData(App.garrilixStaffId, SyncType.SyncCommon, true, true);
+            var order = (await db.GetDbTable<Order>()).First(o => o.InternalState == 0);
+            var notes = AppHost.Get<DeliveryNoteDataService>();
+            int noteId = await notes.InsertDeliveryNoteAsync(new DeliveryNoteModel { ClientId = App.clientId, OrderId = order.Id, GarrilixOrderId = order.GarrilixId, Date = DateTime.Today, Valid = true, Visible = true });
+            await sync.SyncToGarrilixMobile();
+            Assert.True((await db.GetItemByLocalIdAsync<DeliveryNote>(noteId)).GarrilixId > 0);
+
+            var article = host.Store.Rows("Articles").First();
+            article["Description"] = "Kupferrohr 18 mm";
+            host.Store.DropRow("Articles", article["Id"].ToString());
+            host.Store.AddRow("Articles", article);
+            host.Store.DropRow("ArticleGroupAssigns", "1,2");
+            host.Store.DropRow("Orders", order.GarrilixId.ToString());
+            await sync.SyncGetData(App.garrilixStaffId, SyncType.SyncCommon);
+
+            Assert.Contains(await db.GetDbTable<Article>(), a => a.Description == "Kupferrohr 18 mm");
+            var assigns = await db.GetDbTable<ArticleGroupAssign>();
+            Assert.DoesNotContain(assigns, a => a.GarrilixGroupId == 1 && a.GarrilixArticleId == 2);
+            Assert.Contains(assigns, a => a.GarrilixGroupId == 1 && a.GarrilixArticleId == 1);
+            Assert.Null(await db.GetItemByGarrilixIdAsync<Order>(order.GarrilixId));
+            Assert.Null(await db.GetItemByLocalIdAsync<DeliveryNote>(noteId));
+        }
+
+        [Fact]
+        public async Task TransferQueue_CreatesAPdfOnlyAfterItsDocumentHasGoneUp()
+        {
+            await using var host = await AppHost.StartAsync();
+            var sync = AppHost.Get<SyncDataService>();
+            var db = AppHost.Get<IDbService>();
+            await sync.SyncGetData(App.garrilixStaffId, SyncType.SyncCommon, true, true);
+            var order = (await db.GetDbTable<Order>()).First(o => o.InternalState == 0);
+            var notes = AppHost.Get<DeliveryNoteDataService>();
+            var note = new DeliveryNote { ClientId = App.clientId, OrderId = order.Id, GarrilixOrderId = order.GarrilixId, Date = DateTime.Today };
+            await db.InsertDbEntry(note);
+            // The PDF is queued before the note itself.
+            await AppHost.Get<TransferStackDataService>().InsertTransferStackItemAsync(new TransferStack { Type = TransferStackType.CreatePdfToDelNote, ObjectId = note.Id, ClientId = App.clientId, GarrilixStaffId = App.garrilixStaffId });
+            await AppHost.Get<TransferStackDataService>().InsertTransferStackItemAsync(new TransferStack { Type = TransferStackType.InsertDeliveryNote, ObjectId = note.Id, ClientId = App.clientId, GarrilixStaffId = App.garrilixStaffId });
+
+            await sync.SyncToGarrilixMobile();
+
+            // What is left is the activity the PDF created, for the next sync.
+            Assert.Equal(TransferStackType.InsertActivity, Assert.Single(await db.GetDbTable<TransferStack>()).Type);
+            var pdf = Assert.Single(Directory.GetFiles(Path.Combine(host.Folder, "files"), "*.pdf", SearchOption.AllDirectories));
+            Assert.Contains(order.DocumentNumber, pdf);
+        }
+}
 }

@@ -13,9 +13,7 @@ namespace NortaTro.Models
         public int Id { get; set; }
         public int ClientId { get; set; }
         public int ArticleId { get; set; }
-        public int GarrilixArticleId { get; set; }
         public int GroupId { get; set; }
-        public int GarrilixGroupId { get; set; }
         public string ForeignId { get; set; }
 
         /// <summary>

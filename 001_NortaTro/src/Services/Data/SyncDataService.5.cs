@@ -458,8 +458,8 @@ namespace NortaTro.Services.Data
                 var articleGroupAssign = await _dbService.AttemptAndRetry(() => database.Table<ArticleGroupAssign>().Where(i => i.GarrilixArticleId == garrilixArticleGroupAssign.ArticleId && i.GarrilixGroupId == garrilixArticleGroupAssign.GroupId).FirstOrDefaultAsync());
                 if (articleGroupAssign != null)
                 {
-                    articleGroupAssign.GarrilixArticleId = garrilixArticleGroupAssign.GarrilixArticleId;
-                    articleGroupAssign.GarrilixGroupId = garrilixArticleGroupAssign.GarrilixGroupId;
+                    articleGroupAssign.GarrilixArticleId = garrilixArticleGroupAssign.ArticleId;
+                    articleGroupAssign.GarrilixGroupId = garrilixArticleGroupAssign.GroupId;
                     articleGroupAssign.ForeignId = garrilixArticleGroupAssign.ForeignId;
 
                     await _dbService.UpdateDbEntry(articleGroupAssign);
