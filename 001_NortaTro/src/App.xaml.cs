@@ -1,7 +1,7 @@
 using NortaTro.Helpers;
-using NortaTro.View;
+using NortaTro.Services;
+using NortaTro.ViewModels.Base;
 using Syncfusion.ListView.XForms;
-using Syncfusion.SfPdfViewer.XForms;
 using Xamarin.Forms;
 
 namespace NortaTro
@@ -12,36 +12,25 @@ namespace NortaTro
 		{
 			InitializeComponent();
 
-			// A stored user id of zero means no profile has been set up yet, so the user is sent
-			// to profile set-up instead of the main menu.
-			if (Settings.CurrentUserId == 0)
-            {
-                App.Current.MainPage = new StartPersonalProfile();
-            }
-            else
-            {
-                App.Current.MainPage = new MasterPage(new ActivityList());
-            }
-            // The viewer is initialised after the first page is assigned, so any page that shows a
-            // PDF during construction would do so before this call has run.
-            DocumentViewer.Initialize(Business.SFLicense.SFLicenseKey);
+			ViewModelLocator.RegisterDependencies();
+			App.InitializeProperties();
 		}
 
-		protected override void OnStart()
+		protected override async void OnStart()
 		{
 			// Handle when your app starts
+			await ViewModelLocator.Resolve<INavigationService>().InitializeAsync();
 		}
 
 		protected override void OnSleep()
 		{
             // Handle when your app sleeps
-			Views.BaseViewModels.baseViewModel.IsnotInternetConnected("notConnected");
 		}
 
 		protected override void OnResume()
 		{
 			// Handle when your app resumes
-			Views.BaseViewModels.baseViewModel.IsnotInternetConnected("");
+			isResuming = true;
 		}
 
 		public static double ScreenWidth {get;set;}

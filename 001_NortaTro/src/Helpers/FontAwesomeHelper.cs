@@ -11,7 +11,11 @@ namespace NortaTro.Helpers
         /// </summary>
         public static string GetNameOfFontAwesomeForCurrentPlatform()
         {
-            var OnStyle = (OnPlatform<string>)Application.Current.Resources["FontAwesomeRegular"];
+            var resource = Application.Current.Resources["FontAwesomeRegular"];
+            // App.xaml holds the plain family name, which serves every platform.
+            if (resource is string fontFamily)
+                return fontFamily;
+            var OnStyle = (OnPlatform<string>)resource;
             var platformName = Device.RuntimePlatform.ToString();
             // Matches only the first platform name of each entry; if none matches, FirstOrDefault
             // gives null and .Value throws.

@@ -12,14 +12,12 @@ using KPMCryptography;
 using NortaTro.Data.Entities;
 using NortaTro.Services.Dialog;
 using NortaTro.Models;
-using NortaTro.Helper;
 using NortaTro.Views;
 using NortaTro.Enums;
 using NortaTro.Services;
 using NortaTro.Services.HttpRequest;
 using NortaTro.Services.Message;
 using NortaTro.Services.Connection;
-using NortaTro.Models.Users;
 using System.IO;
 using System.Reflection;
 

@@ -8,6 +8,8 @@ namespace NortaTro.Services
     /// </summary>
     public interface INavigationService
     {
+        Task InitializeAsync();
+
         Task NavigateToAsync<TViewModel>() where TViewModel : ViewModelBase;
 
         Task NavigateToAsync<TViewModel>(object parameter) where TViewModel : ViewModelBase;

@@ -197,7 +197,8 @@ namespace NortaTro.Services.Navigation
                 var navigationPage = Application.Current.MainPage as NavigationPage;
                 if (navigationPage != null)
                 {
-                    if (page is MainView)
+                    // Named while MainView is not in the build (then: page is MainView).
+                    if (page.GetType().FullName == "NortaTro.Views.MainView")
                     {
                         //Set as MainPage
                         Application.Current.MainPage = new NavigationPage(page);
