@@ -9,6 +9,7 @@ namespace NortaTro.Tests
     /// <summary>
     /// Rules of the model layer that bookings, day views and reports rest on.
     /// </summary>
+    [Collection("app")]
     public class ModelRulesTests
     {
         [Theory]
