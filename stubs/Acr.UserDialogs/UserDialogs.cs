@@ -14,6 +14,13 @@ namespace Acr.UserDialogs
     {
         public static IUserDialogs Instance { get; } = new UserDialogs();
 
+        /// <summary>
+        /// Called by the activity before its OnCreate; the stand-in's dialogs need nothing of it.
+        /// </summary>
+        public static void Init(Android.App.Activity activity)
+        {
+        }
+
         public Task AlertAsync(string message, string title = null, string okText = null)
         {
             return Application.Current.MainPage.DisplayAlert(title, message, okText ?? "OK");

@@ -40,12 +40,50 @@ namespace NortaTro.Device
         public static HeadlessPlatform Init(string dataFolder)
         {
             var platform = new HeadlessPlatform(dataFolder);
-            Xamarin.Forms.Device.PlatformServices = platform;
-            Xamarin.Forms.Device.Info = new HeadlessDeviceInfo();
-            DependencyService.RegisterSingleton<ISystemResourcesProvider>(platform);
-            DependencyService.RegisterSingleton<IDeserializer>(platform);
+            platform.Install();
             return platform;
         }
+
+        public void Install()
+        {
+            Xamarin.Forms.Device.PlatformServices = this;
+            Xamarin.Forms.Device.Info = new HeadlessDeviceInfo();
+            DependencyService.RegisterSingleton<ISystemResourcesProvider>(this);
+            DependencyService.RegisterSingleton<IDeserializer>(this);
+        }
+
+        #region Idle tracking (for the device's WaitIdle)
+        private bool _probe;
+        private int _asyncOperations;
+
+        /// <summary>
+        /// When the UI thread last did work other than a probe (Environment.TickCount64).
+        /// </summary>
+        internal long LastActivity { get; private set; } = Environment.TickCount64;
+        internal int QueueLength => _queue.Count;
+        /// <summary>
+        /// async void methods started on the UI thread that have not finished (commands, handlers).
+        /// </summary>
+        internal int AsyncOperations => Volatile.Read(ref _asyncOperations);
+        internal void MarkActivity() => LastActivity = Environment.TickCount64;
+
+        /// <summary>
+        /// Runs the function on the UI thread and returns its result; a probe does not count as activity.
+        /// </summary>
+        internal T OnUi<T>(Func<T> function, bool probe)
+        {
+            if (!IsInvokeRequired)
+                return function();
+            var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+            _queue.Add(() =>
+            {
+                _probe = probe;
+                try { done.SetResult(function()); }
+                catch (Exception ex) { done.SetException(ex); }
+            });
+            return done.Task.GetAwaiter().GetResult();
+        }
+        #endregion
 
         private void RunUiThread()
         {
@@ -53,7 +91,15 @@ namespace NortaTro.Device
             foreach (var action in _queue.GetConsumingEnumerable())
             {
                 try { action(); }
-                catch (Exception ex) { Console.Error.WriteLine(ex); }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine(ex);
+                    Android.Runtime.AndroidEnvironment.Raise(ex);
+                }
+                if (_probe)
+                    _probe = false;
+                else
+                    MarkActivity();
             }
         }
 
@@ -76,6 +122,10 @@ namespace NortaTro.Device
             private readonly HeadlessPlatform _platform;
             public UiSynchronizationContext(HeadlessPlatform platform) { _platform = platform; }
             public override void Post(SendOrPostCallback d, object state) => _platform.BeginInvokeOnMainThread(() => d(state));
+            public override void Send(SendOrPostCallback d, object state) => _platform.OnUi(() => { d(state); return 0; }, false);
+            public override SynchronizationContext CreateCopy() => this;
+            public override void OperationStarted() => Interlocked.Increment(ref _platform._asyncOperations);
+            public override void OperationCompleted() => Interlocked.Decrement(ref _platform._asyncOperations);
         }
 
         private class HeadlessDeviceInfo : DeviceInfo

@@ -127,3 +127,20 @@ namespace Xamarin.Essentials
         }
     }
 }
+
+namespace Xamarin.Essentials
+{
+    /// <summary>
+    /// The activity hooks of Essentials on Android; the stand-in's services need neither.
+    /// </summary>
+    public static class Platform
+    {
+        public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle)
+        {
+        }
+
+        public static void OnRequestPermissionsResult(int requestCode, string[] permissions, global::Android.Content.PM.Permission[] grantResults)
+        {
+        }
+    }
+}

@@ -51,3 +51,16 @@ namespace ZXing.Net.Mobile.Forms
         }
     }
 }
+
+namespace ZXing.Net.Mobile.Forms.Android
+{
+    /// <summary>
+    /// The Android renderer registration; the stand-in page needs no renderer.
+    /// </summary>
+    public static class Platform
+    {
+        public static void Init()
+        {
+        }
+    }
+}

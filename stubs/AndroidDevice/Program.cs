@@ -1,0 +1,57 @@
+// Stand-in for an Android phone with the app installed: `--data DIR` is the phone's storage (a new folder is a
+// fresh phone). It launches the head's launcher activity and reads commands, one a line: screen, tap <text|name>,
+// type <name|placeholder> <text> (a name with spaces in "quotes"), back, answer <button|text>, scan <text>,
+// nfc <tag id>, quit. After each command it prints the screen.
+using System;
+using System.IO;
+using System.Reflection;
+using NortaTro.Device;
+using ZXing.Net.Mobile.Forms;
+
+string data = Path.Combine(Path.GetTempPath(), "NortaTroDevice");
+for (int i = 0; i < args.Length - 1; i++)
+    if (args[i] == "--data")
+        data = args[i + 1];
+
+var device = AndroidDevice.Start(Assembly.Load("NortaTro.Droid"), data);
+Console.Write(device.Screen());
+string line;
+while ((line = Console.ReadLine()) != null)
+{
+    line = line.Trim();
+    int space = line.IndexOf(' ');
+    string command = space < 0 ? line : line.Substring(0, space);
+    string rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+    if (command != "type" && rest.Length > 1 && rest.StartsWith("\"") && rest.EndsWith("\""))
+        rest = rest.Substring(1, rest.Length - 2);
+    if (command == "quit")
+        break;
+    try
+    {
+        switch (command)
+        {
+            case "": continue;
+            case "screen": Console.Write(device.Screen()); break;
+            case "tap": Console.Write(device.Tap(rest)); break;
+            case "back": Console.Write(device.Back()); break;
+            case "answer": Console.Write(device.Answer(rest)); break;
+            case "nfc": Console.Write(device.Nfc(rest)); break;
+            case "type":
+                int end = rest.StartsWith("\"") ? rest.IndexOf('"', 1) : rest.IndexOf(' ');
+                if (end < 0)
+                    throw new InvalidOperationException("type <name|placeholder> <text>");
+                string target = rest.StartsWith("\"") ? rest.Substring(1, end - 1) : rest.Substring(0, end);
+                Console.Write(device.Type(target, rest.Substring(end + 1).Trim()));
+                break;
+            case "scan":
+                device.Run(() => (device.TopPage as ZXingScannerPage ?? throw new InvalidOperationException("kein Scanner offen")).Scan(rest));
+                Console.Write(device.Screen());
+                break;
+            default: throw new InvalidOperationException("unbekannter Befehl: " + command);
+        }
+    }
+    catch (Exception ex) when (ex is InvalidOperationException || ex is FormatException)
+    {
+        Console.WriteLine("! " + ex.Message);
+    }
+}
