@@ -58,7 +58,7 @@ namespace NortaTro
         public static int OverviewSelectedTabIndex;
         public static bool? NavigateToRoot;
         public static bool isResuming;
-        public static bool isFirstStart;
+        public static bool isFirstStart = true;
         public static bool showAppointmentNotifications;
         public static bool allowGpsLocation;
         public static bool popWageEditing;

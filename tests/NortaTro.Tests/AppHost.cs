@@ -35,12 +35,11 @@ namespace NortaTro.Tests
         {
             var host = new AppHost { Folder = Directory.CreateTempSubdirectory("nortatro").FullName };
             _platform ??= HeadlessPlatform.Init(Path.Combine(host.Folder, "device"));
+            _platform.Install();
             Application.Current = new App();
             DependencyService.RegisterSingleton<IFileHelper>(new FolderFileHelper(Path.Combine(host.Folder, "files")));
 
-            host.Server = Connector.Build(new[] { "--urls", "http://127.0.0.1:0", "--data", Path.Combine(host.Folder, "server") });
-            await host.Server.StartAsync();
-            host.Url = host.Server.Urls.First();
+            await host.StartServerAsync();
 
             Application.Current.Properties.Clear();
             Application.Current.Properties["kplusconnectorurl"] = host.Url;
@@ -55,6 +54,23 @@ namespace NortaTro.Tests
             ViewModelLocator.RegisterDependencies();
             await ViewModelLocator.Resolve<IDbService>().InitializeDatabase(Path.Combine(host.Folder, "test.db3"));
             return host;
+        }
+
+        /// <summary>
+        /// Only the connector stand-in, for a test that starts the app on the device itself.
+        /// </summary>
+        public static async Task<AppHost> StartServerOnlyAsync()
+        {
+            var host = new AppHost { Folder = Directory.CreateTempSubdirectory("nortatro").FullName };
+            await host.StartServerAsync();
+            return host;
+        }
+
+        private async Task StartServerAsync()
+        {
+            Server = Connector.Build(new[] { "--urls", "http://127.0.0.1:0", "--data", Path.Combine(Folder, "server") });
+            await Server.StartAsync();
+            Url = Server.Urls.First();
         }
 
         public static T Get<T>() => ViewModelLocator.Resolve<T>();
