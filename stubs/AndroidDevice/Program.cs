@@ -1,11 +1,17 @@
 // Stand-in for an Android phone with the app installed: `--data DIR` is the phone's storage (a new folder is a
 // fresh phone). It launches the head's launcher activity and reads commands, one a line: screen, tap <text|name>,
 // type <name|placeholder> <text> (a name with spaces in "quotes"), back, answer <button|text>, scan <text>,
-// nfc <tag id>, quit. After each command it prints the screen.
+// nfc <tag id>, photo <file> (the photo or video the camera or gallery gives; "photo" alone cancels), file <file>
+// (the file the file picker gives; "file" alone cancels), sign (a stroke on the open signature pad), quit.
+// After each command it prints the screen.
 using System;
 using System.IO;
 using System.Reflection;
 using NortaTro.Device;
+using Plugin.FilePicker;
+using Plugin.Media;
+using SignaturePad.Forms;
+using Xamarin.Forms;
 using ZXing.Net.Mobile.Forms;
 
 string data = Path.Combine(Path.GetTempPath(), "NortaTroDevice");
@@ -45,6 +51,21 @@ while ((line = Console.ReadLine()) != null)
                 break;
             case "scan":
                 device.Run(() => (device.TopPage as ZXingScannerPage ?? throw new InvalidOperationException("kein Scanner offen")).Scan(rest));
+                Console.Write(device.Screen());
+                break;
+            case "photo":
+            case "file":
+                string file = rest.Length == 0 ? null : Path.GetFullPath(rest);
+                if (file != null && !File.Exists(file))
+                    throw new InvalidOperationException("keine Datei: " + rest);
+                bool taken = false;
+                device.Run(() => taken = command == "photo" ? CrossMedia.Supply(file) : CrossFilePicker.Supply(file));
+                if (!taken)
+                    Console.WriteLine(command == "photo" ? "(für die nächste Aufnahme bereit)" : "(für die nächste Dateiauswahl bereit)");
+                Console.Write(device.Screen());
+                break;
+            case "sign":
+                device.Run(() => SignaturePadView.DrawStroke(device.TopPage, new Point(10, 60), new Point(40, 20), new Point(70, 60), new Point(100, 20), new Point(130, 60)));
                 Console.Write(device.Screen());
                 break;
             default: throw new InvalidOperationException("unbekannter Befehl: " + command);

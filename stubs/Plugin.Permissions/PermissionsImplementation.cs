@@ -2,7 +2,7 @@
 // stand-in has no request of its own waiting for one.
 namespace Plugin.Permissions
 {
-    public class PermissionsImplementation
+    public partial class PermissionsImplementation
     {
         public static PermissionsImplementation Current { get; } = new PermissionsImplementation();
 
