@@ -50,7 +50,13 @@ while ((line = Console.ReadLine()) != null)
                 Console.Write(device.Type(target, rest.Substring(end + 1).Trim()));
                 break;
             case "scan":
-                device.Run(() => (device.TopPage as ZXingScannerPage ?? throw new InvalidOperationException("kein Scanner offen")).Scan(rest));
+                device.Run(() =>
+                {
+                    if (device.TopPage is ZXingScannerPage scannerPage)
+                        scannerPage.Scan(rest);
+                    else if (!ZXingScannerView.ScanVisible(device.TopPage, rest))
+                        throw new InvalidOperationException("kein Scanner offen");
+                });
                 Console.Write(device.Screen());
                 break;
             case "photo":
