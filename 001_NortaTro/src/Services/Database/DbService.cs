@@ -201,16 +201,17 @@ namespace NortaTro.Services.Database
             // App.DbPath when they reopen.
             App.DbPath = dbPath;
 
-            if (Database != null)
+            if (_database != null)
             {
-                // Not awaited, so the old connection may still be closing while the new one opens.
-                Database.CloseAsync();
+                // Waited for: connections to the same file share one pooled connection, which a
+                // close still running would take away from the new one.
+                _database.CloseAsync().Wait();
             }
             Database = GetNewAsyncDbConn(dbPath);
 
-            if (Db != null)
+            if (_db != null)
             {
-                Db.Close();
+                _db.Close();
             }
             Db = GetNewDbConn(dbPath);
         }
