@@ -6,8 +6,18 @@ namespace NortaTro.Views {
     
     
     public partial class OrdersViewWages : Xamarin.Forms.ContentView {
+
+        /// <summary>
+        /// The selected row looks like any other row; the list marks it with its selection colour.
+        /// </summary>
+        private sealed class SelectedItemTemplateLoader : ItemTemplateLoader {
+        }
         
-        private sealed partial class OrderItemTemplate {
+        private class ItemTemplateLoader {
+
+            internal object[] parentValues;
+
+            internal object root;
             
             /// <summary>
             /// Builds a new row tree each time the template is instantiated, so no control is

@@ -110,6 +110,10 @@ namespace NortaTro.Views
 
             rootGrid.Children.Add(listView);
 
+            // The row template finds the list by its name (its favourite button binds to the list's context).
+            Xamarin.Forms.Internals.NameScope.SetNameScope(this, new Xamarin.Forms.Internals.NameScope());
+            Xamarin.Forms.Internals.NameScope.GetNameScope(this).RegisterName("listView", listView);
+
             Content = rootGrid;
         }
     }
