@@ -156,9 +156,7 @@ namespace NortaTro.Views {
             /// </summary>
             private object FindResource(string key) {
                 foreach (object parent in parentValues) {
-                    // Providers whose resources were never created are skipped, so reading
-                    // Resources does not create an empty dictionary on them.
-                    if (parent is IResourcesProvider provider && provider.IsResourcesCreated && provider.Resources.TryGetValue(key, out object value)) {
+                    if (parent is VisualElement element && element.Resources.TryGetValue(key, out object value)) {
                         return value;
                     }
                 }

@@ -75,7 +75,7 @@ namespace NortaTro.Views
             {
                 StyleId = "listView",
                 Margin = new Thickness(10, 0),
-                SelectionMode = SelectionMode.Single,
+                SelectionMode = Syncfusion.ListView.XForms.SelectionMode.Single,
                 SelectionGesture = TouchGesture.Tap,
                 AutoFitMode = AutoFitMode.DynamicHeight,
                 ItemSpacing = new Thickness(2),
