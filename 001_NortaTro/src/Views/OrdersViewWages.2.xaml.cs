@@ -6,8 +6,18 @@ namespace NortaTro.Views {
     
     
     public partial class OrdersViewWages : Xamarin.Forms.ContentView {
+
+        /// <summary>
+        /// The selected row looks like any other row; the list marks it with its selection colour.
+        /// </summary>
+        private sealed class SelectedItemTemplateLoader : ItemTemplateLoader {
+        }
         
-        private sealed partial class OrderItemTemplate {
+        private class ItemTemplateLoader {
+
+            internal object[] parentValues;
+
+            internal object root;
             
             /// <summary>
             /// Builds a new row tree each time the template is instantiated, so no control is
@@ -146,9 +156,7 @@ namespace NortaTro.Views {
             /// </summary>
             private object FindResource(string key) {
                 foreach (object parent in parentValues) {
-                    // Providers whose resources were never created are skipped, so reading
-                    // Resources does not create an empty dictionary on them.
-                    if (parent is IResourcesProvider provider && provider.IsResourcesCreated && provider.Resources.TryGetValue(key, out object value)) {
+                    if (parent is VisualElement element && element.Resources.TryGetValue(key, out object value)) {
                         return value;
                     }
                 }

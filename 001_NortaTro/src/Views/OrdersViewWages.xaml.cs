@@ -75,7 +75,7 @@ namespace NortaTro.Views
             {
                 StyleId = "listView",
                 Margin = new Thickness(10, 0),
-                SelectionMode = SelectionMode.Single,
+                SelectionMode = Syncfusion.ListView.XForms.SelectionMode.Single,
                 SelectionGesture = TouchGesture.Tap,
                 AutoFitMode = AutoFitMode.DynamicHeight,
                 ItemSpacing = new Thickness(2),
@@ -109,6 +109,10 @@ namespace NortaTro.Views
             listView.ItemTemplate = itemTemplate;
 
             rootGrid.Children.Add(listView);
+
+            // The row template finds the list by its name (its favourite button binds to the list's context).
+            Xamarin.Forms.Internals.NameScope.SetNameScope(this, new Xamarin.Forms.Internals.NameScope());
+            Xamarin.Forms.Internals.NameScope.GetNameScope(this).RegisterName("listView", listView);
 
             Content = rootGrid;
         }
