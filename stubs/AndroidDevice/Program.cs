@@ -1,5 +1,5 @@
 // Stand-in for an Android phone with the app installed: `--data DIR` is the phone's storage (a new folder is a
-// fresh phone). It launches the head's launcher activity and reads commands, one a line: screen, tap <text|name>,
+// fresh phone), `--location LAT,LON` its location fix (none without it). It launches the head's launcher activity and reads commands, one a line: screen, tap <text|name>,
 // type <name|placeholder> <text> (a name with spaces in "quotes"), back, answer <button|text>, scan <text>,
 // nfc <tag id>, photo <file> (the photo or video the camera or gallery gives; "photo" alone cancels), file <file>
 // (the file the file picker gives; "file" alone cancels), sign (a stroke on the open signature pad), quit.
@@ -18,6 +18,10 @@ string data = Path.Combine(Path.GetTempPath(), "NortaTroDevice");
 for (int i = 0; i < args.Length - 1; i++)
     if (args[i] == "--data")
         data = args[i + 1];
+    else if (args[i] == "--location" && args[i + 1].Split(',') is [var latitude, var longitude])
+        // the phone's location fix, e.g. --location 48.2082,16.3738
+        Xamarin.Essentials.Geolocation.DeviceLocation = new Xamarin.Essentials.Location(
+            double.Parse(latitude, System.Globalization.CultureInfo.InvariantCulture), double.Parse(longitude, System.Globalization.CultureInfo.InvariantCulture));
 
 var device = AndroidDevice.Start(Assembly.Load("NortaTro.Droid"), data);
 Console.Write(device.Screen());

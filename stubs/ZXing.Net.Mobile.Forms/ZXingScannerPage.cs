@@ -20,11 +20,9 @@ namespace ZXing.Net.Mobile.Forms
     {
         public ZXingScannerPage(MobileBarcodeScanningOptions options = null, View customOverlay = null)
         {
-            Options = options;
             Content = customOverlay;
         }
 
-        public MobileBarcodeScanningOptions Options { get; }
         public bool IsScanning { get; set; }
         public bool IsAnalyzing { get; set; }
 

@@ -37,7 +37,9 @@ namespace NortaTro.Tests
             _platform ??= HeadlessPlatform.Init(Path.Combine(host.Folder, "device"));
             _platform.Install();
             Application.Current = new App();
-            DependencyService.RegisterSingleton<IFileHelper>(new FolderFileHelper(Path.Combine(host.Folder, "files")));
+            // The app's files, as on the device: the head's FileHelper in the local application data folder.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(host.Folder, "files")).FullName);
+            DependencyService.RegisterSingleton<IFileHelper>(new NortaTro.Droid.FileHelper());
 
             await host.StartServerAsync();
 
@@ -74,18 +76,6 @@ namespace NortaTro.Tests
         }
 
         public static T Get<T>() => ViewModelLocator.Resolve<T>();
-
-        /// <summary>
-        /// The platform's file locations, in the test's folder (the Android head's own comes with the head).
-        /// </summary>
-        private class FolderFileHelper : IFileHelper
-        {
-            private readonly string _folder;
-            public FolderFileHelper(string folder) { _folder = folder; Directory.CreateDirectory(folder); }
-            public string GetLocalPath() => _folder;
-            public string GetLocalFilePath(string fileName) => Path.Combine(_folder, fileName);
-            public void LaunchFolder(string path) { }
-        }
 
         public async ValueTask DisposeAsync()
         {

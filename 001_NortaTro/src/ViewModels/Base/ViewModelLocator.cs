@@ -13,7 +13,7 @@ namespace NortaTro.ViewModels.Base
     {
         private static IServiceProvider _container;
 
-        public static IServiceCollection Services { get; private set; } = new ServiceCollection();
+        private static IServiceCollection Services = new ServiceCollection();
 
         /// <summary>
         /// Registers the app's services as single instances, each also under the app's
