@@ -27,6 +27,12 @@ namespace NortaTro.Models
 
         public string Name { get; set; }
 
+        /// <summary>
+        /// The member's address (local and server id), for taking the member over into a docu.
+        /// </summary>
+        public int AddressId { get; set; }
+        public int GarrilixAddressId { get; set; }
+
         public MemberType MemberType
         {
             get => _memberType;

@@ -163,6 +163,8 @@ namespace NortaTro.Services.Data
                     members.Add(new MemberModel
                     {
                         Name = string.Join(" ", new[] { address.Name1, address.Name2 }.Where(i => !string.IsNullOrWhiteSpace(i))),
+                        AddressId = address.Id,
+                        GarrilixAddressId = address.GarrilixId,
                         MemberType = assign.MemberTypeId.HasValue ? memberTypes.FirstOrDefault(i => i.GarrilixId == assign.MemberTypeId.Value) : null,
                         MemberFunction = assign.MemberFunction,
                         Description = assign.Description,
