@@ -10,6 +10,11 @@ namespace NortaTro.Models
     {
         private string _sortDescription;
 
+        /// <summary>
+        /// The documentation the row stands for; moving the row changes its parent and number.
+        /// </summary>
+        public NortaTro.Data.Entities.Docu Docu { get; set; }
+
         public string SortDescription
         {
             get => _sortDescription;

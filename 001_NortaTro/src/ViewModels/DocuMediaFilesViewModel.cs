@@ -23,11 +23,9 @@ using SkiaSharp;
 using Syncfusion.ListView.XForms;
 using NortaTro.Helpers;
 using System.Collections.ObjectModel;
-using NortaTro.Services.Data.Mappings;
 using NortaTro.Services;
 using NortaTro.Services.HttpRequest;
 using NortaTro.Services.Message;
-using NortaTro.Services.PackageService;
 
 namespace NortaTro.ViewModels
 {
@@ -774,7 +772,7 @@ namespace NortaTro.ViewModels
                     // continues even if the download did not produce the file.
                     if (string.IsNullOrEmpty(docuFile.FileName) || !File.Exists(docuFile.FileName))
                     {
-                        bool result = await _dialogService.ShowMessage("Bearbeiten", "Datei konnte nicht gefunden werden. Dateien vom Server herunterladen?", "OK", "Abbrechen");
+                        bool result = await _messageService.ShowMessage("Bearbeiten", "Datei konnte nicht gefunden werden. Dateien vom Server herunterladen?", "OK", "Abbrechen");
 
                         if (result)
                             await TransferFilesFromServerAsync();
@@ -793,7 +791,7 @@ namespace NortaTro.ViewModels
                 case "Aktualisieren":
                     // The stored record is saved again only after the user confirms. The info text
                     // lets the user compare the server and local dates and sizes first.
-                    if (await _dialogService.ShowMessage($"Überschreiben - {filename}", "Möchten Sie die Datei mit der lokal gespeicherten Datei überschreiben?" + "\n\n" + infoString, "OK", "Abbrechen"))
+                    if (await _messageService.ShowMessage($"Überschreiben - {filename}", "Möchten Sie die Datei mit der lokal gespeicherten Datei überschreiben?" + "\n\n" + infoString, "OK", "Abbrechen"))
                     {
                         await RefreshFile(docuFile.Id);
                     }
