@@ -111,6 +111,14 @@ namespace ConnectorServer
                     return Results.Json(new { LocalFilePath = path, FileName = name, FileLength = file.Length.ToString(), ServerFilePath = path, Success = true });
                 });
 
+            // A documentation's file by its server id: the bytes uploaded under the row's file name.
+            app.MapGet("/api/DocuFileDownload", (int clientId, int docuFileId) =>
+            {
+                var row = store.Rows("DocuFile", r => Int(r["Id"]) == docuFileId && Int(r["ClientId"]) == clientId).FirstOrDefault();
+                string path = row == null ? null : Path.Combine(store.DataDir, "Uploads", "DocuFiles", CleanFileName(Str(row["Filename"])));
+                return path != null && File.Exists(path) ? Results.File(path, "application/octet-stream") : Results.NotFound();
+            });
+
             // Downloads of the rendered reports; the app fetches them without a token.
             app.MapGet("/Content/{**path}", (string path) =>
             {

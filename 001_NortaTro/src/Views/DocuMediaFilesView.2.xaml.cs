@@ -30,31 +30,6 @@ namespace NortaTro.Views
     private DataTemplate RightSwipeTemplate;
     private SfBusyIndicator busyindicator;
 
-    public DocuMediaFilesView()
-    {
-      // Builds the whole visual tree in code; it must run before Setup so the fields are already
-      // assigned.
-      InitializeComponent ();
-      Setup();
-    }
-
-    // ##############################################################################################
-
-    protected async override void OnAppearing()
-    {
-      // Runs startup work before loading the attached files, so the list load and the count run
-      // only after it has finished.
-      await viouserinfo.AppIsStartingAsync();
-
-      await viomedia.DisplayAttachedDocFilesAsync();
-
-      // The count is refreshed only after the list load has completed, so it reflects the files
-      // just loaded.
-      viomedia.DisplayOutputFilesCount();
-    }
-
-    // ##############################################################################################
-
     private void InitializeComponent()
     {
       NavigationPage.SetHasBackButton(this, false);
@@ -206,7 +181,6 @@ namespace NortaTro.Views
       var tapBehavior = new EventToCommandBehavior();
       tapBehavior.SetValue(EventToCommandBehavior.EventNameProperty, "ItemTapped");
       tapBehavior.SetBinding(EventToCommandBehavior.CommandProperty, new Binding("BindingContext.OnImageTappedCommand", source: listView));
-      tapBehavior.SetBinding(EventToCommandBehavior.CommandParameterProperty, new Binding("."));
       listView.Behaviors.Add(tapBehavior);
       mainGrid.Children.Add(listView);
 

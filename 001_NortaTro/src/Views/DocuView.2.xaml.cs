@@ -7,20 +7,9 @@ using Syncfusion.XForms.Buttons;
 
 namespace NortaTro.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     [XamlFilePath("Views\\DocuView.xaml")]
     public partial class DocuView : ContentPage
     {
-        public DocuView()
-        {
-            InitializeComponent();
-
-            // The string binding paths used below, such as "SelectedDocu.Id" and the command
-            // names, resolve against this view model.
-            BindingContext = new NortaTro.ViewModels.DocuViewModel();
-
-        }
-
         /// <summary>
         /// Looks in the page's own resources first and falls back to the application resources. The
         /// application indexer throws if the key is missing there as well.

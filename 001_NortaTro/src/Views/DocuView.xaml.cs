@@ -9,7 +9,6 @@ using NortaTro.Data.Entities;
 using Syncfusion.ListView.XForms;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.ComboBox;
-using NortaTro.Data.Internal;
 
 namespace NortaTro.Views
 {
@@ -23,6 +22,8 @@ namespace NortaTro.Views
         public DocuView()
         {
             InitializeComponent();
+            BindingContext = viewModel = NortaTro.ViewModels.Base.ViewModelLocator.Resolve<DocuViewModel>();
+            popupLayout.SetBinding(SfPopupLayout.IsOpenProperty, nameof(DocuViewModel.DocuActionsAreOpen));
         }
 
         /// <summary>
