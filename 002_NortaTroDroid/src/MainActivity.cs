@@ -59,6 +59,7 @@ namespace NortaTro.Droid
             // Runs after the UserDialogs and FFImageLoading init, and before Essentials, Forms and
             // ZXing, which need the created activity.
             base.OnCreate(savedInstanceState);
+            Instance = this;
 
             Xamarin.Essentials.Platform.Init(this, savedInstanceState);
             global::Xamarin.Forms.Forms.Init(this, savedInstanceState);

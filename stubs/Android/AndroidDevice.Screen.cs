@@ -59,6 +59,8 @@ namespace NortaTro.Device
             }
             if (_dialogs.Count > 0)
                 text.Append(DescribeDialog(_dialogs[_dialogs.Count - 1]));
+            if (_pick != null)
+                text.AppendLine("-- Auswahl offen: " + _pick.Value.Intent.Type + " --");
             foreach (var toast in Toasts)
                 text.AppendLine("Toast: " + toast);
             return text.ToString();

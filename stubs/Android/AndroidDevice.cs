@@ -21,6 +21,7 @@ namespace NortaTro.Device
         private readonly List<object> _dialogs = new List<object>();
         private readonly List<string> _toasts = new List<string>();
         private readonly HashSet<string> _granted = new HashSet<string>();
+        private (Activity Activity, Intent Intent, int RequestCode)? _pick;
         private List<Page> _shown = new List<Page>();
 
         private AndroidDevice(HeadlessPlatform platform)
@@ -96,6 +97,28 @@ namespace NortaTro.Device
             _granted.UnionWith(permissions);
             File.WriteAllLines(PermissionsFile, _granted);
             Platform.BeginInvokeOnMainThread(() => activity.OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => Permission.Granted).ToArray()));
+        }
+
+        /// <summary>
+        /// The system's picker (a gallery or file pick) is open until the person picks (SupplyPick).
+        /// </summary>
+        internal void StartActivityForResult(Activity activity, Intent intent, int requestCode) => _pick = (activity, intent, requestCode);
+
+        /// <summary>
+        /// The device's input on the UI thread: the file the person picks in the open picker (null: cancelled); the
+        /// activity gets it as the intent's data. Returns whether a picker was open.
+        /// </summary>
+        public bool SupplyPick(string file)
+        {
+            if (_pick == null)
+                return false;
+            var (activity, _, requestCode) = _pick.Value;
+            _pick = null;
+            if (file == null)
+                activity.ActivityResult(requestCode, Result.Canceled, null);
+            else
+                activity.ActivityResult(requestCode, Result.Ok, new Intent { Data = Android.Net.Uri.Parse(new Uri(Path.GetFullPath(file)).AbsoluteUri) });
+            return true;
         }
 
         internal void ShowToast(string text)

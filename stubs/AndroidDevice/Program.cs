@@ -1,7 +1,7 @@
 // Stand-in for an Android phone with the app installed: `--data DIR` is the phone's storage (a new folder is a
 // fresh phone), `--location LAT,LON` its location fix (none without it). It launches the head's launcher activity and reads commands, one a line: screen, tap <text|name>,
 // type <name|placeholder> <text> (a name with spaces in "quotes"), back, answer <button|text>, scan <text>,
-// nfc <tag id>, photo <file> (the photo or video the camera or gallery gives; "photo" alone cancels), file <file>
+// nfc <tag id>, photo <file> (the photo or video the camera or gallery gives, or the picture an open gallery pick gives; "photo" alone cancels), file <file>
 // (the file the file picker gives; "file" alone cancels), sign (a stroke on the open signature pad), quit.
 // After each command it prints the screen.
 using System;
@@ -69,7 +69,7 @@ while ((line = Console.ReadLine()) != null)
                 if (file != null && !File.Exists(file))
                     throw new InvalidOperationException("keine Datei: " + rest);
                 bool taken = false;
-                device.Run(() => taken = command == "photo" ? CrossMedia.Supply(file) : CrossFilePicker.Supply(file));
+                device.Run(() => taken = command == "photo" ? device.SupplyPick(file) || CrossMedia.Supply(file) : CrossFilePicker.Supply(file));
                 if (!taken)
                     Console.WriteLine(command == "photo" ? "(für die nächste Aufnahme bereit)" : "(für die nächste Dateiauswahl bereit)");
                 Console.Write(device.Screen());

@@ -131,16 +131,36 @@ namespace Xamarin.Essentials
 namespace Xamarin.Essentials
 {
     /// <summary>
-    /// The activity hooks of Essentials on Android; the stand-in's services need neither.
+    /// The activity hooks of Essentials on Android: the activity that asks for permissions, and its answers.
     /// </summary>
     public static class Platform
     {
+        private static readonly System.Collections.Generic.Dictionary<int, TaskCompletionSource<global::Android.Content.PM.Permission[]>> _requests = new System.Collections.Generic.Dictionary<int, TaskCompletionSource<global::Android.Content.PM.Permission[]>>();
+        private static int _lastRequestCode = 24000;
+
+        internal static global::Android.App.Activity Activity { get; private set; }
+
         public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle)
         {
+            Activity = activity;
+        }
+
+        /// <summary>
+        /// Asks through the activity under a request code of its own; the answer comes back through OnRequestPermissionsResult.
+        /// </summary>
+        internal static Task<global::Android.Content.PM.Permission[]> RequestPermissions(string[] permissions)
+        {
+            var request = new TaskCompletionSource<global::Android.Content.PM.Permission[]>();
+            int requestCode = ++_lastRequestCode;
+            _requests[requestCode] = request;
+            Activity.RequestPermissions(permissions, requestCode);
+            return request.Task;
         }
 
         public static void OnRequestPermissionsResult(int requestCode, string[] permissions, global::Android.Content.PM.Permission[] grantResults)
         {
+            if (_requests.Remove(requestCode, out var request))
+                request.SetResult(grantResults);
         }
     }
 }

@@ -5,6 +5,7 @@ using NortaTro.Device;
 using NortaTro.Services.Database;
 using Xamarin.Forms;
 using Xunit;
+using ZXing.Net.Mobile.Forms;
 
 namespace NortaTro.Tests
 {
@@ -19,7 +20,7 @@ namespace NortaTro.Tests
             AndroidDevice.Start(typeof(NortaTro.Droid.MainActivity).Assembly, Path.Combine(host.Folder, "device"));
 
         [Fact]
-        public async Task J1_AFreshDeviceAsksForTheServer_RefusesAnUnreachableOne_AndTheStandInLeadsToTheLogin()
+        public async Task J1_AFreshDeviceAsksForTheServer_RefusesAnUnreachableOne_AndTheScannedStandInLeadsToTheLogin()
         {
             await using var host = await AppHost.StartServerOnlyAsync();
             var device = StartDevice(host);
@@ -28,7 +29,12 @@ namespace NortaTro.Tests
             Assert.Contains("Verbindung nicht erfolgreich", device.Type("baseUrl", "http://127.0.0.1:9"));
             device.Answer("OK");
 
-            var login = device.Type("baseUrl", host.Url);
+            // the QR button: the camera permission is asked for and the scanner opens
+            Assert.Contains("QR Code scannen", device.Tap("\uF029"));
+            device.Run(() => ((ZXingScannerPage)device.TopPage).Scan(host.Url));
+            Assert.Contains(host.Url, device.Screen());
+
+            var login = device.Tap("Verbindung herstellen");
             Assert.Contains("[Anmelden]", login);
             Assert.Contains("Muster Haustechnik GmbH", login);
             Assert.Equal(host.Url, Application.Current.Properties["kplusconnectorurl"]);

@@ -59,6 +59,11 @@ namespace Android.App
 
         public void StartActivity(Type type) => AndroidDevice.Current.StartActivity(type, new Intent());
 
+        /// <summary>
+        /// Opens the system's picker for the intent; the person's pick arrives in OnActivityResult.
+        /// </summary>
+        public void StartActivityForResult(Intent intent, int requestCode) => AndroidDevice.Current.StartActivityForResult(this, intent, requestCode);
+
         public void Finish()
         {
             IsFinishing = true;
@@ -70,5 +75,6 @@ namespace Android.App
         internal void Resume() => OnResume();
         internal void Pause() => OnPause();
         internal void NewIntent(Intent intent) => OnNewIntent(intent);
+        internal void ActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
     }
 }

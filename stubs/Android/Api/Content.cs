@@ -16,11 +16,14 @@ namespace Android.Content
     {
         public const string ActionMain = "android.intent.action.MAIN";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
+        public const string ActionGetContent = "android.intent.action.GET_CONTENT";
+        public const string ExtraAllowMultiple = "android.intent.extra.ALLOW_MULTIPLE";
 
         public Intent() { }
         public Intent(string action) { Action = action; }
 
         public string Action { get; set; }
+        public string Type { get; private set; }
         public Net.Uri Data { get; set; }
         public ClipData ClipData { get; set; }
         public Bundle Extras { get; private set; }
@@ -32,6 +35,12 @@ namespace Android.Content
         }
 
         public byte[] GetByteArrayExtra(string name) => Extras?.Get(name) as byte[];
+
+        public Intent SetType(string type)
+        {
+            Type = type;
+            return this;
+        }
     }
 
     public class ClipData
