@@ -9,6 +9,7 @@ using System.Windows.Input;
 using Newtonsoft.Json;
 using NortaTro.ContentViews;
 using NortaTro.Data.Entities;
+using NortaTro.Helpers;
 using NortaTro.Models;
 using NortaTro.Services;
 using NortaTro.Services.Data;
@@ -506,6 +507,7 @@ namespace NortaTro.ViewModels
                 _docu.StaffId = SelectedStaff?.Id;
                 _docu.GarrilixStaffId = SelectedStaff?.GarrilixId;
 
+                bool isNew = _docu.Id == 0;
                 if (await _docuDataService.SaveDocu(_docu) == 0)
                 {
                     await _dialogService.ShowAlertAsync("Die Dokumentation konnte nicht gespeichert werden.", "Fehler", "OK");
@@ -517,6 +519,9 @@ namespace NortaTro.ViewModels
                 await _docuDataService.SaveDocuAddressAssigns(_docu, DocuAddresses.ToList());
                 if (_proofOfPerformance != null)
                     await _docuDataService.AssignDocuToProofOfPerformance(_docu, _proofOfPerformance.Id, _proofOfPerformance.GarrilixId);
+
+                if (!isNew)
+                    await LocalActivityStateHelper<Docu>.SetActivityAndMailStateExpiredIfUpToDate(_docu);
 
                 DocuToEdit.Id = _docu.Id;
                 DocuToEdit.Number = _docu.Number;
@@ -647,7 +652,6 @@ namespace NortaTro.ViewModels
                         Description = member.Description,
                         Info = member.Info,
                         EmailList = member.EmailList,
-                        Member = true,
                         GarrilixStaffId = _garrilixStaffId,
                     };
                     await docuAddress.GetComObjects(_comObjectDataService, comTypes, sysComTypes);
