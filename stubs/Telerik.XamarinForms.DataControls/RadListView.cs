@@ -1,5 +1,5 @@
 // Stand-in for Telerik's list view (Telerik.XamarinForms.DataControls): one row per item of ItemsSource built from
-// ItemTemplate (a ListViewTemplateCell's View, or a view) with the item as BindingContext. Pull to refresh is a
+// ItemTemplate (a ListViewTemplateCell's View, or a view) with the item as BindingContext; tapping a row raises ItemTapped. Pull to refresh is a
 // button above the rows: it raises RefreshRequested and stays away until EndRefresh.
 using System;
 using System.Collections;
@@ -22,6 +22,7 @@ namespace Telerik.XamarinForms.DataControls
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
 
         public event EventHandler<PullToRefreshRequestedEventArgs> RefreshRequested;
+        public event EventHandler<ItemTapEventArgs> ItemTapped;
 
         public void EndRefresh(bool shouldAnimateEnd)
         {
@@ -50,6 +51,9 @@ namespace Telerik.XamarinForms.DataControls
                 var content = (ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, this) : ItemTemplate)?.CreateContent();
                 var view = (content as ViewCell)?.View ?? content as View ?? new Label { Text = item?.ToString() };
                 view.BindingContext = item;
+                var tap = new TapGestureRecognizer();
+                tap.Tapped += (s, e) => ItemTapped?.Invoke(this, new ItemTapEventArgs(item));
+                view.GestureRecognizers.Add(tap);
                 panel.Children.Add(view);
             }
             Content = panel;
@@ -73,6 +77,13 @@ namespace Telerik.XamarinForms.DataControls.ListView
 
     public class PullToRefreshRequestedEventArgs : EventArgs
     {
+    }
+
+    /// <summary>A tapped row: its item.</summary>
+    public class ItemTapEventArgs : EventArgs
+    {
+        public ItemTapEventArgs(object item) { Item = item; }
+        public object Item { get; }
     }
 }
 

@@ -120,6 +120,11 @@ namespace Xamarin.Essentials
         }
     }
 
+    public static class Browser
+    {
+        public static Task OpenAsync(string uri) => Launcher.OpenAsync(uri);
+    }
+
     public static class Vibration
     {
         public static void Vibrate()

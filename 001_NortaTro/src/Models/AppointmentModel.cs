@@ -22,6 +22,7 @@ namespace NortaTro.Models
         private string _orderName1;
         private string _orderSubject;
         private string _orderAddressDeliveryTextLine;
+        private string _orderAddressDeliveryTextBlock;
 
         #region Appointment fields
         /// <summary>
@@ -178,6 +179,22 @@ namespace NortaTro.Models
                 {
                     _orderAddressDeliveryTextLine = value;
                     OnPropertyChanged("OrderAddressDeliveryTextLine");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Delivery address of the order, one part a line.
+        /// </summary>
+        public string OrderAddressDeliveryTextBlock
+        {
+            get => _orderAddressDeliveryTextBlock;
+            set
+            {
+                if (_orderAddressDeliveryTextBlock != value)
+                {
+                    _orderAddressDeliveryTextBlock = value;
+                    OnPropertyChanged("OrderAddressDeliveryTextBlock");
                 }
             }
         }

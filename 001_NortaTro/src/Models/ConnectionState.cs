@@ -3,17 +3,35 @@ using System;
 namespace NortaTro.Models
 {
     /// <summary>
-    /// The automatic offline mode: after a failed connection check the app stays offline for
-    /// a while instead of waiting for the server on every call.
+    /// The offline modes: the manual one the user switches on, and the automatic one: after a
+    /// failed connection check the app stays offline for a while instead of waiting for the
+    /// server on every call.
     /// </summary>
     public static class ConnectionState
     {
         private static readonly TimeSpan _automOfflineDuration = TimeSpan.FromMinutes(5);
         private static DateTime? _automOfflineModeSetTime;
 
+        public static bool ManualOfflineModeIsActive { get; private set; }
+
+        /// <summary>
+        /// Since when the automatic offline mode is on; null while it is off.
+        /// </summary>
+        public static DateTime? AutomOfflineModeSetTime => _automOfflineModeSetTime;
+
         public static bool AnyOfflineModeIsActive()
         {
-            return _automOfflineModeSetTime != null;
+            return ManualOfflineModeIsActive || _automOfflineModeSetTime != null;
+        }
+
+        /// <summary>
+        /// The user's switch; switching it off also ends the automatic mode.
+        /// </summary>
+        public static void SetManualOfflineMode(bool active)
+        {
+            ManualOfflineModeIsActive = active;
+            if (!active)
+                _automOfflineModeSetTime = null;
         }
 
         public static void SetAutomOfflineMode()

@@ -173,6 +173,20 @@ namespace NortaTro.Models
 
         public string OrderDescription => Subject;
 
+        public string OrderInfo => Info;
+
+        /// <summary>
+        /// Order date, e.g. "03.06.2024"; empty without a date.
+        /// </summary>
+        public string DateString => Date?.ToString("dd.MM.yyyy") ?? string.Empty;
+
+        /// <summary>
+        /// German name of SubType: 1 order, 2 service, 3 production.
+        /// </summary>
+        public string OrderTypeName => SubType == 1 ? "Auftrag" : SubType == 2 ? "Service" : SubType == 3 ? "Produktion" : string.Empty;
+
+        public bool IsServiceOrder => SubType == 2;
+
         /// <summary>
         /// Font Awesome glyph for SubType: 1 order (briefcase), 2 service (wrench), 3 production
         /// (industry); empty for any other value.

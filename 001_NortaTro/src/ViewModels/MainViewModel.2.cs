@@ -243,7 +243,9 @@ namespace NortaTro.ViewModels
                     }
                     else
                     {
+#if WAGES_SCREEN
                         await _navigationService.NavigateToAsync<WagesViewModel>(wageToEdit);
+#endif
                     }
                 }
                 

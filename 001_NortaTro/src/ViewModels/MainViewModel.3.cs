@@ -16,9 +16,7 @@ using Syncfusion.XForms.PopupLayout;
 using Telerik.XamarinForms.DataGridCommon.Commands;
 using System.Net.Http;
 using Syncfusion.XForms.Buttons;
-using NortaTro.Popups;
 using Xamarin.Essentials;
-using NortaTro.ViewModels.TimeTracking;
 using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.AppCenter.Crashes;
@@ -214,7 +212,9 @@ namespace NortaTro.ViewModels
                     }
                     else
                     {
+#if WAGES_SCREEN
                         await _navigationService.NavigateToAsync<WagesViewModel>(scannedStaff);
+#endif
                     }
                 }
             }
@@ -238,7 +238,9 @@ namespace NortaTro.ViewModels
 
             if (checkForActiveOrder)
             {
+#if ORDER_PARTIAL_GROUPS_SCREEN
                 await _navigationService.NavigateToAsync<OrderPartialGroupsViewModel>();
+#endif
             }
 
         }

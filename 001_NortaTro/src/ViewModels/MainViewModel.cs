@@ -1,4 +1,3 @@
-using NortaTro.Common;
 using NortaTro.Data.Entities;
 using NortaTro.Enums;
 using NortaTro.Helpers;

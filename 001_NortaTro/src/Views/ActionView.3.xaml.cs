@@ -1,18 +1,13 @@
 using NortaTro.Helpers;
-using NortaTro.Interfaces;
-using NortaTro.Localization;
 using NortaTro.Models;
-using NortaTro.Platforms;
 using NortaTro.Services;
 using NortaTro.ViewModels;
-using NortaTro.Views.Popups;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace NortaTro.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ActionView : ContentView
     {
         #region 1、开始 Xaml控件定义 

@@ -4,13 +4,9 @@ namespace NortaTro.Views
 
     using NortaTro.ViewModels;
     using NortaTro.Models;
-    using NortaTro.Models.Enumerations;
-    using NortaTro.Resx;
-    using NortaTro.Utils;
 
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
-    using NortaTro.UserControls;
     using Syncfusion.SfCalendar.XForms;
     using Syncfusion.SfAutoComplete.XForms;
     using ZXing.Net.Mobile.Forms;

@@ -5,16 +5,8 @@ using Xamarin.Forms.Xaml;
 
 namespace NortaTro.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AllOrdersView : ContentView
     {
-        public AllOrdersView()
-        {
-            InitializeComponent();            
-
-            listView.ItemTemplate = new DataTemplate(LoadDataTemplate);
-        }
-
         /// <summary>
         /// Builds one row cell from code each time the list asks for a template. Every binding path
         /// is resolved against the row's item, so the bound item type must expose these property

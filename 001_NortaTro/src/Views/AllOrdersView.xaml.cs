@@ -15,6 +15,7 @@ namespace NortaTro.Views
         public AllOrdersView(MainViewModel mainViewModel, MainView mainView1)
         {
             InitializeComponent();
+            listView.ItemTemplate = new DataTemplate(LoadDataTemplate);
             // Only phones and tablets hide the filter bar and bottom tabs while searching; on
             // desktop both stay visible.
             if(Device.Idiom != TargetIdiom.Desktop)

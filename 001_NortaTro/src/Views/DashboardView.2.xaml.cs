@@ -4,18 +4,21 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using NortaTro.Models;
 using NortaTro.ViewModels;
-using static NortaTro.Utilities.Converters.DateMapper;
 
 namespace NortaTro.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DashboardView : ContentView
     {
-        public DashboardView()
+        private Label WagesHeaderLabel;
+        private SfDataGrid WagesDataGrid;
+        private SfListView listView;
+
+        /// <summary>
+        /// The dashboard has no XAML: its content is the tree built in code below.
+        /// </summary>
+        private void InitializeComponent()
         {
-            InitializeComponent();
-            // Replaces whatever content InitializeComponent set, so only the tree built in code is
-            // shown; the fields assigned there are the ones the rest of the class sees.
             Content = CreateDashboardContent();
         }
 

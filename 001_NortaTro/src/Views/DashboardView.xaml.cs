@@ -1,5 +1,4 @@
 using NortaTro.Models;
-using NortaTro.Resources.Utilities;
 using Syncfusion.DataSource.Extensions;
 using System;
 using System.Linq;

@@ -1,9 +1,7 @@
 using NortaTro.Helpers;
-using NortaTro.Helpers.NavigationHelper;
 using NortaTro.Models;
 using NortaTro.Services.Data;
 using NortaTro.Services.KeyboardListener;
-using NortaTro.Services.Server;
 using NortaTro.Services.Settings;
 using NortaTro.ViewModels;
 using NortaTro.ViewModels.Base;

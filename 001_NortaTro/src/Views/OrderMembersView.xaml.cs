@@ -1,4 +1,3 @@
-using NortaTro.Helper;
 using NortaTro.Models;
 using NortaTro.ViewModels;
 using System.Collections.ObjectModel;
