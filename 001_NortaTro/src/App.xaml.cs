@@ -11,6 +11,9 @@ namespace NortaTro
 		public App()
 		{
 			InitializeComponent();
+			// The wage lists of a staff day: rows as in the dashboard, the selected one as WageItemTemplate builds it.
+			Resources.Add("WageListTemplate", Resources["WageTemplateSelector"]);
+			Resources.Add("SelectedWageListTemplate", new DataTemplate(new WageItemTemplate().LoadDataTemplate));
 
 			ViewModelLocator.RegisterDependencies();
 			App.InitializeProperties();

@@ -111,7 +111,9 @@ namespace NortaTro.Device
                     Add(items, label, row, label.FormattedText?.ToString() ?? label.Text);
                     break;
                 case Button button:
-                    Add(items, button, row, button.Text, "[" + button.Text + "]" + (button.IsEnabled ? "" : " (inaktiv)"), button.IsEnabled ? button.SendClicked : (Action)null);
+                    // A button that shows only an icon is named by its x:Name.
+                    string buttonName = button.Text?.Any(char.IsLetterOrDigit) == true ? "" : NameOf(button);
+                    Add(items, button, row, button.Text, "[" + button.Text + "]" + buttonName + (button.IsEnabled ? "" : " (inaktiv)"), button.IsEnabled ? button.SendClicked : (Action)null);
                     break;
                 case ImageButton imageButton:
                     Add(items, imageButton, row, ImageName(imageButton.Source), "[" + (imageButton.StyleId ?? ImageName(imageButton.Source)) + "]", imageButton.IsEnabled ? imageButton.SendClicked : (Action)null);

@@ -47,7 +47,7 @@ namespace Syncfusion.XForms.TabView
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
-            foreach (var item in Items)
+            foreach (var item in Items ?? new TabItemCollection())
                 SetInheritedBindingContext(item, BindingContext);
         }
 

@@ -4,10 +4,14 @@ using System.Linq;
 using System.Threading.Tasks;
 using ConnectorServer;
 using Microsoft.AspNetCore.Builder;
+using NortaTro.Data.Entities;
 using NortaTro.Device;
+using NortaTro.Enums;
 using NortaTro.Helpers;
 using NortaTro.Services.Database;
+using NortaTro.ViewModels;
 using NortaTro.ViewModels.Base;
+using NortaTro.Views;
 using Xamarin.Forms;
 using Xunit;
 
@@ -66,6 +70,61 @@ namespace NortaTro.Tests
             var host = new AppHost { Folder = Directory.CreateTempSubdirectory("nortatro").FullName };
             await host.StartServerAsync();
             return host;
+        }
+
+        /// <summary>
+        /// The real head on a fresh device stand-in against a fresh in-process connector stand-in: the
+        /// connector URL typed, mmuster / geheim logged in (with the first sync) until the main screen shows.
+        /// </summary>
+        public static async Task<(AndroidDevice Device, AppHost Host)> StartOnMainScreenAsync()
+        {
+            var host = await StartServerOnlyAsync();
+            var device = AndroidDevice.Start(typeof(NortaTro.Droid.MainActivity).Assembly, Path.Combine(host.Folder, "device"));
+            device.Type("baseUrl", host.Url);
+            device.Type("Benutzername", "mmuster");
+            device.Type("PasswordEntry", "geheim");
+            if (!(device.TopPage is MainView))
+                throw new InvalidOperationException("Der Hauptbildschirm kam nicht:\n" + device.Screen());
+            return (device, host);
+        }
+
+        /// <summary>
+        /// Adds a valid StaffLicense row (valid from yesterday for a year, with a server id as a sync would bring
+        /// it) for each licence to the logged-in staff member's database, then re-reads the licences as the app
+        /// does: LicenseDataService.InitializeLicenses through MainViewModel.LoadLicenses, which also reloads what
+        /// they unlock on the main screen. The check itself stays in force and the connector's data gets no
+        /// licence rows: a sync (the sync button, the sync timer, a login) sends these rows' ids, the connector
+        /// answers that it holds none of them, and the app deletes them and re-reads its licences, so the
+        /// licensed parts go away. A test that goes on with a licensed part after a sync calls this again.
+        /// </summary>
+        public static void AddLicenses(AndroidDevice device, params SysLicenseEnum[] licenses)
+        {
+            device.Platform.Run(async () =>
+            {
+                var db = ViewModelLocator.Resolve<IDbService>();
+                var staff = await db.GetItemByGarrilixIdAsync<Staff>(App.garrilixStaffId);
+                int garrilixId = (await db.GetDbTable<StaffLicense>()).Select(i => i.GarrilixId).DefaultIfEmpty(0).Max();
+                foreach (var license in licenses)
+                {
+                    await db.InsertDbEntry(new StaffLicense
+                    {
+                        GarrilixId = ++garrilixId,
+                        ClientId = App.clientId,
+                        StaffId = staff.Id,
+                        GarrilixStaffId = App.garrilixStaffId,
+                        LicenseId = (int)license,
+                        Valid = true,
+                        ValidSince = DateTime.Today.AddDays(-1),
+                        ValidUntil = DateTime.Today.AddYears(1),
+                        Created = DateTime.Now,
+                        ModTime = DateTime.Now
+                    });
+                }
+                if ((Application.Current.MainPage as NavigationPage)?.RootPage?.BindingContext is MainViewModel mainViewModel)
+                    await mainViewModel.LoadLicenses();
+                return 0;
+            });
+            device.WaitIdle();
         }
 
         private async Task StartServerAsync()

@@ -541,6 +541,7 @@ namespace NortaTro.ViewModels
         public ICommand DayBeginCommand => new Command(async () => await ExecuteDayBeginCommand());
         public ICommand DayEndCommand => new Command(async () => await ExecuteDayEndCommand(false));
         public ICommand PauseCommand => new Command(async () => await ExecutePauseCommand());
+        public ICommand SelectAppointmentForBookingCommand => new Command<object>((e) => ExecuteSelectAppointmentForBooking(e));
         public ICommand ShowWageDetailsCommand => new Command<object>(async (e) => await ExecuteShowWageDetailsCommand(e));
         public ICommand EditWageButtonClickedCommand => new Command<object>(async (wage) => await EditWageButtonClicked(wage ?? SelectedWageListItem));
         public ICommand DeleteWageButtonClickedCommand => new Command(async () => await ExecuteDeleteWageButtonClickedCommand());
@@ -693,6 +694,17 @@ namespace NortaTro.ViewModels
 
             await RefreshDayBeginAndEndOrder();
             await LoadTeam();
+
+            // What the licences unlock on the shown dashboard.
+            if (IsTabLoaded(App.OverviewDashboardTabIndex))
+            {
+                if (LicenseWage)
+                    await LoadWages();
+                if (LicenseWagePersonal)
+                    await UpdateStaffDay(false);
+                if (LicenseAppointments)
+                    await LoadAppointments();
+            }
         }
 
         private bool ToBool(string value)
@@ -1516,19 +1528,29 @@ namespace NortaTro.ViewModels
 
         private async Task<Order> GetOrderToStart()
         {
-            if (!string.IsNullOrEmpty(dayBeginOrderGarrilixIdString))
-            {
-                return await _getOrderDataService.GetDayBeginOrderAsync();
-            }
             if (IsWageOnAppointment && SelectedAppointmentListItem?.OrderId != null)
             {
                 return await _getOrderDataService.GetOrderByGarrilixIdAsync((int)SelectedAppointmentListItem.OrderId);
+            }
+            if (!string.IsNullOrEmpty(dayBeginOrderGarrilixIdString))
+            {
+                return await _getOrderDataService.GetDayBeginOrderAsync();
             }
             if (await CheckForActiveOrder())
             {
                 return await _getOrderDataService.GetOrderByGarrilixIdAsync(ActiveOrderModel.GarrilixId);
             }
             return null;
+        }
+
+        /// <summary>
+        /// An appointment tapped on the dashboard: the next booking starts on it.
+        /// </summary>
+        private void ExecuteSelectAppointmentForBooking(object e)
+        {
+            var appointment = (e as Syncfusion.ListView.XForms.ItemTappedEventArgs)?.ItemData as AppointmentModel;
+            SelectedAppointmentListItem = appointment;
+            IsWageOnAppointment = appointment != null;
         }
 
         private async Task ChangeCalendarSelectedDate(DateTime date)

@@ -1,23 +1,12 @@
-using NortaTro.DependencyServices;
 using NortaTro.Icons;
 using NortaTro.Models;
-using NortaTro.Resources;
-using NortaTro.ViewModels.Orders;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace NortaTro.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AllOrdersViewSFList : ContentView
     {
-        public AllOrdersViewSFList()
-        {
-            InitializeComponent();
-            // The template factory runs once per row the list creates, so each row gets its own
-            // controls while sharing the captured list view.
-            listView.ItemTemplate = new DataTemplate(new OrderItemTemplate(listView).LoadDataTemplate);
-        }
 
         /// <summary>
         /// Builds the visual tree for one order row in code; one instance serves every row and

@@ -12,6 +12,9 @@ namespace NortaTro.Views
         public AllOrdersViewSFList()
         {
             InitializeComponent();
+            // The template factory runs once per row the list creates, so each row gets its own
+            // controls while sharing the captured list view.
+            listView.ItemTemplate = new DataTemplate(new OrderItemTemplate(listView).LoadDataTemplate);
             // listView exists only after InitializeComponent, so the subscription must follow it.
             listView.ItemTapped += ListView_ItemTapped;
         }

@@ -15,11 +15,56 @@ namespace NortaTro.Views
         private SfListView listView;
 
         /// <summary>
-        /// The dashboard has no XAML: its content is the tree built in code below.
+        /// The dashboard has no XAML: its content is the tree built in code below, with the day
+        /// begin, pause and day end buttons and the appointments to book on; the bookings are
+        /// listed with the app's wage template.
         /// </summary>
         private void InitializeComponent()
         {
-            Content = CreateDashboardContent();
+            var content = (StackLayout)CreateDashboardContent();
+            listView.ItemTemplate = (DataTemplate)Application.Current.Resources["WageTemplateSelector"];
+            content.Children.Insert(2, CreateDayButtons());
+            content.Children.Add(CreateAppointmentList());
+            Content = new ScrollView { Content = content };
+        }
+
+        private View CreateDayButtons()
+        {
+            var dayBeginButton = new Button { Text = "Tagesbeginn" };
+            dayBeginButton.SetBinding(Button.CommandProperty, nameof(MainViewModel.DayBeginCommand));
+            dayBeginButton.SetBinding(VisualElement.IsVisibleProperty, nameof(MainViewModel.BeginDayButtonIsVisible));
+            dayBeginButton.SetBinding(VisualElement.IsEnabledProperty, nameof(MainViewModel.BeginDayButtonEnabled));
+
+            var pauseButton = new Button();
+            pauseButton.SetBinding(Button.TextProperty, nameof(MainViewModel.PauseButtonText));
+            pauseButton.SetBinding(Button.CommandProperty, nameof(MainViewModel.PauseCommand));
+            pauseButton.SetBinding(VisualElement.IsVisibleProperty, nameof(MainViewModel.PauseButtonIsVisible));
+            pauseButton.SetBinding(VisualElement.IsEnabledProperty, nameof(MainViewModel.PauseButtonEnabled));
+
+            var dayEndButton = new Button { Text = "Tagesende" };
+            dayEndButton.SetBinding(Button.CommandProperty, nameof(MainViewModel.DayEndCommand));
+            dayEndButton.SetBinding(VisualElement.IsVisibleProperty, nameof(MainViewModel.EndDayButtonIsVisible));
+            dayEndButton.SetBinding(VisualElement.IsEnabledProperty, nameof(MainViewModel.EndDayButtonEnabled));
+
+            var buttons = new StackLayout { Orientation = StackOrientation.Horizontal, Children = { dayBeginButton, pauseButton, dayEndButton } };
+            buttons.SetBinding(VisualElement.IsVisibleProperty, nameof(MainViewModel.ShowBeginEndButtonGrid));
+            return buttons;
+        }
+
+        /// <summary>
+        /// The appointments (as the calendar tab filters them); a tapped one is the one the next
+        /// booking is made on.
+        /// </summary>
+        private View CreateAppointmentList()
+        {
+            var appointmentList = new SfListView { ItemTemplate = CreateAppointmentTemplate(), SelectionMode = Syncfusion.ListView.XForms.SelectionMode.Single };
+            appointmentList.SetBinding(SfListView.ItemsSourceProperty, nameof(MainViewModel.Appointments));
+            appointmentList.SetBinding(SfListView.SelectedItemProperty, nameof(MainViewModel.SelectedAppointmentListItem));
+            appointmentList.SetBinding(SfListView.TapCommandProperty, nameof(MainViewModel.SelectAppointmentForBookingCommand));
+
+            var appointments = new StackLayout { Children = { new Label { Text = "Termine", FontSize = 14 }, appointmentList } };
+            appointments.SetBinding(VisualElement.IsVisibleProperty, nameof(MainViewModel.LicenseAppointments));
+            return appointments;
         }
 
         /// <summary>

@@ -197,8 +197,7 @@ namespace NortaTro.Services.Navigation
                 var navigationPage = Application.Current.MainPage as NavigationPage;
                 if (navigationPage != null)
                 {
-                    // Named while MainView is not in the build (then: page is MainView).
-                    if (page.GetType().FullName == "NortaTro.Views.MainView")
+                    if (page is MainView)
                     {
                         //Set as MainPage
                         Application.Current.MainPage = new NavigationPage(page);
