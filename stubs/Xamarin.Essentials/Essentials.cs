@@ -125,6 +125,31 @@ namespace Xamarin.Essentials
         public static Task OpenAsync(string uri) => Launcher.OpenAsync(uri);
     }
 
+    public class FileResult
+    {
+        public FileResult(string fullPath) { FullPath = fullPath; }
+        public string FullPath { get; }
+        public string FileName => System.IO.Path.GetFileName(FullPath);
+        public Task<System.IO.Stream> OpenReadAsync() => Task.FromResult<System.IO.Stream>(System.IO.File.OpenRead(FullPath));
+    }
+
+    /// <summary>
+    /// Essentials' camera: this device has none of its own (its camera is Plugin.Media's, fed by the device's photo command).
+    /// </summary>
+    public static class MediaPicker
+    {
+        public static Task<FileResult> CapturePhotoAsync() => throw new FeatureNotSupportedException();
+    }
+
+    /// <summary>
+    /// The app's cache folder: "cache" beside the app's files in the device's data folder, as on Android.
+    /// </summary>
+    public static class FileSystem
+    {
+        public static string CacheDirectory => System.IO.Directory.CreateDirectory(System.IO.Path.Combine(
+            System.IO.Path.GetDirectoryName(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)), "cache")).FullName;
+    }
+
     public static class Vibration
     {
         public static void Vibrate()

@@ -533,7 +533,7 @@ namespace NortaTro.ViewModels
         public ICommand NewWageButtonClickedCommand => new Command(() => ClearOverlay());
         public ICommand GoToDeliveryNotesViewButtonClicked => new Command(async () => await CheckForActiveOrder());
         public ICommand GoToProofOfPerformanceViewButtonClicked => new Command(async () => await CheckForActiveOrder());
-        public ICommand GoToDocuButtonClicked => new Command(async () => await CheckForActiveOrder());
+        public ICommand GoToDocuButtonClicked => new Command(async () => { if (await CheckForActiveOrder()) { ClearOverlay(); await _navigationService.NavigateToAsync<DocuViewModel>(); } });
         public ICommand NavigateToOrderPartialGroupsButtonClicked => new Command(async () => await ExecuteNavigateToOrderPartialGroupsButtonClicked());
         public ICommand NfcScanStaffButtonClicked => new Command(async () => await ExecuteNfcScanStaffButtonClicked());
 

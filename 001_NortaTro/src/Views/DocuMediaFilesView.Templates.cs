@@ -16,11 +16,12 @@ namespace NortaTro.Views
 
             var thumbNail = new Image { WidthRequest = 60, HeightRequest = 60, Aspect = Aspect.AspectFit };
             thumbNail.SetBinding(Image.SourceProperty, new Binding("ThumbNail", converter: (IValueConverter)Resources["ByteArrayToImageSourceConverter"]));
-            thumbNail.SetBinding(VisualElement.IsVisibleProperty, new Binding("ThumbNail", converter: new NullToBoolConverter()));
+            thumbNail.SetBinding(VisualElement.IsVisibleProperty, new Binding("ThumbNail", converter: (IValueConverter)Application.Current.Resources["IsNullToBoolConverter"]));
 
             var fileIcon = new Label { Text = "\uF15B", FontFamily = fontAwesome, FontSize = 30, WidthRequest = 60, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
             fileIcon.SetBinding(Label.TextColorProperty, new Binding("FileType", converter: (IValueConverter)Resources["ImageColorConverter"]));
-            fileIcon.SetBinding(VisualElement.IsVisibleProperty, new Binding("ThumbNail", converter: new NullToBoolConverter { Inverse = true }));
+            // Pictures (FileType 0) show their thumbnail instead.
+            fileIcon.Triggers.Add(new DataTrigger(typeof(Label)) { Binding = new Binding("FileType"), Value = 0, Setters = { new Setter { Property = VisualElement.IsVisibleProperty, Value = false } } });
 
             var subject = new Label { FontSize = 14, TextColor = Color.Black, FontAttributes = FontAttributes.Bold };
             subject.SetBinding(Label.TextProperty, "Subject");
@@ -58,15 +59,6 @@ namespace NortaTro.Views
             tap.Tapped += SwipeDelete_Tapped;
             grid.GestureRecognizers.Add(tap);
             return grid;
-        }
-
-        private sealed class NullToBoolConverter : IValueConverter
-        {
-            public bool Inverse { get; set; }
-
-            public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => (value != null) != Inverse;
-
-            public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using Syncfusion.ListView.XForms;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 using Syncfusion.XForms.PopupLayout;
 using NortaTro.Helpers;
 using NortaTro.Models;

@@ -1,7 +1,6 @@
 using System;
 using Syncfusion.SfImageEditor.XForms;
 using Syncfusion.Drawing.Infrastructure;
-using NortaTro.Controls;
 using NortaTro.ViewModels.Base;
 using NortaTro.ViewModels;
 using Xamarin.Forms;
@@ -27,7 +26,7 @@ namespace NortaTro.Views
             BindingContext = viewModel = ViewModelLocator.Resolve<EditImageViewModel>();
 
             On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
-            NavigationPage.SetTitleView(this, new Helpers.TitleViewOrderInfo(true, false, true, true, "", false));
+            Xamarin.Forms.NavigationPage.SetTitleView(this, new Helpers.TitleViewOrderInfo(true, false, true, true, "", false));
 
 
 
