@@ -27,6 +27,11 @@ namespace NortaTro.Models
 
         public string Name { get; set; }
 
+        /// <summary>
+        /// The member row shown (a new one has no local id yet); saving writes the edits into it.
+        /// </summary>
+        public DocumentOrderMemberAssign OrderMemberAssign { get; set; }
+
         public MemberType MemberType
         {
             get => _memberType;

@@ -177,6 +177,71 @@ namespace NortaTro.Services.Data
 
         #endregion
 
+        #region Address STUFF
+
+        /// <summary>
+        /// Searches the local addresses (valid, not deleted) whose names, street, zip code or
+        /// location contain the text, ignoring case; onlyDebitor keeps the debitors only. The
+        /// results carry the server id as Id, by name. Never null.
+        /// </summary>
+        public async Task<List<ReducedAddressModel>> SearchAddressesAsync(string searchText, bool onlyDebitor)
+        {
+            try
+            {
+                string text = (searchText ?? string.Empty).Trim().ToLower();
+                List<Address> addresses = await _dbService.AttemptAndRetry(() => database.Table<Address>().Where(i => i.Valid && !i.Deleted && (!onlyDebitor || i.IsDebitor)).ToListAsync(), 10);
+
+                return addresses
+                    .Where(i => new[] { i.Name1, i.Name2, i.Name3, i.Street, i.ZipCode, i.Location }.Any(j => j != null && j.ToLower().Contains(text)))
+                    .OrderBy(i => i.Name1)
+                    .Select(i => new ReducedAddressModel
+                    {
+                        Id = i.GarrilixId,
+                        Name1 = i.Name1,
+                        Name2 = i.Name2,
+                        Name3 = i.Name3,
+                        Street = i.Street,
+                        ZipCode = i.ZipCode,
+                        Location = i.Location,
+                        CountryId = i.CountryId,
+                        AddressInfo = string.Join(", ", new[] { string.Join(" ", i.Name1, i.Name2).Trim(), i.Street, string.Join(" ", i.ZipCode, i.Location).Trim() }.Where(j => !string.IsNullOrWhiteSpace(j))),
+                        IsDebitor = i.IsDebitor,
+                        IsStaff = i.IsStaff,
+                        IsCreditor = i.IsCreditor,
+                        IsDeliveryAddress = i.IsDeliveryAddress,
+                        IsRepresentative = i.IsRepresentative,
+                        IsMember = i.IsMember,
+                        IsContact = i.IsContact,
+                        MainAddressId = i.MainAddressId,
+                        MainAddressName = i.MainAddressName
+                    }).ToList();
+            }
+            catch (Exception e)
+            {
+                await _logService.WriteLogAsync(e);
+            }
+            return new List<ReducedAddressModel>();
+        }
+
+        /// <summary>
+        /// The countries, by code; Id is the server id, as in the addresses and orders. Never null.
+        /// </summary>
+        public async Task<List<CountryModel>> GetCountriesAsync()
+        {
+            try
+            {
+                List<Country> countries = await _dbService.AttemptAndRetry(() => database.Table<Country>().OrderBy(i => i.Code).ToListAsync(), 10);
+                return countries.Select(i => new CountryModel { Id = i.GarrilixId, ClientId = i.ClientId, Code = i.Code, IsoCode = i.IsoCode, Eu = i.Eu, Name = i.Name, Description = i.Description }).ToList();
+            }
+            catch (Exception e)
+            {
+                await _logService.WriteLogAsync(e);
+            }
+            return new List<CountryModel>();
+        }
+
+        #endregion
+
         #region SysComType STUFF
 
         public async Task<List<SysComType>> GetAllSysComTypesAsync()

@@ -1,17 +1,20 @@
 using NortaTro.Data.Entities;
+using NortaTro.Enums;
 using NortaTro.Models;
 using NortaTro.Services.Database;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Xml.Serialization;
 
 namespace NortaTro.Services.Data
 {
     /// <summary>
     /// Order related data that is not a plain order lookup (those are in GetOrderDataService):
-    /// the recently used orders of a staff member and the order members
+    /// new orders, the recently used orders of a staff member and the order members
     /// (DocumentOrderMemberAssign).
     /// </summary>
     public class OrderDataService : BaseDataService
@@ -26,9 +29,55 @@ namespace NortaTro.Services.Data
         /// </summary>
         private const int SysComTypeEmail = 3;
 
-        public OrderDataService(LogService logService, IDbService dbService) : base(logService, dbService)
+        private TransferStackDataService _transferStackDataService { get; }
+
+        public OrderDataService(LogService logService, IDbService dbService, TransferStackDataService transferStackDataService) : base(logService, dbService)
         {
+            _transferStackDataService = transferStackDataService;
         }
+
+        #region New orders
+
+        /// <summary>
+        /// Stores a new order of this app (from a template or empty) and queues it as InsertOrder.
+        /// It has no server id, number or barcode yet and is in the normal state 0, so it shows in
+        /// the orders list. Returns the local id, 0 on failure.
+        /// </summary>
+        public async Task<int> InsertOrderAsync(OrderModel orderModel)
+        {
+            try
+            {
+                Order order = (Order)await orderModel.ConvertToEntityFromSync(_dbService);
+                order.GarrilixId = 0;
+                order.DocumentNumber = null;
+                order.Barcode = null;
+                order.ForeignId = 0;
+                order.InternalState = 0;
+                order.ClientId = _clientId;
+                order.Date = DateTime.Today;
+                order.Valid = order.Visible = true;
+                order.ModUserId = _garrilixStaffId;
+                order.ModTimeLocal = DateTime.Now;
+                await _dbService.InsertDbEntry(order);
+
+                await _transferStackDataService.InsertTransferStackItemAsync(new TransferStack
+                {
+                    Type = TransferStackType.InsertOrder,
+                    ObjectId = order.Id,
+                    ObjectDescription = order.Subject,
+                    GarrilixStaffId = _garrilixStaffId,
+                    ClientId = _clientId
+                });
+                return order.Id;
+            }
+            catch (Exception e)
+            {
+                await _logService.WriteLogAsync(e);
+            }
+            return 0;
+        }
+
+        #endregion
 
         #region Recent orders
 
@@ -111,66 +160,20 @@ namespace NortaTro.Services.Data
         }
 
         /// <summary>
-        /// The members of the order with this server id as shown in the member lists: address
-        /// name, member type, function, texts and the address's communication entries with the
-        /// preferred e-mail (the stored preference, else the first e-mail entry). Members whose
-        /// address is not stored locally are left out. Never null.
+        /// The members of the order with this server id as shown in the member lists (see
+        /// GetOrderMemberAsync). Members whose address is not stored locally are left out. Never
+        /// null.
         /// </summary>
         public async Task<List<MemberModel>> GetOrderMembersAsync(int garrilixOrderId)
         {
             List<MemberModel> members = new List<MemberModel>();
             try
             {
-                List<DocumentOrderMemberAssign> assigns = await GetOrderMembersAsOrderMemberAssignsAsync(garrilixOrderId);
-                if (assigns.Count == 0)
-                    return members;
-
-                // Resolved here and not in the constructor: ComObjectDataService itself depends on
-                // this service.
-                var comObjectDataService = ViewModels.Base.ViewModelLocator.Resolve<ComObjectDataService>();
-                List<ComType> comTypes = await comObjectDataService.GetAllComTypesAsync() ?? new List<ComType>();
-                List<SysComType> sysComTypes = await comObjectDataService.GetAllSysComTypesAsync() ?? new List<SysComType>();
-                List<MemberType> memberTypes = await _dbService.AttemptAndRetry(() => database.Table<MemberType>().ToListAsync(), 10);
-
-                foreach (DocumentOrderMemberAssign assign in assigns)
+                foreach (DocumentOrderMemberAssign assign in await GetOrderMembersAsOrderMemberAssignsAsync(garrilixOrderId))
                 {
-                    Address address = await _dbService.AttemptAndRetry(() =>
-                        database.Table<Address>().Where(i => i.GarrilixId == assign.GarrilixAddressId).FirstOrDefaultAsync(), 10);
-                    if (address == null)
-                        continue;
-
-                    // Entries of the address and of its sub-addresses, in a stable order.
-                    List<AddressComObjectModel> comObjects = new List<AddressComObjectModel>();
-                    List<AddressComObject> addressComObjects = await comObjectDataService.GetComObjectsForAddress(assign.GarrilixAddressId);
-                    if (addressComObjects != null)
-                    {
-                        foreach (AddressComObject comObject in addressComObjects.OrderBy(i => i.ComTypeId).ThenBy(i => i.GarrilixId))
-                        {
-                            ComType comType = comTypes.FirstOrDefault(i => i.GarrilixId == comObject.ComTypeId);
-                            AddressComObjectModel comObjectModel = new AddressComObjectModel().ConvertFromEntity(comObject, comType, sysComTypes);
-                            if (comObjectModel != null)
-                                comObjects.Add(comObjectModel);
-                        }
-                    }
-
-                    List<AddressComObjectModel> emailComObjects = comObjects.Where(i => i.SysComTypeId == SysComTypeEmail).ToList();
-                    AddressComObjectModel preferedEmail = null;
-                    if (assign.PreferedEmailComObjectId.HasValue)
-                        preferedEmail = emailComObjects.FirstOrDefault(i => i.Id == assign.PreferedEmailComObjectId.Value);
-                    if (preferedEmail == null)
-                        preferedEmail = emailComObjects.FirstOrDefault();
-
-                    members.Add(new MemberModel
-                    {
-                        Name = string.Join(" ", new[] { address.Name1, address.Name2 }.Where(i => !string.IsNullOrWhiteSpace(i))),
-                        MemberType = assign.MemberTypeId.HasValue ? memberTypes.FirstOrDefault(i => i.GarrilixId == assign.MemberTypeId.Value) : null,
-                        MemberFunction = assign.MemberFunction,
-                        Description = assign.Description,
-                        Info = assign.Info,
-                        EmailList = assign.EmailList,
-                        ComObjects = new ObservableCollection<AddressComObjectModel>(comObjects),
-                        PreferedEmailComObject = preferedEmail
-                    });
+                    MemberModel member = await GetOrderMemberAsync(assign);
+                    if (member != null)
+                        members.Add(member);
                 }
             }
             catch (Exception e)
@@ -178,6 +181,143 @@ namespace NortaTro.Services.Data
                 await _logService.WriteLogAsync(e);
             }
             return members.OrderBy(i => i.Name).ToList();
+        }
+
+        /// <summary>
+        /// The member of this member row: address name, member type, function, texts and the
+        /// address's communication entries, split into e-mail and phone entries, with the
+        /// preferred ones (the stored preference, else the first entry). A row without a local
+        /// address id gets it here. Null when the address is not stored locally.
+        /// </summary>
+        public async Task<MemberModel> GetOrderMemberAsync(DocumentOrderMemberAssign assign)
+        {
+            Address address = await _dbService.AttemptAndRetry(() =>
+                database.Table<Address>().Where(i => i.GarrilixId == assign.GarrilixAddressId).FirstOrDefaultAsync(), 10);
+            if (address == null)
+                return null;
+            assign.AddressId = address.Id;
+
+            // Resolved here and not in the constructor: ComObjectDataService itself depends on
+            // this service.
+            var comObjectDataService = ViewModels.Base.ViewModelLocator.Resolve<ComObjectDataService>();
+            List<ComType> comTypes = await comObjectDataService.GetAllComTypesAsync() ?? new List<ComType>();
+            List<SysComType> sysComTypes = await comObjectDataService.GetAllSysComTypesAsync() ?? new List<SysComType>();
+            List<MemberType> memberTypes = await GetMemberTypesAsync();
+
+            // Entries of the address and of its sub-addresses, in a stable order.
+            List<AddressComObjectModel> comObjects = new List<AddressComObjectModel>();
+            List<AddressComObject> addressComObjects = await comObjectDataService.GetComObjectsForAddress(assign.GarrilixAddressId);
+            if (addressComObjects != null)
+            {
+                foreach (AddressComObject comObject in addressComObjects.OrderBy(i => i.ComTypeId).ThenBy(i => i.GarrilixId))
+                {
+                    ComType comType = comTypes.FirstOrDefault(i => i.GarrilixId == comObject.ComTypeId);
+                    AddressComObjectModel comObjectModel = new AddressComObjectModel().ConvertFromEntity(comObject, comType, sysComTypes);
+                    if (comObjectModel != null)
+                        comObjects.Add(comObjectModel);
+                }
+            }
+
+            List<AddressComObjectModel> emailComObjects = comObjects.Where(i => i.SysComTypeId == SysComTypeEmail).ToList();
+            List<AddressComObjectModel> phoneComObjects = comObjects.Where(i => i.SysComTypeId == 1 || i.SysComTypeId == 2).ToList();
+
+            return new MemberModel
+            {
+                OrderMemberAssign = assign,
+                Name = string.Join(" ", new[] { address.Name1, address.Name2 }.Where(i => !string.IsNullOrWhiteSpace(i))),
+                MemberType = assign.MemberTypeId.HasValue ? memberTypes.FirstOrDefault(i => i.GarrilixId == assign.MemberTypeId.Value) : null,
+                MemberFunction = assign.MemberFunction,
+                Description = assign.Description,
+                Info = assign.Info,
+                EmailList = assign.EmailList,
+                ComObjects = new ObservableCollection<AddressComObjectModel>(comObjects),
+                EmailComObjects = new ObservableCollection<AddressComObjectModel>(emailComObjects),
+                PhoneComObjects = new ObservableCollection<AddressComObjectModel>(phoneComObjects),
+                PreferedEmailComObject = emailComObjects.FirstOrDefault(i => i.Id == assign.PreferedEmailComObjectId) ?? emailComObjects.FirstOrDefault(),
+                PreferedPhoneComObject = phoneComObjects.FirstOrDefault(i => i.Id == assign.PreferedPhoneComObjectId) ?? phoneComObjects.FirstOrDefault(),
+                hasMail = emailComObjects.Count > 0,
+                hasPhone = phoneComObjects.Count > 0
+            };
+        }
+
+        /// <summary>
+        /// The member types that can be chosen, by name. Never null.
+        /// </summary>
+        public async Task<List<MemberType>> GetMemberTypesAsync()
+        {
+            try
+            {
+                return await _dbService.AttemptAndRetry(() =>
+                    database.Table<MemberType>().Where(i => i.Valid && !i.Deleted).OrderBy(i => i.Name).ToListAsync(), 10);
+            }
+            catch (Exception e)
+            {
+                await _logService.WriteLogAsync(e);
+            }
+            return new List<MemberType>();
+        }
+
+        /// <summary>
+        /// Stores a new member row and queues it (InsertOrderMemberAssign).
+        /// </summary>
+        public async Task InsertOrderMemberAssign(DocumentOrderMemberAssign assign)
+        {
+            try
+            {
+                await _dbService.InsertDbEntry(assign);
+                await QueueOrderMemberAssign(TransferStackType.InsertOrderMemberAssign, assign, null);
+            }
+            catch (Exception e)
+            {
+                await _logService.WriteLogAsync(e);
+            }
+        }
+
+        /// <summary>
+        /// Stores the changed member row and queues it (UpdateOrderMemberAssign).
+        /// </summary>
+        public async Task UpdateOrderMemberAssign(DocumentOrderMemberAssign assign)
+        {
+            try
+            {
+                await _dbService.UpdateDbEntry(assign);
+                await QueueOrderMemberAssign(TransferStackType.UpdateOrderMemberAssign, assign, null);
+            }
+            catch (Exception e)
+            {
+                await _logService.WriteLogAsync(e);
+            }
+        }
+
+        /// <summary>
+        /// Removes the member row and queues its removal (DeleteOrderMemberAssign); the row goes
+        /// along as XML, since the transfer cannot read it from the table any more.
+        /// </summary>
+        public async Task DeleteOrderMemberAssign(DocumentOrderMemberAssign assign)
+        {
+            try
+            {
+                StringWriter writer = new StringWriter();
+                new XmlSerializer(typeof(DocumentOrderMemberAssign)).Serialize(writer, assign);
+                await _dbService.DeleteDbEntry(assign);
+                await QueueOrderMemberAssign(TransferStackType.DeleteOrderMemberAssign, assign, writer.ToString());
+            }
+            catch (Exception e)
+            {
+                await _logService.WriteLogAsync(e);
+            }
+        }
+
+        private Task QueueOrderMemberAssign(TransferStackType type, DocumentOrderMemberAssign assign, string objectDescription)
+        {
+            return _transferStackDataService.InsertTransferStackItemAsync(new TransferStack
+            {
+                Type = type,
+                ObjectId = assign.Id,
+                ObjectDescription = objectDescription,
+                GarrilixStaffId = _garrilixStaffId,
+                ClientId = assign.ClientId
+            });
         }
 
         /// <summary>
