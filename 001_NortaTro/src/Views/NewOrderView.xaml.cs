@@ -1,4 +1,3 @@
-using NortaTro.Extensions;
 using NortaTro.Helpers;
 using NortaTro.Models;
 using NortaTro.ViewModels;
@@ -25,11 +24,7 @@ namespace NortaTro.Views
 
             viewModel.RestrictOrientation();
 
-            NavigationPage.SetTitleView(this, new TitleViewOrderInfo(barcodeVisible: true,
-                                                                     filterVisible: false,
-                                                                     backListVisible: true,
-                                                                     hasCarts: false,
-                                                                     title: "Neuer Auftrag"));
+            NavigationPage.SetTitleView(this, new TitleViewOrderInfo(true, false, true, false, "Neuer Auftrag"));
         }
 
         protected override bool OnBackButtonPressed()
