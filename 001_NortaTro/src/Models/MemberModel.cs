@@ -32,6 +32,12 @@ namespace NortaTro.Models
         /// </summary>
         public DocumentOrderMemberAssign OrderMemberAssign { get; set; }
 
+        /// <summary>
+        /// The member's address (local and server id), for taking the member over into a docu.
+        /// </summary>
+        public int AddressId { get; set; }
+        public int GarrilixAddressId { get; set; }
+
         public MemberType MemberType
         {
             get => _memberType;

@@ -164,7 +164,7 @@ namespace NortaTro.ViewModels
             ClearOverlay();
 
             // An address is a member of the order only once.
-            if (OrderMembers.Any(i => i.OrderMemberAssign.GarrilixAddressId == address.Id)) return;
+            if (OrderMembers.Any(i => i.GarrilixAddressId == address.Id)) return;
 
             MemberModel member = await _orderDataService.GetOrderMemberAsync(new DocumentOrderMemberAssign
             {

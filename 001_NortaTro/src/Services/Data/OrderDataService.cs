@@ -225,6 +225,8 @@ namespace NortaTro.Services.Data
             {
                 OrderMemberAssign = assign,
                 Name = string.Join(" ", new[] { address.Name1, address.Name2 }.Where(i => !string.IsNullOrWhiteSpace(i))),
+                AddressId = address.Id,
+                GarrilixAddressId = address.GarrilixId,
                 MemberType = assign.MemberTypeId.HasValue ? memberTypes.FirstOrDefault(i => i.GarrilixId == assign.MemberTypeId.Value) : null,
                 MemberFunction = assign.MemberFunction,
                 Description = assign.Description,
