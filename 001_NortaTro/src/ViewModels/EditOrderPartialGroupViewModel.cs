@@ -92,6 +92,17 @@ namespace NortaTro.ViewModels
             }
         }
 
+        private OrderPartialGroupPositionModel _positionToEdit;
+        public OrderPartialGroupPositionModel PositionToEdit
+        {
+            get { return _positionToEdit; }
+            set
+            {
+                _positionToEdit = value;
+                OnPropertyChanged(nameof(PositionToEdit));
+            }
+        }
+
         private string _title;
         public string Title
         {
@@ -328,6 +339,14 @@ namespace NortaTro.ViewModels
         {
             get { return new Command(() => ExecuteCloseEditPositionDescriptionViewButtonClickedCommand()); }
         }
+
+        public ICommand OpenEditPositionDescriptionViewButtonClickedCommand => new Command((e) => ExecuteOpenEditPositionDescriptionViewButtonClickedCommand(e));
+        public ICommand DeletePositionButtonClicked => new Command((e) => ExecuteDeletePositionButtonClicked(e));
+        public ICommand ScanPositionButtonClicked => new Command(() => ExecuteScanPositionButtonClicked());
+        public ICommand ScanCommand => new Command(async () => await ExecuteSearchArticle(Result?.Text));
+        public ICommand SearchArticles => new Command(async () => await ExecuteSearchArticle(SearchedArticlesText));
+        public ICommand AddScannedArticleButtonClicked => new Command(async () => await ExecuteAddScannedArticleButtonClicked());
+        public ICommand DismissScannedArticleButtonClicked => new Command(() => ExecuteDismissScannedArticleButtonClicked());
         #endregion
 
         #region Services
@@ -560,6 +579,76 @@ namespace NortaTro.ViewModels
         private async Task ExecuteAddPositionButtonClicked()
         {
             await NavigateToArticleSelectionView();
+        }
+
+        private void ExecuteOpenEditPositionDescriptionViewButtonClickedCommand(object e)
+        {
+            PositionToEdit = (e as Syncfusion.SfDataGrid.XForms.GridTappedEventArgs)?.RowData as OrderPartialGroupPositionModel;
+            EditPositionDescriptionViewIsVisible = PositionToEdit != null;
+        }
+
+        /// <summary>
+        /// Removes the positions selected in the grid; the save marks stored ones invalid.
+        /// </summary>
+        private void ExecuteDeletePositionButtonClicked(object e)
+        {
+            var selectedPositions = (e as Syncfusion.SfDataGrid.XForms.SfDataGrid)?.SelectedItems;
+            while (selectedPositions?.Count > 0)
+            {
+                var position = selectedPositions[0] as OrderPartialGroupPositionModel;
+                selectedPositions.RemoveAt(0);
+                Positions.Remove(position);
+            }
+        }
+
+        private void ExecuteScanPositionButtonClicked()
+        {
+            ExecuteDismissScannedArticleButtonClicked();
+            ScanningViewIsVisible = true;
+        }
+
+        /// <summary>
+        /// Looks a scanned or typed code up in the local articles as the delivery note scan does:
+        /// article number (any case), stored barcode (the code without its last character), EAN.
+        /// A hit pauses the analysis until the article is added or dismissed.
+        /// </summary>
+        private async Task ExecuteSearchArticle(string code)
+        {
+            if (string.IsNullOrEmpty(code))
+            {
+                return;
+            }
+            try
+            {
+                AllArticles = AllArticles ?? await _articleDataService.GetAllArticlesNoGroups();
+                Barcode = code;
+                var article = AllArticles.FirstOrDefault(i => i.Number?.ToLower() == code.ToLower())
+                    ?? AllArticles.FirstOrDefault(i => i.Barcode == code.Substring(0, code.Length - 1))
+                    ?? AllArticles.FirstOrDefault(i => i.EAN == code);
+                if (article == null)
+                {
+                    ScanErrorMessage = "Artikel konnte lokal nicht gefunden werden.";
+                    return;
+                }
+                ScanErrorMessage = string.Empty;
+                IsAnalyzing = false;
+                ScannedArticle = article;
+                ScannedAmount = 1;
+                AddArticleButtonIsEnabled = true;
+            }
+            catch (Exception ex)
+            {
+                await _logService.WriteLogAsync(ex);
+            }
+        }
+
+        private async Task ExecuteAddScannedArticleButtonClicked()
+        {
+            if (ScannedArticle?.Id > 0 && ScannedAmount.HasValue && ScannedAmount != 0)
+            {
+                Positions.Add(await PrepareOrderPartialGroupPositionModel(new ArticleModel { ClientId = ScannedArticle.ClientId, GarrilixId = ScannedArticle.GarrilixId, PositionAmount = ScannedAmount }));
+                ExecuteDismissScannedArticleButtonClicked();
+            }
         }
         #endregion
 

@@ -1,4 +1,4 @@
-using NortaTro.Base;
+using NortaTro.ViewModels.Base;
 using NortaTro.Data.Entities;
 using NortaTro.Helpers;
 using NortaTro.ViewModels;
@@ -6,12 +6,12 @@ using Syncfusion.ListView.XForms;
 using Syncfusion.SfPicker.XForms;
 using System.ComponentModel;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
 namespace NortaTro.Views
 {
     [DesignTimeVisible(false)]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ArticlesSelectionView : ContentPage
     {
         private SfListView listView;
@@ -123,9 +123,12 @@ namespace NortaTro.Views
                 SelectionMode = Syncfusion.ListView.XForms.SelectionMode.Multiple,
                 AutoFitMode = AutoFitMode.DynamicHeight,
                 ItemSpacing = new Thickness(5),
-                ItemTemplate = new DataTemplate(CreateArticleItemTemplate)
+                ItemTemplate = new DataTemplate(LoadDataTemplate)
             };
             Grid.SetRow(listView, 2);
+            // .4's row template finds the list by its name, as a XAML x:Name would register it.
+            NameScope.SetNameScope(this, new NameScope());
+            ((INameScope)this).RegisterName("listView", listView);
             listView.SetBinding(SfListView.ItemsSourceProperty, new Binding("Articles"));
             var itemTappedBehavior = new EventToCommandBehavior();
             itemTappedBehavior.SetValue(EventToCommandBehavior.EventNameProperty, "ItemTapped");

@@ -1,0 +1,330 @@
+using NortaTro.ContentViews;
+using NortaTro.Data.Entities;
+using NortaTro.Enums;
+using NortaTro.Models;
+using NortaTro.Services;
+using NortaTro.Services.Data;
+using NortaTro.Services.Dialog;
+using NortaTro.Services.HttpRequest;
+using NortaTro.Services.Message;
+using Newtonsoft.Json;
+using Syncfusion.SfDataGrid.XForms;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Xamarin.Forms;
+
+namespace NortaTro.ViewModels
+{
+    /// <summary>
+    /// Material record of the active order: tab "neues Material" collects positions that belong to
+    /// no delivery note yet (stored locally with HeaderId 0, never queued), tab "Lieferscheine"
+    /// lists the order's delivery notes with search and the position overlay.
+    /// </summary>
+    public class MaterialRecordViewModel : ViewModelBase
+    {
+        #region Fields
+        private string orderIdString;
+        private string orderNumber;
+        private int _selectedMaterialRecordTabIndex;
+        private ObservableCollection<DeliveryNoteModel> _deliveryNotes;
+        private List<DeliveryNoteModel> _deliveryNotesSave = new List<DeliveryNoteModel>();
+        private string _searchedDeliveryNotesText;
+        private DeliveryNoteModel _selectedDeliveryNote;
+        private bool _settingHideArticlePrice;
+        private ObservableCollection<DeliveryNotePositionModel> _positions = new ObservableCollection<DeliveryNotePositionModel>();
+        private bool _editPositionDescriptionViewIsVisible;
+        private DeliveryNotePositionModel _positionToEdit;
+
+        public PositionListView positionListView { get; set; }
+        #endregion
+
+        #region Services
+        private MobileProfileDataService _mobileProfileDataService { get; }
+        private DeliveryNoteDataService _deliveryNoteDataService { get; }
+        private GetOrderDataService _getOrderDataService { get; }
+        private ArticleDataService _articleDataService { get; }
+        private EmailDataService _emailDataService { get; }
+        // Article selection and scan of the delivery note editor, working on this view's positions.
+        private EditDeliveryNoteViewModel _positionEditor { get; }
+        #endregion
+
+        public MaterialRecordViewModel(IDialogService dialogService, INavigationService navigationService, IHttpRequestService httpRequestService, IMessageService messageService, LogService logService,
+            MobileProfileDataService mobileProfileDataService, DeliveryNoteDataService deliveryNoteDataService, GetOrderDataService getOrderDataService,
+            ArticleDataService articleDataService, EmailDataService emailDataService, EditDeliveryNoteViewModel positionEditor)
+            : base(dialogService, navigationService, httpRequestService, messageService, logService)
+        {
+            _mobileProfileDataService = mobileProfileDataService;
+            _deliveryNoteDataService = deliveryNoteDataService;
+            _getOrderDataService = getOrderDataService;
+            _articleDataService = articleDataService;
+            _emailDataService = emailDataService;
+            _positionEditor = positionEditor;
+        }
+
+        #region Properties
+        public int SelectedMaterialRecordTabIndex
+        {
+            get { return _selectedMaterialRecordTabIndex; }
+            set { _selectedMaterialRecordTabIndex = value; OnPropertyChanged("SelectedMaterialRecordTabIndex"); }
+        }
+
+        public ObservableCollection<DeliveryNoteModel> DeliveryNotes
+        {
+            get { return _deliveryNotes; }
+            set { _deliveryNotes = value; OnPropertyChanged("DeliveryNotes"); }
+        }
+
+        public string SearchedDeliveryNotesText
+        {
+            get { return _searchedDeliveryNotesText; }
+            set
+            {
+                if (_searchedDeliveryNotesText != value)
+                {
+                    _searchedDeliveryNotesText = value;
+                    OnPropertyChanged("SearchedDeliveryNotesText");
+                    SearchDeliveryNotes();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Tapping a delivery note opens the position overlay, also when the same one is tapped again.
+        /// </summary>
+        public DeliveryNoteModel SelectedDeliveryNote
+        {
+            get { return _selectedDeliveryNote; }
+            set
+            {
+                _selectedDeliveryNote = value;
+                ShowPositionOverlay();
+            }
+        }
+
+        public bool SettingHideArticlePrice
+        {
+            get { return _settingHideArticlePrice; }
+            set { _settingHideArticlePrice = value; OnPropertyChanged("SettingHideArticlePrice"); }
+        }
+
+        public ObservableCollection<DeliveryNotePositionModel> Positions
+        {
+            get { return _positions; }
+            set { _positions = value; OnPropertyChanged("Positions"); }
+        }
+
+        public bool EditPositionDescriptionViewIsVisible
+        {
+            get { return _editPositionDescriptionViewIsVisible; }
+            set { _editPositionDescriptionViewIsVisible = value; OnPropertyChanged("EditPositionDescriptionViewIsVisible"); }
+        }
+
+        public DeliveryNotePositionModel PositionToEdit
+        {
+            get { return _positionToEdit; }
+            set { _positionToEdit = value; OnPropertyChanged("PositionToEdit"); }
+        }
+        #endregion
+
+        #region Commands
+        public ICommand AddDeliveryNoteButtonClickedCommand => new Command(async () => await _navigationService.NavigateToAsync<EditDeliveryNoteViewModel>(new DeliveryNoteModel()));
+        public ICommand AddPositionButtonClicked => new Command(async () => await _positionEditor.NavigateToArticleSelectionView());
+        public ICommand ScanPositionButtonClicked => new Command(async () => await _positionEditor.ExecuteScanPositionButtonClicked());
+        public ICommand DeletePositionButtonClicked => new Command((e) => ExecuteDeletePositionButtonClicked(e));
+        public ICommand OpenEditPositionDescriptionViewButtonClickedCommand => new Command((e) => ExecuteOpenEditPositionDescriptionViewButtonClickedCommand(e));
+        public ICommand CloseEditPositionDescriptionViewButtonClickedCommand => new Command(() => EditPositionDescriptionViewIsVisible = false);
+        public ICommand SaveAndProceedButtonClicked => new Command(async () => await ExecuteSaveAndProceedButtonClicked());
+        #endregion
+
+        #region Initialisation
+        /// <summary>
+        /// navigationData NavigationParameterEnum.Back (from the editor or the mail) opens the
+        /// delivery note list, anything else the new material.
+        /// </summary>
+        public override async Task InitializeAsync(object navigationData)
+        {
+            IsBusy = true;
+            await base.InitializeAsync(navigationData);
+            try
+            {
+                orderIdString = App.activeOrderId;
+                orderNumber = App.activeOrderNumber;
+                SelectedMaterialRecordTabIndex = navigationData is int parameter && parameter == (int)NavigationParameterEnum.Back ? 1 : 0;
+
+                Boolean.TryParse(await _mobileProfileDataService.GetMobileSettingProfileSettingValue(SysMobileSettingEnum.HideArticlePrice), out bool hidePrice);
+                SettingHideArticlePrice = hidePrice;
+
+                if (int.TryParse(orderIdString, out int orderGarrilixId))
+                {
+                    _positionEditor.ActiveOrderModel = new OrderModel().ConvertFromEntity(await _getOrderDataService.GetOrderByGarrilixIdAsync(orderGarrilixId));
+                    var unassigned = await _deliveryNoteDataService.GetUnassignedDeliveryNotePositions() ?? new List<DeliveryNotePos>();
+                    Positions = new ObservableCollection<DeliveryNotePositionModel>(unassigned.Where(i => i.GarrilixOrderId == orderGarrilixId).OrderBy(i => i.Id)
+                        .Select(i => JsonConvert.DeserializeObject<DeliveryNotePositionModel>(JsonConvert.SerializeObject(i))));
+                    _positionEditor.Positions = Positions;
+                    _positionEditor.AllArticles = await _articleDataService.GetAllArticlesNoGroups();
+                }
+                await LoadDeliveryNotes();
+            }
+            catch (Exception ex)
+            {
+                await _logService.WriteLogAsync(ex);
+            }
+            IsBusy = false;
+        }
+
+        /// <summary>
+        /// Loads the valid delivery notes of the active order with their positions, newest first.
+        /// </summary>
+        public async Task LoadDeliveryNotes()
+        {
+            if (!int.TryParse(orderIdString, out int orderGarrilixId))
+            {
+                return;
+            }
+            var deliveryNotes = new List<DeliveryNoteModel>();
+            foreach (var entity in await _deliveryNoteDataService.GetDeliveryNotesToOrderAsync(orderGarrilixId) ?? new List<DeliveryNote>())
+            {
+                var model = await new DeliveryNoteModel().ConvertFromEntity(entity, orderNumber, _emailDataService);
+                model.Positions = await _deliveryNoteDataService.GetDeliveryNotePositions(entity.Id) ?? new List<DeliveryNotePos>();
+                deliveryNotes.Add(model);
+            }
+            _deliveryNotesSave = deliveryNotes.OrderByDescending(i => i.Id).ToList();
+            SearchDeliveryNotes();
+        }
+
+        /// <summary>
+        /// Every word of the search text must appear in the number, a name, the street, the
+        /// location or the subject.
+        /// </summary>
+        private void SearchDeliveryNotes()
+        {
+            var words = (SearchedDeliveryNotesText ?? string.Empty).ToLower().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            DeliveryNotes = new ObservableCollection<DeliveryNoteModel>(_deliveryNotesSave.Where(x => words.All(word =>
+                new[] { x.DocumentNumber, x.Name1, x.Name2, x.Name3, x.Street, x.Location, x.Subject }.Any(s => s != null && s.ToLower().Contains(word)))));
+        }
+        #endregion
+
+        #region Delivery notes
+        private void ShowPositionOverlay()
+        {
+            if (SelectedDeliveryNote != null)
+            {
+                positionListView = ShowOverlay(positionListView);
+                positionListView.Positions = SelectedDeliveryNote.Positions;
+                positionListView.EditBtnCommand = new Command(async () => await _navigationService.NavigateToAsync<EditDeliveryNoteViewModel>(SelectedDeliveryNote));
+                positionListView.Title = "Lieferschein " + SelectedDeliveryNote.DocumentNumber;
+            }
+        }
+        #endregion
+
+        #region New material
+        private void ExecuteDeletePositionButtonClicked(object e)
+        {
+            try
+            {
+                ObservableCollection<object> positions = (e as SfDataGrid).SelectedItems;
+                while (positions.Count > 0)
+                {
+                    var position = (DeliveryNotePositionModel)positions[0];
+                    positions.Remove(position);
+                    Positions.Remove(position);
+                }
+                _positionEditor.ExecuteAutoAssignPositionNumbers();
+            }
+            catch (Exception ex)
+            {
+                _logService.WriteLog(ex);
+            }
+        }
+
+        private void ExecuteOpenEditPositionDescriptionViewButtonClickedCommand(object e)
+        {
+            PositionToEdit = (e as GridTappedEventArgs)?.RowData as DeliveryNotePositionModel;
+            EditPositionDescriptionViewIsVisible = PositionToEdit != null;
+        }
+
+        /// <summary>
+        /// Stores the new material and opens a new delivery note that takes it over.
+        /// </summary>
+        private async Task ExecuteSaveAndProceedButtonClicked()
+        {
+            if (Positions.Count == 0)
+            {
+                return;
+            }
+            await ExecuteSavePos();
+            var deliveryNote = new DeliveryNoteModel { Positions = Positions.Select(ToEntity).ToList() };
+            await _navigationService.NavigateToAsync<EditDeliveryNoteViewModel>(new List<object> { (int)IndexEditOverView.addFromArticlesSelection, deliveryNote });
+        }
+
+        /// <summary>
+        /// Stores the new material of the active order as positions without a delivery note
+        /// (HeaderId 0); those removed from the list become invalid. Runs when the view disappears.
+        /// </summary>
+        public async Task ExecuteSavePos()
+        {
+            try
+            {
+                if (!int.TryParse(orderIdString, out int orderGarrilixId))
+                {
+                    return;
+                }
+                var stored = await _deliveryNoteDataService.GetUnassignedDeliveryNotePositions() ?? new List<DeliveryNotePos>();
+                foreach (var removed in stored.Where(s => s.GarrilixOrderId == orderGarrilixId && !Positions.Any(p => p.Id == s.Id)))
+                {
+                    removed.Valid = false;
+                    _deliveryNoteDataService.UpdateDeliveryNotePos(removed);
+                }
+                foreach (var position in Positions)
+                {
+                    var entity = ToEntity(position);
+                    if (position.Id > 0)
+                    {
+                        _deliveryNoteDataService.UpdateDeliveryNotePos(entity);
+                    }
+                    else
+                    {
+                        position.Id = await _deliveryNoteDataService.InsertDeliveryNotePosAsync(entity);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                await _logService.WriteLogAsync(ex);
+            }
+        }
+
+        private static DeliveryNotePos ToEntity(DeliveryNotePositionModel position)
+        {
+            var entity = JsonConvert.DeserializeObject<DeliveryNotePos>(JsonConvert.SerializeObject(position));
+            entity.HeaderId = 0;
+            return entity;
+        }
+        #endregion
+
+        #region Navigation
+        public override void OnKeyDown(string key)
+        {
+            if (key == "Escape")
+            {
+                CloseDetailViews();
+            }
+        }
+
+        public override void CloseDetailViews()
+        {
+            EditPositionDescriptionViewIsVisible = false;
+            ClearOverlay();
+        }
+
+        public override async Task BackButtonPressed()
+        {
+            await HomeAsync();
+        }
+        #endregion
+    }
+}
