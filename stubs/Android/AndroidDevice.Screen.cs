@@ -211,9 +211,25 @@ namespace NortaTro.Device
             foreach (var name in new[] { element.StyleId, element.AutomationId }.Where(n => n != null))
                 item.Names.Add(name);
             bool enabled = !(element is VisualElement visual) || visual.IsEnabled;
-            item.Tap = tap ?? (enabled ? TapOf(element) : null) ?? (row?.Tap);
+            item.Tap = tap ?? (enabled ? TapOf(element) ?? TapBeneath(element) : null) ?? (row?.Tap);
             items.Add(item);
             return item;
+        }
+
+        /// <summary>
+        /// A caption laid input-transparent over a button (a button with an icon and text on top) taps that button.
+        /// </summary>
+        private static Action TapBeneath(Element element)
+        {
+            for (var e = element; e is View view; e = e.Parent)
+            {
+                if (view.InputTransparent && view.Parent is Layout<View> layout)
+                {
+                    var button = layout.Children.TakeWhile(c => c != view).OfType<Button>().LastOrDefault();
+                    return button != null && button.IsEnabled && button.IsVisible ? () => ((IButtonController)button).SendClicked() : (Action)null;
+                }
+            }
+            return null;
         }
 
         /// <summary>

@@ -5,6 +5,6 @@ namespace NortaTro.Enums
     /// </summary>
     public enum EditOrderTabs
     {
-        EditPositions = 1
+        EditPositions = 2
     }
 }

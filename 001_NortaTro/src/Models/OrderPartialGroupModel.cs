@@ -22,11 +22,16 @@ namespace NortaTro.Models
         private DateTime? _date;
 
         /// <summary>
-        /// Positions start as an empty list, so a new section can be edited right away.
+        /// Positions start as an empty list, so a new section can be edited right away; a new
+        /// section belongs to the logged-in client and is valid and visible (the list shows valid
+        /// ones only, the server syncs a client's own rows only).
         /// </summary>
         public OrderPartialGroupModel()
         {
             Positions = new List<OrderPartialGroupPositionModel>();
+            ClientId = App.clientId;
+            Valid = true;
+            Visible = true;
         }
 
         public string Name

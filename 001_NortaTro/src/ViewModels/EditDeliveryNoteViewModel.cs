@@ -851,7 +851,9 @@ namespace NortaTro.ViewModels
                 ModTime = delNotePos.ModTime,
                 ModUserId = delNotePos.ModUserId,
                 ModGarrilixUserId = delNotePos.ModGarrilixUserId,
-                CreatedLocal = delNotePos.CreatedLocal
+                CreatedLocal = delNotePos.CreatedLocal,
+                Valid = delNotePos.Valid,
+                Visible = delNotePos.Visible
             };
 
             // Only positions linked to an article look it up to copy its single-use mode. An id

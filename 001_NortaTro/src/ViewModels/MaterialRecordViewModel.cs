@@ -281,14 +281,14 @@ namespace NortaTro.ViewModels
                 }
                 foreach (var position in Positions)
                 {
-                    var entity = ToEntity(position);
-                    if (position.Id > 0)
+                    // a position a delivery note has taken over meanwhile is no longer new material
+                    if (position.Id == 0)
                     {
-                        _deliveryNoteDataService.UpdateDeliveryNotePos(entity);
+                        position.Id = await _deliveryNoteDataService.InsertDeliveryNotePosAsync(ToEntity(position));
                     }
-                    else
+                    else if (stored.Any(s => s.Id == position.Id))
                     {
-                        position.Id = await _deliveryNoteDataService.InsertDeliveryNotePosAsync(entity);
+                        _deliveryNoteDataService.UpdateDeliveryNotePos(ToEntity(position));
                     }
                 }
             }
