@@ -9,6 +9,11 @@ namespace NortaTro.Models
     /// </summary>
     public class CustomTextBlockModel : INotifyPropertyChanged
     {
+        /// <summary>
+        /// Local id of the CustomTextBlock row the entry shows.
+        /// </summary>
+        public int Id { get; set; }
+
         private string _name;
         private string _text;
         private bool _textBlockIsEditable;

@@ -90,7 +90,7 @@ namespace NortaTro.ViewModels
         /// <summary>
         /// Back to the main view; reloadOrders makes it load the orders again.
         /// </summary>
-        protected async Task HomeAsync(bool reloadOrders = false)
+        public async Task HomeAsync(bool reloadOrders = false)
         {
             App.mainViewLoadOrders = reloadOrders;
             await _navigationService.NavigateToRootAsync();
