@@ -138,7 +138,8 @@ namespace ConnectorServer
                 }
                 else id = Int(row["Id"]) > 0 ? Int(row["Id"]) : NextId(table);
                 foreach (var p in posted.ToList())
-                    if (p.Value != null && (table != "Staffs" || p.Key is "Password" or "RfId"))
+                    // the app's appointment upload leaves Visible, DateFixed and AppointmentId at their defaults: the server keeps its own
+                    if (p.Value != null && (table != "Staffs" || p.Key is "Password" or "RfId") && (table != "Appointments" || p.Key is not ("Visible" or "DateFixed" or "AppointmentId")))
                         row[p.Key] = p.Value.DeepClone();
                 row["Id"] = id;
                 row["GarrilixId"] = id;

@@ -350,6 +350,41 @@ namespace NortaTro.Services.Data
 			}
 		}
 
+		/// <summary>
+		/// Gives the appointment (local id) to another staff member (server id) and queues the
+		/// reassignment; the queue entry keeps the previous staff member's server id.
+		/// </summary>
+		public async Task SetAppointmentStaff(int appointmentId, int garrilixStaffId)
+		{
+			try
+			{
+				var appointment = await GetAppointmentByLocalIdAsync(appointmentId);
+				if (appointment != null && appointment.GarrilixStaffId != garrilixStaffId)
+				{
+					var oldGarrilixStaffId = appointment.GarrilixStaffId;
+					appointment.GarrilixStaffId = garrilixStaffId;
+					appointment.ModUserId = _garrilixStaffId;
+					appointment.ModTimeLocal = DateTime.Now;
+					await _dbService.UpdateDbEntry(appointment);
+					await _dbService.InsertDbEntry(new TransferStack
+					{
+						Type = TransferStackType.UpdateAppointmentStaffAssign,
+						InDate = DateTime.Now,
+						ObjectId = appointment.Id,
+						GarrilixId = appointment.GarrilixId,
+						ObjectNumber = appointment.GarrilixId.ToString(),
+						ObjectDescription = appointment.Subject,
+						GarrilixStaffId = oldGarrilixStaffId,
+						ClientId = appointment.ClientId
+					});
+				}
+			}
+			catch (Exception ex)
+			{
+				await _logService.WriteLogAsync(ex, "AppointmentDataService.cs", "SetAppointmentStaff");
+			}
+		}
+
 		public async Task<AppointmentType> GetAppointmentTypeByGarrilixIdAsync(int typeId)
 		{
 			try

@@ -42,7 +42,7 @@ namespace NortaTro.Services.Data.Transfer
                     {
                         Id = appointment.Id, GarrilixId = appointment.GarrilixId, ClientId = appointment.ClientId, StateId = appointment.StateId, TypeId = appointment.TypeId
                        , AllDayEvent = appointment.AllDayEvent, Deleted = appointment.Deleted, Valid = appointment.Valid, Subject = appointment.Subject, Info = appointment.Info
-                       , DateFrom = appointment.DateFrom, DateTo = appointment.DateTo, OrderId = appointment.OrderId, StaffId = appointment.GarrilixStaffId
+                       , DateFrom = appointment.DateFrom, DateTo = appointment.DateTo, OrderId = appointment.GarrilixOrderId, StaffId = appointment.GarrilixStaffId
                        , ModUserId = App.garrilixStaffId
                     };
 
