@@ -28,6 +28,11 @@ namespace NortaTro.Models
         public string Name { get; set; }
 
         /// <summary>
+        /// The member row shown (a new one has no local id yet); saving writes the edits into it.
+        /// </summary>
+        public DocumentOrderMemberAssign OrderMemberAssign { get; set; }
+
+        /// <summary>
         /// The member's address (local and server id), for taking the member over into a docu.
         /// </summary>
         public int AddressId { get; set; }
