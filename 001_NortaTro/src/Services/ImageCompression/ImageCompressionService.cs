@@ -18,7 +18,7 @@ using NortaTro.Services.ImageResizer;
 
 namespace NortaTro.Services.ImageCompression
 {
-    class ImageCompressionService : IImageCompressionService
+    public class ImageCompressionService : IImageCompressionService
     {
         public ICompressImages _compressImages;
         public IImageResizerService _imageResizerService;

@@ -454,7 +454,7 @@ namespace NortaTro.Services.Data.Transfer
                 httpClient.DefaultRequestHeaders.Authorization
                     = new AuthenticationHeaderValue("Bearer", accessToken);
 
-                var form = new MultipartFormDataContent();
+                using var form = new MultipartFormDataContent();
 
                 var fileGereral = fileInfo;
                 const string url = "/api/DocuFileUpload";
