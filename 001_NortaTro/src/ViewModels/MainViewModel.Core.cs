@@ -67,6 +67,7 @@ namespace NortaTro.ViewModels
         private TemplateOrderSelectionView templateOrderSelectionView;
 
         private int clientId => _clientId;
+        private static readonly System.Globalization.CultureInfo german = new System.Globalization.CultureInfo("de-DE");
         private IMessageService cef => _messageService;
         #endregion
 
@@ -337,7 +338,7 @@ namespace NortaTro.ViewModels
                 }
             }
         }
-        public string SelectDateButtonName => CalendarSelectedDate.ToString("ddd dd.MM.yyyy");
+        public string SelectDateButtonName => CalendarSelectedDate.ToString("ddd dd.MM.yyyy", german);
         public bool GoForthCalendarSelectedDayButtonIsEnabled => CalendarSelectedDate < DateTime.Today;
         public bool GoBackCalendarSelectedDayButtonIsEnabled => true;
         public bool DashboardWageViewIsGrid { get => _dashboardWageViewIsGrid; set { SetProperty(ref _dashboardWageViewIsGrid, value); OnPropertyChanged(nameof(ChangeDashboardWageViewIcon)); } }
@@ -433,7 +434,7 @@ namespace NortaTro.ViewModels
         public string ChangeWageAccountViewButtonText => WageAccountSumIsSelected ? "Monatsübersicht" : "Zeitkonten";
         public string WageAccountViewTitle => WageAccountSumIsSelected ? "Zeitkonten" : "Monatsübersicht";
         public ObservableCollection<StaffDayModel> StaffDaysMonthView { get => _staffDaysMonthView; set => SetProperty(ref _staffDaysMonthView, value); }
-        public string CurrentMonthLabel => _shownMonth.ToString("MMMM yyyy");
+        public string CurrentMonthLabel => _shownMonth.ToString("MMMM yyyy", german);
         /// <summary>
         /// Shows the other month: back to the previous while the current is shown, else forward.
         /// </summary>
@@ -1428,31 +1429,41 @@ namespace NortaTro.ViewModels
             try
             {
                 var wages = await _wageDataService.GetWagesByDateAsync(CalendarSelectedDate, GetShownStaffIds());
+                Wages = new ObservableCollection<WageModel>(await PrepareWageModels(wages));
+
                 var wageTypes = await _wageTypeDataService.GetWageTypesAsync() ?? new List<WageType>();
-                var wageGroups = await _wageGroupDataService.GetWageGroups() ?? new List<WageGroup>();
-                var staffs = await _staffDataService.GetMultipleStaffsById(wages.Select(i => i.GarrilixStaffId).Distinct().ToList()) ?? new List<Staff>();
-
-                var models = new List<WageModel>();
-                foreach (var wage in wages)
-                {
-                    var model = await PrepareWageModel(wage);
-                    var wageType = wageTypes.FirstOrDefault(i => i.GarrilixId == wage.WageTypeId);
-                    model.Kind = wageType?.Kind;
-                    model.WageTypeName = wageType?.Name;
-                    model.StaffName = staffs.FirstOrDefault(i => i.GarrilixId == wage.GarrilixStaffId)?.Name;
-                    model.WageGroup1Name = wageGroups.FirstOrDefault(i => i.GarrilixId == wage.GroupId1)?.Name;
-                    model.WageGroup2Name = wageGroups.FirstOrDefault(i => i.GarrilixId == wage.GroupId2)?.Name;
-                    model.WageGroup3Name = wageGroups.FirstOrDefault(i => i.GarrilixId == wage.GroupId3)?.Name;
-                    models.Add(model);
-                }
-                Wages = new ObservableCollection<WageModel>(models.OrderBy(i => i.TimeFromDisplay).ThenBy(i => i.Id));
-
                 UpdateDayButtons(wages.Where(i => i.GarrilixStaffId == GetShownStaffIds().First()).ToList(), wageTypes);
             }
             catch (Exception ex)
             {
                 await _logService.WriteLogAsync(ex, filePath, nameof(LoadWages));
             }
+        }
+
+        /// <summary>
+        /// The bookings as shown, in time order, with their staff member, wage type and group
+        /// names and their edit and delete rights.
+        /// </summary>
+        private async Task<List<WageModel>> PrepareWageModels(List<Wage> wages)
+        {
+            var wageTypes = await _wageTypeDataService.GetWageTypesAsync() ?? new List<WageType>();
+            var wageGroups = await _wageGroupDataService.GetWageGroups() ?? new List<WageGroup>();
+            var staffs = await _staffDataService.GetMultipleStaffsById(wages.Select(i => i.GarrilixStaffId).Distinct().ToList()) ?? new List<Staff>();
+
+            var models = new List<WageModel>();
+            foreach (var wage in wages)
+            {
+                var model = await PrepareWageModel(wage);
+                var wageType = wageTypes.FirstOrDefault(i => i.GarrilixId == wage.WageTypeId);
+                model.Kind = wageType?.Kind;
+                model.WageTypeName = wageType?.Name;
+                model.StaffName = staffs.FirstOrDefault(i => i.GarrilixId == wage.GarrilixStaffId)?.Name;
+                model.WageGroup1Name = wageGroups.FirstOrDefault(i => i.GarrilixId == wage.GroupId1)?.Name;
+                model.WageGroup2Name = wageGroups.FirstOrDefault(i => i.GarrilixId == wage.GroupId2)?.Name;
+                model.WageGroup3Name = wageGroups.FirstOrDefault(i => i.GarrilixId == wage.GroupId3)?.Name;
+                models.Add(model);
+            }
+            return models.OrderBy(i => i.TimeFromDisplay).ThenBy(i => i.Id).ToList();
         }
 
         /// <summary>
@@ -1830,13 +1841,9 @@ namespace NortaTro.ViewModels
             if (staffDay == null)
                 return;
 
-            var models = new List<WageModel>();
-            foreach (var wage in await _wageDataService.GetWagesByDateAsync(staffDay.Date, new List<int> { GetShownStaffId() }))
-            {
-                models.Add(await PrepareWageModel(wage));
-            }
-            WagesStaffDayDetailView = new ObservableCollection<WageModel>(models.OrderBy(i => i.TimeFromDisplay));
-            StaffDaysDetailViewHeader = staffDay.Date.ToString("dddd, dd.MM.yyyy");
+            var wages = await _wageDataService.GetWagesByDateAsync(staffDay.Date, new List<int> { GetShownStaffId() });
+            WagesStaffDayDetailView = new ObservableCollection<WageModel>(await PrepareWageModels(wages));
+            StaffDaysDetailViewHeader = staffDay.Date.ToString("dddd, dd.MM.yyyy", german);
             staffDaysDetailView = ShowOverlay(staffDaysDetailView);
         }
         #endregion

@@ -552,6 +552,14 @@ namespace NortaTro.ViewModels
 
                                 if (newWageId > 0)
                                 {
+                                    // The pause (the newest record) ends where the resumed booking
+                                    // starts, as in the team path.
+                                    Wage newWage = await _wageDataService.GetWageById(newWageId);
+                                    Wage lastRecord = wageRecords.ElementAt(0);
+                                    lastRecord.TimeTo = newWage.TimeFrom;
+                                    lastRecord.TimeToDate = newWage.TimeFromDate;
+                                    await _wageDataService.UpdateWageAsync(lastRecord);
+
                                     // The recent-orders list is updated for the logged-in user,
                                     // even when booking for a selected member.
                                     await _orderDataService.UpdateRecentOrders(_garrilixStaffId, Convert.ToInt32(orderToResume.GarrilixId), "Wage");
