@@ -67,6 +67,9 @@ namespace NortaTro.Tests
         /// </summary>
         public static async Task<AppHost> StartServerOnlyAsync()
         {
+            // A new app process: its first start, no offline mode.
+            App.isFirstStart = true;
+            NortaTro.Models.ConnectionState.SetManualOfflineMode(false);
             var host = new AppHost { Folder = Directory.CreateTempSubdirectory("nortatro").FullName };
             await host.StartServerAsync();
             return host;

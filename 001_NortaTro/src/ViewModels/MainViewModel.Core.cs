@@ -657,6 +657,10 @@ namespace NortaTro.ViewModels
                 OverViewTabItemCollIsInitialized = false;
                 OverViewTabItemCollection = CreateOverviewTabs();
                 OverViewTabItemCollIsInitialized = true;
+
+                // The login's first sync is done: from now on a failed connection check switches to
+                // the automatic offline mode.
+                App.isFirstStart = false;
             }
             catch (Exception ex)
             {
@@ -883,7 +887,16 @@ namespace NortaTro.ViewModels
         public void StartSyncTimerTasks()
         {
             SyncTimer = new Timer(TimeSpan.FromMinutes(syncTimerMinutes).TotalMilliseconds) { AutoReset = true };
-            SyncTimer.Elapsed += (s, e) => Device.BeginInvokeOnMainThread(async () => await ExecuteRefreshAll(false));
+            SyncTimer.Elapsed += (s, e) => Device.BeginInvokeOnMainThread(async () =>
+            {
+                // A main page that was replaced (after a logout) syncs no more.
+                if ((Application.Current?.MainPage as NavigationPage)?.RootPage?.BindingContext != this)
+                {
+                    StopSyncTimer();
+                    return;
+                }
+                await ExecuteRefreshAll(false);
+            });
             SyncTimer.Start();
         }
 
@@ -1004,7 +1017,7 @@ namespace NortaTro.ViewModels
         /// </summary>
         private void ExecuteOfflineModeCheckboxChecked()
         {
-            if (OfflineModeIsChecked != ConnectionState.ManualOfflineModeIsActive)
+            if (OfflineModeIsChecked != ConnectionState.AnyOfflineModeIsActive())
             {
                 ConnectionState.SetManualOfflineMode(OfflineModeIsChecked);
             }
