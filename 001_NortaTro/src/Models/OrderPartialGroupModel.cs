@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using NortaTro.Data.Entities;
@@ -124,7 +125,8 @@ namespace NortaTro.Models
                 var positionEntities = await orderPartialGroupDataService.GetOrderPartialGroupPositionsByGroupId(entity.Id);
                 if (positionEntities != null)
                 {
-                    foreach (var positionEntity in positionEntities)
+                    // a deleted position stays stored with Valid = false
+                    foreach (var positionEntity in positionEntities.Where(i => i.Valid))
                     {
                         Positions.Add(await new OrderPartialGroupPositionModel().ConvertFromEntity(positionEntity, articleDataService));
                     }

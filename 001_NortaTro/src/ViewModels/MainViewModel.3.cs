@@ -238,9 +238,7 @@ namespace NortaTro.ViewModels
 
             if (checkForActiveOrder)
             {
-#if ORDER_PARTIAL_GROUPS_SCREEN
                 await _navigationService.NavigateToAsync<OrderPartialGroupsViewModel>();
-#endif
             }
 
         }

@@ -531,7 +531,7 @@ namespace NortaTro.ViewModels
 
         // actions
         public ICommand NewWageButtonClickedCommand => new Command(() => ClearOverlay());
-        public ICommand GoToDeliveryNotesViewButtonClicked => new Command(async () => await CheckForActiveOrder());
+        public ICommand GoToDeliveryNotesViewButtonClicked => new Command(async () => { if (await CheckForActiveOrder()) await _navigationService.NavigateToAsync<MaterialRecordViewModel>(); });
         public ICommand GoToProofOfPerformanceViewButtonClicked => new Command(async () => await CheckForActiveOrder());
         public ICommand GoToDocuButtonClicked => new Command(async () => await CheckForActiveOrder());
         public ICommand NavigateToOrderPartialGroupsButtonClicked => new Command(async () => await ExecuteNavigateToOrderPartialGroupsButtonClicked());
