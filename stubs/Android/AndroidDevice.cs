@@ -90,13 +90,20 @@ namespace NortaTro.Device
         internal bool IsGranted(string permission) => _granted.Contains(permission);
 
         /// <summary>
-        /// The person allows every permission asked for; the answer is kept in the data folder.
+        /// The person refuses the permissions asked for (the device's --refuse-permissions); by default they allow them.
+        /// </summary>
+        public bool RefusesPermissions { get; set; }
+
+        /// <summary>
+        /// The person allows every permission asked for, unless they refuse them; an allowed one is kept in the data folder.
         /// </summary>
         internal void RequestPermissions(Activity activity, string[] permissions, int requestCode)
         {
-            _granted.UnionWith(permissions);
+            var answer = RefusesPermissions ? Permission.Denied : Permission.Granted;
+            if (!RefusesPermissions)
+                _granted.UnionWith(permissions);
             File.WriteAllLines(PermissionsFile, _granted);
-            Platform.BeginInvokeOnMainThread(() => activity.OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => Permission.Granted).ToArray()));
+            Platform.BeginInvokeOnMainThread(() => activity.OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => answer).ToArray()));
         }
 
         /// <summary>
@@ -235,13 +242,16 @@ namespace NortaTro.Device
 
         /// <summary>
         /// Taps the visible element with this text (or x:Name): a button, a tap gesture on it or its parents, a
-        /// list row, a toolbar item, a picker item, a switch or check box.
+        /// list row, a toolbar item, a picker item, a switch or check box; else the button after the label with this text.
         /// </summary>
         public string Tap(string textOrName) => Input(items =>
         {
             NoDialog();
-            var item = Find(items, textOrName, i => i.Tap != null) ?? throw new InvalidOperationException("nicht antippbar: " + textOrName);
-            item.Tap();
+            var item = Find(items, textOrName, i => i.Tap != null);
+            // A button without text or name (e.g. a selection showing nothing yet) by the label before it.
+            var label = item == null ? Find(items.Where(i => i.Element is Label).ToList(), textOrName, i => true) : null;
+            item ??= label == null ? null : items.Skip(items.IndexOf(label) + 1).FirstOrDefault(i => i.Element is Button && i.Tap != null);
+            (item ?? throw new InvalidOperationException("nicht antippbar: " + textOrName)).Tap();
         });
 
         /// <summary>

@@ -1,5 +1,5 @@
 // Stand-in for an Android phone with the app installed: `--data DIR` is the phone's storage (a new folder is a
-// fresh phone), `--location LAT,LON` its location fix (none without it). It launches the head's launcher activity and reads commands, one a line: screen, tap <text|name>,
+// fresh phone), `--location LAT,LON` its location fix (none without it), `--refuse-permissions` the person refuses what the app asks. It launches the head's launcher activity and reads commands, one a line: screen, tap <text|name>,
 // type <name|placeholder> <text> (a name with spaces in "quotes"), back, answer <button|text>, scan <text>,
 // nfc <tag id>, photo <file> (the photo or video the camera or gallery gives, or the picture an open gallery pick gives; "photo" alone cancels), file <file>
 // (the file the file picker gives; "file" alone cancels), sign (a stroke on the open signature pad), quit.
@@ -24,6 +24,8 @@ for (int i = 0; i < args.Length - 1; i++)
             double.Parse(latitude, System.Globalization.CultureInfo.InvariantCulture), double.Parse(longitude, System.Globalization.CultureInfo.InvariantCulture));
 
 var device = AndroidDevice.Start(Assembly.Load("NortaTro.Droid"), data);
+// the person refuses the permissions the app asks for
+device.RefusesPermissions = Array.IndexOf(args, "--refuse-permissions") >= 0;
 Console.Write(device.Screen());
 string line;
 while ((line = Console.ReadLine()) != null)

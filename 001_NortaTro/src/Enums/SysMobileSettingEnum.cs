@@ -62,6 +62,7 @@ namespace NortaTro.Enums
         RoundingTimeFrom,
         RoundingTimeTo,
         DeleteDocus,
-        DocuInfoLink
+        DocuInfoLink,
+        TrackLocation
     }
 }

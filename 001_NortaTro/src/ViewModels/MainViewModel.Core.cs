@@ -521,7 +521,7 @@ namespace NortaTro.ViewModels
         public ICommand RefreshAll => new Command(async () => await ExecuteRefreshAll(true));
         public ICommand LogoutCommand => new Command(async () => await ExecuteLogoutCommand());
         public ICommand OfflineModeCheckboxChecked => new Command(() => ExecuteOfflineModeCheckboxChecked());
-        public ICommand SettingsButtonClickedCommand => new Command(() => ClearOverlay());
+        public ICommand SettingsButtonClickedCommand => new Command(async () => { ClearOverlay(); await _navigationService.NavigateToAsync<SettingsViewModel>(); });
         public ICommand OpenScanButtonClicked => new Command(() => ClearOverlay());
         public ICommand ShowOrderDetailsButtonClickedCommand => new Command(async () => await ExecuteShowOrderDetailsButtonClickedCommand());
         public ICommand EditOrderButtonClickedCommand => new Command(() => ExecuteEditOrderButtonClickedCommand());
@@ -763,6 +763,7 @@ namespace NortaTro.ViewModels
             TimeRounding.settingMinAmountRoundingDown = minAmountRoundingDown;
             TimeRounding.settingRoundingTimeFrom = await GetBoolSetting(SysMobileSettingEnum.RoundingTimeFrom);
             TimeRounding.settingRoundingTimeTo = await GetBoolSetting(SysMobileSettingEnum.RoundingTimeTo);
+            Base.ViewModelLocator.Resolve<LocationTrackingService>().SetSettingTrackLocation(await GetBoolSetting(SysMobileSettingEnum.TrackLocation));
 
             var accountTypes = await _dbService.GetDbTable<WageAccountType>();
             for (int account = 1; account <= 20; account++)

@@ -132,6 +132,12 @@ namespace NortaTro.ViewModels
         #region Commands
         public ICommand CheckConnectionButtonClicked => new Command(async () => await ExecuteCheckConnectionButtonClicked());
         public ICommand TeamSelectionButtonClicked => new Command(() => TeamPickerIsOpen = true);
+        public ICommand EditTempTeamButtonClicked => new Command(async () =>
+        {
+#if EDIT_TEMP_TEAM_SCREEN
+            await _navigationService.NavigateToAsync<EditTempTeamViewModel>(TempTeam);
+#endif
+        });
         public ICommand TeamPickerSelectionChanged => new Command(async () => await ExecuteTeamPickerSelectionChanged());
         public ICommand ShowTextBlocksButtonClicked => new Command(() => TextBlockListViewIsVisible = true);
         public ICommand CloseTextBlockViewButtonClicked => new Command(() => TextBlockListViewIsVisible = false);

@@ -30,7 +30,7 @@ namespace NortaTro.Views
             });
 
             viewModel.AllowLandscapeOrientation();
-            TitleViewOrderInfo titleView = new TitleViewOrderInfo(backbutton: true, logButton: false, rightSideText: true, hasRightSideButtons: false, rightSideText2: "Datenbank", hideHeader: false);
+            TitleViewOrderInfo titleView = new TitleViewOrderInfo(true, false, true, false, "Datenbank", false);
             NavigationPage.SetTitleView(this, titleView);
         }
 

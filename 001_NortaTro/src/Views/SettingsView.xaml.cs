@@ -1,12 +1,9 @@
 using System;
 using NortaTro.Converters;
 using NortaTro.Helpers;
-using NortaTro.Messages;
-using NortaTro.Messages.AppMessageFactory;
 using NortaTro.Models;
 using NortaTro.Services.KeyboardListener;
 using NortaTro.ViewModels;
-using Syncfusion.SfComboBox.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Microsoft.AppCenter.Analytics;

@@ -35,6 +35,8 @@ public class TransferStaffLocation : BaseDataService
                 staffLocationEntity.Id = 0;
                 var xResult = new TransferResult();
                 var staffLocation = this.PrepareStaffLocationModel(staffLocationEntity);
+                // The row itself keeps its local id, so the update and the delete below find it.
+                staffLocationEntity.Id = saveId;
                 xResult = await this._httpRequestService.PostData(staffLocation, "/api/StaffLocation");
                 transferResult.ErrorString = xResult.ErrorString;
                 // A positive server id is required as well, because the local row is deleted right
