@@ -87,7 +87,7 @@ namespace NortaTro.Tests
             device.Tap("Loggen");
             device.Tap("Info");
             Assert.Equal("True", Xamarin.Forms.Application.Current.Properties["enable_LoggingInfo"]);
-            device.Tap("Verbindung prüfen");
+            Assert.Contains("Verbindung erfolgreich.", device.Tap("Verbindung prüfen"));
             device.Answer("Abbrechen");
 
             var screen = device.Tap("Log");
