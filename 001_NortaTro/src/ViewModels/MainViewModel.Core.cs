@@ -522,7 +522,7 @@ namespace NortaTro.ViewModels
         public ICommand LogoutCommand => new Command(async () => await ExecuteLogoutCommand());
         public ICommand OfflineModeCheckboxChecked => new Command(() => ExecuteOfflineModeCheckboxChecked());
         public ICommand SettingsButtonClickedCommand => new Command(() => ClearOverlay());
-        public ICommand OpenScanButtonClicked => new Command(() => ClearOverlay());
+        public ICommand OpenScanButtonClicked => new Command(async () => { ClearOverlay(); await _navigationService.NavigateToAsync<BarcodeScanningViewModel>(); });
         public ICommand ShowOrderDetailsButtonClickedCommand => new Command(async () => await ExecuteShowOrderDetailsButtonClickedCommand());
         public ICommand EditOrderButtonClickedCommand => new Command(() => ExecuteEditOrderButtonClickedCommand());
         public ICommand NavigateToActiveOrderButtonClicked => new Command(async () => await ExecuteNavigateToOrder(ActiveOrderModel));
@@ -574,9 +574,9 @@ namespace NortaTro.ViewModels
         public ICommand OrderSortChoicePickerClosedCommand => new Command(async () => await ExecuteOrderPickerClosed());
         public ICommand ShowOrderContextMenuCommand => new Command<object>(async (e) => await ExecuteShowOrderContextMenuCommand(e));
         public ICommand AddOrderButtonClicked => new Command(async () => await ExecuteAddOrderButtonClicked());
-        public ICommand CreateNewOrderFromTemplate => new Command<object>((e) => ClearOverlay());
+        public ICommand CreateNewOrderFromTemplate => new Command<object>(async (e) => { ClearOverlay(); await _navigationService.NavigateToAsync<NewOrderViewModel>((e as Syncfusion.ListView.XForms.ItemTappedEventArgs)?.ItemData); });
         public ICommand ChangeOrderFavoriteStatusClicked => new Command<object>(async (order) => await ExecuteChangeOrderFavoriteStatusClicked(order as OrderModel));
-        public ICommand EditOrderMembersButtonClickedCommand => new Command(() => ClearOverlay());
+        public ICommand EditOrderMembersButtonClickedCommand => new Command(async () => { ClearOverlay(); await _navigationService.NavigateToAsync<EditOrderMembersViewModel>(SelectedOrderListItem); });
         public ICommand EstablishContactButtonClicked => new Command<object>(async (comObject) => await ExecuteEstablishContactButtonClicked(comObject as AddressComObjectModel));
 
         // wage account
@@ -1074,7 +1074,8 @@ namespace NortaTro.ViewModels
         public async Task<bool> CheckForActiveOrder(bool showMessage = true)
         {
             OrderModel order = null;
-            if (int.TryParse(App.activeOrderId, out int activeOrderGarrilixId) && activeOrderGarrilixId > 0)
+            // A new order of this app has no server id yet (0) and is active under that.
+            if (int.TryParse(App.activeOrderId, out int activeOrderGarrilixId))
             {
                 order = await _getOrderDataService.GetOrderModelByGarrilixId(activeOrderGarrilixId);
             }
@@ -1386,7 +1387,10 @@ namespace NortaTro.ViewModels
             _searchedOrderTemplateText = string.Empty;
             OnPropertyChanged(nameof(SearchedOrderTemplateText));
             await LoadTemplateOrders();
-            templateOrderSelectionView = ShowOverlay(templateOrderSelectionView);
+            if (allTemplateOrders.Count == 0)
+                await _navigationService.NavigateToAsync<NewOrderViewModel>();
+            else
+                templateOrderSelectionView = ShowOverlay(templateOrderSelectionView);
         }
 
         private List<OrderModel> allTemplateOrders = new List<OrderModel>();

@@ -155,6 +155,8 @@ namespace NortaTro.ViewModels
         void ExecuteSelectAddressButtonClicked(string addressToSelect)
         {
             _addressToSelect = addressToSelect;
+            // The results of the other address (only debitors for the client) do not stay.
+            Addresses = null;
             selectAddressView = ShowOverlay(selectAddressView);
             selectAddressView.Title = addressToSelect == "Client" ? "Kunde wählen:" : "Lieferadresse wählen:";
         }

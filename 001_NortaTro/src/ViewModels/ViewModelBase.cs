@@ -43,7 +43,12 @@ namespace NortaTro.ViewModels
         #endregion
 
         #region PROPERTIES
-        public string Name { get; set; }
+        private string _name;
+        public string Name
+        {
+            get => _name;
+            set => SetProperty(ref _name, value);
+        }
 
         public string activeOrderId => App.activeOrderId;
 
@@ -86,6 +91,11 @@ namespace NortaTro.ViewModels
         {
             return _navigationService.GoBackAsync();
         }
+
+        /// <summary>
+        /// The title bar's back button (TitleViewOrderInfo), as the hardware back key.
+        /// </summary>
+        public System.Windows.Input.ICommand BackButtonClickedCommand => new Command(async () => await BackButtonPressed());
 
         /// <summary>
         /// Back to the main view; reloadOrders makes it load the orders again.
