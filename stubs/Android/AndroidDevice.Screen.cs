@@ -63,6 +63,8 @@ namespace NortaTro.Device
                 text.AppendLine("-- Auswahl offen: " + _pick.Value.Intent.Type + " --");
             foreach (var toast in Toasts)
                 text.AppendLine("Toast: " + toast);
+            foreach (var opened in Opened)
+                text.AppendLine("Geöffnet: " + opened);
             return text.ToString();
         }, true);
 

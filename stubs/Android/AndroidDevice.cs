@@ -20,6 +20,7 @@ namespace NortaTro.Device
         private readonly List<Activity> _activities = new List<Activity>();
         private readonly List<object> _dialogs = new List<object>();
         private readonly List<string> _toasts = new List<string>();
+        private readonly List<string> _opened = new List<string>();
         private readonly HashSet<string> _granted = new HashSet<string>();
         private (Activity Activity, Intent Intent, int RequestCode)? _pick;
         private List<Page> _shown = new List<Page>();
@@ -45,6 +46,10 @@ namespace NortaTro.Device
         public Activity Activity => Platform.OnUi(() => _activities.LastOrDefault(), true);
         public bool InBackground { get; private set; }
         public IReadOnlyList<string> Toasts { get { lock (_toasts) return _toasts.ToList(); } }
+        /// <summary>
+        /// The files and addresses the launcher handed to other apps since the last input.
+        /// </summary>
+        public IReadOnlyList<string> Opened { get { lock (_toasts) return _opened.ToList(); } }
         private string PermissionsFile => Path.Combine(DataFolder, "permissions.txt");
 
         #region Start and activities
@@ -135,6 +140,15 @@ namespace NortaTro.Device
         }
 
         /// <summary>
+        /// The launcher (Essentials) hands a file or an address to another app; the screen shows it.
+        /// </summary>
+        public void Open(string what)
+        {
+            lock (_toasts)
+                _opened.Add(what);
+        }
+
+        /// <summary>
         /// Xamarin.Forms' alert, action sheet and prompt messages are the dialogs on the screen.
         /// </summary>
         internal void SubscribeDialogs()
@@ -155,7 +169,10 @@ namespace NortaTro.Device
         public void Run(Action action)
         {
             lock (_toasts)
+            {
                 _toasts.Clear();
+                _opened.Clear();
+            }
             Platform.OnUi(() => { action(); return 0; }, false);
             WaitIdle();
         }
@@ -224,7 +241,10 @@ namespace NortaTro.Device
         private string Input(Action<List<Item>> action)
         {
             lock (_toasts)
+            {
                 _toasts.Clear();
+                _opened.Clear();
+            }
             Platform.OnUi(() =>
             {
                 if (InBackground)

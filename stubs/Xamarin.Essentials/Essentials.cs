@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Essentials: the device services the app calls. The device stand-in sets
-// the network state and the location fix; launcher calls print what they would open.
+// the network state and the location fix; launcher calls print what they would open and show it on the device.
 using System;
 using System.Threading.Tasks;
 
@@ -116,6 +116,7 @@ namespace Xamarin.Essentials
         private static Task Open(string what)
         {
             Console.WriteLine("open: " + what);
+            NortaTro.Device.AndroidDevice.Current?.Open(what);
             return Task.CompletedTask;
         }
     }

@@ -376,7 +376,7 @@ namespace NortaTro.ViewModels
             try
             {
                 Order order = await _getOrderDataService.GetOrderByGarrilixIdAsync(row.Docu.GarrilixOrderId);
-                string path = ReportHelper.GetFullReportPath(string.Empty, order?.DocumentNumber, BaseDocumentType.Documentation, row.Docu, order);
+                string path = ReportHelper.GetFullReportPath(row.Docu.Number, order?.DocumentNumber, BaseDocumentType.Documentation, row.Docu, order);
                 if (System.IO.File.Exists(path)
                     && await _dialogService.ShowChoiceDialog("Dokumentation anzeigen", ChoiceDialogCancelButton, null, "Dokumentation neu erstellen", "bestehende Dokumentation anzeigen") == "bestehende Dokumentation anzeigen")
                 {
@@ -404,8 +404,7 @@ namespace NortaTro.ViewModels
         }
 
         /// <summary>
-        /// The e-mail to the documentation's members marked for e-mail. The new e-mail screen is the
-        /// e-mail issue's (NewEmailViewModel); until it is in the build the mail is only prepared.
+        /// The e-mail to the documentation's members marked for e-mail, in the new e-mail screen.
         /// </summary>
         private async Task EmailToProjectMemberAsync(object id)
         {
@@ -424,8 +423,10 @@ namespace NortaTro.ViewModels
                 OrderId = row.Docu.OrderId,
                 GarrilixOrderId = row.Docu.GarrilixOrderId,
                 SendEmailToDocuMember = true,
+                EmailRecipientsAddressComObjectModels = new ObservableCollection<AddressComObjectModel>((await _docuDataService.GetDocuAddressAssignsByDocuLocalIdAsync(row.Id))
+                    .Where(i => i.EmailList && i.PreferedEmailComObject != null).Select(i => i.PreferedEmailComObject)),
             };
-            await Task.CompletedTask;
+            await _navigationService.NavigateToAsync<NewEmailViewModel>(email);
         }
 
         /// <summary>

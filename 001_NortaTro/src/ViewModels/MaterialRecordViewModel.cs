@@ -1,9 +1,12 @@
 using NortaTro.ContentViews;
 using NortaTro.Data.Entities;
 using NortaTro.Enums;
+using NortaTro.Helpers;
 using NortaTro.Models;
 using NortaTro.Services;
+using NortaTro.Services.Connection;
 using NortaTro.Services.Data;
+using NortaTro.Services.Data.Transfer;
 using NortaTro.Services.Dialog;
 using NortaTro.Services.HttpRequest;
 using NortaTro.Services.Message;
@@ -50,11 +53,14 @@ namespace NortaTro.ViewModels
         private EmailDataService _emailDataService { get; }
         // Article selection and scan of the delivery note editor, working on this view's positions.
         private EditDeliveryNoteViewModel _positionEditor { get; }
+        private TransferCreatePdf _transferCreatePdf { get; }
+        private ConnectionService _connectionService { get; }
         #endregion
 
         public MaterialRecordViewModel(IDialogService dialogService, INavigationService navigationService, IHttpRequestService httpRequestService, IMessageService messageService, LogService logService,
             MobileProfileDataService mobileProfileDataService, DeliveryNoteDataService deliveryNoteDataService, GetOrderDataService getOrderDataService,
-            ArticleDataService articleDataService, EmailDataService emailDataService, EditDeliveryNoteViewModel positionEditor)
+            ArticleDataService articleDataService, EmailDataService emailDataService, EditDeliveryNoteViewModel positionEditor,
+            TransferCreatePdf transferCreatePdf, ConnectionService connectionService)
             : base(dialogService, navigationService, httpRequestService, messageService, logService)
         {
             _mobileProfileDataService = mobileProfileDataService;
@@ -63,6 +69,8 @@ namespace NortaTro.ViewModels
             _articleDataService = articleDataService;
             _emailDataService = emailDataService;
             _positionEditor = positionEditor;
+            _transferCreatePdf = transferCreatePdf;
+            _connectionService = connectionService;
         }
 
         #region Properties
@@ -216,8 +224,70 @@ namespace NortaTro.ViewModels
                 positionListView = ShowOverlay(positionListView);
                 positionListView.Positions = SelectedDeliveryNote.Positions;
                 positionListView.EditBtnCommand = new Command(async () => await _navigationService.NavigateToAsync<EditDeliveryNoteViewModel>(SelectedDeliveryNote));
+                positionListView.PrintBtnCommand = new Command(async () => await ExecutePrintDeliveryNoteButtonClicked(SelectedDeliveryNote));
+                positionListView.MailBtnCommand = new Command(async () => await ExecuteMailDeliveryNoteButtonClicked(SelectedDeliveryNote));
                 positionListView.Title = "Lieferschein " + SelectedDeliveryNote.DocumentNumber;
             }
+        }
+
+        /// <summary>
+        /// Shows the existing PDF or creates a new one on the server, which needs a connection.
+        /// </summary>
+        private async Task ExecutePrintDeliveryNoteButtonClicked(DeliveryNoteModel deliveryNote)
+        {
+            try
+            {
+                var path = ReportHelper.GetFullReportPath(deliveryNote.DocumentNumber, orderNumber, BaseDocumentType.DeliveryNote);
+                if (System.IO.File.Exists(path))
+                {
+                    switch (await _dialogService.ShowChoiceDialog("Lieferschein anzeigen", ChoiceDialogCancelButton, null, "Lieferschein neu erstellen", "bestehenden Lieferschein anzeigen"))
+                    {
+                        case "bestehenden Lieferschein anzeigen":
+                            await ReportHelper.OpenPdf(path, _dialogService, _navigationService);
+                            return;
+                        case "Lieferschein neu erstellen":
+                            break;
+                        default:
+                            return;
+                    }
+                }
+                if (!(await _connectionService.CheckConnection()).IsConnectAble)
+                {
+                    await _dialogService.ShowAlertAsync("Lieferschein kann im Offline-Modus nicht erstellt werden.", "Lieferschein anzeigen", "OK");
+                    return;
+                }
+                IsBusy = true;
+                await ReportHelper.CreateAndShowFile(deliveryNote, path, _transferCreatePdf, _dialogService, _navigationService, _logService);
+            }
+            catch (Exception ex)
+            {
+                await _dialogService.ShowAlertAsync("Fehler beim Erstellen der PDF-Datei", "PDF erstellen", "OK");
+                await _logService.WriteLogAsync(ex);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+        }
+
+        /// <summary>
+        /// Opens the new e-mail for the delivery note, when a sender is set up.
+        /// </summary>
+        private async Task ExecuteMailDeliveryNoteButtonClicked(DeliveryNoteModel deliveryNote)
+        {
+            var sender = await _mobileProfileDataService.GetMobileSettingProfileSettingValue(SysMobileSettingEnum.EmailSenderAddress);
+            Boolean.TryParse(await _mobileProfileDataService.GetMobileSettingProfileSettingValue(SysMobileSettingEnum.EmailSenderAddressFromStaff), out bool senderFromStaff);
+            if (string.IsNullOrEmpty(sender) && !senderFromStaff)
+            {
+                await _dialogService.ShowAlertAsync("Email Funktion ist nicht eingerichtet.", "Email senden", "OK");
+                return;
+            }
+            await _navigationService.NavigateToAsync<NewEmailViewModel>(new EmailModel
+            {
+                AddressId = deliveryNote.DebitorId,
+                BaseDocumentId = deliveryNote.GarrilixId,
+                BaseDocumentType = BaseDocumentType.DeliveryNote
+            });
         }
         #endregion
 

@@ -17,8 +17,6 @@ using NortaTro.Services.Data;
 using NortaTro.Services.Dialog;
 using NortaTro.Services.HttpRequest;
 using NortaTro.Services.Message;
-using NortaTro.Utils;
-using NortaTro.Validations;
 using NortaTro.Views;
 using Newtonsoft.Json;
 using Telerik.XamarinForms.RichTextEditor;
@@ -684,10 +682,12 @@ namespace NortaTro.ViewModels
                 // Delivery notes return to the material record screen with parameter 1.
                 await _navigationService.NavigateToAsync<MaterialRecordViewModel>(1);
               }
+#if POP_SCREEN
               else if (NewEmail.BaseDocumentType == BaseDocumentType.ProofOfPerformance)
               {
                 await _navigationService.NavigateToAsync<ProofOfPerformanceViewModel>();
               }
+#endif
               else if (NewEmail.BaseDocumentType == BaseDocumentType.Documentation)
               {
                 await _navigationService.NavigateToAsync<DocuViewModel>();
