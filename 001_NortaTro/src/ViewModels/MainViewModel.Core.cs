@@ -67,6 +67,7 @@ namespace NortaTro.ViewModels
         private TemplateOrderSelectionView templateOrderSelectionView;
 
         private int clientId => _clientId;
+        private static readonly System.Globalization.CultureInfo german = new System.Globalization.CultureInfo("de-DE");
         private IMessageService cef => _messageService;
         #endregion
 
@@ -337,7 +338,7 @@ namespace NortaTro.ViewModels
                 }
             }
         }
-        public string SelectDateButtonName => CalendarSelectedDate.ToString("ddd dd.MM.yyyy");
+        public string SelectDateButtonName => CalendarSelectedDate.ToString("ddd dd.MM.yyyy", german);
         public bool GoForthCalendarSelectedDayButtonIsEnabled => CalendarSelectedDate < DateTime.Today;
         public bool GoBackCalendarSelectedDayButtonIsEnabled => true;
         public bool DashboardWageViewIsGrid { get => _dashboardWageViewIsGrid; set { SetProperty(ref _dashboardWageViewIsGrid, value); OnPropertyChanged(nameof(ChangeDashboardWageViewIcon)); } }
@@ -433,7 +434,7 @@ namespace NortaTro.ViewModels
         public string ChangeWageAccountViewButtonText => WageAccountSumIsSelected ? "Monatsübersicht" : "Zeitkonten";
         public string WageAccountViewTitle => WageAccountSumIsSelected ? "Zeitkonten" : "Monatsübersicht";
         public ObservableCollection<StaffDayModel> StaffDaysMonthView { get => _staffDaysMonthView; set => SetProperty(ref _staffDaysMonthView, value); }
-        public string CurrentMonthLabel => _shownMonth.ToString("MMMM yyyy");
+        public string CurrentMonthLabel => _shownMonth.ToString("MMMM yyyy", german);
         /// <summary>
         /// Shows the other month: back to the previous while the current is shown, else forward.
         /// </summary>
@@ -521,7 +522,7 @@ namespace NortaTro.ViewModels
         public ICommand RefreshAll => new Command(async () => await ExecuteRefreshAll(true));
         public ICommand LogoutCommand => new Command(async () => await ExecuteLogoutCommand());
         public ICommand OfflineModeCheckboxChecked => new Command(() => ExecuteOfflineModeCheckboxChecked());
-        public ICommand SettingsButtonClickedCommand => new Command(() => ClearOverlay());
+        public ICommand SettingsButtonClickedCommand => new Command(async () => { ClearOverlay(); await _navigationService.NavigateToAsync<SettingsViewModel>(); });
         public ICommand OpenScanButtonClicked => new Command(() => ClearOverlay());
         public ICommand ShowOrderDetailsButtonClickedCommand => new Command(async () => await ExecuteShowOrderDetailsButtonClickedCommand());
         public ICommand EditOrderButtonClickedCommand => new Command(() => ExecuteEditOrderButtonClickedCommand());
@@ -533,7 +534,7 @@ namespace NortaTro.ViewModels
         public ICommand NewWageButtonClickedCommand => new Command(() => ClearOverlay());
         public ICommand GoToDeliveryNotesViewButtonClicked => new Command(async () => { if (await CheckForActiveOrder()) await _navigationService.NavigateToAsync<MaterialRecordViewModel>(); });
         public ICommand GoToProofOfPerformanceViewButtonClicked => new Command(async () => await CheckForActiveOrder());
-        public ICommand GoToDocuButtonClicked => new Command(async () => await CheckForActiveOrder());
+        public ICommand GoToDocuButtonClicked => new Command(async () => { if (await CheckForActiveOrder()) { ClearOverlay(); await _navigationService.NavigateToAsync<DocuViewModel>(); } });
         public ICommand NavigateToOrderPartialGroupsButtonClicked => new Command(async () => await ExecuteNavigateToOrderPartialGroupsButtonClicked());
         public ICommand NfcScanStaffButtonClicked => new Command(async () => await ExecuteNfcScanStaffButtonClicked());
 
@@ -656,6 +657,10 @@ namespace NortaTro.ViewModels
                 OverViewTabItemCollIsInitialized = false;
                 OverViewTabItemCollection = CreateOverviewTabs();
                 OverViewTabItemCollIsInitialized = true;
+
+                // The login's first sync is done: from now on a failed connection check switches to
+                // the automatic offline mode.
+                App.isFirstStart = false;
             }
             catch (Exception ex)
             {
@@ -763,6 +768,7 @@ namespace NortaTro.ViewModels
             TimeRounding.settingMinAmountRoundingDown = minAmountRoundingDown;
             TimeRounding.settingRoundingTimeFrom = await GetBoolSetting(SysMobileSettingEnum.RoundingTimeFrom);
             TimeRounding.settingRoundingTimeTo = await GetBoolSetting(SysMobileSettingEnum.RoundingTimeTo);
+            Base.ViewModelLocator.Resolve<LocationTrackingService>().SetSettingTrackLocation(await GetBoolSetting(SysMobileSettingEnum.TrackLocation));
 
             var accountTypes = await _dbService.GetDbTable<WageAccountType>();
             for (int account = 1; account <= 20; account++)
@@ -882,7 +888,16 @@ namespace NortaTro.ViewModels
         public void StartSyncTimerTasks()
         {
             SyncTimer = new Timer(TimeSpan.FromMinutes(syncTimerMinutes).TotalMilliseconds) { AutoReset = true };
-            SyncTimer.Elapsed += (s, e) => Device.BeginInvokeOnMainThread(async () => await ExecuteRefreshAll(false));
+            SyncTimer.Elapsed += (s, e) => Device.BeginInvokeOnMainThread(async () =>
+            {
+                // A main page that was replaced (after a logout) syncs no more.
+                if ((Application.Current?.MainPage as NavigationPage)?.RootPage?.BindingContext != this)
+                {
+                    StopSyncTimer();
+                    return;
+                }
+                await ExecuteRefreshAll(false);
+            });
             SyncTimer.Start();
         }
 
@@ -1003,7 +1018,7 @@ namespace NortaTro.ViewModels
         /// </summary>
         private void ExecuteOfflineModeCheckboxChecked()
         {
-            if (OfflineModeIsChecked != ConnectionState.ManualOfflineModeIsActive)
+            if (OfflineModeIsChecked != ConnectionState.AnyOfflineModeIsActive())
             {
                 ConnectionState.SetManualOfflineMode(OfflineModeIsChecked);
             }
@@ -1428,31 +1443,41 @@ namespace NortaTro.ViewModels
             try
             {
                 var wages = await _wageDataService.GetWagesByDateAsync(CalendarSelectedDate, GetShownStaffIds());
+                Wages = new ObservableCollection<WageModel>(await PrepareWageModels(wages));
+
                 var wageTypes = await _wageTypeDataService.GetWageTypesAsync() ?? new List<WageType>();
-                var wageGroups = await _wageGroupDataService.GetWageGroups() ?? new List<WageGroup>();
-                var staffs = await _staffDataService.GetMultipleStaffsById(wages.Select(i => i.GarrilixStaffId).Distinct().ToList()) ?? new List<Staff>();
-
-                var models = new List<WageModel>();
-                foreach (var wage in wages)
-                {
-                    var model = await PrepareWageModel(wage);
-                    var wageType = wageTypes.FirstOrDefault(i => i.GarrilixId == wage.WageTypeId);
-                    model.Kind = wageType?.Kind;
-                    model.WageTypeName = wageType?.Name;
-                    model.StaffName = staffs.FirstOrDefault(i => i.GarrilixId == wage.GarrilixStaffId)?.Name;
-                    model.WageGroup1Name = wageGroups.FirstOrDefault(i => i.GarrilixId == wage.GroupId1)?.Name;
-                    model.WageGroup2Name = wageGroups.FirstOrDefault(i => i.GarrilixId == wage.GroupId2)?.Name;
-                    model.WageGroup3Name = wageGroups.FirstOrDefault(i => i.GarrilixId == wage.GroupId3)?.Name;
-                    models.Add(model);
-                }
-                Wages = new ObservableCollection<WageModel>(models.OrderBy(i => i.TimeFromDisplay).ThenBy(i => i.Id));
-
                 UpdateDayButtons(wages.Where(i => i.GarrilixStaffId == GetShownStaffIds().First()).ToList(), wageTypes);
             }
             catch (Exception ex)
             {
                 await _logService.WriteLogAsync(ex, filePath, nameof(LoadWages));
             }
+        }
+
+        /// <summary>
+        /// The bookings as shown, in time order, with their staff member, wage type and group
+        /// names and their edit and delete rights.
+        /// </summary>
+        private async Task<List<WageModel>> PrepareWageModels(List<Wage> wages)
+        {
+            var wageTypes = await _wageTypeDataService.GetWageTypesAsync() ?? new List<WageType>();
+            var wageGroups = await _wageGroupDataService.GetWageGroups() ?? new List<WageGroup>();
+            var staffs = await _staffDataService.GetMultipleStaffsById(wages.Select(i => i.GarrilixStaffId).Distinct().ToList()) ?? new List<Staff>();
+
+            var models = new List<WageModel>();
+            foreach (var wage in wages)
+            {
+                var model = await PrepareWageModel(wage);
+                var wageType = wageTypes.FirstOrDefault(i => i.GarrilixId == wage.WageTypeId);
+                model.Kind = wageType?.Kind;
+                model.WageTypeName = wageType?.Name;
+                model.StaffName = staffs.FirstOrDefault(i => i.GarrilixId == wage.GarrilixStaffId)?.Name;
+                model.WageGroup1Name = wageGroups.FirstOrDefault(i => i.GarrilixId == wage.GroupId1)?.Name;
+                model.WageGroup2Name = wageGroups.FirstOrDefault(i => i.GarrilixId == wage.GroupId2)?.Name;
+                model.WageGroup3Name = wageGroups.FirstOrDefault(i => i.GarrilixId == wage.GroupId3)?.Name;
+                models.Add(model);
+            }
+            return models.OrderBy(i => i.TimeFromDisplay).ThenBy(i => i.Id).ToList();
         }
 
         /// <summary>
@@ -1830,13 +1855,9 @@ namespace NortaTro.ViewModels
             if (staffDay == null)
                 return;
 
-            var models = new List<WageModel>();
-            foreach (var wage in await _wageDataService.GetWagesByDateAsync(staffDay.Date, new List<int> { GetShownStaffId() }))
-            {
-                models.Add(await PrepareWageModel(wage));
-            }
-            WagesStaffDayDetailView = new ObservableCollection<WageModel>(models.OrderBy(i => i.TimeFromDisplay));
-            StaffDaysDetailViewHeader = staffDay.Date.ToString("dddd, dd.MM.yyyy");
+            var wages = await _wageDataService.GetWagesByDateAsync(staffDay.Date, new List<int> { GetShownStaffId() });
+            WagesStaffDayDetailView = new ObservableCollection<WageModel>(await PrepareWageModels(wages));
+            StaffDaysDetailViewHeader = staffDay.Date.ToString("dddd, dd.MM.yyyy", german);
             staffDaysDetailView = ShowOverlay(staffDaysDetailView);
         }
         #endregion
