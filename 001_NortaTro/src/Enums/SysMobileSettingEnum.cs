@@ -24,6 +24,8 @@ namespace NortaTro.Enums
         EmailTextFooter,
         EnableDocusFromProofsOfPerformance,
         EnableTempTeams,
-        CustomerInternalState
+        CustomerInternalState,
+        EditHeaderProofOfPerformance,
+        EditFooterProofOfPerformance
     }
 }

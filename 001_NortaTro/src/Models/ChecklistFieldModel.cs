@@ -1,4 +1,6 @@
+using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using NortaTro.Data.Entities;
@@ -36,6 +38,9 @@ namespace NortaTro.Models
         private bool _isDateEmpty = true;
         private string _selectDateButtonName = "Datum wählen";
         private string _selectTimeButtonName = "Zeit wählen";
+        private const string SelectDateCaption = "Datum wählen";
+        private const string SelectTimeCaption = "Zeit wählen";
+        private const string DateFormat = "dd.MM.yyyy";
 
         #region Synced fields
         public int Id { get; set; }
@@ -206,6 +211,80 @@ namespace NortaTro.Models
                     OnPropertyChanged("SelectTimeButtonName");
                 }
             }
+        }
+
+        /// <summary>
+        /// Image drawn for the field in an HTML checklist (its signature pad); stored as the
+        /// answer's binary value.
+        /// </summary>
+        public byte[] InputBinary { get; set; }
+        #endregion
+
+        #region Answer
+        /// <summary>
+        /// A stored field; Id and ChecklistId are the server ids the answers are kept under.
+        /// </summary>
+        public static ChecklistFieldModel ConvertFromEntity(ChecklistField field)
+        {
+            return new ChecklistFieldModel
+            {
+                Id = field.GarrilixId,
+                ClientId = field.ClientId,
+                ChecklistId = field.ChecklistId,
+                Type = field.Type,
+                Width = field.Width,
+                Height = field.Height,
+                Len = field.Len,
+                DecimalPoint = field.DecimalPoint,
+                Name = field.Name,
+                Description = field.Description,
+                Unit = field.Unit,
+                Mandatory = field.Mandatory,
+                DefaultValue = field.DefaultValue,
+                Valid = field.Valid,
+                Deleted = field.Deleted,
+                Sort = field.Sort
+            };
+        }
+
+        /// <summary>
+        /// The entered value as the answer's text: a date as dd.MM.yyyy, a time as HH:mm, a date
+        /// with time as both, a check box as true/false; empty when nothing is entered.
+        /// </summary>
+        public string GetValueCharacter()
+        {
+            string date = IsDateEmpty || SelectDateButtonName == SelectDateCaption ? string.Empty : SelectDateButtonName;
+            string time = SelectTimeButtonName == SelectTimeCaption ? string.Empty : SelectTimeButtonName;
+            if (IsBoolean) return InputBoolean.ToString().ToLower();
+            if (IsMail) return InputMail ?? string.Empty;
+            if (IsPassword) return InputPassword ?? string.Empty;
+            if (IsDate) return date;
+            if (IsTime) return time ?? string.Empty;
+            if (IsDateTime) return (date + " " + time).Trim();
+            return InputString ?? string.Empty;
+        }
+
+        /// <summary>
+        /// Shows a stored answer (or the field's default value) in the inputs.
+        /// </summary>
+        public void SetValue(string valueCharacter, byte[] valueBinary = null)
+        {
+            InputBinary = valueBinary;
+            var value = valueCharacter ?? string.Empty;
+            if (IsBoolean) { InputBoolean = value.ToLower() == "true" || value == "1"; return; }
+            if (IsMail) { InputMail = value; return; }
+            if (IsPassword) { InputPassword = value; return; }
+            if (IsDate || IsTime || IsDateTime)
+            {
+                var parts = value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                var datePart = IsTime ? null : Array.Find(parts, p => DateTime.TryParseExact(p, DateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out _));
+                var timePart = IsDate ? null : Array.Find(parts, p => p.Contains(":"));
+                IsDateEmpty = datePart == null;
+                SelectDateButtonName = datePart ?? SelectDateCaption;
+                SelectTimeButtonName = timePart ?? SelectTimeCaption;
+                return;
+            }
+            InputString = value;
         }
         #endregion
 

@@ -57,6 +57,11 @@ namespace NortaTro.Models
         /// open positions.
         /// </summary>
         public string WageStaffName { get; set; }
+        /// <summary>
+        /// The wage the position was made from is an extra effort ("Regie"); the list of open
+        /// positions filters on it.
+        /// </summary>
+        public bool WageAfterEffort { get; set; }
 
         /// <summary>
         /// Description with the info text on a second line when there is one.

@@ -34,6 +34,8 @@ namespace NortaTro.ViewModels.Base
 
             foreach (var type in types.Where(t => t.IsSubclassOf(typeof(ViewModelBase))))
                 Services.AddTransient(type);
+            // one instance: the HTML checklist view's view model is the one the edit pages initialize
+            Services.AddSingleton<ChecklistWebViewViewModel>();
 
             BuildContainer();
         }
