@@ -5,11 +5,11 @@ using Syncfusion.ListView.XForms;
 using Syncfusion.SfPicker.XForms;
 using Syncfusion.XForms.TextInputLayout;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
 namespace NortaTro.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProofOfPerformanceChecklistsView : ContentView
     {
         /// <summary>
@@ -40,7 +40,7 @@ namespace NortaTro.Views
                 AutoFitMode = AutoFitMode.DynamicHeight,
                 IsScrollBarVisible = false,
                 ItemSpacing = new Thickness(2),
-                ItemTemplate = new DataTemplate(CreateChecklistItemTemplate)
+                ItemTemplate = CreateChecklistTemplate()
             };
             listView.SetBinding(SfListView.ItemsSourceProperty, new Binding("Checklists"));
             listView.SetBinding(SfListView.SelectedItemProperty, new Binding("SelectedChecklistItem", BindingMode.TwoWay));

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace NortaTro.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProofOfPerformanceChecklistsView : ContentView
     {
         /// <summary>
@@ -115,7 +114,7 @@ namespace NortaTro.Views
                     ItemSpacing = new Thickness(10),
                     SelectionMode = Syncfusion.ListView.XForms.SelectionMode.Multiple,
                     AutoFitMode = AutoFitMode.DynamicHeight,
-                    ItemTemplate = CreateChecklistFieldTemplate()
+                    ItemTemplate = new DataTemplate(LoadDataTemplate)
                 };
                 Grid.SetRow(checklistListView, 0);
                 checklistListView.SetBinding(SfListView.ItemsSourceProperty, "ChecklistFields");
@@ -131,7 +130,7 @@ namespace NortaTro.Views
                 // "ChecklistListView" without a duplicate-name clash between cells.
                 var nameScope = new NameScope();
                 NameScope.SetNameScope(cell, nameScope);
-                nameScope.RegisterName("ChecklistListView", checklistListView);
+                ((INameScope)nameScope).RegisterName("ChecklistListView", checklistListView);
                 // Sets StyleId only when none is set yet, so an existing value is kept.
                 if (checklistListView.StyleId == null)
                 {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using NortaTro.Behaviors;
 
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.TextInputLayout;
@@ -8,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace NortaTro.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ProofOfPerformanceChecklistsView : ContentView
 	{
 		/// <summary>
@@ -168,9 +168,8 @@ namespace NortaTro.Views
 			passwordInputLayout.SetBinding(VisualElement.IsVisibleProperty, "IsPassword");
 
 			var booleanCheckBox = new SfCheckBox();
-			// OneWay here too, so the checkbox shows InputBoolean but does not write it back
-			// through the binding.
-			booleanCheckBox.SetBinding(ToggleButton.IsCheckedProperty, "InputBoolean", BindingMode.OneWay);
+			// TwoWay: ticking the box is the field's answer.
+			booleanCheckBox.SetBinding(ToggleButton.IsCheckedProperty, "InputBoolean", BindingMode.TwoWay);
 
 			var booleanLayout = new StackLayout
 			{

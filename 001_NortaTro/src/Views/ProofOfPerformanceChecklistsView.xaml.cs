@@ -14,9 +14,15 @@ namespace NortaTro.Views
         /// </summary>
         public EditProofOfPerformanceViewModel viewModel;
 
+        /// <summary>
+        /// The checklists list, built in InitializeComponent (.2); the templates bind the page's
+        /// commands through its BindingContext.
+        /// </summary>
+        private SfListView listView;
+
         public ProofOfPerformanceChecklistsView()
         {
-            // Builds the compiled XAML; named controls stay null until this runs.
+            // Builds the page in code (.2); named controls stay null until this runs.
             InitializeComponent();
         }
     }
