@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -147,6 +148,9 @@ namespace NortaTro.Device
                 case ActivityIndicator busy when busy.IsRunning:
                     Add(items, busy, row, null, "(lädt …)");
                     break;
+                case WebView web:
+                    Add(items, web, row, null, "Webseite" + NameOf(web) + ": " + PageText(web.Source));
+                    break;
                 case ListView list:
                     WalkList(list, items);
                     return;
@@ -227,6 +231,19 @@ namespace NortaTro.Device
                     return view.IsEnabled ? () => tap.SendTapped(view) : (Action)null;
             }
             return null;
+        }
+
+        /// <summary>
+        /// The text of an HTML page as it reads; its inputs show as [name] and a signature field as [Unterschrift name].
+        /// </summary>
+        private static string PageText(WebViewSource source)
+        {
+            var html = (source as HtmlWebViewSource)?.Html ?? (source as UrlWebViewSource)?.Url ?? "";
+            html = Regex.Replace(html, "<script.*?</script>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            html = Regex.Replace(html, "<(input|select|textarea)[^>]*name=\"([^\"]*)\"[^>]*>", " [$2] ", RegexOptions.IgnoreCase);
+            html = Regex.Replace(html, "<[^>]*data-signature=\"([^\"]*)\"[^>]*>", " [Unterschrift $1] ", RegexOptions.IgnoreCase);
+            html = Regex.Replace(html, "<[^>]*>", " ");
+            return Regex.Replace(System.Net.WebUtility.HtmlDecode(html), "\\s+", " ").Trim();
         }
 
         private static string NameOf(Element element) => element.StyleId == null ? "" : "[" + element.StyleId + "]";

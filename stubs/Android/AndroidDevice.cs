@@ -296,6 +296,19 @@ namespace NortaTro.Device
             _activities.LastOrDefault()?.NewIntent(intent);
         });
 
+        /// <summary>
+        /// The visible web page navigates to the url (a link or a script of the page, as the person uses it).
+        /// </summary>
+        public string Web(string url) => Input(items =>
+        {
+            NoDialog();
+            var web = items.Select(i => i.Element).OfType<WebView>().FirstOrDefault() ?? throw new InvalidOperationException("keine Webseite offen");
+            var args = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, web.Source, url);
+            ((IWebViewController)web).SendNavigating(args);
+            if (!args.Cancel)
+                web.Source = url;
+        });
+
         private void NoDialog()
         {
             if (_dialogs.Count > 0)

@@ -2,7 +2,8 @@
 // fresh phone), `--location LAT,LON` its location fix (none without it). It launches the head's launcher activity and reads commands, one a line: screen, tap <text|name>,
 // type <name|placeholder> <text> (a name with spaces in "quotes"), back, answer <button|text>, scan <text>,
 // nfc <tag id>, photo <file> (the photo or video the camera or gallery gives; "photo" alone cancels), file <file>
-// (the file the file picker gives; "file" alone cancels), sign (a stroke on the open signature pad), quit.
+// (the file the file picker gives; "file" alone cancels), sign (a stroke on the open signature pad), web <url> (the
+// visible web page navigates there, as its links and scripts do), quit.
 // After each command it prints the screen.
 using System;
 using System.IO;
@@ -46,6 +47,7 @@ while ((line = Console.ReadLine()) != null)
             case "back": Console.Write(device.Back()); break;
             case "answer": Console.Write(device.Answer(rest)); break;
             case "nfc": Console.Write(device.Nfc(rest)); break;
+            case "web": Console.Write(device.Web(rest)); break;
             case "type":
                 int end = rest.StartsWith("\"") ? rest.IndexOf('"', 1) : rest.IndexOf(' ');
                 if (end < 0)
