@@ -217,7 +217,7 @@ namespace NortaTro.Device
             foreach (var name in new[] { element.StyleId, element.AutomationId }.Where(n => n != null))
                 item.Names.Add(name);
             bool enabled = !(element is VisualElement visual) || visual.IsEnabled;
-            item.Tap = tap ?? (enabled ? TapOf(element) : null) ?? (row?.Tap);
+            item.Tap = tap ?? (enabled ? TapOf(element) : null) ?? TapBehind(element) ?? (row?.Tap);
             items.Add(item);
             return item;
         }
@@ -248,7 +248,24 @@ namespace NortaTro.Device
             return Regex.Replace(System.Net.WebUtility.HtmlDecode(html), "\\s+", " ").Trim();
         }
 
-        private static string NameOf(Element element) => element.StyleId == null ? "" : "[" + element.StyleId + "]";
+        /// <summary>
+        /// A tap on an input-transparent layer (e.g. the caption laid over a button) reaches the button beneath it.
+        /// </summary>
+        private static Action TapBehind(Element element)
+        {
+            for (var e = element; e != null && !(e is Page) && !(e is Cell); e = e.Parent)
+            {
+                if (e is View { InputTransparent: true } layer && layer.Parent is Layout<View> layout)
+                {
+                    var below = layout.Children.TakeWhile(c => c != layer).OfType<Button>().LastOrDefault(b => b.IsVisible);
+                    if (below != null)
+                        return below.IsEnabled ? below.SendClicked : (Action)null;
+                }
+            }
+            return null;
+        }
+
+                private static string NameOf(Element element) => element.StyleId == null ? "" : "[" + element.StyleId + "]";
 
         private static string ImageName(ImageSource source) => source is FileImageSource file ? Path.GetFileNameWithoutExtension(file.File) : "Bild";
         #endregion
