@@ -876,7 +876,9 @@ namespace NortaTro.ViewModels
                 _wagePositionToEdit = position;
                 App.popWageEditing = true;
                 navigateToWagesViewModel = true;
+#if WAGES_SCREEN
                 await _navigationService.NavigateToAsync<WagesViewModel>(new WageModel().PrepareWageModel(wage));
+#endif
             }
             catch (Exception ex)
             {

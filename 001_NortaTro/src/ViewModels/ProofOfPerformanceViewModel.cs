@@ -825,7 +825,9 @@ namespace NortaTro.ViewModels
                     BaseDocumentType = BaseDocumentType.ProofOfPerformance,
                     EmailRecipientsAddressComObjectModels = new ObservableCollection<AddressComObjectModel>(recipients)
                 };
+#if MAIL_SCREEN
                 await _navigationService.NavigateToAsync<NewEmailViewModel>(emailModel);
+#endif
             }
             else
             {
