@@ -251,7 +251,8 @@ namespace NortaTro.Device
         }
 
         /// <summary>
-        /// A tap on an input-transparent layer (e.g. the caption laid over a button) reaches the button beneath it.
+        /// A tap on an input-transparent layer (e.g. the caption laid over a button) reaches the button beneath it;
+        /// a tap on an element that a later sibling with a tap gesture covers (same grid cell) reaches that sibling.
         /// </summary>
         private static Action TapBehind(Element element)
         {
@@ -262,6 +263,13 @@ namespace NortaTro.Device
                     var below = layout.Children.TakeWhile(c => c != layer).OfType<Button>().LastOrDefault(b => b.IsVisible);
                     if (below != null)
                         return below.IsEnabled ? below.SendClicked : (Action)null;
+                }
+                if (e is View view && view.Parent is Grid grid)
+                {
+                    var cover = grid.Children.SkipWhile(c => c != view).Skip(1).LastOrDefault(c => c.IsVisible && !c.InputTransparent
+                        && Grid.GetRow(c) == Grid.GetRow(view) && Grid.GetColumn(c) == Grid.GetColumn(view) && c.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+                    if (cover != null)
+                        return TapOf(cover);
                 }
             }
             return null;
