@@ -219,9 +219,25 @@ namespace NortaTro.Device
             foreach (var name in new[] { element.StyleId, element.AutomationId }.Where(n => n != null))
                 item.Names.Add(name);
             bool enabled = !(element is VisualElement visual) || visual.IsEnabled;
-            item.Tap = tap ?? (enabled ? TapOf(element) : null) ?? TapBehind(element) ?? (row?.Tap);
+            item.Tap = tap ?? (enabled ? TapOf(element) ?? TapBeneath(element) ?? TapOnTop(element) : null) ?? (row?.Tap);
             items.Add(item);
             return item;
+        }
+
+        /// <summary>
+        /// A caption laid input-transparent over a button (a button with an icon and text on top) taps that button.
+        /// </summary>
+        private static Action TapBeneath(Element element)
+        {
+            for (var e = element; e is View view; e = e.Parent)
+            {
+                if (view.InputTransparent && view.Parent is Layout<View> layout)
+                {
+                    var button = layout.Children.TakeWhile(c => c != view).OfType<Button>().LastOrDefault();
+                    return button != null && button.IsEnabled && button.IsVisible ? () => ((IButtonController)button).SendClicked() : (Action)null;
+                }
+            }
+            return null;
         }
 
         /// <summary>
@@ -251,19 +267,12 @@ namespace NortaTro.Device
         }
 
         /// <summary>
-        /// A tap on an input-transparent layer (e.g. the caption laid over a button) reaches the button beneath it;
-        /// a tap on an element that a later sibling with a tap gesture covers (same grid cell) reaches that sibling.
+        /// A tap on an element that a later sibling with a tap gesture covers (same grid cell) reaches that sibling.
         /// </summary>
-        private static Action TapBehind(Element element)
+        private static Action TapOnTop(Element element)
         {
             for (var e = element; e != null && !(e is Page) && !(e is Cell); e = e.Parent)
             {
-                if (e is View { InputTransparent: true } layer && layer.Parent is Layout<View> layout)
-                {
-                    var below = layout.Children.TakeWhile(c => c != layer).OfType<Button>().LastOrDefault(b => b.IsVisible);
-                    if (below != null)
-                        return below.IsEnabled ? below.SendClicked : (Action)null;
-                }
                 if (e is View view && view.Parent is Grid grid)
                 {
                     var cover = grid.Children.SkipWhile(c => c != view).Skip(1).LastOrDefault(c => c.IsVisible && !c.InputTransparent
