@@ -219,7 +219,7 @@ namespace NortaTro.Device
             foreach (var name in new[] { element.StyleId, element.AutomationId }.Where(n => n != null))
                 item.Names.Add(name);
             bool enabled = !(element is VisualElement visual) || visual.IsEnabled;
-            item.Tap = tap ?? (enabled ? TapOf(element) ?? TapBeneath(element) ?? TapOnTop(element) : null) ?? (row?.Tap);
+            item.Tap = tap ?? (enabled ? TapOnTop(element) ?? TapOf(element) ?? TapBeneath(element) : null) ?? (row?.Tap);
             items.Add(item);
             return item;
         }
@@ -267,19 +267,22 @@ namespace NortaTro.Device
         }
 
         /// <summary>
-        /// A tap on an element that a later sibling with a tap gesture covers (same grid cell) reaches that sibling.
+        /// A tap on an element that a later sibling with a tap gesture covers (same grid cell, the element's or a
+        /// parent's below the nearest tap gesture) reaches that sibling, which lies on top.
         /// </summary>
         private static Action TapOnTop(Element element)
         {
-            for (var e = element; e != null && !(e is Page) && !(e is Cell); e = e.Parent)
+            for (var e = element; e is View view && !(e is Page); e = e.Parent)
             {
-                if (e is View view && view.Parent is Grid grid)
+                if (view.Parent is Grid grid)
                 {
                     var cover = grid.Children.SkipWhile(c => c != view).Skip(1).LastOrDefault(c => c.IsVisible && !c.InputTransparent
                         && Grid.GetRow(c) == Grid.GetRow(view) && Grid.GetColumn(c) == Grid.GetColumn(view) && c.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
                     if (cover != null)
                         return TapOf(cover);
                 }
+                if (view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                    return null;
             }
             return null;
         }

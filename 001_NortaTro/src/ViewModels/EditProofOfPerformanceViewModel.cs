@@ -403,6 +403,8 @@ namespace NortaTro.ViewModels
                 CalendarViewIsVisible = false;
                 TimePickerIsOpen = false;
                 PossiblePositionsDataGridSelectedItems.Clear();
+                // a fresh open-positions view for each proof: its filters set its list in code
+                openPoPPositionView = null;
 
                 orderIdString = App.activeOrderId;
                 orderName = App.activeOrderName;
