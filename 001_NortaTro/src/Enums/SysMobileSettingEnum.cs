@@ -63,6 +63,7 @@ namespace NortaTro.Enums
         RoundingTimeTo,
         DeleteDocus,
         DocuInfoLink,
+        TrackLocation,
         EditHeaderProofOfPerformance,
         EditFooterProofOfPerformance
     }

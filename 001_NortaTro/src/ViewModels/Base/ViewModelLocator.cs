@@ -34,7 +34,9 @@ namespace NortaTro.ViewModels.Base
 
             foreach (var type in types.Where(t => t.IsSubclassOf(typeof(ViewModelBase))))
                 Services.AddTransient(type);
-            // one instance: the HTML checklist view's view model is the one the edit pages initialize
+            // one instance each: the open-positions view works on its page's view model, and the
+            // HTML checklist view's view model is the one the edit pages initialize
+            Services.AddSingleton<EditProofOfPerformanceViewModel>();
             Services.AddSingleton<ChecklistWebViewViewModel>();
 
             BuildContainer();
