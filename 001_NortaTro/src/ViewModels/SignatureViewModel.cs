@@ -155,13 +155,10 @@ namespace NortaTro.ViewModels
                     proofOfPerformance.Signature = jpeg;
                     await _proofOfPerformanceDataService.UpdateProofOfPerformanceAsync(proofOfPerformance);
                 }
-                // The list shows this model: it is locked for editing from now on.
-                _proofOfPerformanceToSign.IsSigned = true;
-                _proofOfPerformanceToSign.State = 1;
-
                 await _syncDataService.SyncToGarrilixMobile();
                 IsBusy = false;
-                await BackButtonPressed();
+                // The list loads again and shows the proof signed.
+                await _navigationService.NavigateToAsync<ProofOfPerformanceViewModel>();
             }
             catch (Exception ex)
             {
