@@ -1,11 +1,18 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using NortaTro.Device;
 using NortaTro.Data.Entities;
 using NortaTro.Enums;
 using NortaTro.Models;
 using NortaTro.Services.Data;
 using NortaTro.Services.Database;
+using NortaTro.ViewModels;
+using NortaTro.ViewModels.Base;
+using SkiaSharp;
+using Xamarin.Forms;
 using Xunit;
 
 namespace NortaTro.Tests
@@ -17,6 +24,81 @@ namespace NortaTro.Tests
     [Collection("app")]
     public class DocumentationTests
     {
+        /// <summary>
+        /// On the main screen behind the documentation licence, with order 24017 active.
+        /// </summary>
+        private static async Task<(AndroidDevice Device, AppHost Host)> StartOnDocumentationAsync()
+        {
+            var (device, host) = await AppHost.StartOnMainScreenAsync();
+            AppHost.AddLicenses(device, SysLicenseEnum.Documentation);
+            device.Run(async () =>
+            {
+                var main = (MainViewModel)((NavigationPage)Application.Current.MainPage).RootPage.BindingContext;
+                await main.SetActiveOrder(await ViewModelLocator.Resolve<GetOrderDataService>().GetOrderModelByGarrilixId(11));
+            });
+            device.Tap("Aktionen");
+            return (device, host);
+        }
+
+        [Fact]
+        public async Task J16_PhotoAndFile_Caption_EditImage_UploadDownloadAndDelete()
+        {
+            var (device, host) = await StartOnDocumentationAsync();
+            await using var _ = host;
+            device.Run(async () =>
+            {
+                var type = (await ViewModelLocator.Resolve<IDbService>().GetDbTable<DocuType>()).First();
+                await ViewModelLocator.Resolve<DocuDataService>().SaveDocu(new Docu { GarrilixOrderId = 11, DocuTypeId = type.Id, GarrilixDocuTypeId = type.GarrilixId, Subject = "Heizraum", DocuDate = DateTime.Today, Valid = true, Visible = true });
+            });
+            device.Tap("Dokumentation");
+            device.Tap("Heizraum");
+            Assert.Contains("0 Dateien", device.Tap("Bilder, Videos, Dateien (0)"));
+
+            string picture = Path.Combine(host.Folder, "foto.jpg");
+            using (var bitmap = new SKBitmap(800, 600))
+            using (var image = SKImage.FromBitmap(bitmap))
+            using (var data = image.Encode(SKEncodedImageFormat.Jpeg, 80))
+                File.WriteAllBytes(picture, data.ToArray());
+            device.Run(() => Plugin.Media.CrossMedia.Supply(picture));
+            string photo = Regex.Match(device.Tap("\uF030"), @"IMG_\d+_\d+\.jpg").Value;
+            string document = Path.Combine(host.Folder, "Angebot.pdf");
+            File.WriteAllText(document, "%PDF-1.4");
+            device.Run(() => Plugin.FilePicker.CrossFilePicker.Supply(document));
+            Assert.Contains("2 Dateien", device.Tap("\uF15B"));
+            var files = device.Platform.Run(() => ViewModelLocator.Resolve<DocuDataService>().GetAllDocuMediaFiles(1));
+            Assert.StartsWith(Path.Combine(device.DataFolder, "files", "1", "24017", "Documentation", "1"), files[0].Filename);
+            Assert.NotNull(files[0].ThumbNail);
+
+            // A new caption is saved and the sync takes the documentation, its files and their records up.
+            device.Tap(photo);
+            device.Answer("Beschriftung ändern");
+            device.Type("subjectEditor", "Heizkessel");
+            device.Tap("Speichern");
+            Assert.Single(host.Store.Rows("Docu"));
+            Assert.Equal(2, host.Store.Rows("DocuFile").Count);
+            Assert.Contains(host.Store.Rows("DocuFile"), r => ConnectorServer.ConnectorStore.Str(r["Subject"]) == "Heizkessel");
+
+            // The edited picture (a text, turned) replaces the file.
+            device.Tap("Heizkessel");
+            device.Answer("Bearbeiten");
+            device.Tap("Text");
+            device.Tap("Drehen");
+            device.Tap("Speichern");
+            using (var edited = SKBitmap.Decode(files[0].Filename))
+                Assert.True(edited.Height > edited.Width);
+
+            // A file that is on the server but not on the device comes down.
+            File.Delete(files[0].Filename);
+            device.Tap("\uF019");
+            var downloaded = device.Platform.Run(() => ViewModelLocator.Resolve<DocuDataService>().GetDocuFileById(files[0].Id)).Filename;
+            Assert.Equal(Path.GetDirectoryName(files[0].Filename), Path.GetDirectoryName(downloaded));
+            Assert.True(File.Exists(downloaded));
+
+            device.Tap("Heizkessel");
+            Assert.DoesNotContain("Heizkessel", device.Answer("Löschen"));
+            Assert.Single(host.Store.Rows("DocuFile"));
+        }
+
         [Fact]
         public async Task Rules_ChildrenOfANewDocuTakeItsServerId_AndADeletedFileGoesAsRecordOrWithItsQueue()
         {
