@@ -41,6 +41,61 @@ namespace NortaTro.Tests
         }
 
         [Fact]
+        public async Task J15_CreateWithTextsAttributeAndMember_SubDocu_LeaveAsks_Filter_Reorder_Delete()
+        {
+            var (device, host) = await StartOnDocumentationAsync();
+            await using var _ = host;
+            Assert.Contains("Dokumentationen (0)", device.Tap("Dokumentation"));
+
+            device.Tap("neue Dokumentation");
+            device.Type("Betreff", "Heizraum");
+            device.Tap("▼");
+            device.Tap("Mangel");
+            device.Tap("Text");
+            device.Type("rteText", "Kessel gereinigt");
+            device.Tap("OpenSelectTextBlockButton1");
+            device.Tap("Einfügen");
+            device.Tap("Beteiligte");
+            device.Tap("aus Auftragsbeteiligten");
+            Assert.Contains("Hausverwaltung", device.Tap("Eva Huber"));
+            Assert.Contains("1 Heizraum", device.Tap("Speichern & Zurück"));
+            var docu = ConnectorServer.ConnectorStore.Str(host.Store.Rows("Docu").Single()["Text"]);
+            Assert.Contains("Kessel gereinigt", docu);
+            Assert.Contains("Wartung durchgeführt, keine Mängel festgestellt.", docu);
+            Assert.Single(host.Store.Rows("DocuAttributeAssign"));
+            Assert.Single(host.Store.Rows("DocuAddressAssign"));
+
+            device.Tap("1 Heizraum");
+            device.Tap("Neuen untergeordneten Eintrag erstellen");
+            device.Type("Betreff", "Brenner");
+            Assert.Contains("1.1 Brenner", device.Tap("Speichern & Zurück"));
+            Assert.Equal(2, host.Store.Rows("Docu").Count);
+
+            // Leaving with unsaved changes asks first.
+            device.Tap("1.1 Brenner");
+            device.Tap("Bearbeiten");
+            device.Type("Betreff", "Brenner alt");
+            device.Back();
+            Assert.Contains("Die Änderungen sind nicht gespeichert", device.Screen());
+            device.Answer("Nein");
+            device.Back();
+            Assert.Contains("Dokumentationen (2)", device.Answer("Ja"));
+
+            Assert.DoesNotContain("Heizraum", device.Type("Suche...", "Brenner"));
+            device.Type("Suche...", "");
+
+            device.Tap("\uF0DC");
+            device.Tap("1.1 Brenner");
+            device.Tap("\uF060");
+            Assert.Contains("2 Brenner", device.Tap("Speichern"));
+
+            device.Tap("2 Brenner");
+            device.Tap("Löschen (inkl. aller untergeordneter Einträge)");
+            Assert.DoesNotContain("Brenner", device.Answer("Ja"));
+            Assert.Single(host.Store.Rows("Docu"));
+        }
+
+        [Fact]
         public async Task J16_PhotoAndFile_Caption_EditImage_UploadDownloadAndDelete()
         {
             var (device, host) = await StartOnDocumentationAsync();
