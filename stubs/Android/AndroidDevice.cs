@@ -266,7 +266,11 @@ namespace NortaTro.Device
             if (item == null)
             {
                 var label = Find(items.Where(i => i.Element is Label).ToList(), nameOrPlaceholder, i => true);
-                item = label == null ? null : items.Skip(items.IndexOf(label)).FirstOrDefault(i => inputs.Contains(i));
+                // A label in a form grid names the input in its row; else the input that follows it.
+                item = label?.Element.Parent is Grid form
+                    ? inputs.FirstOrDefault(i => i.Element.Parent == form && Grid.GetRow((BindableObject)i.Element) == Grid.GetRow(label.Element))
+                    : null;
+                item ??= label == null ? null : items.Skip(items.IndexOf(label)).FirstOrDefault(i => inputs.Contains(i));
             }
             if (item == null)
                 throw new InvalidOperationException("kein Eingabefeld: " + nameOrPlaceholder);
@@ -363,6 +367,10 @@ namespace NortaTro.Device
         {
             key = key.Trim();
             var candidates = items.Where(usable).ToList();
+            // "text#2": the second element with this text (e.g. an icon that the title bar shows too).
+            var nth = System.Text.RegularExpressions.Regex.Match(key, @"^(.+)#(\d+)$");
+            if (nth.Success)
+                return candidates.Where(i => i.Text?.Trim() == nth.Groups[1].Value).ElementAtOrDefault(int.Parse(nth.Groups[2].Value) - 1);
             return candidates.FirstOrDefault(i => i.Text?.Trim() == key)
                 ?? candidates.FirstOrDefault(i => i.Names.Contains(key))
                 ?? candidates.FirstOrDefault(i => i.Text?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0);

@@ -1,6 +1,6 @@
 // Stand-in for Syncfusion's SfTabView (Syncfusion.SfTabView.XForms): a header row with a button per visible
-// tab (and the centre button view in its middle) above or below the selected tab's content, which is the tab
-// view's own child (its Parent is the tab view). Tapping a tab button selects it; every change of SelectedIndex
+// tab (and the centre button view in its middle) above or below the tabs' contents, which are the tab view's
+// own children (their Parent is the tab view), only the selected one shown. Tapping a tab button selects it; every change of SelectedIndex
 // raises SelectionChanged. TabHeight 0 hides the header.
 using System;
 using System.Collections.Specialized;
@@ -104,11 +104,21 @@ namespace Syncfusion.XForms.TabView
                 _header.Children.Add(view);
             _header.IsVisible = TabHeight > 0 && DisplayMode != TabDisplayMode.NoHeader;
 
-            Children.Clear();
-            var content = SelectedIndex >= 0 && SelectedIndex < items.Count ? items[SelectedIndex].Content : null;
-            if (content != null)
-                Children.Add(content);
-            Children.Insert(TabHeaderPosition == TabHeaderPosition.Top ? 0 : Children.Count, _header);
+            // Every tab's content stays the tab view's child, shown only while its tab is selected, so its
+            // bindings keep their context.
+            var contents = items.Select(i => i.Content).ToList();
+            foreach (var child in Children.ToList())
+                if (child != _header && !contents.Contains(child))
+                    Children.Remove(child);
+            for (int i = 0; i < contents.Count; i++)
+                if (contents[i] != null)
+                {
+                    contents[i].IsVisible = i == SelectedIndex;
+                    if (!Children.Contains(contents[i]))
+                        Children.Add(contents[i]);
+                }
+            if (!Children.Contains(_header))
+                Children.Insert(TabHeaderPosition == TabHeaderPosition.Top ? 0 : Children.Count, _header);
         }
     }
 }

@@ -61,7 +61,7 @@ namespace NortaTro.Tests
             Assert.Contains("1 Heizraum", device.Tap("Speichern & Zurück"));
             var docu = ConnectorServer.ConnectorStore.Str(host.Store.Rows("Docu").Single()["Text"]);
             Assert.Contains("Kessel gereinigt", docu);
-            Assert.Contains("Wartung durchgeführt, keine Mängel festgestellt.", docu);
+            Assert.Contains("Nachbesserung erforderlich, Termin wird vereinbart.", docu);
             Assert.Single(host.Store.Rows("DocuAttributeAssign"));
             Assert.Single(host.Store.Rows("DocuAddressAssign"));
 
@@ -86,7 +86,7 @@ namespace NortaTro.Tests
 
             device.Tap("\uF0DC");
             device.Tap("1.1 Brenner");
-            device.Tap("\uF060");
+            device.Tap("\uF060#2");
             Assert.Contains("2 Brenner", device.Tap("Speichern"));
 
             device.Tap("2 Brenner");
