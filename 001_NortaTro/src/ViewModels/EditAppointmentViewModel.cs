@@ -32,6 +32,7 @@ namespace NortaTro.ViewModels
         private Appointment _appointment;
         private DateTime _dateFrom;
         private DateTime _dateTo;
+        private int _calendarDateIndex;
         #endregion
 
         #region CONSTRUCTOR
@@ -49,8 +50,12 @@ namespace NortaTro.ViewModels
         public ICommand AppointmentStartTimeEditorUnfocusedCommand => new Command(() => ApplyDateAndTimeStrings());
         public ICommand AppointmentEndDateEditorUnfocusedCommand => new Command(() => ApplyDateAndTimeStrings());
         public ICommand AppointmentEndTimeEditorUnfocusedCommand => new Command(() => ApplyDateAndTimeStrings());
+        public ICommand OpenCalendarButtonClickedCommand => new Command<string>((dateIndex) => ExecuteOpenCalendarButtonClicked(dateIndex));
+        public ICommand CloseCalendarView => new Command(() => ExecuteCloseCalendarView());
+        public ICommand CalendarSelectTodayClicked => new Command(() => { CalendarSelectedDate = DateTime.Today; ExecuteCloseCalendarView(); });
         public ICommand AllDayEventCheckboxClickedCommand => new Command(() => ExecuteAllDayEventCheckboxClicked());
         public ICommand SaveAppointment => new Command(async () => await ExecuteSaveAppointment());
+        public ICommand BackButtonClickedCommand => new Command(async () => await BackButtonPressed());
         #endregion
 
         #region PROPERTIES
@@ -90,6 +95,13 @@ namespace NortaTro.ViewModels
         {
             get => _appointmentEndTimeString;
             set => SetProperty(ref _appointmentEndTimeString, value);
+        }
+
+        private DateTime _calendarSelectedDate;
+        public DateTime CalendarSelectedDate
+        {
+            get => _calendarSelectedDate;
+            set => SetProperty(ref _calendarSelectedDate, value);
         }
 
         private bool _isAllDayEvent;
@@ -166,7 +178,7 @@ namespace NortaTro.ViewModels
                     OrderNumber = listItem.OrderNumber,
                     OrderName1 = listItem.OrderName1,
                     OrderSubject = listItem.OrderSubject,
-                    OrderAddressDeliveryTextLine = listItem.OrderAddressDeliveryTextLine
+                    OrderAddressDeliveryTextBlock = listItem.OrderAddressDeliveryTextBlock
                 };
                 _dateFrom = _appointment.DateFrom;
                 _dateTo = _appointment.DateTo;
@@ -209,7 +221,7 @@ namespace NortaTro.ViewModels
         {
             result = DateTime.MinValue;
             if (!DateTime.TryParseExact(date?.Trim(), new[] { "d.M.yyyy", "d.M.yy" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out var day)
-                || !DateTime.TryParseExact(time?.Trim(), new[] { "H:mm", "H.mm", "H" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out var clock))
+                || !DateTime.TryParseExact(time?.Trim(), new[] { "H:mm", "H.mm", "%H" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out var clock))
                 return false;
             result = day.Date + clock.TimeOfDay;
             return true;
@@ -221,6 +233,29 @@ namespace NortaTro.ViewModels
             AppointmentStartTimeString = _dateFrom.ToString(TimeFormat, CultureInfo.InvariantCulture);
             AppointmentEndDateString = _dateTo.ToString(DateFormat, CultureInfo.InvariantCulture);
             AppointmentEndTimeString = _dateTo.ToString(TimeFormat, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The calendar for the start (dateIndex "0") or end ("1") date.
+        /// </summary>
+        private void ExecuteOpenCalendarButtonClicked(string dateIndex)
+        {
+            ApplyDateAndTimeStrings();
+            _calendarDateIndex = Convert.ToInt32(dateIndex);
+            CalendarSelectedDate = _calendarDateIndex == 0 ? _dateFrom.Date : _dateTo.Date;
+        }
+
+        /// <summary>
+        /// The day chosen in the calendar becomes the start or end date; the time stays.
+        /// </summary>
+        private void ExecuteCloseCalendarView()
+        {
+            if (_calendarDateIndex == 0)
+                _dateFrom = CalendarSelectedDate.Date + _dateFrom.TimeOfDay;
+            else
+                _dateTo = CalendarSelectedDate.Date + _dateTo.TimeOfDay;
+            ShowDateAndTime();
+            ClearOverlay();
         }
 
         /// <summary>

@@ -491,8 +491,8 @@ namespace NortaTro.ViewModels
         public AppointmentModel SelectedAppointmentListItem { get => _selectedAppointmentListItem; set => SetProperty(ref _selectedAppointmentListItem, value); }
         public ObservableCollection<AppointmentState> AppointmentStates { get => _appointmentStates; set => SetProperty(ref _appointmentStates, value); }
         public ObservableCollection<StaffModel> AppointmentStaffs { get => _appointmentStaffs; set => SetProperty(ref _appointmentStaffs, value); }
-        public AppointmentState SelectedAppointmentState { get => _selectedAppointmentState; set => SetProperty(ref _selectedAppointmentState, value); }
-        public StaffModel SelectedAppointmentStaff { get => _selectedAppointmentStaff; set { SetProperty(ref _selectedAppointmentStaff, value); OnPropertyChanged(nameof(SelectedAppointmentStaffButtonName)); } }
+        public AppointmentState SelectedAppointmentState { get => _selectedAppointmentState; set { if (SetProperty(ref _selectedAppointmentState, value) && AppointmentStatePickerIsOpen) _ = SaveAppointmentChange(_appointmentDataService.SetAppointmentState(SelectedAppointmentListItem.Id, value.GarrilixId)); } }
+        public StaffModel SelectedAppointmentStaff { get => _selectedAppointmentStaff; set { if (SetProperty(ref _selectedAppointmentStaff, value) && AppointmentStaffPickerIsOpen) _ = SaveAppointmentChange(_appointmentDataService.SetAppointmentStaff(SelectedAppointmentListItem.Id, value.GarrilixId)); OnPropertyChanged(nameof(SelectedAppointmentStaffButtonName)); } }
         public string SelectedAppointmentStaffButtonName => SelectedAppointmentStaff?.Name;
         public bool AppointmentStatePickerIsOpen { get => _appointmentStatePickerIsOpen; set => SetProperty(ref _appointmentStatePickerIsOpen, value); }
         public bool AppointmentStaffPickerIsOpen { get => _appointmentStaffPickerIsOpen; set => SetProperty(ref _appointmentStaffPickerIsOpen, value); }
@@ -600,8 +600,8 @@ namespace NortaTro.ViewModels
         public ICommand ShowAppointmentContextMenuCommand => new Command<object>(async (e) => await ExecuteShowAppointmentContextMenuCommand(e));
         public ICommand InlineAppointmentTapped => new Command<object>(async (e) => await ExecuteInlineAppointmentTapped(e));
         public ICommand CalendarTabViewDateChanged => new Command<object>((e) => PrepareCalendarAppointments());
-        public ICommand EditAppointmentButtonClickedCommand => new Command(() => ClearOverlay());
-        public ICommand DeleteAppointmentButtonClickedCommand => new Command(() => ClearOverlay());
+        public ICommand EditAppointmentButtonClickedCommand => new Command(async () => { ClearOverlay(); await _navigationService.NavigateToAsync<EditAppointmentViewModel>(SelectedAppointmentListItem); });
+        public ICommand DeleteAppointmentButtonClickedCommand => new Command(async () => { if (await cef.ShowMessage("Löschen", "Termin löschen?", "Ja", "Nein")) { ClearOverlay(); await SaveAppointmentChange(_appointmentDataService.DeleteAppointmentAsync(SelectedAppointmentListItem.Id)); } });
         public ICommand SelectAppointmentStateButtonClicked => new Command(() => AppointmentStatePickerIsOpen = true);
         public ICommand SelectAppointmentStaffButtonClicked => new Command(() => AppointmentStaffPickerIsOpen = true);
 
@@ -2062,6 +2062,15 @@ namespace NortaTro.ViewModels
             SelectedAppointmentState = AppointmentStates.FirstOrDefault(i => i.GarrilixId == appointment.StateId);
             SelectedAppointmentStaff = AppointmentStaffs.FirstOrDefault(i => i.GarrilixId == appointment.StaffId);
             appointmentDetailView = ShowOverlay(appointmentDetailView);
+        }
+
+        /// <summary>
+        /// A change made on the appointment's detail overlay is saved, then the list is shown again.
+        /// </summary>
+        private async Task SaveAppointmentChange(Task change)
+        {
+            await change;
+            await ExecuteRefreshAppointmentsCommand();
         }
         #endregion
 

@@ -385,6 +385,26 @@ namespace NortaTro.Services.Data
 			}
 		}
 
+		/// <summary>
+		/// Marks the appointment (local id) deleted and queues it like any other change.
+		/// </summary>
+		public async Task DeleteAppointmentAsync(int appointmentId)
+		{
+			try
+			{
+				var appointment = await GetAppointmentByLocalIdAsync(appointmentId);
+				if (appointment != null)
+				{
+					appointment.Deleted = true;
+					await UpdateAppointmentAsync(appointment);
+				}
+			}
+			catch (Exception ex)
+			{
+				await _logService.WriteLogAsync(ex, "AppointmentDataService.cs", "DeleteAppointmentAsync");
+			}
+		}
+
 		public async Task<AppointmentType> GetAppointmentTypeByGarrilixIdAsync(int typeId)
 		{
 			try

@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using NortaTro.Data.Entities;
+using NortaTro.Device;
+using NortaTro.Enums;
+using NortaTro.Services.Database;
+using NortaTro.ViewModels.Base;
+using NortaTro.Views;
+using Xamarin.Forms;
+using Xunit;
+
+namespace NortaTro.Tests
+{
+    /// <summary>
+    /// Issue 16: J20 on the device stand-in from the main screen's appointments, behind the licence rows the
+    /// test adds, against the connector stand-in.
+    /// </summary>
+    [Collection("app")]
+    public class AppointmentTests
+    {
+        private static IEnumerable<Element> Descendants(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
+
+        /// <summary>
+        /// The list behind the detail overlay shows the same state name; the finger taps the overlay's button.
+        /// </summary>
+        private static void TapOnDetails(AndroidDevice device, string text) =>
+            device.Run(() => Descendants(device.TopPage).OfType<AppointmentDetailView>().SelectMany(Descendants)
+                .OfType<Button>().First(b => b.IsVisible && b.Text == text).SendClicked());
+
+        private static T OnDevice<T>(AndroidDevice device, Func<IDbService, Task<T>> query) =>
+            device.Platform.Run(() => query(ViewModelLocator.Resolve<IDbService>()));
+
+        private static Appointment Appointment(AndroidDevice device, string subject) =>
+            OnDevice(device, db => db.GetDbTable<Appointment>()).Single(a => a.Subject == subject);
+
+        [Fact]
+        public async Task J20_StateStaffAndEditGoUp_ANewOneIsNotified_BookedOn_AndDeleted()
+        {
+            var (device, host) = await AppHost.StartOnMainScreenAsync();
+            await using var _ = host;
+            AppHost.AddLicenses(device, SysLicenseEnum.Appointments, SysLicenseEnum.WagesStaff);
+            device.Tap("Termine");
+            device.Tap("Wartung Bäckerei Huber");
+
+            TapOnDetails(device, "Geplant");
+            device.Tap("Erledigt");
+            device.Tap("OK");
+            device.Tap("AppStaffSelectionBtn");
+            device.Tap("Anna Kurz");
+            Assert.Contains("Termine (0)", device.Tap("OK"));
+            Assert.Equal(new[] { (TransferStackType.UpdateAppointment, 0), (TransferStackType.UpdateAppointmentStaffAssign, 1) },
+                OnDevice(device, db => db.GetDbTable<TransferStack>()).Select(t => (t.Type, t.GarrilixStaffId)));
+
+            var edit = device.Tap("Termin bearbeiten");
+            Assert.Contains("Eingabe: Anna Kurz", edit);
+            device.Type("Betreff:", "Wartung Therme");
+            device.Type("Zeit von", "9:15");
+            device.Type("Datum bis", DateTime.Today.AddDays(1).ToString("dd.MM.yyyy"));
+            Assert.Contains("Eingabe: 10:00", device.Type("Zeit bis", "25:00"));
+            device.Tap("Termin speichern");
+            Assert.IsType<MainView>(device.TopPage);
+
+            host.Store.AddRow("Appointments", new JsonObject
+            {
+                ["ClientId"] = 1, ["Subject"] = "Notdienst Berger", ["DateFrom"] = DateTime.Today.AddHours(14).ToString("s"), ["DateTo"] = DateTime.Today.AddHours(15).ToString("s"),
+                ["AllDayEvent"] = false, ["StateId"] = 1, ["TypeId"] = 1, ["StaffId"] = 1, ["OrderId"] = 12, ["Valid"] = true, ["Visible"] = true, ["Deleted"] = false, ["ModUserId"] = 2
+            });
+            var synced = device.Tap("SyncButton");
+            Assert.Contains("Toast: Benachrichtigung: Neuer Termin\nNotdienst Berger", synced);
+            Assert.Contains("-- Dialog: Neuer Termin --", synced);
+            device.Answer("OK");
+            var uploaded = host.Store.Rows("Appointments").Single(r => (int)r["Id"] == 1);
+            Assert.Equal(("Wartung Therme", 2, 2, 11, true), ((string)uploaded["Subject"], (int)uploaded["StateId"], (int)uploaded["StaffId"], (int)uploaded["OrderId"], (bool)uploaded["Visible"]));
+            Assert.Equal(DateTime.Today.AddHours(9.25), (DateTime)uploaded["DateFrom"]);
+            Assert.Equal(DateTime.Today.AddDays(1).AddHours(10), (DateTime)uploaded["DateTo"]);
+            Assert.Equal((1, 1), ((int)host.Store.Rows("AppointmentStaffAssign").Single()["AppointmentId"], (int)host.Store.Rows("AppointmentStaffAssign").Single()["OldStaffId"]));
+
+            AppHost.AddLicenses(device, SysLicenseEnum.Appointments, SysLicenseEnum.WagesStaff);
+            device.Tap("Dashboard");
+            device.Tap("Notdienst Berger");
+            device.Tap("Tagesbeginn");
+            var berger = Appointment(device, "Notdienst Berger");
+            Assert.Equal(berger.Id, OnDevice(device, db => db.GetDbTable<Wage>()).Single().AppointmentId);
+            Assert.Equal(2, berger.StateId);
+
+            device.Tap("Termine");
+            device.Tap("Notdienst Berger");
+            device.Tap("\uF2ED");
+            Assert.Contains("Termine (0)", device.Answer("Ja"));
+            Assert.True(Appointment(device, "Notdienst Berger").Deleted);
+            Assert.Equal(TransferStackType.UpdateAppointment, OnDevice(device, db => db.GetDbTable<TransferStack>()).Last().Type);
+        }
+
+        [Fact]
+        public async Task EditAndDelete_AskFirst_AndAreRefusedByTheProfileSettings()
+        {
+            var (device, host) = await AppHost.StartOnMainScreenAsync();
+            await using var _ = host;
+            AppHost.AddLicenses(device, SysLicenseEnum.Appointments);
+            device.Tap("Termine");
+            device.Tap("Wartung Bäckerei Huber");
+            device.Tap("\uF2ED");
+            Assert.Contains("Termine (1)", device.Answer("Nein"));
+            Assert.False(Appointment(device, "Wartung Bäckerei Huber").Deleted);
+            Assert.Empty(OnDevice(device, db => db.GetDbTable<TransferStack>()));
+
+            foreach (var id in new[] { 41, 42 })
+                host.Store.Upsert("MobileSettingProfileSettings", new JsonObject { ["Id"] = id, ["Value"] = "false" });
+            device.Tap("CloseOverlayButton");
+            device.Tap("SyncButton");
+            AppHost.AddLicenses(device, SysLicenseEnum.Appointments);
+            device.Tap("Termine");
+            var details = device.Tap("Wartung Bäckerei Huber");
+            Assert.Contains("Termindetails", details);
+            Assert.DoesNotContain("Termin bearbeiten", details);
+            Assert.Throws<InvalidOperationException>(() => device.Tap("\uF2ED"));
+        }
+    }
+}
