@@ -60,6 +60,8 @@ namespace NortaTro.Enums
         RoundingToMinutes,
         MinAmountRoundingDown,
         RoundingTimeFrom,
-        RoundingTimeTo
+        RoundingTimeTo,
+        DeleteDocus,
+        DocuInfoLink
     }
 }
