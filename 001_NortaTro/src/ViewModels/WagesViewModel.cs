@@ -111,7 +111,7 @@ namespace NortaTro.ViewModels
                             // The second is when the chosen activity type asks for them. This
                             // check uses the activity type that was active before this order,
                             // because the order's default type is applied further down.
-                            List<OrderPartialGroupModel> OpgInOrder = AllOrderPartialGroups.Where(i => i.OrderId == _selectedOrderModel.GarrilixId).ToList();
+                            List<OrderPartialGroupModel> OpgInOrder = AllOrderPartialGroups.Where(i => i.OrderId == _selectedOrderModel.Id).ToList();
                             if (OpgInOrder.Count > 0)
                             {
                                 // A placeholder with Id 0 is added so the user can leave the

@@ -13,7 +13,7 @@ namespace NortaTro.Views
         /// </summary>
         private View CreateWageSettingsSection()
         {
-            var wage2GroupButton = new Button();
+            var wage2GroupButton = new Button { Text = "Lohngruppe 2" };
             wage2GroupButton.SetBinding(Button.CommandProperty, new Binding("WageGroup2ButtonClicked"));
 
             // This is the Syncfusion SfCheckBox with its own IsCheckedProperty. The billable,
@@ -28,7 +28,7 @@ namespace NortaTro.Views
             // through TwoWay once the group is set.
             wage3Editor.SetBinding(Entry.TextProperty, new Binding("SelectedWage3Group.Name", BindingMode.TwoWay));
 
-            var wage3GroupButton = new Button();
+            var wage3GroupButton = new Button { Text = "Lohngruppe 3" };
             wage3GroupButton.SetBinding(Button.CommandProperty, new Binding("WageGroup3ButtonClicked"));
 
             var wage3GroupCheckBox = new SfCheckBox();
@@ -37,7 +37,7 @@ namespace NortaTro.Views
             var orderPartialGroupEditor = new Entry();
             orderPartialGroupEditor.SetBinding(Entry.TextProperty, new Binding("OrderPartialGroupButtonName", BindingMode.TwoWay));
 
-            var orderPartialGroupButton = new Button();
+            var orderPartialGroupButton = new Button { Text = "Abschnitt" };
             orderPartialGroupButton.SetBinding(Button.CommandProperty, new Binding("OrderPartialGroupButtonClicked"));
 
             var orderPartialGroupSwitch = new Switch();
@@ -48,7 +48,7 @@ namespace NortaTro.Views
             var appointmentStateEditor = new Entry();
             appointmentStateEditor.SetBinding(Entry.TextProperty, new Binding("SelectedAppointmentState.Name", BindingMode.TwoWay));
 
-            var appointmentStateButton = new Button();
+            var appointmentStateButton = new Button { Text = "Terminstatus" };
             appointmentStateButton.SetBinding(Button.CommandProperty, new Binding("AppointmentStateButtonClicked"));
 
             var wageOnAppointmentSwitch = new Switch();
@@ -81,12 +81,11 @@ namespace NortaTro.Views
             // wage type's own setting for every wage that uses the type.
             obligatoryDescriptionCheckBox.SetBinding(CheckBox.IsCheckedProperty, new Binding("SelectedWageType.ObligatoryDescription", BindingMode.TwoWay));
 
-            var getDescriptionTextBlockButton = new Button();
+            // Each text block button passes the name of its field.
+            var getDescriptionTextBlockButton = new Button { Text = "Textblock Beschreibung", CommandParameter = "Description" };
             getDescriptionTextBlockButton.SetBinding(Button.CommandProperty, new Binding("GetTextBlockButtonClicked"));
 
-            // This button and addInfoTextBlockButton share AddTextBlockButtonClicked, also with no
-            // parameter.
-            var addDescriptionTextBlockButton = new Button();
+            var addDescriptionTextBlockButton = new Button { Text = "Beschreibung als Textblock", CommandParameter = "Description" };
             addDescriptionTextBlockButton.SetBinding(Button.CommandProperty, new Binding("AddTextBlockButtonClicked"));
 
             var descriptionEditor = new Editor();
@@ -106,13 +105,10 @@ namespace NortaTro.Views
             var obligatoryInfoCheckBox = new CheckBox();
             obligatoryInfoCheckBox.SetBinding(CheckBox.IsCheckedProperty, new Binding("SelectedWageType.ObligatoryInfo", BindingMode.TwoWay));
 
-            // This button and the other two text-block "get" buttons all bind to
-            // GetTextBlockButtonClicked with no CommandParameter. The command therefore receives
-            // the same null parameter whichever field's button was tapped.
-            var getInfoTextBlockButton = new Button();
+            var getInfoTextBlockButton = new Button { Text = "Textblock Info", CommandParameter = "Info" };
             getInfoTextBlockButton.SetBinding(Button.CommandProperty, new Binding("GetTextBlockButtonClicked"));
 
-            var addInfoTextBlockButton = new Button();
+            var addInfoTextBlockButton = new Button { Text = "Info als Textblock", CommandParameter = "Info" };
             addInfoTextBlockButton.SetBinding(Button.CommandProperty, new Binding("AddTextBlockButtonClicked"));
 
             var infoEditor = new Editor();
@@ -130,7 +126,7 @@ namespace NortaTro.Views
             var obligatoryDescriptionOrderCheckBox = new CheckBox();
             obligatoryDescriptionOrderCheckBox.SetBinding(CheckBox.IsCheckedProperty, new Binding("SelectedWageType.ObligatoryDescriptionOrder", BindingMode.TwoWay));
 
-            var getDescriptionOrderTextBlockButton = new Button();
+            var getDescriptionOrderTextBlockButton = new Button { Text = "Textblock Beschreibung Auftrag", CommandParameter = "DescriptionOrder" };
             getDescriptionOrderTextBlockButton.SetBinding(Button.CommandProperty, new Binding("GetTextBlockButtonClicked"));
 
             // The order of Children is the top-to-bottom order on screen, because a StackLayout is

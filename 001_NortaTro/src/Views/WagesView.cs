@@ -27,9 +27,8 @@ namespace NortaTro.Views {
             TimeFromPicker.SetBinding(TimeSelectionPicker.IsOpenProperty, nameof(WagesViewModel.TimeFromPickerIsOpen), BindingMode.TwoWay);
             TimeFromPicker.SetBinding(TimeSelectionPicker.SelectionChangedCommandProperty, nameof(WagesViewModel.TimeFromPickerChangedCommand));
 
-            // The button has no text or layout set here; it only forwards taps to the bound
-            // command.
-            var setStartTimeNowButton = new Button();
+            // The button has no layout set here; it only forwards taps to the bound command.
+            var setStartTimeNowButton = new Button { Text = "Jetzt" };
             setStartTimeNowButton.SetBinding(Button.CommandProperty, nameof(WagesViewModel.SetStartTimeNowButtonClicked));
             mainStackLayout.Children.Add(setStartTimeNowButton);
 
@@ -41,7 +40,7 @@ namespace NortaTro.Views {
         /// required.
         /// </summary>
         private static SfPicker CreateSelectionPicker(string itemsSourcePath, string selectedItemPath, string headerTextPath, string isOpenPath) {
-            var picker = new SfPicker();
+            var picker = new SfPicker { PickerMode = PickerMode.Dialog, DisplayMemberPath = "Name" };
             picker.SetBinding(SfPicker.ItemsSourceProperty, itemsSourcePath);
             // Two-way so a choice in the picker writes back to the selected property and a change
             // there moves the picker.

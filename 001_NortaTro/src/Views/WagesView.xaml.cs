@@ -18,6 +18,8 @@ namespace NortaTro.Views
         {
             InitializeComponent();
             BindingContext = viewModel = ViewModelLocator.Resolve<WagesViewModel>();
+            mainStackLayout.Children.Add(CreateWageSettingsSection());
+            InitializePickerBindings();
 
             // Only phones have their orientation restricted. Tablets keep free rotation.
             if (Device.Idiom == TargetIdiom.Phone)
