@@ -1,8 +1,11 @@
 // Stand-in for Syncfusion's SfPicker (Syncfusion.SfPicker.XForms): a picker that shows its header,
 // one tappable row (a Button) per item and its footer while open (always in Default mode). Tapping a
-// row selects the item; the default footer's OK button closes the picker.
+// row selects the item; the default footer's OK button closes the picker. Items that are lists are columns.
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;
 
@@ -100,7 +103,13 @@ namespace Syncfusion.SfPicker.XForms
             if (ShowHeader)
                 panel.Children.Add(HeaderView ?? new Label { Text = HeaderText, TextColor = HeaderTextColor, BackgroundColor = HeaderBackgroundColor, Padding = 10 });
 
-            foreach (var item in ItemsSource as IEnumerable ?? new object[0])
+            var items = (ItemsSource as IEnumerable ?? new object[0]).Cast<object>().ToList();
+            if (items.Count > 0 && items.All(i => i is IEnumerable && !(i is string)))
+            {
+                BuildColumns(panel, items);
+                items = new List<object>();
+            }
+            foreach (var item in items)
             {
                 bool selected = Equals(item, SelectedItem);
                 var row = new Button
@@ -116,6 +125,36 @@ namespace Syncfusion.SfPicker.XForms
             if (ShowFooter)
                 panel.Children.Add(FooterView ?? new Button { Text = "OK", Command = new Command(() => IsOpen = false) });
             Content = panel;
+        }
+
+        /// <summary>
+        /// A picker whose items are columns (e.g. hours and minutes): each column's header and values; its
+        /// selection is the list of the chosen value per column. A value is also named by its column header,
+        /// e.g. "Min. 30".
+        /// </summary>
+        private void BuildColumns(StackLayout panel, List<object> columns)
+        {
+            var headers = (ColumnHeaderText as IEnumerable)?.Cast<object>().ToList() ?? new List<object>();
+            for (int c = 0; c < columns.Count; c++)
+            {
+                int column = c;
+                var values = ((IEnumerable)columns[c]).Cast<object>().ToList();
+                string header = c < headers.Count ? headers[c]?.ToString() : null;
+                if (header != null)
+                    panel.Children.Add(new Label { Text = header });
+                foreach (var value in values)
+                {
+                    var selected = (SelectedItem as IList)?.Count > column && Equals(((IList)SelectedItem)[column], value);
+                    var row = new Button { Text = DisplayText(value), AutomationId = (header + " " + value).Trim(), BackgroundColor = selected ? SelectionBackgroundColor : Color.Transparent };
+                    row.Clicked += (s, e) =>
+                    {
+                        var selection = new ObservableCollection<object>(columns.Select((col, i) => (SelectedItem as IList)?.Count > i ? ((IList)SelectedItem)[i] : ((IEnumerable)col).Cast<object>().FirstOrDefault()));
+                        selection[column] = value;
+                        SelectedItem = selection;
+                    };
+                    panel.Children.Add(row);
+                }
+            }
         }
 
         private string DisplayText(object item)

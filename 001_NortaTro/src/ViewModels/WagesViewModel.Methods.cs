@@ -164,6 +164,8 @@ namespace NortaTro.ViewModels
             set { _promptDialogHeaderLabel = value; OnPropertyChanged(); }
         }
 
+        public string PromptDialogCompletionButtonText => "Speichern";
+
         private string _promptDialogEntryText;
         public string PromptDialogEntryText
         {
