@@ -176,8 +176,8 @@ namespace NortaTro.ViewModels
 
         #region Initialize
         /// <summary>
-        /// navigationData: the WageModel to edit, or a Staff (NFC badge) or nothing for a new
-        /// booking of that staff member, the selected team member or the logged-in staff member.
+        /// navigationData: the WageModel to edit, or the Staff (the shown one, or an NFC badge's)
+        /// for a new booking; without one the booking is the logged-in staff member's.
         /// </summary>
         public override async Task InitializeAsync(object navigationData)
         {
@@ -211,12 +211,7 @@ namespace NortaTro.ViewModels
                 var wage = navigationData as WageModel;
                 if (wage == null)
                 {
-                    Staff staff = navigationData as Staff;
-                    if (staff == null && int.TryParse(App.selectedTeamMemberGarrilixId, out int selectedStaffId))
-                    {
-                        staff = await _staffDataService.GetStaffByGarrilixIdAsync(selectedStaffId);
-                    }
-                    staff = staff ?? LoggedInStaff;
+                    Staff staff = navigationData as Staff ?? LoggedInStaff;
                     wage = new WageModel
                     {
                         ClientId = _clientId,
