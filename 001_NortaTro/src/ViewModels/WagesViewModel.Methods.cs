@@ -187,9 +187,24 @@ namespace NortaTro.ViewModels
             {
                 IsNavigationFromEditProofOfPerformance = App.popWageEditing;
                 OrderSelectionIsVisible = !IsNavigationFromEditProofOfPerformance;
-                settingWageTypesVisible = await _mobileProfileDataService.GetMobileSettingProfileSettingValue(SysMobileSettingEnum.WageTypeVisible);
-                settingEditTime = (bool)_string2boolConverter.Convert(await _mobileProfileDataService.GetMobileSettingProfileSettingValue(SysMobileSettingEnum.EditTime), null, null, null);
-                int.TryParse(await _mobileProfileDataService.GetMobileSettingProfileSettingValue(SysMobileSettingEnum.EditAmountDaysInPast), out int daysInPast);
+                settingWageTypesVisible = await Setting(SysMobileSettingEnum.WageTypeVisible);
+                settingEditTime = await BoolSetting(SysMobileSettingEnum.EditTime);
+                settingDisplayOrderPartialGroup = await BoolSetting(SysMobileSettingEnum.DisplayOrderPartialGroup);
+                settingFieldBilling = await BoolSetting(SysMobileSettingEnum.FieldBilling);
+                settingFieldDescription = await BoolSetting(SysMobileSettingEnum.FieldDescription);
+                settingFieldDescriptionOrder = await BoolSetting(SysMobileSettingEnum.FieldDescriptionOrder);
+                settingFieldInfo = await BoolSetting(SysMobileSettingEnum.FieldInfo);
+                settingFieldInfoBilling = await BoolSetting(SysMobileSettingEnum.FieldInfoBilling);
+                settingCheckBoxBillable = await BoolSetting(SysMobileSettingEnum.CheckBoxBillable);
+                settingCheckBoxAfterEffort = await BoolSetting(SysMobileSettingEnum.CheckBoxAfterEffort);
+                settingFieldNameDescription = await Setting(SysMobileSettingEnum.FieldNameDescription);
+                settingFieldNameDescriptionOrder = await Setting(SysMobileSettingEnum.FieldNameDescriptionOrder);
+                settingFieldNameInfo = await Setting(SysMobileSettingEnum.FieldNameInfo);
+                settingFieldNameInfoOrder = await Setting(SysMobileSettingEnum.FieldNameInfoOrder);
+                settingWageGroup1Name = await Setting(SysMobileSettingEnum.WageGroup1Name);
+                settingWageGroup2Name = await Setting(SysMobileSettingEnum.WageGroup2Name);
+                settingWageGroup3Name = await Setting(SysMobileSettingEnum.WageGroup3Name);
+                int.TryParse(await Setting(SysMobileSettingEnum.EditAmountDaysInPast), out int daysInPast);
                 MinimumSelectableDate = DateTime.Today.AddDays(-daysInPast);
                 MaximumSelectableDate = DateTime.Today;
                 LoggedInStaff = await _staffDataService.GetStaffByGarrilixIdAsync(_garrilixStaffId);
@@ -227,14 +242,15 @@ namespace NortaTro.ViewModels
                         Visible = true,
                         IsEditable = true
                     };
-                    Title = "Neue Buchung";
                 }
                 else
                 {
                     OriginalWageToEdit = new WageModel().PrepareWageModel(await _wageDataService.GetWageById(wage.Id));
-                    Title = "Buchung bearbeiten";
                 }
                 WageToEdit = wage;
+                // A booking of another staff member names them.
+                Title = (wage.Id > 0 ? "Buchung bearbeiten" : "Neue Buchung")
+                    + (wage.GarrilixStaffId == _garrilixStaffId ? "" : $" ({(await _staffDataService.GetStaffByGarrilixIdAsync(wage.GarrilixStaffId))?.Name})");
                 DeleteWageButtonIsVisible = wage.Id > 0 && wage.IsDeletable;
                 ProofedDays = (await _staffDayDataService.GetStaffDaysAsync(wage.GarrilixStaffId, true, false)).Select(i => i.Date.Date).ToList();
                 CalendarSelectedDate = (wage.Date ?? DateTime.Today).Date;
@@ -283,6 +299,10 @@ namespace NortaTro.ViewModels
                 IsInitializing = false;
             }
         }
+
+        private async Task<string> Setting(SysMobileSettingEnum setting) => await _mobileProfileDataService.GetMobileSettingProfileSettingValue(setting);
+
+        private async Task<bool> BoolSetting(SysMobileSettingEnum setting) => (bool)_string2boolConverter.Convert(await Setting(setting), null, null, null);
 
         private static ObservableCollection<WageGroup> WageGroupList(List<WageGroup> wageGroups, int groupNumber)
         {
@@ -403,12 +423,12 @@ namespace NortaTro.ViewModels
             WageTypeButtonName = wageType.Name;
             IsWageTimeType = wageType.Kind == 0;
             IsWageNumericType = wageType.Kind > 0;
-            FieldDescriptionIsVisible = wageType.DisplayDescription;
-            FieldInfoIsVisible = wageType.DisplayInfo;
-            FieldDescriptionOrderIsVisible = wageType.DisplayDescriptionOrder;
-            FieldInfoBillingIsVisible = wageType.DisplayInfoOrder;
-            CheckBoxBillableIsVisible = wageType.DisplayBilling;
-            CheckBoxAfterEffortIsVisible = wageType.DisplayAfterEffort;
+            FieldDescriptionIsVisible = settingFieldDescription && wageType.DisplayDescription;
+            FieldInfoIsVisible = settingFieldInfo && wageType.DisplayInfo;
+            FieldDescriptionOrderIsVisible = settingFieldDescriptionOrder && wageType.DisplayDescriptionOrder;
+            FieldInfoBillingIsVisible = settingFieldInfoBilling && wageType.DisplayInfoOrder;
+            CheckBoxBillableIsVisible = settingCheckBoxBillable && wageType.DisplayBilling;
+            CheckBoxAfterEffortIsVisible = settingCheckBoxAfterEffort && wageType.DisplayAfterEffort;
 
             // A new booking takes the wage type's defaults (as a booking started on the dashboard).
             if (WageToEdit.Id == 0)
