@@ -173,9 +173,9 @@ namespace NortaTro.Tests
 
             Assert.Contains("nur vom " + DateTime.Today.AddDays(-7).ToString("dd.MM.yyyy"), Refusal(Booking(date: DateTime.Today.AddDays(-8))));
             Assert.Contains("bereits geprüft und kann nicht", Refusal(Booking(proofed: 1)));
-            Db(device, async db => await db.InsertDbEntry(new StaffDay { GarrilixStaffId = 1, Date = DateTime.Today, Proofed = 2 }));
+            var proofedDay = Db(device, db => db.InsertDbEntry(new StaffDay { GarrilixStaffId = 1, Date = DateTime.Today, Proofed = 2 }));
             Assert.Contains("ist bereits geprüft, Buchungen", Refusal(Booking()));
-            Db(device, async db => { var day = (await db.GetDbTable<StaffDay>()).Single(); await db.DeleteDbEntry(day); return 0; });
+            Db(device, async db => { await db.DeleteDbEntry(proofedDay); return 0; });
             Db(device, async db => { var order = await db.GetItemByGarrilixIdAsync<Order>(12); order.State = 1; await db.UpdateDbEntry(order); return 0; });
             Assert.Contains("Auftrag 24018 ist bereits abgeschlossen", Refusal(Booking(order: 12)));
 
