@@ -91,8 +91,8 @@ namespace NortaTro.Tests
         {
             var (device, host) = await StartLicensedAsync();
             await using var _ = host;
-            // The team as chosen in the settings: the main screen loads it again when it shows.
-            device.Run(() => { App.SetProperties("active_team_garrilix_Id", "1"); App.mainViewLoadTeam = true; });
+            // The team as chosen in the settings, its leader selected: the main screen loads it again when it shows.
+            device.Run(() => { App.SetProperties("active_team_garrilix_Id", "1"); App.selectedTeamMemberGarrilixId = "1"; App.mainViewLoadTeam = true; });
 
             NewBooking(device, "24018", "07:00", "08:00");
             Assert.Contains("2 von 2 ausgewählt", device.Screen());
