@@ -255,6 +255,27 @@ namespace NortaTro.Device
         });
 
         /// <summary>
+        /// Holds a finger on the visible element with this text (or x:Name): a long press, which reaches the nearest
+        /// view (the element or a parent) that takes a secondary click.
+        /// </summary>
+        public string Hold(string textOrName) => Input(items =>
+        {
+            NoDialog();
+            var item = Find(items, textOrName, i => HoldOf(i.Element) != null) ?? throw new InvalidOperationException("nicht haltbar: " + textOrName);
+            HoldOf(item.Element)();
+        });
+
+        private static Action HoldOf(Element element)
+        {
+            for (var e = element; e != null && !(e is Page); e = e.Parent)
+            {
+                if (e is View view && view.GestureRecognizers.OfType<ClickGestureRecognizer>().FirstOrDefault(g => g.Buttons == ButtonsMask.Secondary) is ClickGestureRecognizer hold)
+                    return () => hold.SendClicked(view, ButtonsMask.Secondary);
+            }
+            return null;
+        }
+
+        /// <summary>
         /// Types into the entry/editor/search bar found by x:Name, placeholder, text or the label before it, and
         /// finishes with the keyboard's "done" (Completed).
         /// </summary>

@@ -243,9 +243,7 @@ namespace NortaTro.ViewModels
                     }
                     else
                     {
-#if WAGES_SCREEN
                         await _navigationService.NavigateToAsync<WagesViewModel>(wageToEdit);
-#endif
                     }
                 }
                 

@@ -212,9 +212,7 @@ namespace NortaTro.ViewModels
                     }
                     else
                     {
-#if WAGES_SCREEN
                         await _navigationService.NavigateToAsync<WagesViewModel>(scannedStaff);
-#endif
                     }
                 }
             }

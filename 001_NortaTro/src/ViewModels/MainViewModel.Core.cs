@@ -531,7 +531,7 @@ namespace NortaTro.ViewModels
         public ICommand OpenDocumentOrderArchiveCommand => new Command<object>(async (call) => await ExecuteOpenDocumentOrderArchiveCommand(call));
 
         // actions
-        public ICommand NewWageButtonClickedCommand => new Command(() => ClearOverlay());
+        public ICommand NewWageButtonClickedCommand => new Command(async () => { ClearOverlay(); await _navigationService.NavigateToAsync<WagesViewModel>(await _staffDataService.GetStaffByGarrilixIdAsync(GetShownStaffId())); });
         public ICommand GoToDeliveryNotesViewButtonClicked => new Command(async () => { if (await CheckForActiveOrder()) await _navigationService.NavigateToAsync<MaterialRecordViewModel>(); });
         public ICommand GoToProofOfPerformanceViewButtonClicked => new Command(async () => { if (await CheckForActiveOrder()) await _navigationService.NavigateToAsync<ProofOfPerformanceViewModel>(); });
         public ICommand GoToDocuButtonClicked => new Command(async () => { if (await CheckForActiveOrder()) { ClearOverlay(); await _navigationService.NavigateToAsync<DocuViewModel>(); } });
@@ -554,7 +554,7 @@ namespace NortaTro.ViewModels
         public ICommand CalendarSelectTodayClicked => new Command(async () => await ChangeCalendarSelectedDate(DateTime.Today));
         public ICommand OpenCalendarButtonClickedCommand => new Command(() => ExecuteOpenCalendarButtonClickedCommand());
         public ICommand CloseCalendarView => new Command(async () => await ChangeCalendarSelectedDate(CalendarSelectedDate));
-        public ICommand ShowAddTeamMembersToWageCommand => new Command<object>((e) => { });
+        public ICommand ShowAddTeamMembersToWageCommand => new Command<object>(async (e) => { if ((e as Syncfusion.ListView.XForms.ItemHoldingEventArgs)?.ItemData is WageModel wage) await _navigationService.NavigateToAsync<TempTeamViewModel>(wage); });
 
         // team
         public ICommand TeamMembersSelectionButtonClicked => new Command(() => TeamMemberPickerIsOpen = true);
