@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -153,6 +154,9 @@ namespace NortaTro.Device
                 case ActivityIndicator busy when busy.IsRunning:
                     Add(items, busy, row, null, "(lädt …)");
                     break;
+                case WebView web:
+                    Add(items, web, row, null, "Webseite" + NameOf(web) + ": " + PageText(web.Source));
+                    break;
                 case ListView list:
                     WalkList(list, items);
                     return;
@@ -217,7 +221,7 @@ namespace NortaTro.Device
             foreach (var name in new[] { element.StyleId, element.AutomationId }.Where(n => n != null))
                 item.Names.Add(name);
             bool enabled = !(element is VisualElement visual) || visual.IsEnabled;
-            item.Tap = tap ?? (enabled ? TapOf(element) ?? TapBeneath(element) : null) ?? (row?.Tap);
+            item.Tap = tap ?? (enabled ? TapOnTop(element) ?? TapOf(element) ?? TapBeneath(element) : null) ?? (row?.Tap);
             items.Add(item);
             return item;
         }
@@ -251,7 +255,41 @@ namespace NortaTro.Device
             return null;
         }
 
-        private static string NameOf(Element element) => element.StyleId == null ? "" : "[" + element.StyleId + "]";
+        /// <summary>
+        /// The text of an HTML page as it reads; its inputs show as [name] and a signature field as [Unterschrift name].
+        /// </summary>
+        private static string PageText(WebViewSource source)
+        {
+            var html = (source as HtmlWebViewSource)?.Html ?? (source as UrlWebViewSource)?.Url ?? "";
+            html = Regex.Replace(html, "<script.*?</script>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            html = Regex.Replace(html, "<(input|select|textarea)[^>]*name=\"([^\"]*)\"[^>]*>", " [$2] ", RegexOptions.IgnoreCase);
+            html = Regex.Replace(html, "<[^>]*data-signature=\"([^\"]*)\"[^>]*>", " [Unterschrift $1] ", RegexOptions.IgnoreCase);
+            html = Regex.Replace(html, "<[^>]*>", " ");
+            return Regex.Replace(System.Net.WebUtility.HtmlDecode(html), "\\s+", " ").Trim();
+        }
+
+        /// <summary>
+        /// A tap on an element that a later sibling with a tap gesture covers (same grid cell, the element's or a
+        /// parent's below the nearest tap gesture) reaches that sibling, which lies on top.
+        /// </summary>
+        private static Action TapOnTop(Element element)
+        {
+            for (var e = element; e is View view && !(e is Page); e = e.Parent)
+            {
+                if (view.Parent is Grid grid)
+                {
+                    var cover = grid.Children.SkipWhile(c => c != view).Skip(1).LastOrDefault(c => c.IsVisible && !c.InputTransparent
+                        && Grid.GetRow(c) == Grid.GetRow(view) && Grid.GetColumn(c) == Grid.GetColumn(view) && c.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+                    if (cover != null)
+                        return TapOf(cover);
+                }
+                if (view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                    return null;
+            }
+            return null;
+        }
+
+                private static string NameOf(Element element) => element.StyleId == null ? "" : "[" + element.StyleId + "]";
 
         private static string ImageName(ImageSource source) => source is FileImageSource file ? Path.GetFileNameWithoutExtension(file.File) : "Bild";
         #endregion

@@ -63,6 +63,8 @@ namespace NortaTro.Enums
         RoundingTimeTo,
         DeleteDocus,
         DocuInfoLink,
-        TrackLocation
+        TrackLocation,
+        EditHeaderProofOfPerformance,
+        EditFooterProofOfPerformance
     }
 }

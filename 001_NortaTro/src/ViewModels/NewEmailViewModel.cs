@@ -682,12 +682,10 @@ namespace NortaTro.ViewModels
                 // Delivery notes return to the material record screen with parameter 1.
                 await _navigationService.NavigateToAsync<MaterialRecordViewModel>(1);
               }
-#if POP_SCREEN
               else if (NewEmail.BaseDocumentType == BaseDocumentType.ProofOfPerformance)
               {
                 await _navigationService.NavigateToAsync<ProofOfPerformanceViewModel>();
               }
-#endif
               else if (NewEmail.BaseDocumentType == BaseDocumentType.Documentation)
               {
                 await _navigationService.NavigateToAsync<DocuViewModel>();
