@@ -152,6 +152,9 @@ namespace ConnectorServer
                 if (plain != p.Key && plain != "Id" && Int(p.Value) > 0) row[plain] = Int(p.Value);
             }
             if (table == "DocuFile" && row["Filename"] == null) row["Filename"] = row["FileName"]?.DeepClone();
+            // A document's activity and mail states are the device's own (the server keeps none to sync back).
+            row.Remove("ActivityState");
+            row.Remove("MailState");
             return row;
         }
 

@@ -132,10 +132,15 @@ namespace NortaTro.ViewModels
             return view;
         }
 
+        /// <summary>
+        /// Closes the overlay; the closing actions run once, also when they clear the overlay themselves.
+        /// </summary>
         public void ClearOverlay()
         {
-            CheckOverlayClosingActions();
+            bool wasVisible = OverlayIsVisible;
             OverlayIsVisible = false;
+            if (wasVisible)
+                CheckOverlayClosingActions();
             OverlayContent = null;
         }
         #endregion

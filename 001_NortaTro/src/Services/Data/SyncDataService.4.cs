@@ -710,7 +710,7 @@ namespace NortaTro.Services.Data
         {
                 try
                 {
-                    var docuType = await _dbService.AttemptAndRetry(() => database.Table<DocuType>().Where(i => i.GarrilixId == garrilixDocuAttribute.Id).FirstOrDefaultAsync());
+                    var docuType = await _dbService.AttemptAndRetry(() => database.Table<DocuAttribute>().Where(i => i.GarrilixId == garrilixDocuAttribute.Id).FirstOrDefaultAsync());
 
                     if (docuType != null)
                     {
