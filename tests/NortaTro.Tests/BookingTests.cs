@@ -75,8 +75,14 @@ namespace NortaTro.Tests
             device.Tap("24017 Bäckerei");
             Assert.Contains("== Buchung bearbeiten ==", device.Tap("Buchung bearbeiten"));
             device.Type("Bis", "10:00");
+            device.Tap("Info als Textblock");
+            device.Type("Name des Textblocks", "Entlüften");
+            Assert.Equal("Info", Db(device, db => db.GetDbTable<CustomTextBlock>()).Single(i => i.Name == "Entlüften").Target);
+            device.Tap("Textblock Info");
+            device.Answer("Entlüften");
             device.Tap("Speichern");
-            Assert.Equal(new TimeSpan(10, 0, 0), Db(device, db => db.GetItemByLocalIdAsync<Wage>(wage.Id)).TimeTo);
+            wage = Db(device, db => db.GetItemByLocalIdAsync<Wage>(wage.Id));
+            Assert.Equal((new TimeSpan(10, 0, 0), "Therme entlüftet" + Environment.NewLine + "Therme entlüftet"), (wage.TimeTo.Value, wage.Info));
             Assert.Contains(Db(device, db => db.GetDbTable<TransferStack>()), i => i.Type == TransferStackType.UpdateWage);
 
             device.Tap("24017 Bäckerei");

@@ -602,6 +602,8 @@ namespace NortaTro.ViewModels
         {
             if (!IsWageTimeType)
             {
+                DurationError = false;
+                Duration = 0;
                 return;
             }
             var from = WageToEdit.TimeFrom;
