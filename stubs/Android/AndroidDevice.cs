@@ -90,13 +90,20 @@ namespace NortaTro.Device
         internal bool IsGranted(string permission) => _granted.Contains(permission);
 
         /// <summary>
-        /// The person allows every permission asked for; the answer is kept in the data folder.
+        /// The person refuses the permissions asked for (the device's --refuse-permissions); by default they allow them.
+        /// </summary>
+        public bool RefusesPermissions { get; set; }
+
+        /// <summary>
+        /// The person allows every permission asked for, unless they refuse them; an allowed one is kept in the data folder.
         /// </summary>
         internal void RequestPermissions(Activity activity, string[] permissions, int requestCode)
         {
-            _granted.UnionWith(permissions);
+            var answer = RefusesPermissions ? Permission.Denied : Permission.Granted;
+            if (!RefusesPermissions)
+                _granted.UnionWith(permissions);
             File.WriteAllLines(PermissionsFile, _granted);
-            Platform.BeginInvokeOnMainThread(() => activity.OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => Permission.Granted).ToArray()));
+            Platform.BeginInvokeOnMainThread(() => activity.OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => answer).ToArray()));
         }
 
         /// <summary>
@@ -235,13 +242,16 @@ namespace NortaTro.Device
 
         /// <summary>
         /// Taps the visible element with this text (or x:Name): a button, a tap gesture on it or its parents, a
-        /// list row, a toolbar item, a picker item, a switch or check box.
+        /// list row, a toolbar item, a picker item, a switch or check box; else the button after the label with this text.
         /// </summary>
         public string Tap(string textOrName) => Input(items =>
         {
             NoDialog();
-            var item = Find(items, textOrName, i => i.Tap != null) ?? throw new InvalidOperationException("nicht antippbar: " + textOrName);
-            item.Tap();
+            var item = Find(items, textOrName, i => i.Tap != null);
+            // A button without text or name (e.g. a selection showing nothing yet) by the label before it.
+            var label = item == null ? Find(items.Where(i => i.Element is Label).ToList(), textOrName, i => true) : null;
+            item ??= label == null ? null : items.Skip(items.IndexOf(label) + 1).FirstOrDefault(i => i.Element is Button && i.Tap != null);
+            (item ?? throw new InvalidOperationException("nicht antippbar: " + textOrName)).Tap();
         });
 
         /// <summary>
@@ -277,7 +287,11 @@ namespace NortaTro.Device
             if (item == null)
             {
                 var label = Find(items.Where(i => i.Element is Label).ToList(), nameOrPlaceholder, i => true);
-                item = label == null ? null : items.Skip(items.IndexOf(label)).FirstOrDefault(i => inputs.Contains(i));
+                // A label in a form grid names the input in its row; else the input that follows it.
+                item = label?.Element.Parent is Grid form
+                    ? inputs.FirstOrDefault(i => i.Element.Parent == form && Grid.GetRow((BindableObject)i.Element) == Grid.GetRow(label.Element))
+                    : null;
+                item ??= label == null ? null : items.Skip(items.IndexOf(label)).FirstOrDefault(i => inputs.Contains(i));
             }
             if (item == null)
                 throw new InvalidOperationException("kein Eingabefeld: " + nameOrPlaceholder);
@@ -340,6 +354,19 @@ namespace NortaTro.Device
             _activities.LastOrDefault()?.NewIntent(intent);
         });
 
+        /// <summary>
+        /// The visible web page navigates to the url (a link or a script of the page, as the person uses it).
+        /// </summary>
+        public string Web(string url) => Input(items =>
+        {
+            NoDialog();
+            var web = items.Select(i => i.Element).OfType<WebView>().FirstOrDefault() ?? throw new InvalidOperationException("keine Webseite offen");
+            var args = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, web.Source, url);
+            ((IWebViewController)web).SendNavigating(args);
+            if (!args.Cancel)
+                web.Source = url;
+        });
+
         private void NoDialog()
         {
             if (_dialogs.Count > 0)
@@ -374,6 +401,10 @@ namespace NortaTro.Device
         {
             key = key.Trim();
             var candidates = items.Where(usable).ToList();
+            // "text#2": the second element with this text (e.g. an icon that the title bar shows too).
+            var nth = System.Text.RegularExpressions.Regex.Match(key, @"^(.+)#(\d+)$");
+            if (nth.Success)
+                return candidates.Where(i => i.Text?.Trim() == nth.Groups[1].Value).ElementAtOrDefault(int.Parse(nth.Groups[2].Value) - 1);
             return candidates.FirstOrDefault(i => i.Text?.Trim() == key)
                 ?? candidates.FirstOrDefault(i => i.Names.Contains(key))
                 ?? candidates.FirstOrDefault(i => i.Text?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0);

@@ -62,6 +62,9 @@ namespace NortaTro.Enums
         RoundingTimeFrom,
         RoundingTimeTo,
         DeleteDocus,
-        DocuInfoLink
+        DocuInfoLink,
+        TrackLocation,
+        EditHeaderProofOfPerformance,
+        EditFooterProofOfPerformance
     }
 }

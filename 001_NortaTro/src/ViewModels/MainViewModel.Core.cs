@@ -492,8 +492,8 @@ namespace NortaTro.ViewModels
         public AppointmentModel SelectedAppointmentListItem { get => _selectedAppointmentListItem; set => SetProperty(ref _selectedAppointmentListItem, value); }
         public ObservableCollection<AppointmentState> AppointmentStates { get => _appointmentStates; set => SetProperty(ref _appointmentStates, value); }
         public ObservableCollection<StaffModel> AppointmentStaffs { get => _appointmentStaffs; set => SetProperty(ref _appointmentStaffs, value); }
-        public AppointmentState SelectedAppointmentState { get => _selectedAppointmentState; set => SetProperty(ref _selectedAppointmentState, value); }
-        public StaffModel SelectedAppointmentStaff { get => _selectedAppointmentStaff; set { SetProperty(ref _selectedAppointmentStaff, value); OnPropertyChanged(nameof(SelectedAppointmentStaffButtonName)); } }
+        public AppointmentState SelectedAppointmentState { get => _selectedAppointmentState; set { if (SetProperty(ref _selectedAppointmentState, value) && AppointmentStatePickerIsOpen) _ = SaveAppointmentChange(_appointmentDataService.SetAppointmentState(SelectedAppointmentListItem.Id, value.GarrilixId)); } }
+        public StaffModel SelectedAppointmentStaff { get => _selectedAppointmentStaff; set { if (SetProperty(ref _selectedAppointmentStaff, value) && AppointmentStaffPickerIsOpen) _ = SaveAppointmentChange(_appointmentDataService.SetAppointmentStaff(SelectedAppointmentListItem.Id, value.GarrilixId)); OnPropertyChanged(nameof(SelectedAppointmentStaffButtonName)); } }
         public string SelectedAppointmentStaffButtonName => SelectedAppointmentStaff?.Name;
         public bool AppointmentStatePickerIsOpen { get => _appointmentStatePickerIsOpen; set => SetProperty(ref _appointmentStatePickerIsOpen, value); }
         public bool AppointmentStaffPickerIsOpen { get => _appointmentStaffPickerIsOpen; set => SetProperty(ref _appointmentStaffPickerIsOpen, value); }
@@ -522,8 +522,8 @@ namespace NortaTro.ViewModels
         public ICommand RefreshAll => new Command(async () => await ExecuteRefreshAll(true));
         public ICommand LogoutCommand => new Command(async () => await ExecuteLogoutCommand());
         public ICommand OfflineModeCheckboxChecked => new Command(() => ExecuteOfflineModeCheckboxChecked());
-        public ICommand SettingsButtonClickedCommand => new Command(() => ClearOverlay());
-        public ICommand OpenScanButtonClicked => new Command(() => ClearOverlay());
+        public ICommand SettingsButtonClickedCommand => new Command(async () => { ClearOverlay(); await _navigationService.NavigateToAsync<SettingsViewModel>(); });
+        public ICommand OpenScanButtonClicked => new Command(async () => { ClearOverlay(); await _navigationService.NavigateToAsync<BarcodeScanningViewModel>(); });
         public ICommand ShowOrderDetailsButtonClickedCommand => new Command(async () => await ExecuteShowOrderDetailsButtonClickedCommand());
         public ICommand EditOrderButtonClickedCommand => new Command(() => ExecuteEditOrderButtonClickedCommand());
         public ICommand NavigateToActiveOrderButtonClicked => new Command(async () => await ExecuteNavigateToOrder(ActiveOrderModel));
@@ -533,8 +533,8 @@ namespace NortaTro.ViewModels
         // actions
         public ICommand NewWageButtonClickedCommand => new Command(async () => { ClearOverlay(); await _navigationService.NavigateToAsync<WagesViewModel>(await _staffDataService.GetStaffByGarrilixIdAsync(GetShownStaffId())); });
         public ICommand GoToDeliveryNotesViewButtonClicked => new Command(async () => { if (await CheckForActiveOrder()) await _navigationService.NavigateToAsync<MaterialRecordViewModel>(); });
-        public ICommand GoToProofOfPerformanceViewButtonClicked => new Command(async () => await CheckForActiveOrder());
-        public ICommand GoToDocuButtonClicked => new Command(async () => await CheckForActiveOrder());
+        public ICommand GoToProofOfPerformanceViewButtonClicked => new Command(async () => { if (await CheckForActiveOrder()) await _navigationService.NavigateToAsync<ProofOfPerformanceViewModel>(); });
+        public ICommand GoToDocuButtonClicked => new Command(async () => { if (await CheckForActiveOrder()) { ClearOverlay(); await _navigationService.NavigateToAsync<DocuViewModel>(); } });
         public ICommand NavigateToOrderPartialGroupsButtonClicked => new Command(async () => await ExecuteNavigateToOrderPartialGroupsButtonClicked());
         public ICommand NfcScanStaffButtonClicked => new Command(async () => await ExecuteNfcScanStaffButtonClicked());
 
@@ -575,9 +575,9 @@ namespace NortaTro.ViewModels
         public ICommand OrderSortChoicePickerClosedCommand => new Command(async () => await ExecuteOrderPickerClosed());
         public ICommand ShowOrderContextMenuCommand => new Command<object>(async (e) => await ExecuteShowOrderContextMenuCommand(e));
         public ICommand AddOrderButtonClicked => new Command(async () => await ExecuteAddOrderButtonClicked());
-        public ICommand CreateNewOrderFromTemplate => new Command<object>((e) => ClearOverlay());
+        public ICommand CreateNewOrderFromTemplate => new Command<object>(async (e) => { ClearOverlay(); await _navigationService.NavigateToAsync<NewOrderViewModel>((e as Syncfusion.ListView.XForms.ItemTappedEventArgs)?.ItemData); });
         public ICommand ChangeOrderFavoriteStatusClicked => new Command<object>(async (order) => await ExecuteChangeOrderFavoriteStatusClicked(order as OrderModel));
-        public ICommand EditOrderMembersButtonClickedCommand => new Command(() => ClearOverlay());
+        public ICommand EditOrderMembersButtonClickedCommand => new Command(async () => { ClearOverlay(); await _navigationService.NavigateToAsync<EditOrderMembersViewModel>(SelectedOrderListItem); });
         public ICommand EstablishContactButtonClicked => new Command<object>(async (comObject) => await ExecuteEstablishContactButtonClicked(comObject as AddressComObjectModel));
 
         // wage account
@@ -601,8 +601,8 @@ namespace NortaTro.ViewModels
         public ICommand ShowAppointmentContextMenuCommand => new Command<object>(async (e) => await ExecuteShowAppointmentContextMenuCommand(e));
         public ICommand InlineAppointmentTapped => new Command<object>(async (e) => await ExecuteInlineAppointmentTapped(e));
         public ICommand CalendarTabViewDateChanged => new Command<object>((e) => PrepareCalendarAppointments());
-        public ICommand EditAppointmentButtonClickedCommand => new Command(() => ClearOverlay());
-        public ICommand DeleteAppointmentButtonClickedCommand => new Command(() => ClearOverlay());
+        public ICommand EditAppointmentButtonClickedCommand => new Command(async () => { ClearOverlay(); await _navigationService.NavigateToAsync<EditAppointmentViewModel>(SelectedAppointmentListItem); });
+        public ICommand DeleteAppointmentButtonClickedCommand => new Command(async () => { if (await cef.ShowMessage("Löschen", "Termin löschen?", "Ja", "Nein")) { ClearOverlay(); await SaveAppointmentChange(_appointmentDataService.DeleteAppointmentAsync(SelectedAppointmentListItem.Id)); } });
         public ICommand SelectAppointmentStateButtonClicked => new Command(() => AppointmentStatePickerIsOpen = true);
         public ICommand SelectAppointmentStaffButtonClicked => new Command(() => AppointmentStaffPickerIsOpen = true);
 
@@ -768,6 +768,7 @@ namespace NortaTro.ViewModels
             TimeRounding.settingMinAmountRoundingDown = minAmountRoundingDown;
             TimeRounding.settingRoundingTimeFrom = await GetBoolSetting(SysMobileSettingEnum.RoundingTimeFrom);
             TimeRounding.settingRoundingTimeTo = await GetBoolSetting(SysMobileSettingEnum.RoundingTimeTo);
+            Base.ViewModelLocator.Resolve<LocationTrackingService>().SetSettingTrackLocation(await GetBoolSetting(SysMobileSettingEnum.TrackLocation));
 
             var accountTypes = await _dbService.GetDbTable<WageAccountType>();
             for (int account = 1; account <= 20; account++)
@@ -1088,7 +1089,8 @@ namespace NortaTro.ViewModels
         public async Task<bool> CheckForActiveOrder(bool showMessage = true)
         {
             OrderModel order = null;
-            if (int.TryParse(App.activeOrderId, out int activeOrderGarrilixId) && activeOrderGarrilixId > 0)
+            // A new order of this app has no server id yet (0) and is active under that.
+            if (int.TryParse(App.activeOrderId, out int activeOrderGarrilixId))
             {
                 order = await _getOrderDataService.GetOrderModelByGarrilixId(activeOrderGarrilixId);
             }
@@ -1400,7 +1402,10 @@ namespace NortaTro.ViewModels
             _searchedOrderTemplateText = string.Empty;
             OnPropertyChanged(nameof(SearchedOrderTemplateText));
             await LoadTemplateOrders();
-            templateOrderSelectionView = ShowOverlay(templateOrderSelectionView);
+            if (allTemplateOrders.Count == 0)
+                await _navigationService.NavigateToAsync<NewOrderViewModel>();
+            else
+                templateOrderSelectionView = ShowOverlay(templateOrderSelectionView);
         }
 
         private List<OrderModel> allTemplateOrders = new List<OrderModel>();
@@ -2082,6 +2087,15 @@ namespace NortaTro.ViewModels
             SelectedAppointmentState = AppointmentStates.FirstOrDefault(i => i.GarrilixId == appointment.StateId);
             SelectedAppointmentStaff = AppointmentStaffs.FirstOrDefault(i => i.GarrilixId == appointment.StaffId);
             appointmentDetailView = ShowOverlay(appointmentDetailView);
+        }
+
+        /// <summary>
+        /// A change made on the appointment's detail overlay is saved, then the list is shown again.
+        /// </summary>
+        private async Task SaveAppointmentChange(Task change)
+        {
+            await change;
+            await ExecuteRefreshAppointmentsCommand();
         }
         #endregion
 
