@@ -878,9 +878,7 @@ namespace NortaTro.ViewModels
                 _wagePositionToEdit = position;
                 App.popWageEditing = true;
                 navigateToWagesViewModel = true;
-#if WAGES_SCREEN
                 await _navigationService.NavigateToAsync<WagesViewModel>(new WageModel().PrepareWageModel(wage));
-#endif
             }
             catch (Exception ex)
             {

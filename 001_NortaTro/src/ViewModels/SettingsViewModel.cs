@@ -134,9 +134,7 @@ namespace NortaTro.ViewModels
         public ICommand TeamSelectionButtonClicked => new Command(() => TeamPickerIsOpen = true);
         public ICommand EditTempTeamButtonClicked => new Command(async () =>
         {
-#if EDIT_TEMP_TEAM_SCREEN
             await _navigationService.NavigateToAsync<EditTempTeamViewModel>(TempTeam);
-#endif
         });
         public ICommand TeamPickerSelectionChanged => new Command(async () => await ExecuteTeamPickerSelectionChanged());
         public ICommand ShowTextBlocksButtonClicked => new Command(() => TextBlockListViewIsVisible = true);
