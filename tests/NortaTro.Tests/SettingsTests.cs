@@ -149,35 +149,35 @@ namespace NortaTro.Tests
             await using var _ = host;
             host.Store.AddRow("MobileSettingProfileSettings", new System.Text.Json.Nodes.JsonObject { ["Id"] = 51, ["MobileSettingProfileId"] = 1, ["SysSettingId"] = 51, ["Value"] = "1" });
             device.Tap("SyncButton");
-            var deliveryNotes = ViewModelLocator.Resolve<DeliveryNoteDataService>();
-            var order = OnDevice(device, async db => (await db.GetDbTable<Order>()).First());
-            Func<int> save = () => device.Platform.Run(() => deliveryNotes.InsertDeliveryNoteAsync(new Models.DeliveryNoteModel
-            {
-                ClientId = App.clientId, OrderId = order.Id, GarrilixOrderId = order.GarrilixId, Subject = "Material", Date = DateTime.Today,
-                CreateUserId = 1, CreateGarrilixUserId = App.garrilixStaffId
-            }));
+            AppHost.AddLicenses(device, SysLicenseEnum.DeliveryNotes);
+            device.Tap("Aufträge");
+            device.Tap("24017");
+            device.Answer("als aktiven Auftrag setzen");
+            device.Tap("Aktionen");
+            device.Tap("Lieferscheine");
+            device.Tap("Lieferscheine (0)");
+            device.Tap("neuer Lieferschein");
+            device.Tap("Artikel");
+            device.Tap("alle Artikel");
+            device.Tap("Kupferrohr 15 mm");
+            device.Answer("3");
+            device.Tap("\uF00C");
+            device.Back();
             try
             {
                 device.RefusesPermissions = true;
-                int refused = 0;
-                var saving = Task.Run(() => refused = save());
-                device.WaitIdle();
-                Assert.Contains("Standort deaktiviert", device.Screen());
+                Assert.Contains("Standort deaktiviert", device.Tap("Speichern"));
                 device.Answer("Abbrechen");
-                await saving;
-                Assert.Equal(0, refused);
                 Assert.Empty(OnDevice(device, db => db.GetDbTable<DeliveryNote>()));
+                Assert.Empty(host.Store.Rows("DeliveryNotes"));
 
                 device.RefusesPermissions = false;
                 Xamarin.Essentials.Geolocation.DeviceLocation = new Xamarin.Essentials.Location(48.3069, 14.2858);
-                int noteId = save();
-                Assert.True(noteId > 0);
-                var location = OnDevice(device, db => db.GetDbTable<StaffLocation>()).Single();
-                Assert.Equal((noteId, (int)StaffLocationType.DeliveryNote, 48.3069), (location.LocalRecordId, location.Type ?? 0, location.Latitude));
-
-                device.Tap("SyncButton");
-                var uploaded = host.Store.Rows("StaffLocation").Single();
-                Assert.Equal(14.2858, (double)uploaded["Longitude"]);
+                device.Tap("Speichern");
+                var note = Assert.Single(host.Store.Rows("DeliveryNotes"));
+                var location = Assert.Single(host.Store.Rows("StaffLocation"));
+                Assert.Equal((48.3069, 14.2858, (int)StaffLocationType.DeliveryNote, (int)note["Id"]),
+                    ((double)location["Latitude"], (double)location["Longitude"], (int)location["Type"], (int)location["GarrilixRecordId"]));
                 Assert.Empty(OnDevice(device, db => db.GetDbTable<StaffLocation>()));
             }
             finally
