@@ -255,6 +255,27 @@ namespace NortaTro.Device
         });
 
         /// <summary>
+        /// Holds a finger on the visible element with this text (or x:Name): a long press, which reaches the nearest
+        /// view (the element or a parent) that takes a secondary click.
+        /// </summary>
+        public string Hold(string textOrName) => Input(items =>
+        {
+            NoDialog();
+            var item = Find(items, textOrName, i => HoldOf(i.Element) != null) ?? throw new InvalidOperationException("nicht haltbar: " + textOrName);
+            HoldOf(item.Element)();
+        });
+
+        private static Action HoldOf(Element element)
+        {
+            for (var e = element; e != null && !(e is Page); e = e.Parent)
+            {
+                if (e is View view && view.GestureRecognizers.OfType<ClickGestureRecognizer>().FirstOrDefault(g => g.Buttons == ButtonsMask.Secondary) is ClickGestureRecognizer hold)
+                    return () => hold.SendClicked(view, ButtonsMask.Secondary);
+            }
+            return null;
+        }
+
+        /// <summary>
         /// Types into the entry/editor/search bar found by x:Name, placeholder, text or the label before it, and
         /// finishes with the keyboard's "done" (Completed).
         /// </summary>
@@ -266,7 +287,11 @@ namespace NortaTro.Device
             if (item == null)
             {
                 var label = Find(items.Where(i => i.Element is Label).ToList(), nameOrPlaceholder, i => true);
-                item = label == null ? null : items.Skip(items.IndexOf(label)).FirstOrDefault(i => inputs.Contains(i));
+                // A label in a form grid names the input in its row; else the input that follows it.
+                item = label?.Element.Parent is Grid form
+                    ? inputs.FirstOrDefault(i => i.Element.Parent == form && Grid.GetRow((BindableObject)i.Element) == Grid.GetRow(label.Element))
+                    : null;
+                item ??= label == null ? null : items.Skip(items.IndexOf(label)).FirstOrDefault(i => inputs.Contains(i));
             }
             if (item == null)
                 throw new InvalidOperationException("kein Eingabefeld: " + nameOrPlaceholder);
@@ -376,6 +401,10 @@ namespace NortaTro.Device
         {
             key = key.Trim();
             var candidates = items.Where(usable).ToList();
+            // "text#2": the second element with this text (e.g. an icon that the title bar shows too).
+            var nth = System.Text.RegularExpressions.Regex.Match(key, @"^(.+)#(\d+)$");
+            if (nth.Success)
+                return candidates.Where(i => i.Text?.Trim() == nth.Groups[1].Value).ElementAtOrDefault(int.Parse(nth.Groups[2].Value) - 1);
             return candidates.FirstOrDefault(i => i.Text?.Trim() == key)
                 ?? candidates.FirstOrDefault(i => i.Names.Contains(key))
                 ?? candidates.FirstOrDefault(i => i.Text?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0);

@@ -1,5 +1,5 @@
 // Stand-in for an Android phone with the app installed: `--data DIR` is the phone's storage (a new folder is a
-// fresh phone), `--location LAT,LON` its location fix (none without it), `--refuse-permissions` the person refuses what the app asks. It launches the head's launcher activity and reads commands, one a line: screen, tap <text|name>,
+// fresh phone), `--location LAT,LON` its location fix (none without it), `--refuse-permissions` the person refuses what the app asks. It launches the head's launcher activity and reads commands, one a line: screen, tap <text|name>, hold <text|name> (a long press),
 // type <name|placeholder> <text> (a name with spaces in "quotes"), back, answer <button|text>, scan <text>,
 // nfc <tag id>, photo <file> (the photo or video the camera or gallery gives, or the picture an open gallery pick gives; "photo" alone cancels), file <file>
 // (the file the file picker gives; "file" alone cancels), sign (a stroke on the open signature pad), web <url> (the
@@ -46,6 +46,7 @@ while ((line = Console.ReadLine()) != null)
             case "": continue;
             case "screen": Console.Write(device.Screen()); break;
             case "tap": Console.Write(device.Tap(rest)); break;
+            case "hold": Console.Write(device.Hold(rest)); break;
             case "back": Console.Write(device.Back()); break;
             case "answer": Console.Write(device.Answer(rest)); break;
             case "nfc": Console.Write(device.Nfc(rest)); break;

@@ -2,7 +2,8 @@
 // its DataSource's DisplayItems (ItemsSource, filtered and sorted), each built from ItemTemplate (or a selector,
 // or SelectedItemTemplate for a selected item) with the item as BindingContext, followed by RightSwipeTemplate's
 // actions when swiping is allowed. Tapping a row raises ItemTapped and TapCommand and then selects it as
-// SelectionMode says (SelectionChanging may cancel; SelectionChanged follows).
+// SelectionMode says (SelectionChanging may cancel; SelectionChanged follows); holding it (a long press, a secondary
+// click) raises ItemHolding, HoldCommand and LongPressCommand.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -57,7 +58,7 @@ namespace Syncfusion.ListView.XForms
         public Color SelectionBackgroundColor { get => (Color)GetValue(SelectionBackgroundColorProperty); set => SetValue(SelectionBackgroundColorProperty, value); }
         /// <summary>Executed with the ItemTappedEventArgs of a row tap.</summary>
         public ICommand TapCommand { get => (ICommand)GetValue(TapCommandProperty); set => SetValue(TapCommandProperty, value); }
-        /// <summary>A row is held with a long press, which the device has no gesture for.</summary>
+        /// <summary>Executed with the ItemHoldingEventArgs of a long press on a row (the device's hold).</summary>
         public ICommand HoldCommand { get => (ICommand)GetValue(HoldCommandProperty); set => SetValue(HoldCommandProperty, value); }
         public ICommand LongPressCommand { get => (ICommand)GetValue(LongPressCommandProperty); set => SetValue(LongPressCommandProperty, value); }
 
@@ -72,7 +73,7 @@ namespace Syncfusion.ListView.XForms
         public double ItemSize { get; set; }
 
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
-        /// <summary>A long press, which the device has no gesture for.</summary>
+        /// <summary>A long press on a row (the device's hold).</summary>
         public event EventHandler<ItemHoldingEventArgs> ItemHolding;
         public event EventHandler<ItemSelectionChangingEventArgs> SelectionChanging;
         public event EventHandler<ItemSelectionChangedEventArgs> SelectionChanged;
@@ -103,6 +104,9 @@ namespace Syncfusion.ListView.XForms
             var tap = new TapGestureRecognizer();
             tap.Tapped += (s, e) => OnRowTapped(item);
             row.GestureRecognizers.Add(tap);
+            var hold = new ClickGestureRecognizer { Buttons = ButtonsMask.Secondary };
+            hold.Clicked += (s, e) => OnRowHeld(item);
+            row.GestureRecognizers.Add(hold);
             return row;
         }
 
@@ -112,6 +116,15 @@ namespace Syncfusion.ListView.XForms
                 template = selector.SelectTemplate(item, this);
             var content = template?.CreateContent();
             return content is ViewCell cell ? cell.View : content as View;
+        }
+
+        private void OnRowHeld(object item)
+        {
+            var args = new ItemHoldingEventArgs(item);
+            ItemHolding?.Invoke(this, args);
+            foreach (var command in new[] { HoldCommand, LongPressCommand })
+                if (command?.CanExecute(args) == true)
+                    command.Execute(args);
         }
 
         private void OnRowTapped(object item)
