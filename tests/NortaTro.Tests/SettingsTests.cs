@@ -36,6 +36,7 @@ namespace NortaTro.Tests
             await using var _ = host;
             OnDevice(device, async db =>
             {
+                await db.InsertDbEntry(new Team { ClientId = 1, GarrilixId = -1, GarrilixTeamLeaderStaffId = 1, Name = "Tagesteam heute", TempTeamDate = DateTime.Today, Valid = true, Visible = true });
                 await db.InsertDbEntry(new CustomTextBlock { Name = "Anfahrt", Text = "Anfahrt pauschal", Valid = true, Visible = true });
                 return await db.InsertDbEntry(new CustomTextBlock { Name = "Reinigung", Text = "Baustelle gereinigt", Valid = true, Visible = true });
             });
@@ -52,6 +53,8 @@ namespace NortaTro.Tests
                 device.Tap("Team Linz");
                 device.Tap("OK");
                 Assert.Equal("1", App.activeTeamGarrilixId);
+                Assert.Contains("Tagesteam heute", device.Tap("Tagesteam bearbeiten"));
+                Assert.Contains("Seriennummer:", device.Back());
 
                 device.Tap("Ändern");
                 Assert.Contains("80 %", device.Answer("80"));

@@ -132,10 +132,7 @@ namespace NortaTro.ViewModels
         #region Commands
         public ICommand CheckConnectionButtonClicked => new Command(async () => await ExecuteCheckConnectionButtonClicked());
         public ICommand TeamSelectionButtonClicked => new Command(() => TeamPickerIsOpen = true);
-        public ICommand EditTempTeamButtonClicked => new Command(async () =>
-        {
-            await _navigationService.NavigateToAsync<EditTempTeamViewModel>(TempTeam);
-        });
+        public ICommand EditTempTeamButtonClicked => new Command(async () => await _navigationService.NavigateToAsync<EditTempTeamViewModel>(TempTeam));
         public ICommand TeamPickerSelectionChanged => new Command(async () => await ExecuteTeamPickerSelectionChanged());
         public ICommand ShowTextBlocksButtonClicked => new Command(() => TextBlockListViewIsVisible = true);
         public ICommand CloseTextBlockViewButtonClicked => new Command(() => TextBlockListViewIsVisible = false);
