@@ -59,6 +59,9 @@ namespace NortaTro.Tests
             Assert.Contains("Eingabe: Anna Kurz", edit);
             device.Type("Betreff:", "Wartung Therme");
             device.Type("Zeit von", "9:15");
+            var start = DateTime.Today.AddDays(1 - DateTime.Today.Day + (DateTime.Today.Day == 1 ? 1 : 0));
+            device.Tap("\uF073");
+            device.Tap(start.ToString("dd.MM."));
             device.Type("Datum bis", DateTime.Today.AddDays(1).ToString("dd.MM.yyyy"));
             Assert.Contains("Eingabe: 10:00", device.Type("Zeit bis", "25:00"));
             device.Tap("Termin speichern");
@@ -75,7 +78,7 @@ namespace NortaTro.Tests
             device.Answer("OK");
             var uploaded = host.Store.Rows("Appointments").Single(r => (int)r["Id"] == 1);
             Assert.Equal(("Wartung Therme", 2, 2, 11, true), ((string)uploaded["Subject"], (int)uploaded["StateId"], (int)uploaded["StaffId"], (int)uploaded["OrderId"], (bool)uploaded["Visible"]));
-            Assert.Equal(DateTime.Today.AddHours(9.25), (DateTime)uploaded["DateFrom"]);
+            Assert.Equal(start.AddHours(9.25), (DateTime)uploaded["DateFrom"]);
             Assert.Equal(DateTime.Today.AddDays(1).AddHours(10), (DateTime)uploaded["DateTo"]);
             Assert.Equal((1, 1), ((int)host.Store.Rows("AppointmentStaffAssign").Single()["AppointmentId"], (int)host.Store.Rows("AppointmentStaffAssign").Single()["OldStaffId"]));
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
@@ -11,6 +12,7 @@ using NortaTro.Services.Data;
 using NortaTro.Services.Dialog;
 using NortaTro.Services.HttpRequest;
 using NortaTro.Services.Message;
+using NortaTro.Views;
 using Xamarin.Forms;
 
 namespace NortaTro.ViewModels
@@ -33,6 +35,7 @@ namespace NortaTro.ViewModels
         private DateTime _dateFrom;
         private DateTime _dateTo;
         private int _calendarDateIndex;
+        private DateSelectionCalendarView _dateSelectionCalendarView;
         #endregion
 
         #region CONSTRUCTOR
@@ -160,15 +163,8 @@ namespace NortaTro.ViewModels
             try
             {
                 IsBusy = true;
-                var listItem = navigationData as AppointmentModel;
-                _appointment = listItem == null ? null : await _appointmentDataService.GetAppointmentByLocalIdAsync(listItem.Id);
-                if (_appointment == null)
-                {
-                    await _dialogService.ShowAlertAsync("Der Termin wurde nicht gefunden.", "Fehler", "OK");
-                    await _navigationService.GoBackAsync();
-                    return;
-                }
-
+                var listItem = (AppointmentModel)navigationData;
+                _appointment = await _appointmentDataService.GetAppointmentByLocalIdAsync(listItem.Id);
                 AppointmentToEdit = new AppointmentModel
                 {
                     Id = _appointment.Id,
@@ -185,9 +181,9 @@ namespace NortaTro.ViewModels
                 IsAllDayEvent = _appointment.AllDayEvent == true;
                 ShowDateAndTime();
 
-                AppointmentTypes = new ObservableCollection<AppointmentType>(await _appointmentDataService.GetAllAppointmentTypesAsync() ?? new System.Collections.Generic.List<AppointmentType>());
+                AppointmentTypes = new ObservableCollection<AppointmentType>(await _appointmentDataService.GetAllAppointmentTypesAsync() ?? new List<AppointmentType>());
                 SelectedAppointmentType = AppointmentTypes.FirstOrDefault(t => t.GarrilixId == _appointment.TypeId);
-                AppointmentStates = new ObservableCollection<AppointmentState>(await _appointmentDataService.GetAllAppointmentStatesAsync() ?? new System.Collections.Generic.List<AppointmentState>());
+                AppointmentStates = new ObservableCollection<AppointmentState>(await _appointmentDataService.GetAllAppointmentStatesAsync() ?? new List<AppointmentState>());
                 SelectedAppointmentState = AppointmentStates.FirstOrDefault(s => s.GarrilixId == _appointment.StateId);
                 AppointmentStaffs = new ObservableCollection<Staff>(await _staffDataService.GetAllStaffs());
                 SelectedAppointmentStaff = AppointmentStaffs.FirstOrDefault(s => s.GarrilixId == _appointment.GarrilixStaffId);
@@ -243,6 +239,7 @@ namespace NortaTro.ViewModels
             ApplyDateAndTimeStrings();
             _calendarDateIndex = Convert.ToInt32(dateIndex);
             CalendarSelectedDate = _calendarDateIndex == 0 ? _dateFrom.Date : _dateTo.Date;
+            _dateSelectionCalendarView = ShowOverlay(_dateSelectionCalendarView);
         }
 
         /// <summary>
