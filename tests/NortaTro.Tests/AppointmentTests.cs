@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
@@ -9,7 +8,6 @@ using NortaTro.Enums;
 using NortaTro.Services.Database;
 using NortaTro.ViewModels.Base;
 using NortaTro.Views;
-using Xamarin.Forms;
 using Xunit;
 
 namespace NortaTro.Tests
@@ -21,16 +19,6 @@ namespace NortaTro.Tests
     [Collection("app")]
     public class AppointmentTests
     {
-        private static IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
-
-        /// <summary>
-        /// The list behind the detail overlay shows the same state name; the finger taps the overlay's button.
-        /// </summary>
-        private static void TapOnDetails(AndroidDevice device, string text) =>
-            device.Run(() => Descendants(device.TopPage).OfType<AppointmentDetailView>().SelectMany(Descendants)
-                .OfType<Button>().First(b => b.IsVisible && b.Text == text).SendClicked());
-
         private static T OnDevice<T>(AndroidDevice device, Func<IDbService, Task<T>> query) =>
             device.Platform.Run(() => query(ViewModelLocator.Resolve<IDbService>()));
 
@@ -46,7 +34,7 @@ namespace NortaTro.Tests
             device.Tap("Termine");
             device.Tap("Wartung Bäckerei Huber");
 
-            TapOnDetails(device, "Geplant");
+            device.Tap("Geplant#2"); // the list row behind the detail overlay shows the state too
             device.Tap("Erledigt");
             device.Tap("OK");
             device.Tap("AppStaffSelectionBtn");
