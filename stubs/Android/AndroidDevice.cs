@@ -216,8 +216,14 @@ namespace NortaTro.Device
                 changed = true;
             }
             _shown = chain;
+            // As on the platform, a page pushed on a shown navigation page appears while it is pushed, before the
+            // code that pushed it goes on.
+            foreach (var navigation in chain.OfType<NavigationPage>().Where(n => _hooked.Add(n)))
+                navigation.Pushed += (s, e) => ShowPages();
             return changed;
         }
+
+        private readonly HashSet<NavigationPage> _hooked = new HashSet<NavigationPage>();
         #endregion
 
         #region The person's input
