@@ -1,0 +1,158 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using NortaTro.Data.Entities;
+using NortaTro.Device;
+using NortaTro.Enums;
+using NortaTro.Services.Database;
+using NortaTro.ViewModels.Base;
+using NortaTro.Views;
+using SignaturePad.Forms;
+using Xamarin.Forms;
+using Xunit;
+
+namespace NortaTro.Tests
+{
+    /// <summary>
+    /// Issue 13: proofs of performance (J14) on the device stand-in with the real head against the
+    /// connector stand-in, behind the licence rows the test adds.
+    /// </summary>
+    [Collection("app")]
+    public class ProofOfPerformanceTests
+    {
+        /// <summary>
+        /// The main screen with order 24017 active and the proofs of performance licensed, on the
+        /// list of proofs.
+        /// </summary>
+        private static async Task<(AndroidDevice Device, AppHost Host)> StartOnProofsAsync()
+        {
+            var (device, host) = await AppHost.StartOnMainScreenAsync();
+            device.Tap("Aufträge");
+            device.Tap("24017");
+            device.Answer("als aktiven Auftrag setzen");
+            AppHost.AddLicenses(device, SysLicenseEnum.ProofsOfPerformance);
+            device.Tap("Aktionen");
+            device.Tap("Regieberichte");
+            Assert.IsType<ProofOfPerformanceView>(device.TopPage);
+            return (device, host);
+        }
+
+        private static void Sign(AndroidDevice device) =>
+            device.Run(() => SignaturePadView.DrawStroke(device.TopPage, new Point(10, 60), new Point(40, 20), new Point(70, 60)));
+
+        [Fact]
+        public async Task J14_NewProofWithTextsPositionsChecklistsIsSavedAndSent_SignedItIsLocked()
+        {
+            var (device, host) = await StartOnProofsAsync();
+            await using var _ = host;
+            Assert.Contains("Regieberichte (0)", device.Screen());
+
+            var screen = device.Tap("neuer Regiebericht");
+            Assert.Contains("Neuer Regiebericht", screen);
+            Assert.Contains("[Zusatz]", screen);
+
+            device.Tap("Texte");
+            device.Type("PoPHeaderEditor", "Arbeiten laut Auftrag");
+
+            device.Tap("Positionen");
+            device.Tap("offene Positionen");
+            device.Tap("Alle");
+            screen = device.Tap("\uf067");
+            Assert.Contains("Wartung Gastherme pauschal", screen);
+
+            device.Tap("Sonstiges");
+            device.Tap("Wartungsprotokoll Therme");
+            device.Type("CO-Wert", "12");
+
+            device.Tap("Zusatz");
+            device.Web("checklist://value?field=5&value=alles bestens");
+            device.Web("checklist://signature?field=6");
+            Sign(device);
+            device.Tap("Speichern");
+
+            screen = device.Tap("Speichern");
+            Assert.Contains("Regieberichte (1)", screen);
+            var proof = Assert.Single(host.Store.Rows("ProofOfPerformances"));
+            Assert.Equal("Arbeiten laut Auftrag", (string)proof["HeaderText"]);
+            Assert.NotEmpty(host.Store.Rows("ProofOfPerformancePos"));
+            var answers = host.Store.Rows("ProofOfPerformanceChecklistAssigns");
+            Assert.Contains(answers, a => (string)a["ValueCharacter"] == "12");
+            Assert.Contains(answers, a => (string)a["ValueCharacter"] == "alles bestens");
+            Assert.Contains(answers, a => a["ValueBinary"] != null && (string)a["ValueBinaryType"] == "image/png");
+
+            device.Tap("Heizungswartung");
+            device.Tap("SignBtn");
+            device.Type("Name:", "Eva Huber");
+            Sign(device);
+            device.Tap("Speichern");
+            Assert.IsType<ProofOfPerformanceView>(device.TopPage);
+            var signature = Assert.Single(Directory.GetFiles(device.DataFolder, "PP_local_1_*_Signature.jpg", SearchOption.AllDirectories));
+            Assert.EndsWith(Path.Combine("1", "24017", "ProofsOfPerformance", Path.GetFileName(signature)), signature);
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(signature).Take(2));
+
+            device.Tap("Heizungswartung");
+            device.Tap("EditBtn");
+            Assert.Contains("Regiebericht ist bereits abgeschlossen und kann nicht mehr bearbeitet werden.", device.Screen());
+        }
+
+        [Fact]
+        public async Task Rules_APositionIsTakenOverOnce_OpenAgainWhenRemoved_ASignedProofShowsItsSignature()
+        {
+            var (device, host) = await StartOnProofsAsync();
+            await using var _ = host;
+            // a delivery note position and an extra-effort booking of the order, as a sync brings them
+            device.Platform.Run(async () =>
+            {
+                var db = ViewModelLocator.Resolve<IDbService>();
+                var note = await db.InsertDbEntry(new DeliveryNote { ClientId = 1, DocumentNumber = "LS1", GarrilixOrderId = 11, Valid = true, Visible = true });
+                await db.InsertDbEntry(new DeliveryNotePos { ClientId = 1, HeaderId = note.Id, GarrilixOrderId = 11, Description = "Dichtung 1/2 Zoll", Amount = 3, Unit = "Stk", Valid = true, Visible = true });
+                await db.InsertDbEntry(new Wage { ClientId = 1, GarrilixStaffId = 1, GarrilixOrderId = 11, Date = DateTime.Today, Amount = 1.5m, Description = "Fehlersuche", AfterEffort = true, Valid = true, Visible = true });
+                return 0;
+            });
+
+            device.Tap("neuer Regiebericht");
+            device.Tap("Positionen");
+            var screen = device.Tap("offene Positionen");
+            Assert.Contains("Dichtung 1/2 Zoll", screen);
+            Assert.Contains("Wartung Gastherme pauschal", screen);
+            screen = device.Tap("onlyWagesAfterEffort");
+            Assert.Contains("Fehlersuche | Max Muster", screen);
+            Assert.DoesNotContain("Dichtung", screen);
+            device.Tap("Fehlersuche");
+            device.Tap("\uf067");
+            device.Tap("Speichern");
+
+            device.Tap("neuer Regiebericht");
+            device.Tap("Positionen");
+            screen = device.Tap("offene Positionen");
+            Assert.DoesNotContain("Fehlersuche", screen);
+            Assert.Contains("Dichtung 1/2 Zoll", screen);
+            device.Back();
+            device.Back();
+
+            device.Tap("Heizungswartung");
+            device.Tap("EditBtn");
+            device.Tap("Positionen");
+            device.Tap("Fehlersuche");
+            device.Tap("Löschen");
+            device.Tap("Speichern");
+            Assert.False((bool)Assert.Single(host.Store.Rows("ProofOfPerformancePos"))["Valid"]);
+
+            device.Tap("neuer Regiebericht");
+            device.Tap("Positionen");
+            Assert.Contains("Fehlersuche", device.Tap("offene Positionen"));
+            device.Back();
+            device.Back();
+
+            device.Tap("Heizungswartung");
+            device.Tap("SignBtn");
+            Sign(device);
+            device.Tap("Speichern");
+            device.Tap("Heizungswartung");
+            screen = device.Tap("SignBtn");
+            Assert.DoesNotContain("Unterschriftsfeld", screen);
+            Assert.DoesNotContain("[Speichern]", screen);
+        }
+    }
+}
