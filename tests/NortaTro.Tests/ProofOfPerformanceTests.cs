@@ -42,7 +42,7 @@ namespace NortaTro.Tests
             device.Run(() => SignaturePadView.DrawStroke(device.TopPage, new Point(10, 60), new Point(40, 20), new Point(70, 60)));
 
         [Fact]
-        public async Task J14_NewProofWithTextsPositionsChecklistsIsSavedAndSent_SignedItIsLocked()
+        public async Task J14_NewProofWithTextsPositionsChecklistsIsSavedAndSent_SignedItIsLocked_DocumentationOffered()
         {
             var (device, host) = await StartOnProofsAsync();
             await using var _ = host;
@@ -90,14 +90,25 @@ namespace NortaTro.Tests
             var signature = Assert.Single(Directory.GetFiles(device.DataFolder, "PP_local_1_*_Signature.jpg", SearchOption.AllDirectories));
             Assert.EndsWith(Path.Combine("1", "24017", "ProofsOfPerformance", Path.GetFileName(signature)), signature);
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(signature).Take(2));
+            var signed = device.Platform.Run(async () => (await ViewModelLocator.Resolve<IDbService>().GetDbTable<ProofOfPerformance>()).Single());
+            Assert.True(signed.IsSigned);
+            Assert.Equal("Eva Huber", signed.Signatory);
 
             device.Tap("Heizungswartung");
             device.Tap("EditBtn");
             Assert.Contains("Regiebericht ist bereits abgeschlossen und kann nicht mehr bearbeitet werden.", device.Screen());
+            // documentation from the proof needs the documentation licence beside the profile's setting
+            Assert.DoesNotContain("CreateDocuFromPopBtn", device.Answer("OK"));
+            AppHost.AddLicenses(device, SysLicenseEnum.Documentation);
+            device.Back();
+            device.Back();
+            device.Tap("Aktionen");
+            device.Tap("Regieberichte");
+            Assert.Contains("[CreateDocuFromPopBtn]", device.Tap("Heizungswartung"));
         }
 
         [Fact]
-        public async Task Rules_APositionIsTakenOverOnce_OpenAgainWhenRemoved_ASignedProofShowsItsSignature()
+        public async Task Rules_APositionIsTakenOverOnce_ItsBookingIsEditedOnTheWagesPage_OpenAgainWhenRemoved_ASignedProofShowsItsSignature()
         {
             var (device, host) = await StartOnProofsAsync();
             await using var _ = host;
@@ -107,7 +118,7 @@ namespace NortaTro.Tests
                 var db = ViewModelLocator.Resolve<IDbService>();
                 var note = await db.InsertDbEntry(new DeliveryNote { ClientId = 1, DocumentNumber = "LS1", GarrilixOrderId = 11, Valid = true, Visible = true });
                 await db.InsertDbEntry(new DeliveryNotePos { ClientId = 1, HeaderId = note.Id, GarrilixOrderId = 11, Description = "Dichtung 1/2 Zoll", Amount = 3, Unit = "Stk", Valid = true, Visible = true });
-                await db.InsertDbEntry(new Wage { ClientId = 1, GarrilixStaffId = 1, GarrilixOrderId = 11, Date = DateTime.Today, Amount = 1.5m, Description = "Fehlersuche", AfterEffort = true, Valid = true, Visible = true });
+                await db.InsertDbEntry(new Wage { ClientId = 1, GarrilixStaffId = 1, GarrilixOrderId = 11, Date = DateTime.Today, TimeFrom = TimeSpan.FromHours(8), TimeTo = TimeSpan.FromHours(9.5), TimeFromDate = DateTime.Today, TimeToDate = DateTime.Today, Amount = 1.5m, Description = "Fehlersuche", AfterEffort = true, Valid = true, Visible = true });
                 return 0;
             });
 
@@ -121,6 +132,11 @@ namespace NortaTro.Tests
             Assert.DoesNotContain("Dichtung", screen);
             device.Tap("Fehlersuche");
             device.Tap("\uf067");
+            device.Tap("Fehlersuche");
+            device.Tap("Buchung bearbeiten");
+            // the position's booking, edited on the wages page, comes back with its order amount
+            device.Type("Anzahl Auftrag", "2");
+            Assert.Contains("1 | 2 | Std. | Fehlersuche | Max Muster", device.Tap("Speichern"));
             device.Tap("Speichern");
 
             device.Tap("neuer Regiebericht");
