@@ -242,7 +242,7 @@ namespace NortaTro.Device
 
         /// <summary>
         /// Taps the visible element with this text (or x:Name): a button, a tap gesture on it or its parents, a
-        /// list row, a toolbar item, a picker item, a switch or check box; else the button after the label with this text.
+        /// list row, a toolbar item, a picker item, a switch or check box; else a button without text right after the label with this text.
         /// </summary>
         public string Tap(string textOrName) => Input(items =>
         {
@@ -250,7 +250,8 @@ namespace NortaTro.Device
             var item = Find(items, textOrName, i => i.Tap != null);
             // A button without text or name (e.g. a selection showing nothing yet) by the label before it.
             var label = item == null ? Find(items.Where(i => i.Element is Label).ToList(), textOrName, i => true) : null;
-            item ??= label == null ? null : items.Skip(items.IndexOf(label) + 1).FirstOrDefault(i => i.Element is Button && i.Tap != null);
+            var next = label == null ? null : items.Skip(items.IndexOf(label) + 1).FirstOrDefault();
+            item ??= next?.Element is Button button && string.IsNullOrEmpty(button.Text) && next.Tap != null ? next : null;
             (item ?? throw new InvalidOperationException("nicht antippbar: " + textOrName)).Tap();
         });
 
