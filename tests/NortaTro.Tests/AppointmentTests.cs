@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
@@ -9,7 +8,6 @@ using NortaTro.Enums;
 using NortaTro.Services.Database;
 using NortaTro.ViewModels.Base;
 using NortaTro.Views;
-using Xamarin.Forms;
 using Xunit;
 
 namespace NortaTro.Tests
@@ -21,16 +19,6 @@ namespace NortaTro.Tests
     [Collection("app")]
     public class AppointmentTests
     {
-        private static IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
-
-        /// <summary>
-        /// The list behind the detail overlay shows the same state name; the finger taps the overlay's button.
-        /// </summary>
-        private static void TapOnDetails(AndroidDevice device, string text) =>
-            device.Run(() => Descendants(device.TopPage).OfType<AppointmentDetailView>().SelectMany(Descendants)
-                .OfType<Button>().First(b => b.IsVisible && b.Text == text).SendClicked());
-
         private static T OnDevice<T>(AndroidDevice device, Func<IDbService, Task<T>> query) =>
             device.Platform.Run(() => query(ViewModelLocator.Resolve<IDbService>()));
 
@@ -46,7 +34,7 @@ namespace NortaTro.Tests
             device.Tap("Termine");
             device.Tap("Wartung Bäckerei Huber");
 
-            TapOnDetails(device, "Geplant");
+            device.Tap("Geplant#2"); // the list row behind the detail overlay shows the state too
             device.Tap("Erledigt");
             device.Tap("OK");
             device.Tap("AppStaffSelectionBtn");
@@ -59,6 +47,9 @@ namespace NortaTro.Tests
             Assert.Contains("Eingabe: Anna Kurz", edit);
             device.Type("Betreff:", "Wartung Therme");
             device.Type("Zeit von", "9:15");
+            var start = DateTime.Today.AddDays(1 - DateTime.Today.Day + (DateTime.Today.Day == 1 ? 1 : 0));
+            device.Tap("\uF073");
+            device.Tap(start.ToString("dd.MM."));
             device.Type("Datum bis", DateTime.Today.AddDays(1).ToString("dd.MM.yyyy"));
             Assert.Contains("Eingabe: 10:00", device.Type("Zeit bis", "25:00"));
             device.Tap("Termin speichern");
@@ -75,7 +66,7 @@ namespace NortaTro.Tests
             device.Answer("OK");
             var uploaded = host.Store.Rows("Appointments").Single(r => (int)r["Id"] == 1);
             Assert.Equal(("Wartung Therme", 2, 2, 11, true), ((string)uploaded["Subject"], (int)uploaded["StateId"], (int)uploaded["StaffId"], (int)uploaded["OrderId"], (bool)uploaded["Visible"]));
-            Assert.Equal(DateTime.Today.AddHours(9.25), (DateTime)uploaded["DateFrom"]);
+            Assert.Equal(start.AddHours(9.25), (DateTime)uploaded["DateFrom"]);
             Assert.Equal(DateTime.Today.AddDays(1).AddHours(10), (DateTime)uploaded["DateTo"]);
             Assert.Equal((1, 1), ((int)host.Store.Rows("AppointmentStaffAssign").Single()["AppointmentId"], (int)host.Store.Rows("AppointmentStaffAssign").Single()["OldStaffId"]));
 
