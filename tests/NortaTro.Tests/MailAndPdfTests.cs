@@ -25,9 +25,9 @@ namespace NortaTro.Tests
     public class MailAndPdfTests
     {
         /// <summary>
-        /// On the main screen with order 24017 active behind the licences of the three kinds: delivery note LS1001 made
-        /// and saved on the device, then a proof of performance and a documentation with Eva Huber as its e-mail member,
-        /// stored by the app's data services (their edit pages wait) and not yet sent.
+        /// On the main screen with order 24017 active behind the licences of the three kinds: proof of performance RB1001
+        /// (stored by its data service and synced), delivery note LS1001 made and saved on the device, then a documentation
+        /// with Eva Huber as its e-mail member, stored by its data service (its edit page waits) and not yet sent.
         /// </summary>
         private static async Task<(AndroidDevice Device, AppHost Host)> StartWithDocumentsAsync()
         {
