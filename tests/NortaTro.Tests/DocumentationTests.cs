@@ -58,12 +58,15 @@ namespace NortaTro.Tests
             device.Tap("Beteiligte");
             device.Tap("aus Auftragsbeteiligten");
             Assert.Contains("Hausverwaltung", device.Tap("Eva Huber"));
+            device.Tap("Zusatz");
+            device.Web("checklist://value?field=5&value=dicht");
             Assert.Contains("1 Heizraum", device.Tap("Speichern & Zurück"));
             var docu = ConnectorServer.ConnectorStore.Str(host.Store.Rows("Docu").Single()["Text"]);
             Assert.Contains("Kessel gereinigt", docu);
             Assert.Contains("Nachbesserung erforderlich, Termin wird vereinbart.", docu);
             Assert.Single(host.Store.Rows("DocuAttributeAssign"));
             Assert.Single(host.Store.Rows("DocuAddressAssign"));
+            Assert.Contains(host.Store.Rows("DocuChecklistAssign"), r => ConnectorServer.ConnectorStore.Str(r["ValueCharacter"]) == "dicht");
 
             device.Tap("1 Heizraum");
             device.Tap("Neuen untergeordneten Eintrag erstellen");

@@ -415,20 +415,22 @@ namespace NortaTro.ViewModels
                     .OrderBy(g => g.Name).ToList();
                 SelectedTextBlockGroup = TextBlockGroups.FirstOrDefault();
 
+                // The type's HTML checklists with this docu's answers (a field without one shows its
+                // default value), for the "Zusatz" tab.
                 List<DocuTypeChecklistAssign> checklistAssigns = await _docuDataService.GetAllDocuTypeChecklistAssigns();
+                List<ChecklistField> fields = await _dbService.GetDbTable<ChecklistField>();
+                List<DocuChecklistAssign> answers = _docu.Id > 0 ? await _docuDataService.GetDocuChecklistAssigns(_docu.Id) : new List<DocuChecklistAssign>();
                 ChecklistsForHTML = (await _dbService.GetDbTable<Checklist>())
                     .Where(c => c.Valid && !c.Deleted && checklistAssigns.Any(i => i.DocuTypeGarrilixId == docuType.GarrilixId && i.ChecklistGarrilixId == c.GarrilixId))
-                    .Select(c => new ChecklistModel
+                    .Select(c => ChecklistModel.ConvertFromEntity(c, fields.Where(f => f.ChecklistId == c.GarrilixId)))
+                    .Where(c => !string.IsNullOrEmpty(c.Html)).ToList();
+                foreach (var checklist in ChecklistsForHTML)
+                    foreach (var field in checklist.ChecklistFields)
                     {
-                        Id = c.GarrilixId,
-                        ClientId = c.ClientId,
-                        Name = c.Name,
-                        Description = c.Description,
-                        HtmlGenerated = c.HtmlGenerated,
-                        HtmlUserdefined = c.HtmlUserdefined,
-                        Valid = c.Valid,
-                        Deleted = c.Deleted,
-                    }).ToList();
+                        var answer = answers.FirstOrDefault(i => i.ChecklistGarrilixId == checklist.Id && i.FieldGarrilixId == field.Id);
+                        field.SetValue(answer != null ? answer.ValueCharacter : field.DefaultValue, answer?.ValueBinary);
+                    }
+                await ShowChecklistsAsync();
 
                 if (_docu.Id == 0)
                 {
@@ -467,6 +469,19 @@ namespace NortaTro.ViewModels
         public void DocuTypeChanged(SfTabView editDocuTabView)
         {
             _editDocuTabView = editDocuTabView;
+        }
+
+        /// <summary>
+        /// Hands the checklists to the checklist tab's web view.
+        /// </summary>
+        private async Task ShowChecklistsAsync()
+        {
+            var checklistView = _editDocuTabView?.Items.Select(i => i.Content).OfType<ChecklistWebViewView>().FirstOrDefault();
+            if (checklistView?.BindingContext is ChecklistWebViewViewModel checklistViewModel)
+            {
+                checklistViewModel.ChecklistsForHTML = ChecklistsForHTML;
+                await checklistViewModel.InitializeHtmlView();
+            }
         }
         #endregion
 
@@ -517,6 +532,7 @@ namespace NortaTro.ViewModels
                 var selectedAttributes = (SelectedDocuAttributes as IEnumerable)?.OfType<DocuAttribute>().ToList() ?? new List<DocuAttribute>();
                 await _docuDataService.SaveDocuAttributeAssigns(_docu, selectedAttributes);
                 await _docuDataService.SaveDocuAddressAssigns(_docu, DocuAddresses.ToList());
+                await _docuDataService.SaveDocuChecklistAssigns(_docu, ChecklistsForHTML);
                 if (_proofOfPerformance != null)
                     await _docuDataService.AssignDocuToProofOfPerformance(_docu, _proofOfPerformance.Id, _proofOfPerformance.GarrilixId);
 
@@ -763,6 +779,7 @@ namespace NortaTro.ViewModels
                 SelectedDocuType?.Id, SelectedDocuState?.Id, SelectedStaff?.Id,
                 (SelectedDocuAttributes as IEnumerable)?.OfType<DocuAttribute>().Select(i => i.Id).OrderBy(i => i),
                 DocuAddresses.Select(i => new object[] { i.GarrilixAddressId, i.EmailList, i.MemberFunction }),
+                ChecklistsForHTML.SelectMany(c => c.ChecklistFields.Select(f => f.GetValueCharacter())),
                 await GetEditorHtmlAsync("rteText"), await GetEditorHtmlAsync("rteFooterText"),
             });
         }
