@@ -709,45 +709,10 @@ namespace NortaTro.ViewModels
             selectedItems.Clear();
         }
 
-        /// <summary>
-        /// Searches the stored addresses by number, names, street and location.
-        /// </summary>
         private async Task SearchAddressAsync()
         {
-            try
-            {
-                string search = (SearchedAddressText ?? string.Empty).Trim().ToLower();
-                List<Address> addresses = (await _dbService.GetDbTable<Address>())
-                    .Where(i => i.Valid && !i.Deleted && search.Length > 0
-                        && new[] { i.ForeignId, i.Name1, i.Name2, i.Name3, i.Street, i.Location }.Any(v => v != null && v.ToLower().Contains(search)))
-                    .OrderBy(i => i.Name1).ToList();
-
-                Addresses = addresses.Select(i => new ReducedAddressModel
-                {
-                    Id = i.GarrilixId,
-                    Number = i.ForeignId,
-                    Name1 = i.Name1,
-                    Name2 = i.Name2,
-                    Name3 = i.Name3,
-                    Street = i.Street,
-                    Location = i.Location,
-                    ZipCode = i.ZipCode,
-                    AddressInfo = string.Join(", ", new[] { i.Street, string.Join(" ", new[] { i.ZipCode, i.Location }.Where(v => !string.IsNullOrWhiteSpace(v))) }.Where(v => !string.IsNullOrWhiteSpace(v))),
-                    IsDebitor = i.IsDebitor,
-                    IsStaff = i.IsStaff,
-                    IsCreditor = i.IsCreditor,
-                    IsRepresentative = i.IsRepresentative,
-                    IsMember = i.IsMember,
-                    IsContact = i.IsContact,
-                    MainAddressName = i.MainAddressName,
-                    MainAddressId = i.MainAddressId,
-                }).ToList();
-                SearchInfoString = $"{Addresses.Count} Adressen gefunden";
-            }
-            catch (Exception ex)
-            {
-                await _logService.WriteLogAsync(ex);
-            }
+            Addresses = await _comObjectDataService.SearchAddressesAsync(SearchedAddressText, false);
+            SearchInfoString = $"{Addresses.Count} Adressen gefunden";
         }
 
         private async Task AddSelectedAddressAsync()
