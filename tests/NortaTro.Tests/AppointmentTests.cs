@@ -87,7 +87,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task EditAndDelete_AskFirst_AndAreRefusedByTheProfileSettings()
+        public async Task EditAndDelete_AskFirst_AndAreRefusedByTheProfileSettings_AnOfficeChangeArrivesWithItsNotice()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;
@@ -101,8 +101,12 @@ namespace NortaTro.Tests
 
             foreach (var id in new[] { 43, 44 })
                 host.Store.Upsert("MobileSettingProfileSettings", new JsonObject { ["Id"] = id, ["Value"] = "0" });
+            host.Store.Upsert("Appointments", new JsonObject { ["Id"] = 1, ["Info"] = "Schlüssel beim Nachbarn", ["ModUserId"] = 2 });
             device.Tap("CloseOverlayButton");
-            device.Tap("SyncButton");
+            // a change made in the office reaches the appointment the device holds, and the device tells of it
+            Assert.Contains("-- Dialog: Terminänderung --", device.Tap("SyncButton"));
+            device.Answer("OK");
+            Assert.Equal("Schlüssel beim Nachbarn", Appointment(device, "Wartung Bäckerei Huber").Info);
             AppHost.AddLicenses(device, SysLicenseEnum.Appointments);
             device.Tap("Termine");
             var details = device.Tap("Wartung Bäckerei Huber");

@@ -137,7 +137,7 @@ namespace NortaTro.Tests
             device.Tap("LS1001");
             var screen = device.Tap("MailBtn");
             foreach (var text in new[] { "service@muster-haustechnik.example", "Eingabe: Lieferschein LS1001 vom " + Today, "Lieferschein_LS1001.pdf",
-                "anbei erhalten Sie Lieferschein LS1001.Mit freundlichen Grüßen<br/>Max Muster", "[office@baeckerei-huber.example]", "[eva.huber@baeckerei-huber.example]" })
+                "anbei erhalten Sie Lieferschein LS1001.<br/><br/>Mit freundlichen Grüßen<br/>Max Muster", "[office@baeckerei-huber.example]", "[eva.huber@baeckerei-huber.example]" })
                 Assert.Contains(text, screen);
             Assert.Contains("Empfängeradresse muss eingegeben werden.", device.Tap("Senden"));
             device.Answer("OK");
@@ -211,7 +211,7 @@ namespace NortaTro.Tests
             await mail.InitializeAsync(new EmailModel { BaseDocumentType = BaseDocumentType.DeliveryNote, BaseDocumentId = 1001, AddressId = 1 });
             Assert.False(mail.AttachmentTextIsVisible);
             Assert.Equal("Lieferschein LS1001 vom " + Today, mail.NewEmail.Subject);
-            Assert.Equal($"24017 Heizungswartung, Bäckerei Huber: {host.Url}/Content/Reports/1/Lieferschein_LS1001.pdf (Max Muster)Mit freundlichen Grüßen<br/>Max Muster", mail.NewEmail.Body);
+            Assert.Equal($"24017 Heizungswartung, Bäckerei Huber: {host.Url}/Content/Reports/1/Lieferschein_LS1001.pdf (Max Muster)<br/><br/>Mit freundlichen Grüßen<br/>Max Muster", mail.NewEmail.Body);
         }
     }
 }
