@@ -155,6 +155,13 @@ namespace NortaTro.Tests
             Assert.Contains("[Pause starten]", screen);
             device.Tap("Tagesende");
 
+            // the date button opens the calendar; a day picked there shows that day's bookings
+            device.Tap(Vm(device).SelectDateButtonName);
+            screen = device.Tap(DateTime.Today.AddDays(-1).ToString("dd.MM."));
+            Assert.DoesNotContain("9003 | Arbeitszeit", screen);
+            device.Tap(Vm(device).SelectDateButtonName);
+            Assert.Contains("9003 | Arbeitszeit", device.Tap(DateTime.Today.ToString("dd.MM.")));
+
             var wages = Db(device, db => db.GetDbTable<Wage>());
             Assert.Equal(3, wages.Count);
             Assert.All(wages, w => Assert.NotNull(w.TimeToDate));

@@ -57,6 +57,7 @@ namespace NortaTro.ViewModels
         public bool appointmentsIsInitialized;
 
         private TeamSelectionView teamSelectionView;
+        private DateSelectionCalendarView dateSelectionCalendarView;
         private WageDetailView wageDetailView;
         private InfoView infoView;
         private OrderDetailView orderDetailView;
@@ -1601,6 +1602,7 @@ namespace NortaTro.ViewModels
 
         private void ExecuteOpenCalendarButtonClickedCommand()
         {
+            dateSelectionCalendarView = ShowOverlay(dateSelectionCalendarView);
         }
         #endregion
 
