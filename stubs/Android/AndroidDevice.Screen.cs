@@ -267,24 +267,16 @@ namespace NortaTro.Device
         }
 
         /// <summary>
-        /// A tap on an element that a later sibling with a tap gesture covers (same grid cell, the element's or a
-        /// parent's below the nearest tap gesture) reaches that sibling, which lies on top.
+        /// A tap on an element that a later sibling with a tap gesture covers (same grid cell) reaches that sibling,
+        /// which lies on top.
         /// </summary>
         private static Action TapOnTop(Element element)
         {
-            for (var e = element; e is View view && !(e is Page); e = e.Parent)
-            {
-                if (view.Parent is Grid grid)
-                {
-                    var cover = grid.Children.SkipWhile(c => c != view).Skip(1).LastOrDefault(c => c.IsVisible && !c.InputTransparent
-                        && Grid.GetRow(c) == Grid.GetRow(view) && Grid.GetColumn(c) == Grid.GetColumn(view) && c.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
-                    if (cover != null)
-                        return TapOf(cover);
-                }
-                if (view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
-                    return null;
-            }
-            return null;
+            if (!(element is View view) || !(view.Parent is Grid grid))
+                return null;
+            var cover = grid.Children.SkipWhile(c => c != view).Skip(1).LastOrDefault(c => c.IsVisible && !c.InputTransparent
+                && Grid.GetRow(c) == Grid.GetRow(view) && Grid.GetColumn(c) == Grid.GetColumn(view) && c.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+            return cover == null ? null : TapOf(cover);
         }
 
                 private static string NameOf(Element element) => element.StyleId == null ? "" : "[" + element.StyleId + "]";
