@@ -20,6 +20,7 @@ namespace NortaTro.Device
         private readonly List<Activity> _activities = new List<Activity>();
         private readonly List<object> _dialogs = new List<object>();
         private readonly List<string> _toasts = new List<string>();
+        private readonly List<string> _opened = new List<string>();
         private readonly HashSet<string> _granted = new HashSet<string>();
         private (Activity Activity, Intent Intent, int RequestCode)? _pick;
         private List<Page> _shown = new List<Page>();
@@ -45,6 +46,10 @@ namespace NortaTro.Device
         public Activity Activity => Platform.OnUi(() => _activities.LastOrDefault(), true);
         public bool InBackground { get; private set; }
         public IReadOnlyList<string> Toasts { get { lock (_toasts) return _toasts.ToList(); } }
+        /// <summary>
+        /// The files and addresses the launcher handed to other apps since the last input.
+        /// </summary>
+        public IReadOnlyList<string> Opened { get { lock (_toasts) return _opened.ToList(); } }
         private string PermissionsFile => Path.Combine(DataFolder, "permissions.txt");
 
         #region Start and activities
@@ -135,6 +140,15 @@ namespace NortaTro.Device
         }
 
         /// <summary>
+        /// The launcher (Essentials) hands a file or an address to another app; the screen shows it.
+        /// </summary>
+        public void Open(string what)
+        {
+            lock (_toasts)
+                _opened.Add(what);
+        }
+
+        /// <summary>
         /// Xamarin.Forms' alert, action sheet and prompt messages are the dialogs on the screen.
         /// </summary>
         internal void SubscribeDialogs()
@@ -155,7 +169,10 @@ namespace NortaTro.Device
         public void Run(Action action)
         {
             lock (_toasts)
+            {
                 _toasts.Clear();
+                _opened.Clear();
+            }
             Platform.OnUi(() => { action(); return 0; }, false);
             WaitIdle();
         }
@@ -216,15 +233,24 @@ namespace NortaTro.Device
                 changed = true;
             }
             _shown = chain;
+            // As on the platform, a page pushed on a shown navigation page appears while it is pushed, before the
+            // code that pushed it goes on.
+            foreach (var navigation in chain.OfType<NavigationPage>().Where(n => _hooked.Add(n)))
+                navigation.Pushed += (s, e) => ShowPages();
             return changed;
         }
+
+        private readonly HashSet<NavigationPage> _hooked = new HashSet<NavigationPage>();
         #endregion
 
         #region The person's input
         private string Input(Action<List<Item>> action)
         {
             lock (_toasts)
+            {
                 _toasts.Clear();
+                _opened.Clear();
+            }
             Platform.OnUi(() =>
             {
                 if (InBackground)
@@ -242,7 +268,7 @@ namespace NortaTro.Device
 
         /// <summary>
         /// Taps the visible element with this text (or x:Name): a button, a tap gesture on it or its parents, a
-        /// list row, a toolbar item, a picker item, a switch or check box; else the button after the label with this text.
+        /// list row, a toolbar item, a picker item, a switch or check box; else a button without text right after the label with this text.
         /// </summary>
         public string Tap(string textOrName) => Input(items =>
         {
@@ -250,7 +276,8 @@ namespace NortaTro.Device
             var item = Find(items, textOrName, i => i.Tap != null);
             // A button without text or name (e.g. a selection showing nothing yet) by the label before it.
             var label = item == null ? Find(items.Where(i => i.Element is Label).ToList(), textOrName, i => true) : null;
-            item ??= label == null ? null : items.Skip(items.IndexOf(label) + 1).FirstOrDefault(i => i.Element is Button && i.Tap != null);
+            var next = label == null ? null : items.Skip(items.IndexOf(label) + 1).FirstOrDefault();
+            item ??= next?.Element is Button button && string.IsNullOrEmpty(button.Text) && next.Tap != null ? next : null;
             (item ?? throw new InvalidOperationException("nicht antippbar: " + textOrName)).Tap();
         });
 

@@ -17,8 +17,6 @@ using NortaTro.Services.Data;
 using NortaTro.Services.Dialog;
 using NortaTro.Services.HttpRequest;
 using NortaTro.Services.Message;
-using NortaTro.Utils;
-using NortaTro.Validations;
 using NortaTro.Views;
 using Newtonsoft.Json;
 using Telerik.XamarinForms.RichTextEditor;

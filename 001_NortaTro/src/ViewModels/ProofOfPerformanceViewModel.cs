@@ -825,9 +825,7 @@ namespace NortaTro.ViewModels
                     BaseDocumentType = BaseDocumentType.ProofOfPerformance,
                     EmailRecipientsAddressComObjectModels = new ObservableCollection<AddressComObjectModel>(recipients)
                 };
-#if MAIL_SCREEN
                 await _navigationService.NavigateToAsync<NewEmailViewModel>(emailModel);
-#endif
             }
             else
             {
