@@ -42,7 +42,7 @@ namespace NortaTro.Tests
             device.Run(() => SignaturePadView.DrawStroke(device.TopPage, new Point(10, 60), new Point(40, 20), new Point(70, 60)));
 
         [Fact]
-        public async Task J14_NewProofWithTextsPositionsChecklistsIsSavedAndSent_SignedItIsLocked_DocumentationOffered()
+        public async Task J14_NewProofWithTextsPositionsChecklistsIsSavedAndSent_SignedItIsLocked_DocumentationFromIt()
         {
             var (device, host) = await StartOnProofsAsync();
             await using var _ = host;
@@ -105,6 +105,8 @@ namespace NortaTro.Tests
             device.Tap("Aktionen");
             device.Tap("Regieberichte");
             Assert.Contains("[CreateDocuFromPopBtn]", device.Tap("Heizungswartung"));
+            device.Tap("CreateDocuFromPopBtn");
+            Assert.IsType<EditDocuView>(device.TopPage);
         }
 
         [Fact]
