@@ -107,8 +107,12 @@ namespace NortaTro.Tests
             device.Tap("Lieferscheine");
             device.Tap("Lieferscheine (1)");
             device.Tap("LS1001");
+            Sign(device, "Eva Huber");
+            device.Tap("Lieferscheine (1)");
+            device.Tap("LS1001");
             string pdf = Path.Combine(files, "DeliveryNotes", "Lieferschein_LS1001.pdf");
             Assert.Contains("Geöffnet: " + pdf, device.Tap("PrintBtn"));
+            Assert.True(File.Exists(Path.Combine(host.Folder, "server", "Uploads", "Signatures", "DN_1_1001_Signature.jpg")));
             Assert.StartsWith("%PDF", File.ReadAllText(pdf));
             Assert.Equal(new[] { "Dokumentation 1 - PDF erstellt", "Regiebericht RB1001 - PDF erstellt", "Lieferschein LS1001 - PDF erstellt" },
                 device.Platform.Run(() => ViewModelLocator.Resolve<IDbService>().GetDbTable<Activity>()).Select(a => a.Subject));

@@ -226,6 +226,7 @@ namespace NortaTro.ViewModels
                 positionListView.EditBtnCommand = new Command(async () => await _navigationService.NavigateToAsync<EditDeliveryNoteViewModel>(SelectedDeliveryNote));
                 positionListView.PrintBtnCommand = new Command(async () => await ExecutePrintDeliveryNoteButtonClicked(SelectedDeliveryNote));
                 positionListView.MailBtnCommand = new Command(async () => await ExecuteMailDeliveryNoteButtonClicked(SelectedDeliveryNote));
+                positionListView.SignBtnCommand = new Command(async () => await _navigationService.NavigateToAsync<SignatureViewModel>(SelectedDeliveryNote));
                 positionListView.Title = "Lieferschein " + SelectedDeliveryNote.DocumentNumber;
             }
         }

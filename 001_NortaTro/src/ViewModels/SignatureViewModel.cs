@@ -16,20 +16,22 @@ using Xamarin.Forms;
 namespace NortaTro.ViewModels
 {
     /// <summary>
-    /// Signing a proof of performance: the signer writes his name and signs on the pad. The
-    /// signature is kept as JPEG in the report folder of the proof (it goes to the server with
-    /// the PDF), and the proof is marked signed, after which it can no longer be edited. A proof
-    /// that is signed already shows its signature instead of the pad.
+    /// Signing a proof of performance or a delivery note: the signer writes his name and signs on
+    /// the pad. The signature is kept as JPEG in the report folder of the document (it goes to the
+    /// server with the PDF); a proof is marked signed, after which it can no longer be edited. A
+    /// document that is signed already shows its signature instead of the pad.
     /// </summary>
     public class SignatureViewModel : ViewModelBase
     {
         #region Fields
-        private ProofOfPerformanceModel _proofOfPerformanceToSign;
+        private TransferModelBase _documentToSign;
+        private BaseDocumentType _documentType;
         private bool _signaturePadIsEnabled = true;
         private string _signName;
         private Image _signImage;
 
         private ProofOfPerformanceDataService _proofOfPerformanceDataService { get; }
+        private DeliveryNoteDataService _deliveryNoteDataService { get; }
         private SyncDataService _syncDataService { get; }
         #endregion
 
@@ -85,24 +87,27 @@ namespace NortaTro.ViewModels
         #endregion
 
         public SignatureViewModel(IDialogService dialogService, INavigationService navigationService, IHttpRequestService httpRequestService,
-            IMessageService messageService, LogService logService, ProofOfPerformanceDataService proofOfPerformanceDataService, SyncDataService syncDataService)
+            IMessageService messageService, LogService logService, ProofOfPerformanceDataService proofOfPerformanceDataService, SyncDataService syncDataService,
+            DeliveryNoteDataService deliveryNoteDataService)
             : base(dialogService, navigationService, httpRequestService, messageService, logService)
         {
             _proofOfPerformanceDataService = proofOfPerformanceDataService;
             _syncDataService = syncDataService;
+            _deliveryNoteDataService = deliveryNoteDataService;
         }
 
         /// <summary>
-        /// navigationData is the proof of performance to sign.
+        /// navigationData is the proof of performance or the delivery note to sign.
         /// </summary>
         public override async Task InitializeAsync(object navigationData)
         {
             await base.InitializeAsync(navigationData);
-            _proofOfPerformanceToSign = navigationData as ProofOfPerformanceModel;
+            _documentToSign = navigationData as TransferModelBase;
+            _documentType = navigationData is DeliveryNoteModel ? BaseDocumentType.DeliveryNote : BaseDocumentType.ProofOfPerformance;
             SignName = string.Empty;
 
             var signaturePath = GetSignatureFilePath();
-            if (_proofOfPerformanceToSign != null && File.Exists(signaturePath))
+            if (_documentToSign != null && File.Exists(signaturePath))
             {
                 SignImage = new Image { Source = ImageSource.FromFile(signaturePath) };
                 SignaturePadIsEnabled = false;
@@ -110,22 +115,23 @@ namespace NortaTro.ViewModels
             else
             {
                 SignImage = null;
-                SignaturePadIsEnabled = _proofOfPerformanceToSign != null;
+                SignaturePadIsEnabled = _documentToSign != null;
             }
         }
 
         /// <summary>
-        /// PP_local_{staff}_{local id}_Signature.jpg in the report folder of the proof's order.
+        /// PP_ or DN_local_{staff}_{local id}_Signature.jpg in the report folder of the document's order.
         /// </summary>
         private string GetSignatureFilePath()
         {
-            if (_proofOfPerformanceToSign == null)
+            if (_documentToSign == null)
             {
                 return string.Empty;
             }
-            var orderNumber = string.IsNullOrEmpty(_proofOfPerformanceToSign.OrderNumber) ? App.activeOrderNumber : _proofOfPerformanceToSign.OrderNumber;
-            var folder = ReportHelper.GetLocalReportFilePath(_proofOfPerformanceToSign.DocumentNumber, orderNumber, BaseDocumentType.ProofOfPerformance);
-            return Path.Combine(folder, SignatureFileNameHelper.GetLocalSignatureFileName(_proofOfPerformanceToSign.Id, BaseDocumentType.ProofOfPerformance));
+            var documentOrderNumber = (_documentToSign as ProofOfPerformanceModel)?.OrderNumber ?? (_documentToSign as DeliveryNoteModel)?.OrderNumber;
+            var orderNumber = string.IsNullOrEmpty(documentOrderNumber) ? App.activeOrderNumber : documentOrderNumber;
+            var folder = ReportHelper.GetLocalReportFilePath(_documentToSign.DocumentNumber, orderNumber, _documentType);
+            return Path.Combine(folder, SignatureFileNameHelper.GetLocalSignatureFileName(_documentToSign.Id, _documentType));
         }
 
         private async Task ExecuteSaveSignatureButtonClicked()
@@ -145,7 +151,18 @@ namespace NortaTro.ViewModels
                 Directory.CreateDirectory(Path.GetDirectoryName(signaturePath));
                 File.WriteAllBytes(signaturePath, jpeg);
 
-                var proofOfPerformance = await _proofOfPerformanceDataService.GetProofOfPerformanceByIdAsync(_proofOfPerformanceToSign.Id);
+                if (_documentType == BaseDocumentType.DeliveryNote)
+                {
+                    var deliveryNote = await _deliveryNoteDataService.GetDeliveryNoteById(_documentToSign.Id);
+                    if (deliveryNote != null)
+                    {
+                        deliveryNote.SignDate = DateTime.Now;
+                        deliveryNote.Signatory = SignName;
+                        deliveryNote.Signature = jpeg;
+                        await _deliveryNoteDataService.UpdateDeliveryNoteAsync(deliveryNote);
+                    }
+                }
+                var proofOfPerformance = _documentType != BaseDocumentType.ProofOfPerformance ? null : await _proofOfPerformanceDataService.GetProofOfPerformanceByIdAsync(_documentToSign.Id);
                 if (proofOfPerformance != null)
                 {
                     proofOfPerformance.IsSigned = true;
@@ -157,8 +174,11 @@ namespace NortaTro.ViewModels
                 }
                 await _syncDataService.SyncToGarrilixMobile();
                 IsBusy = false;
-                // The list loads again and shows the proof signed.
-                await _navigationService.NavigateToAsync<ProofOfPerformanceViewModel>();
+                // The list loads again and shows the document signed.
+                if (_documentType == BaseDocumentType.DeliveryNote)
+                    await _navigationService.NavigateToAsync<MaterialRecordViewModel>();
+                else
+                    await _navigationService.NavigateToAsync<ProofOfPerformanceViewModel>();
             }
             catch (Exception ex)
             {
