@@ -12,11 +12,11 @@ namespace NortaTro.Views
         {
             var actionStack = new StackLayout();
 
-            actionStack.Children.Add(CreateActionButton(nameof(MainViewModel.NewWageButtonClickedCommand), nameof(MainViewModel.LicenseWage)));
-            actionStack.Children.Add(CreateActionButton(nameof(MainViewModel.GoToDeliveryNotesViewButtonClicked), nameof(MainViewModel.LicenseDeliveryNote)));
-            actionStack.Children.Add(CreateActionButton(nameof(MainViewModel.GoToProofOfPerformanceViewButtonClicked), nameof(MainViewModel.LicenseProofOfPerformance)));
-            actionStack.Children.Add(CreateActionButton(nameof(MainViewModel.GoToDocuButtonClicked), nameof(MainViewModel.LicenseDocumentation)));
-            actionStack.Children.Add(CreateActionButton(nameof(MainViewModel.NavigateToOrderPartialGroupsButtonClicked), nameof(MainViewModel.LicenseOrderPartialGroups)));
+            actionStack.Children.Add(CreateActionButton("Neue Buchung", nameof(MainViewModel.NewWageButtonClickedCommand), nameof(MainViewModel.LicenseWage)));
+            actionStack.Children.Add(CreateActionButton("Lieferscheine", nameof(MainViewModel.GoToDeliveryNotesViewButtonClicked), nameof(MainViewModel.LicenseDeliveryNote)));
+            actionStack.Children.Add(CreateActionButton("Regieberichte", nameof(MainViewModel.GoToProofOfPerformanceViewButtonClicked), nameof(MainViewModel.LicenseProofOfPerformance)));
+            actionStack.Children.Add(CreateActionButton("Dokumentation", nameof(MainViewModel.GoToDocuButtonClicked), nameof(MainViewModel.LicenseDocumentation)));
+            actionStack.Children.Add(CreateActionButton("Abschnitte", nameof(MainViewModel.NavigateToOrderPartialGroupsButtonClicked), nameof(MainViewModel.LicenseOrderPartialGroups)));
 
             var orderInfoTap = new TapGestureRecognizer();
             // The tap's command binds without an explicit source, so it resolves against the
@@ -55,9 +55,9 @@ namespace NortaTro.Views
             OrderInfoGrid.Children.Add(subTypeIconLabel, 1, 0);
         }
 
-        private static Button CreateActionButton(string commandPath, string licensePath)
+        private static Button CreateActionButton(string text, string commandPath, string licensePath)
         {
-            var button = new Button();
+            var button = new Button { Text = text };
             button.SetBinding(Button.CommandProperty, commandPath);
             // The same licence flag drives both visibility and enablement, so an unlicensed action
             // is hidden and also cannot fire its command.

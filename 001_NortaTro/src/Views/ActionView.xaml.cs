@@ -65,6 +65,7 @@ namespace NortaTro.Views
         public ActionView()
         {
             InitializeComponent();
+            BuildActionLayout();
             orderInfoArrow.IsVisible = !adjustMenu;
         }
 
