@@ -128,9 +128,9 @@ namespace NortaTro
             staffNumber = Read("staff_number");
             staffLoginName = Read("staff_login_name");
             staffLoginPassword = Read("staff_login_password");
-            activeOrderId = Read("active_orderid");
-            activeOrderName = Read("active_ordername");
-            activeOrderNumber = Read("active_ordernumber");
+            activeOrderId = Read("active_orderid") ?? string.Empty;
+            activeOrderName = Read("active_ordername") ?? string.Empty;
+            activeOrderNumber = Read("active_ordernumber") ?? string.Empty;
             activeTeamGarrilixId = Read("active_team_garrilix_Id");
             dayBeginOrderGarrilixId = Read("daybeginorderid");
             dayEndOrderGarrilixId = Read("dayendorderid");

@@ -45,6 +45,7 @@ namespace ConnectorServer
                     {
                         string key = KeyOf(name, row);
                         onServer.Add(key);
+                        if (name == "Orders") row["IsFavorite"] = Favorites(store, staffId, clientId).Contains(key);
                         if (!getRecords || held.Contains(key)) list.Add(Entry(name, held.Contains(key) ? "Update" : "New", key, row));
                     }
                     foreach (var gone in held.Except(onServer)) list.Add(Entry(name, "Delete", gone, null));
@@ -67,6 +68,10 @@ namespace ConnectorServer
         static List<JsonObject> RowsFor(ConnectorStore store, string table, int staffId, int clientId) => store.Rows(table, r =>
             (clientId <= 0 || r["ClientId"] == null || Int(r["ClientId"]) == clientId) &&
             (!StaffTables.Contains(table) || Int(r["StaffId"] ?? r["GarrilixStaffId"]) == staffId));
+
+        /// <summary>The order ids of the staff member's "FavoriteOrders" setting, as the app posts it ("12,34").</summary>
+        static HashSet<string> Favorites(ConnectorStore store, int staffId, int clientId) =>
+            RowsFor(store, "StaffLocalSetting", staffId, clientId).Where(r => Str(r["Key1"]) == "FavoriteOrders").SelectMany(r => Str(r["Data"]).Split(',')).ToHashSet();
 
         static JsonObject Entry(string table, string type, string id, JsonObject row) => new()
         {

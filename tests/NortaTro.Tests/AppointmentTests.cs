@@ -87,6 +87,17 @@ namespace NortaTro.Tests
         }
 
         [Fact]
+        public async Task J20_AnAppointmentDeletedOnTheServer_IsDeletedOnTheDevice()
+        {
+            var (device, host) = await AppHost.StartOnMainScreenAsync();
+            await using var _ = host;
+            Assert.True(host.Store.DropRow("Appointments", "1"));
+
+            device.Tap("SyncButton");
+            Assert.DoesNotContain(OnDevice(device, db => db.GetDbTable<Appointment>()), a => a.GarrilixId == 1);
+        }
+
+        [Fact]
         public async Task EditAndDelete_AskFirst_AndAreRefusedByTheProfileSettings_AnOfficeChangeArrivesWithItsNotice()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();

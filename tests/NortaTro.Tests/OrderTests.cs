@@ -74,6 +74,27 @@ namespace NortaTro.Tests
         }
 
         [Fact]
+        public async Task J3_TheOrdersListShowsTheDatabasesOrders_AfterTheSyncButton_AndAfterAPullToRefresh()
+        {
+            var (device, host) = await AppHost.StartOnMainScreenAsync();
+            await using var _ = host;
+            device.Tap("Aufträge");
+
+            host.Store.Upsert("Orders", new JsonObject { ["Id"] = 11, ["Subject"] = "Heizungstausch" });
+            Assert.Contains("Heizungstausch", device.Tap("SyncButton"));
+
+            // the database changes behind the shown list
+            Db(device, async db =>
+            {
+                var order = await db.GetItemByGarrilixIdAsync<Order>(12);
+                order.Subject = "Bad Top 4 Abnahme";
+                await db.UpdateDbEntry(order);
+                return order;
+            });
+            Assert.Contains("Bad Top 4 Abnahme", device.Tap("Aktualisieren"));
+        }
+
+        [Fact]
         public async Task J8_NewOrderFromTheTemplate_WithClientAndDeliveryAddress_IsListed_KeptBySync_AndCanBeActive()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();

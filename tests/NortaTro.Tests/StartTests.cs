@@ -58,5 +58,17 @@ namespace NortaTro.Tests
             var orders = device.Platform.Run(() => ViewModels.Base.ViewModelLocator.Resolve<IDbService>().GetDbTable<Order>());
             Assert.Equal(host.Store.Rows("Orders").Count, orders.Count);
         }
+
+        [Fact]
+        public async Task J5_AfterTheLogout_TheNextStartAsksForThePassword()
+        {
+            var (device, host) = await AppHost.StartOnMainScreenAsync();
+            await using var _ = host;
+            device.Tap("CenterButtonImage");
+            device.Tap("Abmelden");
+            device.Answer("Ja");
+
+            Assert.Contains("[Anmelden]", StartDevice(host).Screen());
+        }
     }
 }

@@ -190,8 +190,6 @@ namespace NortaTro.ViewModels
         {
             IsBusy = true;
             await base.InitializeAsync(navigationData);
-            // This compares against string.Empty only. A null activeOrderId would take the first
-            // branch.
             if (App.activeOrderId != string.Empty) ActiveOrder = App.activeOrderNumber + ": " + App.activeOrderName;
             else ActiveOrder = "kein aktiver Auftrag ausgewählt";
 

@@ -1187,18 +1187,16 @@ namespace NortaTro.ViewModels
 
         #region ORDERS
         /// <summary>
-        /// Shows the orders under the chosen filter, order type, search words and sort; reload
-        /// reads them from the database again first.
+        /// Reads the orders from the database again, with reload or without (the first commit's
+        /// pull-to-refresh passes false and waits for the reload), and shows them under the chosen
+        /// filter, order type, search words and sort.
         /// </summary>
         public async Task LoadOrders(bool reload)
         {
             try
             {
                 int filterId = SelectedOrderFilter?.Id ?? 1;
-                if (reload || allOrders.Count == 0 || filterId == 7)
-                {
-                    allOrders = (filterId == 7 ? await _getOrderDataService.GetInternalOrdersAsync() : await _getOrderDataService.GetAllOrdersAsync()) ?? new List<OrderModel>();
-                }
+                allOrders = (filterId == 7 ? await _getOrderDataService.GetInternalOrdersAsync() : await _getOrderDataService.GetAllOrdersAsync()) ?? new List<OrderModel>();
 
                 IEnumerable<OrderModel> orders = allOrders;
                 switch (filterId)

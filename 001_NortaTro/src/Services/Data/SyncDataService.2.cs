@@ -243,9 +243,10 @@ namespace NortaTro.Services.Data
 
                         // A notification is shown only when the appointment was last changed by
                         // someone other than the current staff member. The row is read before
-                        // anything is removed, and this branch itself deletes nothing.
+                        // it is removed.
                         if (delAppointment != null && delAppointment.ModUserId != _garrilixStaffId)
                             await ViewModelLocator.Resolve<AppointmentDataService>().ShowNotificationForNewAppointment(delAppointment, delete: true);
+                        DeleteRecord(record.Tablename, record.Id);
                     }
 
                     #endregion Appointment

@@ -88,11 +88,12 @@ namespace NortaTro.Services.Navigation
                 }
             }
 
-            // The main page needs a staff id, a client id, a connector URL and a non-empty
-            // isLoggedIn; the content of isLoggedIn is not checked here.
+            // The main page needs a staff id, a client id, a connector URL and isLoggedIn true;
+            // it shows appointment notices as after a login.
             if (kpluStaffId > 0 && clientId > 0 && !string.IsNullOrEmpty(connectorUrl)
-                && !string.IsNullOrEmpty(isLoggedIn))
+                && (bool)_string2boolConverter.Convert(isLoggedIn, null, null, null))
             {
+                App.showAppointmentNotifications = true;
                 await NavigateToAsync<MainViewModel>();
             }
             else if (Device.RuntimePlatform != "Android")
