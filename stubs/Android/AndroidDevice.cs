@@ -268,16 +268,18 @@ namespace NortaTro.Device
 
         /// <summary>
         /// Taps the visible element with this text (or x:Name): a button, a tap gesture on it or its parents, a
-        /// list row, a toolbar item, a picker item, a switch or check box; else a button without text right after the label with this text.
+        /// list row, a toolbar item, a picker item, a switch or check box; else a button without text or a check box right after the label with this text.
         /// </summary>
         public string Tap(string textOrName) => Input(items =>
         {
             NoDialog();
             var item = Find(items, textOrName, i => i.Tap != null);
-            // A button without text or name (e.g. a selection showing nothing yet) by the label before it.
-            var label = item == null ? Find(items.Where(i => i.Element is Label).ToList(), textOrName, i => true) : null;
+            // A button without text or name (e.g. a selection showing nothing yet) by the label before it; a check box by
+            // the label before it also where that label taps only through a parent (e.g. its list row).
+            var label = item == null || item.Element is Label ? Find(items.Where(i => i.Element is Label).ToList(), textOrName, i => true) : null;
             var next = label == null ? null : items.Skip(items.IndexOf(label) + 1).FirstOrDefault();
-            item ??= next?.Element is Button button && string.IsNullOrEmpty(button.Text) && next.Tap != null ? next : null;
+            bool checkBox = next?.Element is CheckBox && ((Label)label.Element).GestureRecognizers.Count == 0;
+            item = (checkBox || item == null && next?.Element is Button button && string.IsNullOrEmpty(button.Text)) && next.Tap != null ? next : item;
             (item ?? throw new InvalidOperationException("nicht antippbar: " + textOrName)).Tap();
         });
 

@@ -2,7 +2,7 @@
 // column: a tap sorts by it, a second tap reverses) and one row per item (its visible columns' values joined by
 // " | "). A row tap runs GridTappedCommand and selects the row as SelectionMode says (SelectionChanged); a second
 // tap on the same row is the double tap (GridDoubleTapped, where handled). With AutoGenerateColumns and no columns, every
-// public property of the items is a column.
+// public property of the items is a column. A row shows its item's changes (INotifyPropertyChanged).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -55,6 +55,7 @@ namespace Syncfusion.SfDataGrid.XForms
         private SortColumnDescription _sort;
         private object _lastTapped;
         private DataGridStyle _gridStyle = new DataGridStyle();
+        private readonly List<System.ComponentModel.INotifyPropertyChanged> _shownItems = new List<System.ComponentModel.INotifyPropertyChanged>();
 
         public SfDataGrid()
         {
@@ -124,6 +125,8 @@ namespace Syncfusion.SfDataGrid.XForms
 
         private void ItemsChanged(object sender, EventArgs e) => Build();
 
+        private void ItemChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) => Build();
+
         private List<object> Rows()
         {
             var rows = (ItemsSource as IEnumerable)?.Cast<object>().ToList() ?? new List<object>();
@@ -145,6 +148,10 @@ namespace Syncfusion.SfDataGrid.XForms
         private void Build()
         {
             var rows = Rows();
+            _shownItems.ForEach(i => i.PropertyChanged -= ItemChanged);
+            _shownItems.Clear();
+            _shownItems.AddRange(rows.OfType<System.ComponentModel.INotifyPropertyChanged>());
+            _shownItems.ForEach(i => i.PropertyChanged += ItemChanged);
             var columns = ShownColumns(rows);
             var header = new StackLayout { Orientation = StackOrientation.Horizontal, BackgroundColor = GridStyle.GetHeaderBackgroundColor() };
             foreach (var column in columns)
