@@ -90,6 +90,13 @@ namespace NortaTro.Tests
             device.Tap("Löschen");
             device.Answer("Ja");
             Assert.False(Db(device, db => db.GetItemByLocalIdAsync<Wage>(wage.Id)).Valid);
+
+            // a numeric booking is not saved without its amount
+            NewBooking(device, "24017", "07:00", "");
+            device.Tap("Arbeitszeit");
+            device.Tap("Kilometer");
+            device.Back();
+            Assert.Contains("Anzahl darf nicht leer und muss größer als 0 sein.", device.Tap("Speichern"));
         }
 
         [Fact]

@@ -81,12 +81,12 @@ namespace NortaTro.Tests
 
             Assert.DoesNotContain("LS1001", device.Type("Suche...", "Sonnenhang"));
             device.Type("Suche...", "huber");
-            Assert.Contains("2.00 |  | Thermostatkopf", device.Tap("LS1001"));
+            Assert.Contains("2.00 | Stk | Thermostatkopf", device.Tap("LS1001"));
             Assert.Contains("Lieferschein bearbeiten", device.Tap("EditBtn"));
             device.Tap("Kupferrohr 15 mm");
             device.Type("Menge", "4");
             device.Type("Beschreibung", "Kupferrohr 15 mm gebogen");
-            device.Tap("Schließen");
+            Assert.Contains("4.00 | m | Kupferrohr 15 mm gebogen", device.Tap("Schließen"));
             device.Tap("Thermostatkopf");
             Assert.DoesNotContain("| Thermostatkopf |", device.Tap("Löschen"));
             Assert.Contains("(1 Pos.)", device.Tap("Speichern"));

@@ -161,6 +161,13 @@ namespace NortaTro.Tests
             Assert.DoesNotContain("9003 | Arbeitszeit", screen);
             device.Tap(Vm(device).SelectDateButtonName);
             Assert.Contains("9003 | Arbeitszeit", device.Tap(DateTime.Today.ToString("dd.MM.")));
+            // the grid view lists the bookings in place of the list; a tapped row opens its details
+            screen = device.Tap("\uf00a");
+            Assert.Contains("| 9003 | Pause |", screen);
+            Assert.DoesNotContain("9003 | Arbeitszeit" + Environment.NewLine, screen);
+            Assert.Contains("Buchungsdetails", device.Tap("9003"));
+            device.Tap("CloseOverlayButton");
+            device.Tap("\uf03a");
 
             var wages = Db(device, db => db.GetDbTable<Wage>());
             Assert.Equal(3, wages.Count);

@@ -64,6 +64,7 @@ namespace NortaTro.Tests
             device.Tap("Sonstiges");
             device.Tap("Wartungsprotokoll Therme");
             device.Type("CO-Wert", "12");
+            device.Type("Bemerkung", "Therme gereinigt");
 
             device.Tap("Zusatz");
             device.Web("checklist://value?field=5&value=alles bestens");
@@ -73,11 +74,14 @@ namespace NortaTro.Tests
 
             screen = device.Tap("Speichern");
             Assert.Contains("Regieberichte (1)", screen);
+            Assert.Contains("Regieberichte (0)", device.Type("Suche...", "sonnenhang"));
+            Assert.Contains("Regieberichte (1)", device.Type("Suche...", "heizung"));
             var proof = Assert.Single(host.Store.Rows("ProofOfPerformances"));
             Assert.Equal("Arbeiten laut Auftrag", (string)proof["HeaderText"]);
             Assert.NotEmpty(host.Store.Rows("ProofOfPerformancePos"));
             var answers = host.Store.Rows("ProofOfPerformanceChecklistAssigns");
             Assert.Contains(answers, a => (string)a["ValueCharacter"] == "12");
+            Assert.Contains(answers, a => (string)a["ValueCharacter"] == "Therme gereinigt");
             Assert.Contains(answers, a => (string)a["ValueCharacter"] == "alles bestens");
             Assert.Contains(answers, a => a["ValueBinary"] != null && (string)a["ValueBinaryType"] == "image/png");
 

@@ -14,21 +14,50 @@ namespace NortaTro.Models
     /// </summary>
     public class DeliveryNotePositionModel : TransferModelBase, IModelForSyncDown
     {
+        private string _description;
+        private decimal? _amount;
+
         public int? HeaderId { get; set; }
         public int? GarrilixHeaderId { get; set; }
         public string PositionNumber { get; set; }
         public int? PositionTypeId { get; set; }
         public string ForeignId { get; set; }
-        public string Description { get; set; }
+        public string Description
+        {
+            get => _description;
+            set
+            {
+                if (_description != value)
+                {
+                    _description = value;
+                    OnPropertyChanged(nameof(Description));
+                }
+            }
+        }
         public string Info { get; set; }
         public int Sort { get; set; }
-        public decimal? Amount { get; set; }
+        public decimal? Amount
+        {
+            get => _amount;
+            set
+            {
+                if (_amount != value)
+                {
+                    _amount = value;
+                    OnPropertyChanged(nameof(Amount));
+                }
+            }
+        }
         public string Unit { get; set; }
         public int? PricePer { get; set; }
         public decimal? Price { get; set; }
         public decimal? PurchasePrice { get; set; }
         public int? ArticleId { get; set; }
         public int? GarrilixArticleId { get; set; }
+        /// <summary>
+        /// The position's article (its unit is listed in the position overlay).
+        /// </summary>
+        public Article Article { get; set; }
         public int? StockId { get; set; }
         public string ChargeId { get; set; }
         public int? ParentId { get; set; }

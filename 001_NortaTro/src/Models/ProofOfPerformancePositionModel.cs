@@ -39,6 +39,10 @@ namespace NortaTro.Models
         public int? WageId { get; set; }
         public int? GarrilixWageId { get; set; }
         public string ArticleNumber { get; set; }
+        /// <summary>
+        /// The position's article (its unit is listed in the position overlay).
+        /// </summary>
+        public Article Article { get; set; }
         public DateTime Created { get; set; }
         public DateTime? ModTime { get; set; }
         public int ModUserId { get; set; }
@@ -114,6 +118,16 @@ namespace NortaTro.Models
                 {
                     OrderNumber = order.DocumentNumber;
                 }
+            }
+
+            if (dbService != null)
+            {
+                // By the article number, else the article of the order or delivery note position
+                // the position was taken from.
+                int? articleId = OrderPositionId.HasValue ? (await dbService.Database.Table<OrderPos>().Where(i => i.Id == OrderPositionId.Value).FirstOrDefaultAsync())?.ArticleId
+                    : DeliveryNotePositionId.HasValue ? (await dbService.GetItemByLocalIdAsync<DeliveryNotePos>(DeliveryNotePositionId.Value))?.ArticleId : null;
+                Article = !string.IsNullOrEmpty(ArticleNumber) ? await dbService.Database.Table<Article>().Where(i => i.Number == ArticleNumber).FirstOrDefaultAsync()
+                    : articleId.HasValue ? await dbService.GetItemByLocalIdAsync<Article>(articleId.Value) : null;
             }
 
             return this;

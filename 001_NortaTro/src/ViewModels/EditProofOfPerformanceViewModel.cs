@@ -964,7 +964,7 @@ namespace NortaTro.ViewModels
         /// </summary>
         private void ExecuteTextEditorNumericInputChange(object e)
         {
-            if (e is ChecklistFieldModel field && !string.IsNullOrEmpty(field.InputString))
+            if (e is ChecklistFieldModel field && field.IsInteger && !string.IsNullOrEmpty(field.InputString))
             {
                 var number = new string(field.InputString.Where(c => char.IsDigit(c) || c == '-' || c == ',').ToArray());
                 if (number != field.InputString)

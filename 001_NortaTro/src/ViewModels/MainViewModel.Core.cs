@@ -1350,6 +1350,7 @@ namespace NortaTro.ViewModels
             {
                 var model = new AddressComObjectModel().ConvertFromEntity(comObject, comTypes.FirstOrDefault(i => i.GarrilixId == comObject.ComTypeId), sysComTypes);
                 model.ContactButtonIsVisible = !string.IsNullOrEmpty(model.Value);
+                model.Address = await _dbService.GetItemByGarrilixIdAsync<Address>(comObject.AddressId);
                 comObjects.Add(model);
             }
             OrderForContacting = order;

@@ -222,13 +222,23 @@ namespace NortaTro.ViewModels
             if (SelectedDeliveryNote != null)
             {
                 positionListView = ShowOverlay(positionListView);
-                positionListView.Positions = SelectedDeliveryNote.Positions;
+                positionListView.Positions = SelectedDeliveryNote.Positions.Select(PositionWithArticle).ToList();
                 positionListView.EditBtnCommand = new Command(async () => await _navigationService.NavigateToAsync<EditDeliveryNoteViewModel>(SelectedDeliveryNote));
                 positionListView.PrintBtnCommand = new Command(async () => await ExecutePrintDeliveryNoteButtonClicked(SelectedDeliveryNote));
                 positionListView.MailBtnCommand = new Command(async () => await ExecuteMailDeliveryNoteButtonClicked(SelectedDeliveryNote));
                 positionListView.SignBtnCommand = new Command(async () => await _navigationService.NavigateToAsync<SignatureViewModel>(SelectedDeliveryNote));
                 positionListView.Title = "Lieferschein " + SelectedDeliveryNote.DocumentNumber;
             }
+        }
+
+        /// <summary>
+        /// A stored position as model with its article, whose unit the overlay lists.
+        /// </summary>
+        private DeliveryNotePositionModel PositionWithArticle(DeliveryNotePos position)
+        {
+            var model = JsonConvert.DeserializeObject<DeliveryNotePositionModel>(JsonConvert.SerializeObject(position));
+            model.Article = position.ArticleId == null ? null : _articleDataService.GetArticleByLocalId(position.ArticleId.Value);
+            return model;
         }
 
         /// <summary>

@@ -721,10 +721,9 @@ namespace NortaTro.ViewModels
 
             try
             {
-                // Uses the backing field, so nothing is filtered before the first load or when the
-                // current list is empty. An empty filter result therefore blocks further filtering
-                // until the text is cleared.
-                if (_proofsOfPerformance != null && _proofsOfPerformance.Count > 0)
+                // Filters the saved full list, so nothing is filtered before the first load or when
+                // the order has no proofs.
+                if (_proofsOfPerformanceSave != null && _proofsOfPerformanceSave.Count > 0)
                 {
                     // Splits on single spaces, so two spaces in a row give an empty word.
                     // Contains("") is true, so an empty word keeps every entry. Example: "12

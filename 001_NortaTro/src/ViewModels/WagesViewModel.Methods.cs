@@ -896,6 +896,10 @@ namespace NortaTro.ViewModels
             {
                 return DurationErrorText;
             }
+            if (IsWageNumericType && !(WageToEdit.Amount > 0))
+            {
+                return "Anzahl darf nicht leer und muss größer als 0 sein.";
+            }
             ExecutePossiblyMandatoryFieldsChangedCommand();
             return MandatoryFieldsError ? "Bitte alle Pflichtfelder ausfüllen." : null;
         }

@@ -80,7 +80,7 @@ namespace NortaTro.Views
             // that license only the bare layout remains.
             calendarLayout.SetBinding(VisualElement.IsVisibleProperty, nameof(MainViewModel.LicenseWage));
 
-            var goBackButton = new Button();
+            var goBackButton = new Button { Text = "\uf104", FontFamily = (string)Application.Current.Resources["FontAwesomeRegular"] };
             goBackButton.SetBinding(VisualElement.IsEnabledProperty, nameof(MainViewModel.GoBackCalendarSelectedDayButtonIsEnabled));
             goBackButton.SetBinding(Button.CommandProperty, nameof(MainViewModel.GoBackCalendarSelectedDayCommand));
 
@@ -115,13 +115,13 @@ namespace NortaTro.Views
             var offlineModeSwitch = new Switch();
             offlineModeSwitch.SetBinding(Switch.IsToggledProperty, nameof(MainViewModel.OfflineModeIsChecked));
 
-            var selectTodayButton = new Button();
+            var selectTodayButton = new Button { Text = "\uf340", FontFamily = (string)Application.Current.Resources["FontAwesomeRegular"] };
             // Today shares the forward button's enabled flag, so both turn off together,
             // presumably once today is already selected.
             selectTodayButton.SetBinding(VisualElement.IsEnabledProperty, nameof(MainViewModel.GoForthCalendarSelectedDayButtonIsEnabled));
             selectTodayButton.SetBinding(Button.CommandProperty, nameof(MainViewModel.CalendarSelectTodayClicked));
 
-            var goForthButton = new Button();
+            var goForthButton = new Button { Text = "\uf105", FontFamily = (string)Application.Current.Resources["FontAwesomeRegular"] };
             goForthButton.SetBinding(VisualElement.IsEnabledProperty, nameof(MainViewModel.GoForthCalendarSelectedDayButtonIsEnabled));
             goForthButton.SetBinding(Button.CommandProperty, nameof(MainViewModel.GoForthCalendarSelectedDayCommand));
 
@@ -196,11 +196,13 @@ namespace NortaTro.Views
             wagesHeaderLayout.GestureRecognizers.Add(wagesHeaderTapGesture);
 
             WagesDataGrid = new SfDataGrid();
-            // Only the grid is bound to DashboardWageViewIsGrid; the list view has no visibility
-            // binding here, so it stays visible whichever view is chosen.
+            // The grid and the list show the same bookings; one of them is visible.
             WagesDataGrid.SetBinding(VisualElement.IsVisibleProperty, nameof(MainViewModel.DashboardWageViewIsGrid));
+            WagesDataGrid.SetBinding(SfDataGrid.ItemsSourceProperty, nameof(MainViewModel.Wages));
+            WagesDataGrid.SetBinding(SfDataGrid.GridTappedCommandProperty, nameof(MainViewModel.ShowWageDetailsCommand));
 
             listView = new SfListView();
+            listView.SetBinding(VisualElement.IsVisibleProperty, nameof(MainViewModel.DashboardWageViewIsList));
             listView.SetBinding(SfListView.ItemsSourceProperty, nameof(MainViewModel.Wages));
             listView.SetBinding(SfListView.SelectedItemProperty, nameof(MainViewModel.SelectedWageListItem));
             listView.SetBinding(SfListView.TapCommandProperty, nameof(MainViewModel.ShowWageDetailsCommand));
