@@ -30,6 +30,7 @@ namespace ConnectorServer
         readonly Dictionary<string, List<JsonObject>> _tables;
         readonly Dictionary<string, DateTime> _tokens = new();
         readonly Dictionary<string, HashSet<string>> _sent = new();
+        readonly Dictionary<string, List<(string Table, string Key)>> _posted = new(); // by token, until its device's next sync
 
         public string DataDir { get; }
         /// <summary>When true, /Token refuses every request (as with wrong credentials).</summary>
@@ -110,9 +111,11 @@ namespace ConnectorServer
 
         /// <summary>
         /// Stores a row the app posted: an existing row (by server id, composite key, or staff and
-        /// key for StaffLocalSetting) takes the posted non-null values, else the row is added with
-        /// the next id (and, with a prefix, the document number prefix + id). Delete flags remove
-        /// it. Returns the stored row, or null when it was deleted.
+        /// key for StaffLocalSetting) takes the posted values (a null clears the field; Created and
+        /// ModTime without a date are the server's own and stay), else the row is added with the
+        /// next id (and, with a prefix, the document number prefix + id), stamped Created and
+        /// ModTime when it carries none. Delete flags remove it. Returns the stored row, or null
+        /// when it was deleted.
         /// </summary>
         public JsonObject Upsert(string table, JsonObject posted, string numberPrefix = null)
         {
@@ -139,15 +142,21 @@ namespace ConnectorServer
                 else id = Int(row["Id"]) > 0 ? Int(row["Id"]) : NextId(table);
                 foreach (var p in posted.ToList())
                     // the app's appointment upload leaves Visible, DateFixed and AppointmentId at their defaults: the server keeps its own
-                    if (p.Value != null && (table != "Staffs" || p.Key is "Password" or "RfId") && (table != "Appointments" || p.Key is not ("Visible" or "DateFixed" or "AppointmentId")))
-                        row[p.Key] = p.Value.DeepClone();
+                    if ((table != "Staffs" || p.Key is "Password" or "RfId") && (table != "Appointments" || p.Key is not ("Visible" or "DateFixed" or "AppointmentId"))
+                        && !(p.Key is "Created" or "ModTime" && NoDate(p.Value)))
+                        row[p.Key] = p.Value?.DeepClone();
                 row["Id"] = id;
                 row["GarrilixId"] = id;
                 if (isNew && numberPrefix != null) row["DocumentNumber"] = numberPrefix + id;
+                foreach (var stamp in new[] { "Created", "ModTime" })
+                    if (isNew && NoDate(row[stamp])) row[stamp] = DateTime.Now.ToString("s");
                 Save();
                 return row.DeepClone().AsObject();
             }
         }
+
+        /// <summary>No date: null, missing, or a non-nullable DateTime's default.</summary>
+        static bool NoDate(JsonNode n) => n == null || Str(n).StartsWith("0001-01-01");
 
         int NextId(string table) => Math.Max(1000, Table(table).Select(r => Int(r["Id"])).DefaultIfEmpty(0).Max()) + 1;
 
@@ -162,6 +171,26 @@ namespace ConnectorServer
                 var k = dbGuid + "|" + table;
                 if (!_sent.TryGetValue(k, out var set)) _sent[k] = set = new HashSet<string>();
                 return !set.Add(key);
+            }
+        }
+
+        /// <summary>Records a row a device posted with this token: its next sync counts it as held by that device's database.</summary>
+        public void MarkPosted(string token, string table, string key)
+        {
+            lock (_lock)
+            {
+                if (!_posted.TryGetValue(token, out var list)) _posted[token] = list = new();
+                list.Add((table, key));
+            }
+        }
+
+        /// <summary>The rows posted with this token count as sent to this device database (see MarkSent).</summary>
+        public void TakePosted(string token, string dbGuid)
+        {
+            lock (_lock)
+            {
+                if (dbGuid == "" || !_posted.Remove(token, out var list)) return;
+                foreach (var (table, key) in list) MarkSent(dbGuid, table, key);
             }
         }
 

@@ -84,5 +84,25 @@ namespace NortaTro.Tests
             Assert.Single(await db.GetDbTable<TransferStack>());
             Assert.Equal(serverWages + 1, host.Store.Rows("Wages").Count);
         }
+
+        [Fact]
+        public async Task J17_PositionsTheDevicePosted_AreNotPulledAgainAsNewRows()
+        {
+            await using var host = await AppHost.StartAsync();
+            var sync = AppHost.Get<SyncDataService>();
+            var db = AppHost.Get<IDbService>();
+            var sections = AppHost.Get<OrderPartialGroupDataService>();
+            await AppHost.Get<SettingDataService>().InitializeSetting(); // the database's GUID, as the login makes it
+            await sync.SyncGetData(App.garrilixStaffId, SyncType.SyncCommon, true, true);
+            var order = (await db.GetDbTable<Order>()).First(o => o.GarrilixId == 11);
+            int groupId = await sections.SaveOrderPartialGroupAsync(new Models.OrderPartialGroupModel { ClientId = App.clientId, OrderId = order.Id, OrderGarrilixId = order.GarrilixId, Name = "Bad", Valid = true, Visible = true });
+            foreach (var text in new[] { "Rohr", "Muffe", "Ventil" })
+                await sections.InsertOrderPartialGroupPosition(new Models.OrderPartialGroupPositionModel { ClientId = App.clientId, GroupId = groupId, Description = text, Amount = 1, Valid = true, Visible = true });
+
+            await sync.SyncToGarrilixMobile();
+            await sync.SyncGetData(App.garrilixStaffId, SyncType.SyncCommon);
+
+            Assert.Equal(3, (await sections.GetOrderPartialGroupPositionsByGroupId(groupId)).Count);
+        }
 }
 }
