@@ -1,6 +1,6 @@
 // Stand-in for Xam.Plugin.Media: the camera and the gallery. There is neither: a request waits until the device
 // supplies a file (Supply; null cancels), or takes a file supplied before. A taken photo or video is copied
-// into the app's Pictures/<Directory> (as Name or a new name); a photo is scaled by PhotoSize and saved with
+// into the app's Pictures/<Directory> (as Name or a new name, made unique); a photo is scaled by PhotoSize and saved with
 // CompressionQuality (SkiaSharp) when those ask for it.
 using System;
 using System.IO;
@@ -140,6 +140,9 @@ namespace Plugin.Media
             var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Pictures", options?.Directory ?? "");
             Directory.CreateDirectory(folder);
             var name = options?.Name ?? DateTime.Now.ToString("'IMG_'yyyyMMdd_HHmmss") + Path.GetExtension(file);
+            // as the plugin does: a name that exists gets _1, _2, … before its extension
+            string stem = Path.GetFileNameWithoutExtension(name), ext = Path.GetExtension(name);
+            for (int i = 1; File.Exists(Path.Combine(folder, name)); i++) name = stem + "_" + i + ext;
             return Path.Combine(folder, name);
         }
 
