@@ -99,6 +99,27 @@ namespace NortaTro.Tests
         }
 
         [Fact]
+        public async Task J15_AChecklistAnswerEditedTwice_IsOneServerRow()
+        {
+            var (device, host) = await StartOnDocumentationAsync();
+            await using var _ = host;
+            device.Tap("Dokumentation");
+            device.Tap("neue Dokumentation");
+            device.Type("Betreff", "Heizraum");
+            device.Tap("Zusatz");
+            device.Web("checklist://value?field=5&value=dicht");
+            device.Tap("Speichern & Zurück");
+
+            device.Tap("1 Heizraum");
+            device.Tap("Bearbeiten");
+            device.Tap("Zusatz");
+            device.Web("checklist://value?field=5&value=undicht");
+            device.Tap("Speichern & Zurück");
+            var answer = Assert.Single(host.Store.Rows("DocuChecklistAssign"), r => ConnectorServer.ConnectorStore.Int(r["FieldId"]) == 5);
+            Assert.Equal("undicht", ConnectorServer.ConnectorStore.Str(answer["ValueCharacter"]));
+        }
+
+        [Fact]
         public async Task J16_PhotoAndFile_Caption_EditImage_UploadDownloadAndDelete()
         {
             var (device, host) = await StartOnDocumentationAsync();

@@ -786,6 +786,8 @@ namespace NortaTro.Services.Data.Transfer
                         && string.IsNullOrEmpty(xResult.ErrorString)
                         && xResult.GarrilixId > 0)
                     {
+                        checklistAssign.GarrilixId = xResult.GarrilixId;
+                        await _dbService.UpdateDbEntry(checklistAssign);
                         await _transferStackDataService.DeleteTransferStackItem(item);
                         transferResult.Success = true;
                         transferResult.GarrilixId = xResult.GarrilixId;
