@@ -43,7 +43,6 @@ namespace NortaTro.Device
         /// The longest a call waits for the app to become idle.
         /// </summary>
         public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(30);
-        public Activity Activity => Platform.OnUi(() => _activities.LastOrDefault(), true);
         public bool InBackground { get; private set; }
         public IReadOnlyList<string> Toasts { get { lock (_toasts) return _toasts.ToList(); } }
         /// <summary>

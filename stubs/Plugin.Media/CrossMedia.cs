@@ -10,9 +10,9 @@ using SkiaSharp;
 
 namespace Plugin.Media.Abstractions
 {
-    public enum CameraDevice { Rear, Front }
+    public enum CameraDevice { Rear }
 
-    public enum PhotoSize { Small, Medium, Large, Full, Custom, MaxWidthHeight }
+    public enum PhotoSize { Medium, Full, Custom, MaxWidthHeight }
 
     public class StoreVideoOptions
     {
@@ -43,25 +43,11 @@ namespace Plugin.Media.Abstractions
         public string Path { get; }
         public void Dispose() { }
     }
-
-    public interface IMedia
-    {
-        bool IsCameraAvailable { get; }
-        bool IsTakePhotoSupported { get; }
-        bool IsPickPhotoSupported { get; }
-        bool IsTakeVideoSupported { get; }
-        bool IsPickVideoSupported { get; }
-        Task<bool> Initialize();
-        Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options);
-        Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null);
-        Task<MediaFile> TakeVideoAsync(StoreVideoOptions options);
-        Task<MediaFile> PickVideoAsync();
-    }
 }
 
 namespace Plugin.Media
 {
-    public class MediaImplementation : IMedia
+    public class MediaImplementation
     {
         private TaskCompletionSource<string> _waiting;
         private string _supplied;
@@ -154,9 +140,7 @@ namespace Plugin.Media
             using var bitmap = SKBitmap.Decode(file);
             double factor = size switch
             {
-                PhotoSize.Small => 0.25,
                 PhotoSize.Medium => 0.5,
-                PhotoSize.Large => 0.75,
                 PhotoSize.Custom => customPercent / 100.0,
                 PhotoSize.MaxWidthHeight when maxWidthHeight > 0 && bitmap != null => Math.Min(1, (double)maxWidthHeight / Math.Max(bitmap.Width, bitmap.Height)),
                 _ => 1

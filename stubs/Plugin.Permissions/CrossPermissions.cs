@@ -5,9 +5,9 @@ using Plugin.Permissions.Abstractions;
 
 namespace Plugin.Permissions.Abstractions
 {
-    public enum Permission { Unknown, Photos, Storage }
+    public enum Permission { Photos, Storage }
 
-    public enum PermissionStatus { Denied, Granted, Unknown }
+    public enum PermissionStatus { Granted, Unknown }
 }
 
 namespace Plugin.Permissions

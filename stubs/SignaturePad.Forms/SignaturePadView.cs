@@ -1,7 +1,7 @@
 // Stand-in for SignaturePad.Forms' SignaturePadView: a pad with its caption, a line telling how many strokes it
 // holds and, when ClearText is given, a clear button. There is no touch screen: the device draws a stroke on
 // the visible pad of a screen through DrawStroke. GetImageStreamAsync renders the strokes with SkiaSharp (black
-// on transparent, or on white for JPEG) over the pad's size, or cropped to the strokes.
+// on transparent, as PNG) over the pad's size, or cropped to the strokes.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +12,7 @@ using Xamarin.Forms;
 
 namespace SignaturePad.Forms
 {
-    public enum SignatureImageFormat { Png, Jpeg }
+    public enum SignatureImageFormat { Png }
 
     public class SignaturePadView : ContentView
     {
@@ -74,7 +74,7 @@ namespace SignaturePad.Forms
             using (var canvas = new SKCanvas(bitmap))
             using (var paint = new SKPaint { Color = SKColors.Black, StrokeWidth = 3, IsAntialias = true, Style = SKPaintStyle.Stroke, StrokeCap = SKStrokeCap.Round })
             {
-                canvas.Clear(imageFormat == SignatureImageFormat.Jpeg ? SKColors.White : SKColors.Transparent);
+                canvas.Clear(SKColors.Transparent);
                 canvas.Translate(-left, -top);
                 foreach (var stroke in _strokes)
                 {
@@ -87,7 +87,7 @@ namespace SignaturePad.Forms
             }
             var stream = new MemoryStream();
             using (var image = SKImage.FromBitmap(bitmap))
-            using (var data = image.Encode(imageFormat == SignatureImageFormat.Jpeg ? SKEncodedImageFormat.Jpeg : SKEncodedImageFormat.Png, 100))
+            using (var data = image.Encode(SKEncodedImageFormat.Png, 100))
                 data.SaveTo(stream);
             stream.Position = 0;
             return Task.FromResult<Stream>(stream);

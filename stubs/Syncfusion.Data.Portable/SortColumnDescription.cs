@@ -1,5 +1,4 @@
-// Stand-in for Syncfusion.Data (Syncfusion.Data.Portable): the column and direction of a data grid's sort,
-// as its SortColumnsChanged event reports them.
+// Stand-in for Syncfusion.Data (Syncfusion.Data.Portable): the column and direction of a data grid's sort.
 namespace Syncfusion.Data
 {
     public enum ListSortDirection

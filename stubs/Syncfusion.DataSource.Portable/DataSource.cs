@@ -12,8 +12,7 @@ namespace Syncfusion.DataSource
 {
     public enum DataSourceSortDirection
     {
-        Ascending,
-        Descending
+        Ascending
     }
 
     public class SortDescriptor

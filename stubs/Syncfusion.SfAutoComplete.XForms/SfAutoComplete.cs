@@ -10,11 +10,11 @@ using Xamarin.Forms;
 
 namespace Syncfusion.SfAutoComplete.XForms
 {
-    public enum AutoCompleteMode { Suggest, Append, SuggestAppend }
+    public enum AutoCompleteMode { SuggestAppend }
 
-    public enum SuggestionMode { StartsWith, StartsWithCaseSensitive, Contains, ContainsWithCaseSensitive, EndsWith, EndsWithCaseSensitive, Equals, EqualsWithCaseSensitive }
+    public enum SuggestionMode { StartsWith, Contains }
 
-    public enum TextHighlightMode { None, FirstOccurrence, MultipleOccurrence }
+    public enum TextHighlightMode { MultipleOccurrence }
 
     public class SelectionChangedEventArgs : EventArgs
     {
@@ -84,12 +84,7 @@ namespace Syncfusion.SfAutoComplete.XForms
             value ??= "";
             switch (SuggestionMode)
             {
-                case SuggestionMode.Contains:
-                case SuggestionMode.ContainsWithCaseSensitive: return value.IndexOf(text, comparison) >= 0;
-                case SuggestionMode.EndsWith:
-                case SuggestionMode.EndsWithCaseSensitive: return value.EndsWith(text, comparison);
-                case SuggestionMode.Equals:
-                case SuggestionMode.EqualsWithCaseSensitive: return text.Length == 0 || string.Equals(value, text, comparison);
+                case SuggestionMode.Contains: return value.IndexOf(text, comparison) >= 0;
                 default: return value.StartsWith(text, comparison);
             }
         }

@@ -4,11 +4,11 @@ using Xamarin.Forms;
 
 namespace Syncfusion.XForms.BadgeView
 {
-    public enum BadgeIcon { None, Add, Available, Away, Busy, Delete, Dot, Prohibit }
+    public enum BadgeIcon { Dot }
 
-    public enum BadgePosition { TopRight, TopLeft, BottomLeft, BottomRight }
+    public enum BadgePosition { TopLeft }
 
-    public enum BadgeType { Dark, Error, Info, Light, None, Primary, Secondary, Success, Warning }
+    public enum BadgeType { None }
 
     public class BadgeSetting : BindableObject
     {

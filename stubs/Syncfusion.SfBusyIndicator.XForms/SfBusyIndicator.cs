@@ -4,7 +4,7 @@ using Xamarin.Forms;
 
 namespace Syncfusion.SfBusyIndicator.XForms
 {
-    public enum AnimationTypes { Ball, Battery, DoubleCircle, ECG, Globe, HorizontalPulsingBox, MovieTimer, Print, Rectangle, RollingBall, SingleCircle, SlicedCircle, ZoomingTarget, Gear, Box, Cupertino, LinearMaterial, CircularMaterial }
+    public enum AnimationTypes { Print, Cupertino, LinearMaterial }
 
     public class SfBusyIndicator : ContentView
     {

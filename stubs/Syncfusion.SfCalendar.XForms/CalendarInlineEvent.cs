@@ -2,7 +2,6 @@
 // SfCalendar whose DataSource holds it.
 using System;
 using System.Collections.ObjectModel;
-using Xamarin.Forms;
 
 namespace Syncfusion.SfCalendar.XForms
 {
@@ -12,7 +11,6 @@ namespace Syncfusion.SfCalendar.XForms
         public DateTime EndTime { get; set; }
         public string Subject { get; set; }
         public bool IsAllDay { get; set; }
-        public Color Color { get; set; }
     }
 
     public class CalendarEventCollection : ObservableCollection<CalendarInlineEvent>

@@ -14,14 +14,12 @@ using Xamarin.Forms;
 
 namespace Syncfusion.SfCalendar.XForms
 {
-    public enum InlineViewMode { Inline, Agenda }
+    public enum InlineViewMode { Agenda }
 
-    public enum NavigationDirection { Horizontal, Vertical }
+    public enum NavigationDirection { Horizontal }
 
     public class SelectionChangedEventArgs : EventArgs
     {
-        public SelectionChangedEventArgs(IList<DateTime> dateAdded) { DateAdded = dateAdded; }
-        public IList<DateTime> DateAdded { get; }
     }
 
     public class InlineItemTappedEventArgs : EventArgs
@@ -77,7 +75,7 @@ namespace Syncfusion.SfCalendar.XForms
         private void Select(DateTime date)
         {
             SelectedDate = date;
-            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(new[] { date }));
+            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs());
             if (SelectionChangedCommand?.CanExecute(date) == true)
                 SelectionChangedCommand.Execute(date);
         }

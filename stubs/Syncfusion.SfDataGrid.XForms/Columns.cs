@@ -5,9 +5,9 @@ using Xamarin.Forms;
 
 namespace Syncfusion.SfDataGrid.XForms
 {
-    public enum ColumnSizer { None, Auto, Star, SizeToHeader, SizeToCells, LastColumnFill }
+    public enum ColumnSizer { None, Auto, Star, SizeToHeader, LastColumnFill }
 
-    public enum GridLinesVisibility { None, Horizontal, Vertical, Both }
+    public enum GridLinesVisibility { None, Horizontal }
 
     public abstract class GridColumn : BindableObject
     {

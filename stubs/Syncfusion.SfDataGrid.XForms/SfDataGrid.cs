@@ -16,9 +16,9 @@ namespace Syncfusion.SfDataGrid.XForms
 {
     public enum SelectionMode { None, Single, SingleDeselect, Multiple }
 
-    public enum NavigationMode { Cell, Row }
+    public enum NavigationMode { Row }
 
-    public enum EditTapAction { OnTap, OnDoubleTap }
+    public enum EditTapAction { OnTap }
 
     public class GridTappedEventArgs : EventArgs
     {
@@ -43,7 +43,6 @@ namespace Syncfusion.SfDataGrid.XForms
     public class DataGridSortColumnsChangedEventArgs : EventArgs
     {
         public IList<SortColumnDescription> AddedItems { get; } = new List<SortColumnDescription>();
-        public IList<SortColumnDescription> RemovedItems { get; } = new List<SortColumnDescription>();
     }
 
     public class SfDataGrid : ContentView
@@ -95,7 +94,6 @@ namespace Syncfusion.SfDataGrid.XForms
 
         public event EventHandler<GridSelectionChangedEventArgs> SelectionChanged;
         public event EventHandler<GridDoubleTappedEventArgs> GridDoubleTapped;
-        public event EventHandler<DataGridSortColumnsChangedEventArgs> SortColumnsChanged;
 
         public void SelectAll()
         {
@@ -184,14 +182,9 @@ namespace Syncfusion.SfDataGrid.XForms
 
         private void SortBy(GridColumn column)
         {
-            var args = new DataGridSortColumnsChangedEventArgs();
-            if (_sort != null)
-                args.RemovedItems.Add(_sort);
             var direction = _sort?.ColumnName == column.MappingName && _sort.SortDirection == ListSortDirection.Ascending ? ListSortDirection.Descending : ListSortDirection.Ascending;
             _sort = new SortColumnDescription { ColumnName = column.MappingName, SortDirection = direction };
-            args.AddedItems.Add(_sort);
             Build();
-            SortColumnsChanged?.Invoke(this, args);
         }
 
         private void OnRowTapped(object item)

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Syncfusion.SfImageEditor.XForms
 {
-    public enum ImageEditorElements { None, Text, Shape, Custom }
+    public enum ImageEditorElements { Text }
 
     public class ToolbarItem
     {

@@ -1,12 +1,11 @@
 // Stand-in for Syncfusion's list view (Syncfusion.SfListView.XForms): its enums and event arguments.
 using System;
-using System.Collections.Generic;
 
 namespace Syncfusion.ListView.XForms
 {
     public enum SelectionMode { None, Single, SingleDeselect, Multiple }
 
-    public enum TouchGesture { Tap, DoubleTap, Hold }
+    public enum TouchGesture { Tap, DoubleTap }
 
     /// <summary>Rows always take the height their view asks for.</summary>
     public enum AutoFitMode { None, Height, DynamicHeight }
@@ -32,14 +31,6 @@ namespace Syncfusion.ListView.XForms
 
     public class ItemSelectionChangedEventArgs : EventArgs
     {
-        public ItemSelectionChangedEventArgs(IList<object> addedItems, IList<object> removedItems)
-        {
-            AddedItems = addedItems;
-            RemovedItems = removedItems;
-        }
-
-        public IList<object> AddedItems { get; }
-        public IList<object> RemovedItems { get; }
     }
 }
 

@@ -2,11 +2,10 @@
 // its DataSource's DisplayItems (ItemsSource, filtered and sorted), each built from ItemTemplate (or a selector,
 // or SelectedItemTemplate for a selected item) with the item as BindingContext, followed by RightSwipeTemplate's
 // actions when swiping is allowed. Tapping a row raises ItemTapped and TapCommand and then selects it as
-// SelectionMode says (SelectionChanging may cancel; SelectionChanged follows); holding it (a long press, a secondary
+// SelectionMode says (SelectionChanged follows); holding it (a long press, a secondary
 // click) raises ItemHolding, HoldCommand and LongPressCommand.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
@@ -75,7 +74,6 @@ namespace Syncfusion.ListView.XForms
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
         /// <summary>A long press on a row (the device's hold).</summary>
         public event EventHandler<ItemHoldingEventArgs> ItemHolding;
-        public event EventHandler<ItemSelectionChangingEventArgs> SelectionChanging;
         public event EventHandler<ItemSelectionChangedEventArgs> SelectionChanged;
 
         private void Build()
@@ -135,28 +133,18 @@ namespace Syncfusion.ListView.XForms
                 TapCommand.Execute(args);
             if (SelectionMode == SelectionMode.None)
                 return;
-            var changing = new ItemSelectionChangingEventArgs();
-            SelectionChanging?.Invoke(this, changing);
-            if (changing.Cancel)
-                return;
 
-            var removed = new List<object>();
-            var added = new List<object>();
             bool deselect = SelectedItems.Contains(item) && SelectionMode != SelectionMode.Single;
             if (deselect)
             {
-                removed.Add(item);
                 SelectedItems.Remove(item);
                 SelectedItem = SelectedItems.LastOrDefault();
             }
             else
             {
-                if (SelectionMode != SelectionMode.Multiple)
-                    removed.AddRange(SelectedItems.Where(i => !Equals(i, item)));
-                added.Add(item);
                 SelectedItem = item;
             }
-            SelectionChanged?.Invoke(this, new ItemSelectionChangedEventArgs(added, removed));
+            SelectionChanged?.Invoke(this, new ItemSelectionChangedEventArgs());
         }
 
         /// <summary>

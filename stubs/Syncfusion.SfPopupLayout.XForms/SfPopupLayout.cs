@@ -1,6 +1,6 @@
 // Stand-in for Syncfusion's SfPopupLayout (Syncfusion.SfPopupLayout.XForms): its Content, and while IsOpen the
 // PopupView over it: the header from HeaderTemplate, the body from ContentTemplate and, with ShowCloseButton, a
-// close button. Show() opens it, Dismiss() closes it.
+// close button, which closes it (Dismiss()).
 using Xamarin.Forms;
 
 namespace Syncfusion.XForms.PopupLayout
@@ -37,8 +37,6 @@ namespace Syncfusion.XForms.PopupLayout
         public bool IsOpen { get => (bool)GetValue(IsOpenProperty); set => SetValue(IsOpenProperty, value); }
         public View Content { get => _content; set { _content = value; Build(); } }
         public PopupView PopupView { get => _popupView; set { _popupView = value ?? new PopupView(); Build(); } }
-
-        public void Show() => IsOpen = true;
 
         public void Dismiss() => IsOpen = false;
 

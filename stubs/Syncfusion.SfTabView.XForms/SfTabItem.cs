@@ -5,13 +5,13 @@ using Xamarin.Forms;
 
 namespace Syncfusion.XForms.TabView
 {
-    public enum TabDisplayMode { Text, Image, ImageWithText, NoHeader }
+    public enum TabDisplayMode { Text, ImageWithText }
 
     public enum TabHeaderPosition { Top, Bottom }
 
-    public enum OverflowMode { Scroll, DropDown, CenterButton }
+    public enum OverflowMode { Scroll, CenterButton }
 
-    public enum SelectionIndicatorPosition { Top, Bottom, Fill }
+    public enum SelectionIndicatorPosition { Top, Fill }
 
     public class SelectionChangedEventArgs : EventArgs
     {

@@ -102,7 +102,7 @@ namespace Syncfusion.XForms.TabView
                 buttons.Insert(buttons.Count / 2, CenterButtonView);
             foreach (var view in buttons)
                 _header.Children.Add(view);
-            _header.IsVisible = TabHeight > 0 && DisplayMode != TabDisplayMode.NoHeader;
+            _header.IsVisible = TabHeight > 0;
 
             // Every tab's content stays the tab view's child, shown only while its tab is selected, so its
             // bindings keep their context.

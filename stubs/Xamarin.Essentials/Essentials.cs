@@ -1,15 +1,15 @@
 // Stand-in for Xamarin.Essentials: the device services the app calls. The device stand-in sets
-// the network state and the location fix; launcher calls print what they would open and show it on the device.
+// the location fix (the network is always on); launcher calls print what they would open and show it on the device.
 using System;
 using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
 {
-    public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
+    public enum NetworkAccess { Internet }
 
-    public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted }
+    public enum PermissionStatus { Denied, Disabled, Granted }
 
-    public enum GeolocationAccuracy { Default, Lowest, Low, Medium, High, Best }
+    public enum GeolocationAccuracy { High }
 
     public class ConnectivityChangedEventArgs : EventArgs
     {
@@ -21,18 +21,10 @@ namespace Xamarin.Essentials
     {
         private static NetworkAccess _networkAccess = NetworkAccess.Internet;
 
-        public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
+        // The network stays on: its state never changes.
+        public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged { add { } remove { } }
 
         public static NetworkAccess NetworkAccess => _networkAccess;
-
-        /// <summary>
-        /// The device's input: the network goes on or off.
-        /// </summary>
-        public static void SetNetworkAccess(NetworkAccess access)
-        {
-            _networkAccess = access;
-            ConnectivityChanged?.Invoke(null, new ConnectivityChangedEventArgs(access));
-        }
     }
 
     public static class DeviceInfo
@@ -74,12 +66,7 @@ namespace Xamarin.Essentials
     {
         public GeolocationRequest(GeolocationAccuracy accuracy, TimeSpan timeout)
         {
-            DesiredAccuracy = accuracy;
-            Timeout = timeout;
         }
-
-        public GeolocationAccuracy DesiredAccuracy { get; set; }
-        public TimeSpan Timeout { get; set; }
     }
 
     public static class Geolocation

@@ -28,15 +28,12 @@ namespace ZXing.Net.Mobile.Forms
 
         public event ScanResultDelegate OnScanResult;
 
-        public bool IsTorchOn { get; private set; }
-
         public void AutoFocus()
         {
         }
 
         public void ToggleTorch()
         {
-            IsTorchOn = !IsTorchOn;
         }
 
         /// <summary>

@@ -49,7 +49,6 @@ namespace Android.Content
 
         public int ItemCount => _items.Count;
         public Item GetItemAt(int index) => _items[index];
-        public void AddItem(Item item) => _items.Add(item);
 
         public class Item
         {
@@ -82,5 +81,5 @@ namespace Android.Content.PM
     [Flags]
     public enum ConfigChanges { Orientation = 128, ScreenSize = 1024 }
 
-    public enum ScreenOrientation { Unspecified = -1, Portrait = 1, Sensor = 4 }
+    public enum ScreenOrientation { Portrait = 1, Sensor = 4 }
 }

@@ -140,7 +140,6 @@ namespace Android.Runtime
     {
         public RaiseThrowableEventArgs(Exception exception) { Exception = exception; }
         public Exception Exception { get; }
-        public bool Handled { get; set; }
     }
 
     public static class AndroidEnvironment
@@ -161,14 +160,13 @@ namespace Android.Views
 
     public class Window
     {
-        public SoftInput SoftInputMode { get; private set; }
-        public void SetSoftInputMode(SoftInput mode) => SoftInputMode = mode;
+        public void SetSoftInputMode(SoftInput mode) { }
     }
 }
 
 namespace Android.Widget
 {
-    public enum ToastLength { Short, Long }
+    public enum ToastLength { Long }
 
     /// <summary>
     /// A toast shows on the device's screen until the next input.
