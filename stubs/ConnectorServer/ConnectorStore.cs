@@ -30,7 +30,6 @@ namespace ConnectorServer
         readonly Dictionary<string, List<JsonObject>> _tables;
         readonly Dictionary<string, DateTime> _tokens = new();
         readonly Dictionary<string, HashSet<string>> _sent = new();
-        readonly Dictionary<string, List<(string Table, string Key)>> _posted = new(); // by token, until its device's next sync
 
         public string DataDir { get; }
         /// <summary>When true, /Token refuses every request (as with wrong credentials).</summary>
@@ -171,26 +170,6 @@ namespace ConnectorServer
                 var k = dbGuid + "|" + table;
                 if (!_sent.TryGetValue(k, out var set)) _sent[k] = set = new HashSet<string>();
                 return !set.Add(key);
-            }
-        }
-
-        /// <summary>Records a row a device posted with this token: its next sync counts it as held by that device's database.</summary>
-        public void MarkPosted(string token, string table, string key)
-        {
-            lock (_lock)
-            {
-                if (!_posted.TryGetValue(token, out var list)) _posted[token] = list = new();
-                list.Add((table, key));
-            }
-        }
-
-        /// <summary>The rows posted with this token count as sent to this device database (see MarkSent).</summary>
-        public void TakePosted(string token, string dbGuid)
-        {
-            lock (_lock)
-            {
-                if (dbGuid == "" || !_posted.Remove(token, out var list)) return;
-                foreach (var (table, key) in list) MarkSent(dbGuid, table, key);
             }
         }
 

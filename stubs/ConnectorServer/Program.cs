@@ -18,7 +18,7 @@ namespace ConnectorServer
             ("/api/Staffs", "Staffs", null), ("/api/Wages", "Wages", null), ("/api/Appointments", "Appointments", null),
             ("/api/AppointmentStaffAssign", "AppointmentStaffAssign", null), ("/api/StaffLocation", "StaffLocation", null),
             ("/api/Email", "Email", null), ("/api/Activity", "Activities", null), ("/api/StaffLocalSettings", "StaffLocalSetting", null),
-            ("/api/ProofOfPerformance/PostProofOfPerformance", "ProofOfPerformances", "RB"),
+            ("/api/ProofOfPerformance/PostProofOfPerformance", "ProofOfPerformances", null),
             ("/api/ProofOfPerformance/PostProofOfPerformancePosition", "ProofOfPerformancePos", null),
             ("/api/ProofOfPerformance/PostProofOfPerformanceChecklistAssign", "ProofOfPerformanceChecklistAssigns", null),
             ("/api/DeliveryNotes/PostDeliveryNote", "DeliveryNotes", "LS"),
@@ -81,7 +81,7 @@ namespace ConnectorServer
             app.MapGet("/api/connstate", () => Results.Json(new { GarrilixMobileDBConnection = true, ApiControllerConnection = true, IsConnectAble = true }));
             app.MapGet("/api/ClientsForLogin", () => Results.Json(store.Rows("Clients")));
             app.MapGet("/api/StaffForLogin", (int clientId) => Results.Json(store.Rows("Staffs", r => Int(r["ClientId"]) == clientId)));
-            app.MapPost("/api/Sync", async (HttpRequest req) => Results.Json(SyncHandler.Answer(store, await ReadJson(req), TokenOf(req))));
+            app.MapPost("/api/Sync", async (HttpRequest req) => Results.Json(SyncHandler.Answer(store, await ReadJson(req))));
             app.MapPost("/api/BarcodeSearch", async (HttpRequest req) => Results.Json(BarcodeSearch(store, await ReadJson(req))));
             app.MapPost("/api/apireport", async (HttpRequest req) => Results.Json(Report.Create(store, await ReadJson(req))));
 
@@ -90,7 +90,6 @@ namespace ConnectorServer
                 {
                     var posted = Normalize(table, await ReadJson(req));
                     var stored = store.Upsert(table, posted, prefix);
-                    if (stored != null && SyncHandler.Companions.ContainsValue(table)) store.MarkPosted(TokenOf(req), table, KeyOf(table, stored));
                     if (table == "AppointmentStaffAssign" && stored != null) // the appointment moves to the new staff member
                     {
                         int appointmentId = Int(stored["AppointmentId"]);
@@ -131,9 +130,6 @@ namespace ConnectorServer
             });
             return app;
         }
-
-        /// <summary>The caller's token (the check above let only calls with one through).</summary>
-        static string TokenOf(HttpRequest req) => req.Headers.Authorization.ToString()[7..].Trim();
 
         static async Task<JsonObject> ReadJson(HttpRequest req) => (await JsonNode.ParseAsync(req.Body)) as JsonObject ?? new JsonObject();
 

@@ -15,18 +15,15 @@ namespace ConnectorServer
         static readonly HashSet<string> StaffTables = ["Wages", "StaffDays", "StaffMonths", "StaffWageAccounts", "StaffLicense", "StaffLocalSetting"];
 
         /// <summary>
-        /// Child tables the app cannot name in its request (its local tables are OrdersPos,
-        /// OrderPartialGroupPosition, ProofOfPerformanceChecklistAssigns), sent with their parent;
-        /// which rows a device has (sent to it, or posted by it) is remembered per database GUID.
+        /// Child tables the app cannot name in its request (its local table is OrdersPos), sent with
+        /// their parent; which rows a device has is remembered per database GUID.
         /// </summary>
-        public static readonly Dictionary<string, string> Companions = new()
+        static readonly Dictionary<string, string> Companions = new()
         {
             ["Orders"] = "OrderPos",
-            ["OrderPartialGroups"] = "OrderPartialGroupPositions",
-            ["ProofOfPerformances"] = "ProofOfPerformanceChecklistAssigns",
         };
 
-        public static JsonObject Answer(ConnectorStore store, JsonObject request, string token)
+        public static JsonObject Answer(ConnectorStore store, JsonObject request)
         {
             int clientId = Int(request["ClientId"]);
             var list = new JsonArray();
@@ -36,7 +33,6 @@ namespace ConnectorServer
                 int staffId = int.TryParse(root.Element("staffid")?.Value, out var s) ? s : 0;
                 string dbGuid = root.Element("dbguid")?.Value ?? "";
                 bool getRecords = root.Element("synctype")?.Value == "GetRecords";
-                store.TakePosted(token, dbGuid);
                 foreach (var table in root.Elements("table"))
                 {
                     string name = table.Element("name")?.Value ?? "";

@@ -37,10 +37,10 @@ namespace NortaTro.Tests
                 var order = (await ViewModelLocator.Resolve<IDbService>().GetDbTable<Order>()).First(o => o.GarrilixId == 11);
                 await ViewModelLocator.Resolve<ProofOfPerformanceDataService>().InsertProofOfPerformanceAsync(new ProofOfPerformanceModel
                 {
-                    ClientId = 1, OrderId = order.Id, GarrilixOrderId = 11, DebitorId = 1, Name1 = "Bäckerei Huber", Subject = "Wartung Therme", Date = DateTime.Today, Valid = true, Visible = true
+                    ClientId = 1, DocumentNumber = "RB1001", OrderId = order.Id, GarrilixOrderId = 11, DebitorId = 1, Name1 = "Bäckerei Huber", Subject = "Wartung Therme", Date = DateTime.Today, Valid = true, Visible = true
                 });
             });
-            // the proof goes up and comes back with its number
+            // the proof goes up with its number
             Console.WriteLine(device.Tap("SyncButton"));
             foreach (var r in device.Platform.Run(() => ViewModelLocator.Resolve<IDbService>().GetDbTable<ProofOfPerformance>())) Console.WriteLine("pop " + r.Id + " " + r.GarrilixId + " " + r.DocumentNumber);
             AppHost.AddLicenses(device, SysLicenseEnum.DeliveryNotes, SysLicenseEnum.ProofsOfPerformance, SysLicenseEnum.Documentation);

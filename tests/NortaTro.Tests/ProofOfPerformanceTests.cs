@@ -114,6 +114,33 @@ namespace NortaTro.Tests
         }
 
         [Fact]
+        public async Task J14_AnswersSavedBeforeARestart_AreHeldOnceAfterTheSyncs_TheNumberIsTheDevices()
+        {
+            var (device, host) = await StartOnProofsAsync();
+            await using var _ = host;
+            device.Tap("neuer Regiebericht");
+            device.Tap("Positionen");
+            device.Tap("offene Positionen");
+            device.Tap("Alle");
+            device.Tap("\uf067");
+            device.Tap("Sonstiges");
+            device.Tap("Wartungsprotokoll Therme");
+            device.Type("CO-Wert", "8");
+            device.Type("Bemerkung", "Keller feucht");
+            device.Tap("Speichern");
+            var proof = device.Platform.Run(() => ViewModelLocator.Resolve<IDbService>().GetDbTable<ProofOfPerformance>()).Single();
+            Assert.Equal(proof.DocumentNumber, (string)host.Store.Rows("ProofOfPerformances").Single()["DocumentNumber"]);
+
+            var restarted = AndroidDevice.Start(typeof(NortaTro.Droid.MainActivity).Assembly, device.DataFolder);
+            restarted.Tap("SyncButton");
+            restarted.Tap("SyncButton");
+            var answers = restarted.Platform.Run(() => ViewModelLocator.Resolve<IDbService>().GetDbTable<ProofOfPerformanceChecklistAssign>());
+            Assert.Equal(4, answers.Select(a => a.GarrilixId).Distinct().Count());
+            Assert.Equal(4, answers.Count);
+            Assert.Equal(4, host.Store.Rows("ProofOfPerformanceChecklistAssigns").Count);
+        }
+
+        [Fact]
         public async Task Rules_APositionIsTakenOverOnce_ItsBookingIsEditedOnTheWagesPage_OpenAgainWhenRemoved_ASignedProofShowsItsSignature()
         {
             var (device, host) = await StartOnProofsAsync();

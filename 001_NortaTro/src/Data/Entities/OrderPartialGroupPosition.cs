@@ -3,7 +3,7 @@ using SQLite;
 namespace NortaTro.Data.Entities
 {
     /// <seealso cref="IEntityWithIdAndGarrilixId" />
-    [Table("OrderPartialGroupPosition")]
+    [Table("OrderPartialGroupPositions")]
     public class OrderPartialGroupPosition : IEntityWithIdAndGarrilixId
     {
 

@@ -683,7 +683,7 @@ namespace NortaTro.Services.Data
                         tables.Add("SysComTypes");
                         tables.Add("Checklists");
                         tables.Add("ChecklistFields");
-                        tables.Add("ProofOfPerformanceChecklistAssign");
+                        tables.Add("ProofOfPerformanceChecklistAssigns");
                         tables.Add("Icons");
                         tables.Add("StaffLicense");
                         tables.Add("OrderPartialGroups");
