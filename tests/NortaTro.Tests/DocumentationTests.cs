@@ -120,6 +120,23 @@ namespace NortaTro.Tests
         }
 
         [Fact]
+        public async Task J15_TheCreator_StaysAfterAPull()
+        {
+            var (device, host) = await StartOnDocumentationAsync();
+            await using var _ = host;
+            device.Tap("Dokumentation");
+            device.Tap("neue Dokumentation");
+            device.Type("Betreff", "Heizraum");
+            Assert.Contains("Max Muster", device.Tap("Speichern & Zurück"));
+            device.Back();
+            device.Tap("HomeButton");
+            device.Tap("SyncButton");
+            AppHost.AddLicenses(device, SysLicenseEnum.Documentation);
+            device.Tap("Aktionen");
+            Assert.Contains("Max Muster", device.Tap("Dokumentation"));
+        }
+
+        [Fact]
         public async Task J16_PhotoAndFile_Caption_EditImage_UploadDownloadAndDelete()
         {
             var (device, host) = await StartOnDocumentationAsync();

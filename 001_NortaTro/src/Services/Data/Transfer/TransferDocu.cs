@@ -93,6 +93,7 @@ namespace NortaTro.Services.Data.Transfer
                     else
                         docuModel.IsDelete = false;
                     docuModel.GarrilixStaffId = docu.GarrilixCreateUserId;
+                    docuModel.CreateUserId = docu.GarrilixCreateUserId;
                     // Success requires all three conditions together: a success flag, a positive
                     // server id and an empty error string. A response with Success true but an id
                     // of 0 is treated as a failure.
