@@ -1,4 +1,5 @@
-// Stand-in for Syncfusion.Data (Syncfusion.Data.Portable): the column and direction of a data grid's sort.
+// Stand-in for Syncfusion.Data (Syncfusion.Data.Portable): the column and direction of a data grid's sort,
+// as its SortColumnsChanged event reports them.
 namespace Syncfusion.Data
 {
     public enum ListSortDirection

@@ -1,8 +1,9 @@
-// Stand-in for Syncfusion's SfDataGrid (Syncfusion.SfDataGrid.XForms): a header row (a button per sortable
-// column: a tap sorts by it, a second tap reverses) and one row per item (its visible columns' values joined by
-// " | "). A row tap runs GridTappedCommand and selects the row as SelectionMode says (SelectionChanged); a second
-// tap on the same row is the double tap (GridDoubleTapped, where handled). With AutoGenerateColumns and no columns, every
-// public property of the items is a column. A row shows its item's changes (INotifyPropertyChanged).
+// Stand-in for Syncfusion's SfDataGrid (Syncfusion.SfDataGrid.XForms): a header row (a button per sortable column: a
+// tap sorts by it and raises SortColumnsChanged, a second tap reverses) and one row per item (its visible columns'
+// values joined by " | "). A row tap runs GridTappedCommand and selects the row as SelectionMode says
+// (SelectionChanged); a second tap on the same row is the double tap (GridDoubleTapped, where handled). With
+// AutoGenerateColumns and no columns, every public property of the items is a column. A row shows its item's changes
+// (INotifyPropertyChanged).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -94,6 +95,7 @@ namespace Syncfusion.SfDataGrid.XForms
 
         public event EventHandler<GridSelectionChangedEventArgs> SelectionChanged;
         public event EventHandler<GridDoubleTappedEventArgs> GridDoubleTapped;
+        public event EventHandler<DataGridSortColumnsChangedEventArgs> SortColumnsChanged;
 
         public void SelectAll()
         {
@@ -184,7 +186,10 @@ namespace Syncfusion.SfDataGrid.XForms
         {
             var direction = _sort?.ColumnName == column.MappingName && _sort.SortDirection == ListSortDirection.Ascending ? ListSortDirection.Descending : ListSortDirection.Ascending;
             _sort = new SortColumnDescription { ColumnName = column.MappingName, SortDirection = direction };
+            var args = new DataGridSortColumnsChangedEventArgs();
+            args.AddedItems.Add(_sort);
             Build();
+            SortColumnsChanged?.Invoke(this, args);
         }
 
         private void OnRowTapped(object item)

@@ -161,13 +161,17 @@ namespace NortaTro.Tests
             Assert.DoesNotContain("9003 | Arbeitszeit", screen);
             device.Tap(Vm(device).SelectDateButtonName);
             Assert.Contains("9003 | Arbeitszeit", device.Tap(DateTime.Today.ToString("dd.MM.")));
-            // the grid view lists the bookings in place of the list; a tapped row opens its details
+            // the grid view lists the bookings in place of the list, in its six columns; a header tap sorts the
+            // bookings by its column, a second tap reverses; a tapped row opens its details
             screen = device.Tap("\uf00a");
-            Assert.Contains("| 9003 | Pause |", screen);
-            Assert.DoesNotContain("9003 | Arbeitszeit" + Environment.NewLine, screen);
+            Assert.Contains("[StaffName]", screen);
+            Assert.DoesNotContain("[OrderNumber]", screen);
+            device.Tap("InfoString");
+            Assert.Equal(new int?[] { 1, 1, 3 }, Vm(device).Wages.Select(w => w.GarrilixOrderId));
+            device.Tap("InfoString");
+            Assert.Equal(new int?[] { 3, 1, 1 }, Vm(device).Wages.Select(w => w.GarrilixOrderId));
             Assert.Contains("Buchungsdetails", device.Tap("9003"));
             device.Tap("CloseOverlayButton");
-            device.Tap("\uf03a");
 
             var wages = Db(device, db => db.GetDbTable<Wage>());
             Assert.Equal(3, wages.Count);
@@ -179,6 +183,7 @@ namespace NortaTro.Tests
             Assert.Equal(3, host.Store.Rows("Wages").Count);
             device.Tap("CloseOverlayButton");
 
+            // the grid's row is deleted through its details, with no booking selected in the list
             AppHost.AddLicenses(device, SysLicenseEnum.WagesStaff);
             screen = device.Tap("9003");
             Assert.Contains("Buchungsdetails", screen);

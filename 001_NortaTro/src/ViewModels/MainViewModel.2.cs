@@ -258,15 +258,15 @@ namespace NortaTro.ViewModels
         /// Deletion is soft: the entry is marked invalid and saved, then the list is reloaded. Only
         /// entries with a positive OrderId are checked against their order first.
         /// </summary>
-        private async Task ExecuteDeleteWageButtonClickedCommand()
+        private async Task ExecuteDeleteWageButtonClickedCommand(WageModel wageToDelete)
         {
             try
             {
-                if (SelectedWageListItem != null)
+                if (wageToDelete != null)
                 {
-                    if (SelectedWageListItem.OrderId != null && SelectedWageListItem.OrderId > 0)
+                    if (wageToDelete.OrderId != null && wageToDelete.OrderId > 0)
                     {
-                        int orderGarrilixId = Convert.ToInt32(SelectedWageListItem.GarrilixOrderId);
+                        int orderGarrilixId = Convert.ToInt32(wageToDelete.GarrilixOrderId);
                         var wageOrder = await _getOrderDataService.GetOrderByGarrilixIdAsync(orderGarrilixId);
 
                         if (wageOrder == null)
@@ -287,7 +287,7 @@ namespace NortaTro.ViewModels
 
                     // The local Id is looked up here; the log below records both Id and
                     // GarrilixId.
-                    var wageGarrilixId = SelectedWageListItem.Id;
+                    var wageGarrilixId = wageToDelete.Id;
                     var wageEntity = await _wageDataService.GetWageById(wageGarrilixId);
                     if (wageEntity != null)
                     {

@@ -546,7 +546,7 @@ namespace NortaTro.ViewModels
         public ICommand SelectAppointmentForBookingCommand => new Command<object>((e) => ExecuteSelectAppointmentForBooking(e));
         public ICommand ShowWageDetailsCommand => new Command<object>(async (e) => await ExecuteShowWageDetailsCommand(e));
         public ICommand EditWageButtonClickedCommand => new Command<object>(async (wage) => await EditWageButtonClicked(wage ?? SelectedWageListItem));
-        public ICommand DeleteWageButtonClickedCommand => new Command(async () => await ExecuteDeleteWageButtonClickedCommand());
+        public ICommand DeleteWageButtonClickedCommand => new Command<object>(async (wage) => await ExecuteDeleteWageButtonClickedCommand((WageModel)wage ?? SelectedWageListItem));
         public ICommand ChangeDashboardWageViewCommand => new Command(async () => await ExecuteChangeDashboardWageViewCommand());
         public ICommand SortWagesCommand => new Command<object>((e) => ExecuteSortWagesCommand(e));
         public ICommand WagesHeaderLabelTappedCommand => new Command(() => WagesFrameIsExtended = !WagesFrameIsExtended);

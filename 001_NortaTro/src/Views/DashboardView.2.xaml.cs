@@ -2,6 +2,7 @@ using Syncfusion.ListView.XForms;
 using Syncfusion.SfDataGrid.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using NortaTro.Behaviors;
 using NortaTro.Models;
 using NortaTro.ViewModels;
 
@@ -195,7 +196,13 @@ namespace NortaTro.Views
             // label also toggles the wages frame.
             wagesHeaderLayout.GestureRecognizers.Add(wagesHeaderTapGesture);
 
-            WagesDataGrid = new SfDataGrid();
+            WagesDataGrid = new SfDataGrid { AutoGenerateColumns = false, AllowSorting = true, GridStyle = new DashboardWageStyleDataGrid() };
+            foreach (var mappingName in new[] { nameof(WageModel.StaffName), nameof(WageModel.TimeFromDisplay), nameof(WageModel.TimeToDisplay), nameof(WageModel.WageTypeName), nameof(WageModel.AmountString), nameof(WageModel.InfoString) })
+                WagesDataGrid.Columns.Add(new GridTextColumn { MappingName = mappingName });
+            // A header tap sorts the bookings by its column.
+            var sortBehavior = new EventToCommandBehavior { EventName = "SortColumnsChanged" };
+            sortBehavior.SetBinding(EventToCommandBehavior.CommandProperty, nameof(MainViewModel.SortWagesCommand));
+            WagesDataGrid.Behaviors.Add(sortBehavior);
             // The grid and the list show the same bookings; one of them is visible.
             WagesDataGrid.SetBinding(VisualElement.IsVisibleProperty, nameof(MainViewModel.DashboardWageViewIsGrid));
             WagesDataGrid.SetBinding(SfDataGrid.ItemsSourceProperty, nameof(MainViewModel.Wages));
