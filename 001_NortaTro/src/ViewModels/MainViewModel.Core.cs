@@ -379,7 +379,7 @@ namespace NortaTro.ViewModels
         #endregion
 
         #region PROPERTIES: team
-        private Team _activeTeam;
+        private TeamModel _activeTeam;
         private ObservableCollection<StaffModel> _teamMembersForPicker = new ObservableCollection<StaffModel>();
         private ObservableCollection<StaffModel> _teamMembersForSelection = new ObservableCollection<StaffModel>();
         private List<StaffModel> AllTeamMembersForSelection = new List<StaffModel>();
@@ -388,7 +388,7 @@ namespace NortaTro.ViewModels
         private bool _teamMemberButtonIsVisible, _teamLeaderIsSelected, _teamMemberPickerIsOpen, _isDayBeginBookingForTeam, _isDayEndBookingForTeam;
         private string _teamSelectionModeText, _searchedTeamMembersText;
 
-        public Team ActiveTeam { get => _activeTeam; set => SetProperty(ref _activeTeam, value); }
+        public TeamModel ActiveTeam { get => _activeTeam; set => SetProperty(ref _activeTeam, value); }
         public ObservableCollection<StaffModel> TeamMembersForPicker { get => _teamMembersForPicker; set => SetProperty(ref _teamMembersForPicker, value); }
         public ObservableCollection<StaffModel> TeamMembersForSelection { get => _teamMembersForSelection; set => SetProperty(ref _teamMembersForSelection, value); }
         public List<StaffModel> SelectedTeamMembersForBooking { get => _selectedTeamMembersForBooking; set => SetProperty(ref _selectedTeamMembersForBooking, value); }
@@ -1621,7 +1621,7 @@ namespace NortaTro.ViewModels
                 {
                     team = await _teamDataService.GetTeamByGarrilixId(teamGarrilixId);
                 }
-                ActiveTeam = team;
+                ActiveTeam = team == null ? null : new TeamModel { Id = team.Id, GarrilixId = team.GarrilixId, ClientId = team.ClientId, Name = team.Name, TeamleaderStaffId = team.GarrilixTeamLeaderStaffId };
 
                 if (team == null)
                 {
@@ -1635,6 +1635,7 @@ namespace NortaTro.ViewModels
                 var assigns = await _teamDataService.GetTeamAssignByGarrilixTeamId(team.GarrilixId) ?? new List<TeamAssign>();
                 var staffs = await _staffDataService.GetMultipleStaffsById(assigns.Select(i => i.GarrilixStaffId).ToList()) ?? new List<Staff>();
                 TeamMembersForPicker = new ObservableCollection<StaffModel>(staffs.OrderBy(i => i.Name).Select(i => new StaffModel { Id = i.Id, GarrilixId = i.GarrilixId, ClientId = i.ClientId, Name = i.Name, Number = i.Number }));
+                ActiveTeam.TeamMembers = TeamMembersForPicker;
                 TeamMemberButtonIsVisible = true;
 
                 int.TryParse(App.selectedTeamMemberGarrilixId, out int selectedStaffId);
@@ -1653,7 +1654,7 @@ namespace NortaTro.ViewModels
         {
             TeamMemberPickerIsOpen = false;
             App.selectedTeamMemberGarrilixId = SelectedTeamMember?.GarrilixId.ToString();
-            TeamLeaderIsSelected = ActiveTeam?.GarrilixTeamLeaderStaffId == _garrilixStaffId && SelectedTeamMember?.GarrilixId == _garrilixStaffId;
+            TeamLeaderIsSelected = ActiveTeam?.TeamleaderStaffId == _garrilixStaffId && SelectedTeamMember?.GarrilixId == _garrilixStaffId;
             await LoadWages();
             if (LicenseWagePersonal)
             {
@@ -1666,7 +1667,7 @@ namespace NortaTro.ViewModels
         /// </summary>
         private async Task ExecuteTeamLeaderToggled()
         {
-            if (ActiveTeam?.GarrilixTeamLeaderStaffId != _garrilixStaffId)
+            if (ActiveTeam?.TeamleaderStaffId != _garrilixStaffId)
                 return;
             TeamLeaderIsSelected = !TeamLeaderIsSelected;
             await LoadWages();
