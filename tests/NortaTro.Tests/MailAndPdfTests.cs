@@ -41,8 +41,7 @@ namespace NortaTro.Tests
                 });
             });
             // the proof goes up with its number
-            Console.WriteLine(device.Tap("SyncButton"));
-            foreach (var r in device.Platform.Run(() => ViewModelLocator.Resolve<IDbService>().GetDbTable<ProofOfPerformance>())) Console.WriteLine("pop " + r.Id + " " + r.GarrilixId + " " + r.DocumentNumber);
+            device.Tap("SyncButton");
             AppHost.AddLicenses(device, SysLicenseEnum.DeliveryNotes, SysLicenseEnum.ProofsOfPerformance, SysLicenseEnum.Documentation);
             device.Tap("Aufträge");
             device.Tap("24017");
