@@ -181,6 +181,8 @@ namespace NortaTro.Tests
             device.Tap("CenterButtonImage");
             device.Tap("SyncButton");
             Assert.Equal(3, host.Store.Rows("Wages").Count);
+            // the bookings the sync brings back keep their start's day
+            Assert.All(Db(device, db => db.GetDbTable<Wage>()), w => Assert.Equal(w.Date, w.TimeFromDate?.Date));
             device.Tap("CloseOverlayButton");
 
             // the grid's row is deleted through its details, with no booking selected in the list

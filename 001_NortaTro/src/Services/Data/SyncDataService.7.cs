@@ -188,9 +188,9 @@ namespace NortaTro.Services.Data
                     wage.PriceProofed = garrilixWage.PriceProofed;
                     wage.GarrilixStaffId = garrilixWage.StaffId.Value;
                     wage.StaffId = localStaffId;
-                    // The start is built by adding the ticks of the server date to the ticks of
-                    // the converted TimeFrom value.
-                    wage.TimeFromDate = new DateTime(garrilixWage.Date.Value.Ticks + Convert.ToDateTime(garrilixWage.TimeFrom).Ticks);
+                    // The start is the server date plus the time of day of TimeFrom (its parsed
+                    // value less today's ticks), as ReduceWageModel builds it for a new booking.
+                    wage.TimeFromDate = new DateTime(garrilixWage.Date.Value.Ticks + Convert.ToDateTime(garrilixWage.TimeFrom).Ticks - DateTime.Today.Ticks);
                     wage.TimeToDate = TimeToDate;
                     wage.AppointmentId = garrilixWage.AppointmentId;
                     wage.GarrilixOrderId = garrilixWage.OrderId;
