@@ -1187,9 +1187,9 @@ namespace NortaTro.ViewModels
 
         #region ORDERS
         /// <summary>
-        /// Reads the orders from the database again, with reload or without (the first commit's
-        /// pull-to-refresh passes false and waits for the reload), and shows them under the chosen
-        /// filter, order type, search words and sort.
+        /// Reads the orders from the database again, with reload or without (the pull-to-refresh
+        /// passes false and waits for the reload), and shows them under the chosen filter, order
+        /// type, search words and sort.
         /// </summary>
         public async Task LoadOrders(bool reload)
         {
