@@ -118,6 +118,19 @@ namespace NortaTro.Tests
             var wage = Db(device, db => db.GetDbTable<Wage>()).Single();
             Assert.Equal(2, wage.GarrilixStaffId);
 
+            // the day begun for one member only: Tagesbeginn stays active and offers the other alone
+            device.Tap("Übersicht");
+            device.Tap("Tagesbeginn");
+            device.Type("Suche...", "Kurz");
+            device.Tap("Alle");
+            device.Tap("Übernehmen (1)");
+            device.Tap("Tagesbeginn");
+            var screen = device.Type("Suche...", "");
+            screen = screen.Substring(screen.IndexOf("Teammitglieder wählen:"));
+            Assert.Contains("Max Muster", screen);
+            Assert.DoesNotContain("Anna Kurz", screen);
+            device.Tap("CloseOverlayButton");
+
             device.Tap("Übersicht");
             Assert.Contains("Personal hinzufügen", device.Hold("24018"));
             device.Tap("Scannen");
@@ -128,7 +141,7 @@ namespace NortaTro.Tests
             Assert.Equal((1, new TimeSpan(7, 0, 0), 24018.ToString()), (copy.GarrilixStaffId, copy.TimeFrom.Value, copy.OrderNumber));
 
             device.Run(() => ViewModelLocator.Resolve<INavigationService>().NavigateToAsync<EditTempTeamViewModel>());
-            var screen = device.Screen();
+            screen = device.Screen();
             Assert.Contains("Tagesteam " + DateTime.Today.ToString("dd.MM.yyyy"), screen);
             Assert.Contains("Max Muster", screen);
             Assert.Equal("-1", App.activeTeamGarrilixId);

@@ -1450,7 +1450,7 @@ namespace NortaTro.ViewModels
                 Wages = new ObservableCollection<WageModel>(await PrepareWageModels(wages));
 
                 var wageTypes = await _wageTypeDataService.GetWageTypesAsync() ?? new List<WageType>();
-                UpdateDayButtons(wages.Where(i => i.GarrilixStaffId == GetShownStaffIds().First()).ToList(), wageTypes);
+                UpdateDayButtons(wages, GetShownStaffIds(), wageTypes);
             }
             catch (Exception ex)
             {
@@ -1485,19 +1485,19 @@ namespace NortaTro.ViewModels
         }
 
         /// <summary>
-        /// Day begin while nothing runs; day end and pause while a booking runs; the pause button
-        /// ends the pause when the running booking is the pause.
+        /// Per shown staff member, their running booking: day begin while any member has none; day end
+        /// and pause while any has one; the pause button ends the pause when a running booking is the pause.
         /// </summary>
-        private void UpdateDayButtons(List<Wage> wages, List<WageType> wageTypes)
+        private void UpdateDayButtons(List<Wage> wages, List<int> staffIds, List<WageType> wageTypes)
         {
             var timeTypeIds = wageTypes.Where(i => i.Kind == 0).Select(i => i.GarrilixId).ToList();
-            var openBooking = wages.Where(i => i.TimeTo == null && i.TimeToDate == null && timeTypeIds.Contains(i.WageTypeId) && i.GarrilixOrderId?.ToString() != dayEndOrderGarrilixIdString)
-                .OrderByDescending(i => i.TimeFromDate).ThenByDescending(i => i.Id).FirstOrDefault();
+            var openBookings = staffIds.Select(staffId => wages.Where(i => i.GarrilixStaffId == staffId && i.TimeTo == null && i.TimeToDate == null && timeTypeIds.Contains(i.WageTypeId) && i.GarrilixOrderId?.ToString() != dayEndOrderGarrilixIdString)
+                .OrderByDescending(i => i.TimeFromDate).ThenByDescending(i => i.Id).FirstOrDefault()).ToList();
 
-            BeginDayButtonEnabled = openBooking == null;
-            EndDayButtonEnabled = openBooking != null;
-            PauseButtonEnabled = openBooking != null;
-            PauseButtonText = openBooking != null && openBooking.GarrilixOrderId?.ToString() == pauseOrderGarrilixIdString ? pauseEndText : pauseStartText;
+            BeginDayButtonEnabled = openBookings.Any(i => i == null);
+            EndDayButtonEnabled = openBookings.Any(i => i != null);
+            PauseButtonEnabled = EndDayButtonEnabled;
+            PauseButtonText = openBookings.Any(i => i != null && i.GarrilixOrderId?.ToString() == pauseOrderGarrilixIdString) ? pauseEndText : pauseStartText;
         }
 
         /// <summary>
