@@ -142,14 +142,15 @@ namespace ConnectorServer
 
         /// <summary>
         /// The app sends local ids next to server ids (GarrilixDocuId, DocuGarrilixId, GarrilixStaffId,
-        /// ModGarrilixUserId …); the server keeps the server id under the plain name the sync sends.
+        /// ModGarrilixUserId …); the server keeps the server id under the plain name the sync sends. A documentation
+        /// keeps its posted StaffId: its GarrilixStaffId is the creator, which CreateUserId carries.
         /// </summary>
         static JsonObject Normalize(string table, JsonObject row)
         {
             foreach (var p in row.ToList())
             {
                 string plain = p.Key.Replace("Garrilix", "");
-                if (plain != p.Key && plain != "Id" && Int(p.Value) > 0) row[plain] = Int(p.Value);
+                if (plain != p.Key && plain != "Id" && !(table == "Docu" && plain == "StaffId") && Int(p.Value) > 0) row[plain] = Int(p.Value);
             }
             if (table == "DocuFile" && row["Filename"] == null) row["Filename"] = row["FileName"]?.DeepClone();
             // A document's activity and mail states are the device's own (the server keeps none to sync back).
