@@ -96,6 +96,13 @@ namespace NortaTro.Tests
             device.Tap("Löschen (inkl. aller untergeordneter Einträge)");
             Assert.DoesNotContain("Brenner", device.Answer("Ja"));
             Assert.Single(host.Store.Rows("Docu"));
+
+            // Back closes a documentation's open actions first and keeps the list, then goes home.
+            device.Tap("1 Heizraum");
+            string list = device.Back();
+            Assert.Contains("Dokumentationen (1)", list);
+            Assert.DoesNotContain("Bearbeiten", list);
+            Assert.Contains("Personal scannen (NFC)", device.Back());
         }
 
         [Fact]

@@ -37,6 +37,16 @@ namespace NortaTro.Views
             viewModel.DocuActionsAreOpen = viewModel.SelectedDocu != null;
         }
 
+        /// <summary>
+        /// Returning true stops the platform from popping the page, so the view model closes open
+        /// actions first and otherwise goes home.
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            viewModel.BackButtonPressed();
+            return true;
+        }
+
         private async void VisibleCheckboxStateChanged(object sender, EventArgs e)
         {
             await viewModel.SetDocuVisibleAsync(viewModel.SelectedDocu);
