@@ -124,6 +124,9 @@ namespace NortaTro.Tests
             Assert.Contains("EG Küche", screen);
             Assert.Contains("(2 Pos.)", screen);
             Assert.Equal(3, Rows<TransferStack>(device).Count);
+            // Back on the list the save opened goes home, not to the editor.
+            Assert.Contains("Personal scannen (NFC)", device.Back());
+            device.Tap("Abschnitte");
 
             device.Tap("EG Küche");
             device.Answer("Bearbeiten");

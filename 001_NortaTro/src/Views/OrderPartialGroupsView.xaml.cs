@@ -26,6 +26,16 @@ namespace NortaTro.Views
         }
 
         /// <summary>
+        /// Returning true stops the platform from popping the page, so back goes home as the view
+        /// model says.
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            viewModel.BackButtonPressed();
+            return true;
+        }
+
+        /// <summary>
         /// Typing replaces the list's ItemsSource directly, so after a search it no longer follows
         /// the OrderPartialGroups binding; clearing the text restores that collection. The match
         /// ignores case and checks name, number, or the date written as dd.MM.yyyy (e.g. "03.2024"
