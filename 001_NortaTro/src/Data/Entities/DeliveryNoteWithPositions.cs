@@ -11,7 +11,7 @@ namespace NortaTro.Data.Entities
     /// <summary>
     /// Delivery note header plus its item lines.
     /// </summary>
-    public class DeliveryNoteWithPositions
+    public class DeliveryNoteWithPositions : INotifyPropertyChanged
     {
         /// <summary>
         /// Null until a collection is assigned, because the constructor does not create one, so
