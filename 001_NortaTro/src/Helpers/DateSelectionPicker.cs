@@ -92,9 +92,9 @@ namespace NortaTro.Helpers
                         if ((e.OldValue as ObservableCollection<object>).Count == 3 &&
                             (e.NewValue as ObservableCollection<object>).Count == 3)
                         {
-                            // Index 0 is compared as the month and index 2 as the year; changing
+                            // Index 1 is compared as the month and index 2 as the year; changing
                             // only the day never rebuilds the list.
-                            if (!object.Equals((e.OldValue as System.Collections.IList)[0], (e.NewValue as System.Collections.IList)[0]))
+                            if (!object.Equals((e.OldValue as System.Collections.IList)[1], (e.NewValue as System.Collections.IList)[1]))
                             {
                                 rebindDays = true;
                             }
@@ -111,7 +111,7 @@ namespace NortaTro.Helpers
                         ObservableCollection<object> dayOfMonth = new ObservableCollection<object>();
                         // The selected value is looked up in Months, so that dictionary must hold
                         // an entry for every shown month name or this throws.
-                        int monthNumber = DateTime.ParseExact(Months[(e.NewValue as System.Collections.IList)[0] as
+                        int monthNumber = DateTime.ParseExact(Months[(e.NewValue as System.Collections.IList)[1] as
                             string], "MMMM", System.Globalization.CultureInfo.InvariantCulture).Month;
                         int yearNumber = int.Parse((e.NewValue as System.Collections.IList)[2] as string);
                         // Rebuilt list spans the whole month, not just the allowed range; e.g.
@@ -138,18 +138,18 @@ namespace NortaTro.Helpers
                         if (dayOfMonth.Count > 0)
                         {
                             // Delete & Insert
-                            Date.RemoveAt(1);
-                            Date.Insert(1, dayOfMonth);
+                            Date.RemoveAt(0);
+                            Date.Insert(0, dayOfMonth);
                         }
                         // If the chosen day no longer exists, e.g. 31 after switching to a 30-day
                         // month, the last day of the new month is selected instead.
-                        if ((Date[1] as System.Collections.IList).Contains(currentDate[1]))
+                        if ((Date[0] as System.Collections.IList).Contains(currentDate[0]))
                         {
                             SelectedItem = currentDate;
                         }
                         else
                         {
-                            currentDate[1] = (Date[1] as System.Collections.IList)[(Date[1] as System.Collections.IList).Count - 1];
+                            currentDate[0] = (Date[0] as System.Collections.IList)[(Date[0] as System.Collections.IList).Count - 1];
                             SelectedItem = currentDate;
                         }
 
@@ -181,6 +181,7 @@ namespace NortaTro.Helpers
                 var month = monthsInRange[i];
                 // Month labels are the first three letters of the current culture's month name.
                 Month.Add(CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(month).Substring(0, 3));
+                Months[CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(month).Substring(0, 3)] = CultureInfo.InvariantCulture.DateTimeFormat.GetMonthName(month);
             }
 
             for (int i = 0; i < daysInRange.Count; i++)
