@@ -284,9 +284,8 @@ namespace NortaTro.Helpers
 
                 if (docu != null)
                 {
-                    // The lookup goes through the overload for T, which acts only when T is one of
-                    // the three known entity types.
-                    await LocalActivityStateHelper<T>.SetActivityAndMailStateExpiredIfUpToDate(docu.Id);
+                    // The loaded Docu is expired directly, whatever T is.
+                    await LocalActivityStateHelper<Docu>.SetActivityAndMailStateExpiredIfUpToDate(docu);
                     pId = docu.ParentId;
                 }
                 else
