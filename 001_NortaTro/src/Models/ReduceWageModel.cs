@@ -137,9 +137,11 @@ namespace NortaTro.Models
                 DateTime? timeToDate = null;
                 if (TimeTo != null)
                 {
-                    // Unlike TimeFrom, TimeTo is parsed on its own, so its date part is today, not
-                    // Date.
-                    timeToDate = Convert.ToDateTime((string)TimeTo);
+                    // Like TimeFrom, the time of day from TimeTo is added to Date; without Date it
+                    // is parsed on its own, so its date part is today.
+                    timeToDate = Date != null
+                        ? new DateTime(((DateTime)Date).Ticks + Convert.ToDateTime((string)TimeTo).Ticks - DateTime.Today.Ticks)
+                        : Convert.ToDateTime((string)TimeTo);
                 }
 
                 // The server Id becomes GarrilixId; order name, number and subject are taken from
