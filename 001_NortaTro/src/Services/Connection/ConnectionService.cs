@@ -108,7 +108,7 @@ namespace NortaTro.Services.Connection
                 })
                 {
                     //request to test the connection
-                    var Response = await httpClient.GetAsync("/api/connstate");
+                    var Response = await httpClient.GetAsync("api/connstate");
 
                     //If request has no http-connection-error, read response
 
