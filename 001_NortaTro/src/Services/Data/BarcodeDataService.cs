@@ -27,8 +27,8 @@ namespace NortaTro.Services.Data
         /// </summary>
 		public async Task<TransferResult> PutBarcodeAsync(BarcodeSearchModel model)
 		{
-			// Success starts true and is only cleared when a 200 response carries "<Error>"; an
-			// empty token, a non-200 status or an exception still return Success true.
+			// Success starts true and is cleared when a 200 response carries "<Error>", or on an
+			// empty token, a non-200 status or an exception.
 			var returnValue = new TransferResult();
 			returnValue.Success = true;
 
@@ -42,8 +42,8 @@ namespace NortaTro.Services.Data
 
 					var accessToken = await _httpRequestService.GetAccessToken();
 
-					// With an empty access token no request is sent and the result stays
-					// successful with no ErrorString.
+					// With an empty access token no request is sent and the result is
+					// marked as failed, without an ErrorString.
 					if (accessToken != string.Empty)
 					{
 						httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
@@ -79,14 +79,22 @@ namespace NortaTro.Services.Data
 							
 						}
 						else
+						{
+							returnValue.Success = false;
 							returnValue.ErrorString = "Übertragung nicht erfolgreich \n" + httpResponseMessage.StatusCode.ToString();
+						}
+					}
+					else
+					{
+						returnValue.Success = false;
 					}
 				}
 			}
 			catch (Exception e)
 			{
-				// Exceptions are logged and swallowed, so callers only see the current state of
-				// returnValue.
+				// Exceptions are logged and swallowed; callers see a failed returnValue without an
+				// ErrorString, which the order search would read as XML.
+				returnValue.Success = false;
 				await _logService.WriteLogAsync(e, "C:\\TFS_Projects\\GarrilixMobilApp\\NortaTro\\Services\\Data\\BarcodeDataService.cs");
 			}
 			return returnValue;
