@@ -329,9 +329,8 @@ namespace NortaTro.Services.Data
 
                 // Parentheses make this an OR across four cases: valid, visible state-0 orders, or
                 // any state-1 or state-3 order, or any order at or above the customer internal
-                // state. When the setting is empty, that last term becomes ">= 0" and matches
-                // every non-negative state, so validity and visibility stop filtering anything.
-                order = await _dbService.AttemptAndRetry(() => database.Table<NortaTro.Data.Entities.Order>().Where(i => (i.Valid && i.Visible & i.InternalState == 0) || i.InternalState == 1 || i.InternalState == 3 || i.InternalState >= customerInternalState).OrderBy(d => d.DocumentNumber).FirstOrDefaultAsync());
+                // state. When the setting is empty or "0", that last term is not applied.
+                order = await _dbService.AttemptAndRetry(() => database.Table<NortaTro.Data.Entities.Order>().Where(i => (i.Valid && i.Visible & i.InternalState == 0) || i.InternalState == 1 || i.InternalState == 3 || (customerInternalState != 0 && i.InternalState >= customerInternalState)).OrderBy(d => d.DocumentNumber).FirstOrDefaultAsync());
 
                 Models.OrderModel orderModel = null;
                 if (order != null)
