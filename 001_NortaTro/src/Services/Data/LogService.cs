@@ -365,10 +365,13 @@ namespace NortaTro.Services.Data
                     return false;
                 }
 
-                // A missing key makes the indexer throw; the catch then turns logging off.
-                bool.TryParse(Application.Current.Properties["enable_Logging"] as string, out settingEnableLogging);
-                bool.TryParse(Application.Current.Properties["enable_LoggingInfo"] as string, out settingEnableLoggingInfo);
-                bool.TryParse(Application.Current.Properties["enable_LoggingDebug"] as string, out settingEnableLoggingDebug);
+                // A missing key leaves that setting off.
+                Application.Current.Properties.TryGetValue("enable_Logging", out object enableLogging);
+                Application.Current.Properties.TryGetValue("enable_LoggingInfo", out object enableLoggingInfo);
+                Application.Current.Properties.TryGetValue("enable_LoggingDebug", out object enableLoggingDebug);
+                bool.TryParse(enableLogging as string, out settingEnableLogging);
+                bool.TryParse(enableLoggingInfo as string, out settingEnableLoggingInfo);
+                bool.TryParse(enableLoggingDebug as string, out settingEnableLoggingDebug);
 
                 return settingEnableLogging;
             }
