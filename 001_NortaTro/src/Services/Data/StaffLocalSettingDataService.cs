@@ -507,6 +507,7 @@ namespace NortaTro.Services.Data
                             }
                             else
                             {
+                                await NortaTro.App.SetProperties("active_ordernumber", string.Empty);
                                 App.activeOrderNumber = string.Empty;
 
                                 await NortaTro.App.SetProperties("active_orderid", string.Empty);
