@@ -468,8 +468,8 @@ namespace NortaTro.Services.Data
 
         /// <summary>
         /// Builds the opening &lt;root&gt; element and the device fields. The caller appends the
-        /// &lt;table&gt; elements and closes &lt;/root&gt;. Values are concatenated without XML
-        /// escaping.
+        /// &lt;table&gt; elements and closes &lt;/root&gt;. The device name is XML-escaped; other
+        /// values are concatenated without XML escaping.
         /// </summary>
         async Task<StringBuilder> CreateXMLSyncHeader(int garrilixStaffId, SyncType syncType)
         {
@@ -488,7 +488,7 @@ namespace NortaTro.Services.Data
                 {
                     dbGuid = await _settingsDataService.GetDBGuid();
                 }
-                string deviceName = Xamarin.Essentials.DeviceInfo.Name;
+                string deviceName = System.Security.SecurityElement.Escape(Xamarin.Essentials.DeviceInfo.Name);
                 string deviceModel = Xamarin.Essentials.DeviceInfo.Model;
                 string platform = Device.RuntimePlatform;
                 string deviceVersion = Xamarin.Essentials.DeviceInfo.VersionString;
