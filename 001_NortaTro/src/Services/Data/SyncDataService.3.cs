@@ -292,7 +292,7 @@ namespace NortaTro.Services.Data
 
 
 
-                    // Finds the activity row whose type code is "MailSent". Its Id is compared
+                    // Finds the activity row whose type code is "MailSent". Its type id is compared
                     // against each activity's type id, so mail activities also drop their emails.
                     // If no such row exists, emails are not looked up.
                     var emailActivityType = 
@@ -320,7 +320,7 @@ namespace NortaTro.Services.Data
 
                     foreach (var activity in activities)
                     {
-                        if (emailActivityType != null && activity.ActivityTypeId == emailActivityType.Id)
+                        if (emailActivityType != null && activity.ActivityTypeId == emailActivityType.ActivityTypeId)
                         {
                             var emailActivity = await _dbService.AttemptAndRetry(async () =>
                             {
