@@ -101,6 +101,7 @@ namespace NortaTro.Services.Data
                                 }
                                 await _dialogService.ShowAlertAsync("Regieberichte: " + cls.Count.ToString() + "\nPositionen: " + posCount.ToString() + "\nZusatzinfos: " + assignCount.ToString(), "Elemente empfangen", "OK");
                             }
+                            singleResult.Success = true;
                         }
                         else
                             singleResult.ErrorString = "Übertragung nicht erfolgreich \n" + result.StatusCode.ToString();
