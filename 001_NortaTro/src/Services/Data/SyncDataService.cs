@@ -149,12 +149,14 @@ namespace NortaTro.Services.Data
                     }
                     else
                     {
-                        // Entries are processed in order and transferResult is overwritten by each
-                        // handler that returns one, so the value returned reflects the last such
-                        // entry, not the whole batch. A failed entry does not stop the loop; only
-                        // an exception does, and it ends the pass for all remaining entries.
+                        // Entries are processed in order and the first failed result returned by a
+                        // handler is kept, so a later success does not hide it. A failed entry does
+                        // not stop the loop; only an exception does, and it ends the pass for all
+                        // remaining entries.
+                        transferResult.Success = true;
                         foreach (TransferStackModel stack in stackData)
                         {
+                            TransferResult previousResult = transferResult;
                             switch (stack.Type)
                             {
                                 //
@@ -339,6 +341,10 @@ namespace NortaTro.Services.Data
                                     // stack types not listed here fall through the switch
                                     // silently.
                                     break;
+                            }
+                            if (previousResult?.Success == false)
+                            {
+                                transferResult = previousResult;
                             }
                         }
 
