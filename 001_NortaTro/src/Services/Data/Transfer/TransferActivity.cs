@@ -43,13 +43,12 @@ namespace NortaTro.Services.Data.Transfer
                 {
                     int activityId = activityEntity.Id;
                     // Setting Id to 0 makes the server create a new activity; this changes only
-                    // the in-memory entity, but it is saved with Id 0 if ActivitySetGarrilixId runs.
+                    // the in-memory entity, and the local Id is restored before it is saved.
                     activityEntity.Id = 0; //Neu anlegen
 
                     var xResult = new TransferResult();
-                    // ActivityTime is built from the full tick count of the creation date and
-                    // time, so it holds the whole timestamp as a span, not just the time of day.
-                    var activity = new ActivityModel { ActivityDate = activityEntity.ActivityDate, ActivityTime = new TimeSpan(activityEntity.CreatedLocal == null ? DateTime.Now.Ticks : ((DateTime)activityEntity.CreatedLocal).Ticks)
+                    // ActivityTime is built from the time of day of the creation date and time.
+                    var activity = new ActivityModel { ActivityDate = activityEntity.ActivityDate, ActivityTime = (activityEntity.CreatedLocal == null ? DateTime.Now.TimeOfDay : ((DateTime)activityEntity.CreatedLocal).TimeOfDay)
                       , ActivityTypeId = activityEntity.ActivityTypeId, BaseDocumentId = activityEntity.BaseDocumentId, BaseDocumentType = activityEntity.BaseDocumentType
                       , ClientId = activityEntity.ClientId, CreateUserId = activityEntity.CreatedGarrilixStaffId, FromActivityId = activityEntity.FromActivityId, Id = activityEntity.Id
                       , GarrilixId = activityEntity.GarrilixId, Info = activityEntity.Info, MainActivityToDocument = activityEntity.MainActivityToDocument, OrderGarrilixId = activityEntity.GarrilixOrderId
@@ -67,6 +66,7 @@ namespace NortaTro.Services.Data.Transfer
                         {
                             // The local row is stored with the server id before the queue entry is
                             // deleted, so a failure between the two steps leaves the item queued.
+                            activityEntity.Id = activityId;
                             await ActivitySetGarrilixId(activityEntity, (int)xResult.GarrilixId);
                             await _transferStackDataService.DeleteTransferStackItem(item);
                             transferResult.Success = true;
