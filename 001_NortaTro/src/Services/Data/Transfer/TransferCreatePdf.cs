@@ -323,9 +323,11 @@ namespace NortaTro.Services.Data.Transfer
 
                     string localSignatureFileName = Path.Combine(_localDocumentFilePath, model.SignatureFilePath);
 
+                    FileUploadResult signatureResult = null;
+
                     if (File.Exists(localSignatureFileName))
                     {
-                        await TransferSignatureFile(_clientId, localSignatureFileName, model.BaseDocumentType, garrilixId);
+                        signatureResult = await TransferSignatureFile(_clientId, localSignatureFileName, model.BaseDocumentType, garrilixId);
                     }
                     else
                     {
@@ -333,8 +335,15 @@ namespace NortaTro.Services.Data.Transfer
 
                         if (File.Exists(movedSignatureFileName))
                         {
-                            await TransferSignatureFile(_clientId, movedSignatureFileName, model.BaseDocumentType, garrilixId);
+                            signatureResult = await TransferSignatureFile(_clientId, movedSignatureFileName, model.BaseDocumentType, garrilixId);
                         }
+                    }
+
+                    if (signatureResult != null && !signatureResult.Success)
+                    {
+                        result.ErrorString = signatureResult.ErrorMessage ?? "Unterschrift konnte nicht übertragen werden.";
+                        await _logService.WriteLogAsync(result.ErrorString, localSignatureFileName);
+                        return result;
                     }
 
                     if (model.ClientId > 0)
@@ -364,7 +373,7 @@ namespace NortaTro.Services.Data.Transfer
                             result.DocumentReportSize = transferResult.DocumentReportSize;
                             result.DocumentReportName = transferResult.DocumentReportName;
 
-                            string path = ReportHelper.GetFullReportPath(model.DocumentNumber, order.DocumentNumber, type, docu, order);
+                            string path = ReportHelper.GetFullReportPath(model.DocumentNumber, order?.DocumentNumber, type, docu, order);
                           
                             if (!Directory.Exists(_localDocumentFilePath))
                             {
