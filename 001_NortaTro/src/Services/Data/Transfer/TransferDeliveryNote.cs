@@ -27,7 +27,7 @@ namespace NortaTro.Services.Data.Transfer
 
         /// <summary>
         /// Stores the server id and document number on the local entity and stamps the sync time.
-        /// Any failure is only logged, so Transfer goes on even if this local update did not save.
+        /// Any failure is logged and thrown on, so Transfer keeps the queue item if this local update did not save.
         /// </summary>
         async Task DeliveryNoteSetGarrilixIdAndDocumentNumber(DeliveryNote deliveryNote, int garrilixId, string documentNumber)
         {
@@ -41,6 +41,7 @@ namespace NortaTro.Services.Data.Transfer
             catch (Exception ex)
             {
                 await _logService.WriteLogAsync(ex);
+                throw;
             }
         }
 
