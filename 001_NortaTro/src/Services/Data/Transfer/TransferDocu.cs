@@ -66,12 +66,12 @@ namespace NortaTro.Services.Data.Transfer
                     docuModel.DocuDate = docu.DocuDate;
                     docuModel.DocuTime = docu.DocuTime;
                     docuModel.OrderId = docu.GarrilixOrderId;
-                    if (docuModel.ParentId != null)
-                        if (docuModel.GarrilixParentId == 0)
+                    if (docu.ParentId != null)
+                        if (docu.GarrilixParentId == 0)
                         {
                             transferResult.Success = false;
                             await _logService.WriteLogAsync(
-                                $"ParentId = {docuModel.ParentId}, GarrilixParentId = {docuModel.GarrilixParentId}",
+                                $"ParentId = {docu.ParentId}, GarrilixParentId = {docu.GarrilixParentId}",
                                 "transferResult.Success = false", LogLevel.Error);
                             return transferResult;
                         }
