@@ -33,8 +33,7 @@ public class TransferStaffLocalSetting : BaseDataService
             if (staffLocalSettingEntity != null)
             {
                 // The local id is kept aside and the entity's Id zeroed, then the saved id is put
-                // back on the outgoing model, so the entity itself ends up with Id 0 when it is
-                // written back below.
+                // back on the outgoing model, and on the entity before it is written back below.
                 int saveId = staffLocalSettingEntity.Id;
                 staffLocalSettingEntity.Id = 0;
                 var xResult = new TransferResult();
@@ -51,6 +50,7 @@ public class TransferStaffLocalSetting : BaseDataService
                         // The stack entry goes before the server id is stored, so a failed local
                         // update still leaves the item dequeued; that failure is only logged.
                         await this._transferStackDataService.DeleteTransferStackItem(item);
+                        staffLocalSettingEntity.Id = saveId;
                         await this.StaffLocalSettingSetGarrilixId(staffLocalSettingEntity, xResult.GarrilixId);
                         transferResult.Success = true;
                         transferResult.GarrilixId = xResult.GarrilixId;
