@@ -51,12 +51,12 @@ public class TransferWage : BaseDataService
 
                 // An amount given explicitly is never overwritten. Otherwise hours are computed
                 // from the time parts, seconds dropped: 08:15 to 12:45 gives 4.5. A TimeTo earlier
-                // than TimeFrom yields a negative amount.
+                // than TimeFrom is taken as ending on the next day.
                 if (!wage.Amount.HasValue && wage.TimeTo.HasValue && wage.TimeFrom.HasValue)
                 {
                     var @from = new TimeSpan(wage.TimeFrom.Value.Hours, wage.TimeFrom.Value.Minutes, 0);
                     var to = new TimeSpan(wage.TimeTo.Value.Hours, wage.TimeTo.Value.Minutes, 0);
-                    var time = (to - from).TotalHours;
+                    var time = (to < from ? to + TimeSpan.FromDays(1) - from : to - from).TotalHours;
                     wage.Amount = Convert.ToDecimal(time);
                 }
 
