@@ -51,8 +51,9 @@ namespace NortaTro.Services.Navigation
             var kpluStaffId = App.garrilixStaffId;
             var clientId = App.clientId;
             var isLoggedIn = App.isLoggedIn;
-            // The indexer throws KeyNotFoundException if "kplusconnectorurl" was never set.
-            var connectorUrl = Application.Current.Properties["kplusconnectorurl"] as string;
+            // The connector URL is null if "kplusconnectorurl" was never set.
+            var connectorUrl = Application.Current.Properties.TryGetValue("kplusconnectorurl", out object connectorUrlValue)
+                ? connectorUrlValue as string : null;
 
             if (Device.RuntimePlatform != "iOS")
             {
@@ -72,7 +73,8 @@ namespace NortaTro.Services.Navigation
                     kpluStaffId = App.garrilixStaffId;
                     clientId = App.clientId;
                     isLoggedIn = App.isLoggedIn;
-                    connectorUrl = Application.Current.Properties["kplusconnectorurl"] as string;
+                    connectorUrl = Application.Current.Properties.TryGetValue("kplusconnectorurl", out connectorUrlValue)
+                        ? connectorUrlValue as string : null;
                 }
             }
 
@@ -136,7 +138,7 @@ namespace NortaTro.Services.Navigation
             var mainPage = Application.Current.MainPage as NavigationPage;
             if (mainPage != null && mainPage.Navigation.NavigationStack.Count > 1)
             {
-                mainPage.Navigation.RemovePage(mainPage.Navigation.NavigationStack[mainPage.Navigation.NavigationStack.Count - 1]);
+                mainPage.Navigation.RemovePage(mainPage.Navigation.NavigationStack[mainPage.Navigation.NavigationStack.Count - 2]);
             }
 
             return Task.FromResult(true);
