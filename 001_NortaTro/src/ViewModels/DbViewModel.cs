@@ -262,10 +262,9 @@ namespace NortaTro.ViewModels
                 case "Docu":
                     DataToShow = PrepareObjectList<Docu>(await _dbService.GetDbTable<Docu>());
                     break;
-                // This name is loaded with the DocuAttributeAssign entity type, the same as the
-                // DocuAttributeAssign case below.
+                // This name is loaded with the DocuAddressAssign entity type.
                 case "DocuAddressAssign":
-                    DataToShow = PrepareObjectList<DocuAttributeAssign>(await _dbService.GetDbTable<DocuAttributeAssign>());
+                    DataToShow = PrepareObjectList<DocuAddressAssign>(await _dbService.GetDbTable<DocuAddressAssign>());
                     break;
                 case "DocuAttribute":
                     DataToShow = PrepareObjectList<DocuAttribute>(await _dbService.GetDbTable<DocuAttribute>());
