@@ -507,40 +507,44 @@ namespace NortaTro.ViewModels
             TransferIsBusy = true;
             IsBusy = true;
 
-            FileInfo fileInfo = new FileInfo(path);
-
-            var destFileName = Path.Combine(_localDocumentFilePath, fileInfo.Name);
-
-            // Videos are copied unchanged, without compression. File.Copy without overwrite throws
-            // if a file with that name already exists in the docu folder.
-            File.Copy(path, destFileName);
-
-            var fileInfo1 = new FileInfo(destFileName);
-
-            var docuFile = new DocuFile
+            try
             {
-                Filename = destFileName,
-                GarrilixFileName = string.Empty,
-                ClientId = _clientId,
-                Subject = fileInfo1.Name,
-                DocuId = _docuId,
-                GarrilixDocuId = _garrilixDocuId,
+                FileInfo fileInfo = new FileInfo(path);
 
-                Type = 0,
-                FileType = 2,
+                var destFileName = Path.Combine(_localDocumentFilePath, fileInfo.Name);
 
-                Deleted = false,
-                Visible = true,
-                Valid = true,
-            };
+                // Videos are copied unchanged, without compression. File.Copy without overwrite
+                // throws if a file with that name already exists in the docu folder.
+                File.Copy(path, destFileName);
 
-            await _docuDataService.SaveDocuFile(docuFile);
+                var fileInfo1 = new FileInfo(destFileName);
 
-            await RefreshDocuMediaFiles();
+                var docuFile = new DocuFile
+                {
+                    Filename = destFileName,
+                    GarrilixFileName = string.Empty,
+                    ClientId = _clientId,
+                    Subject = fileInfo1.Name,
+                    DocuId = _docuId,
+                    GarrilixDocuId = _garrilixDocuId,
 
-            IsBusy = false;
-            TransferIsBusy = false;
+                    Type = 0,
+                    FileType = 2,
 
+                    Deleted = false,
+                    Visible = true,
+                    Valid = true,
+                };
+
+                await _docuDataService.SaveDocuFile(docuFile);
+
+                await RefreshDocuMediaFiles();
+            }
+            finally
+            {
+                IsBusy = false;
+                TransferIsBusy = false;
+            }
 
         }
         internal async Task SaveVideoFromLibrary(string path)
@@ -548,37 +552,42 @@ namespace NortaTro.ViewModels
             TransferIsBusy = true;
             IsBusy = true;
 
-            FileInfo fileInfo = new FileInfo(path);
-
-            var destFileName = Path.Combine(_localDocumentFilePath, fileInfo.Name);
-
-            File.Copy(path, destFileName);
-
-            var fileInfo1 = new FileInfo(destFileName);
-
-            var docuFile = new DocuFile
+            try
             {
-                Filename = destFileName,
-                GarrilixFileName = string.Empty,
-                ClientId = _clientId,
-                Subject = fileInfo1.Name,
-                DocuId = _docuId,
-                GarrilixDocuId = _garrilixDocuId,
+                FileInfo fileInfo = new FileInfo(path);
 
-                Type = 0,
-                FileType = 2,
+                var destFileName = Path.Combine(_localDocumentFilePath, fileInfo.Name);
 
-                Deleted = false,
-                Visible = true,
-                Valid = true,
-            };
+                File.Copy(path, destFileName);
 
-            await _docuDataService.SaveDocuFile(docuFile);
+                var fileInfo1 = new FileInfo(destFileName);
 
-            await RefreshDocuMediaFiles();
+                var docuFile = new DocuFile
+                {
+                    Filename = destFileName,
+                    GarrilixFileName = string.Empty,
+                    ClientId = _clientId,
+                    Subject = fileInfo1.Name,
+                    DocuId = _docuId,
+                    GarrilixDocuId = _garrilixDocuId,
 
-            IsBusy = false;
-            TransferIsBusy = false;
+                    Type = 0,
+                    FileType = 2,
+
+                    Deleted = false,
+                    Visible = true,
+                    Valid = true,
+                };
+
+                await _docuDataService.SaveDocuFile(docuFile);
+
+                await RefreshDocuMediaFiles();
+            }
+            finally
+            {
+                IsBusy = false;
+                TransferIsBusy = false;
+            }
         }
         /// <summary>
         /// A docuFileId of 0 creates a new record. Any other value targets the existing record with
