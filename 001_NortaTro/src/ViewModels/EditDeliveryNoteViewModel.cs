@@ -679,7 +679,12 @@ namespace NortaTro.ViewModels
                         SaveDeliveryNoteButtonIsEnabled = true;
                         return;
                     }
-                    await SaveDeliveryNotePositions();
+                    if (await SaveDeliveryNotePositions() == 0)
+                    {
+                        IsBusy = false;
+                        SaveDeliveryNoteButtonIsEnabled = true;
+                        return;
+                    }
                 }
                 else
                 {
@@ -716,7 +721,12 @@ namespace NortaTro.ViewModels
                             SaveDeliveryNoteButtonIsEnabled = true;
                             return;
                         }
-                        await SaveDeliveryNotePositions();
+                        if (await SaveDeliveryNotePositions() == 0)
+                        {
+                            IsBusy = false;
+                            SaveDeliveryNoteButtonIsEnabled = true;
+                            return;
+                        }
                     }
                 }
 
@@ -751,8 +761,8 @@ namespace NortaTro.ViewModels
         }
 
         /// <summary>
-        /// Copies every model field onto the stored entity. The activity and mail states set above
-        /// are not among the fields copied.
+        /// Copies every model field onto the stored entity, including the activity and mail states
+        /// set above.
         /// </summary>
         private void PrepareDeliveryNote(DeliveryNote delNote)
         {
@@ -806,6 +816,8 @@ namespace NortaTro.ViewModels
             delNote.ModGarrilixUserId = DeliveryNoteToEdit.ModGarrilixUserId;
             delNote.OrderId = DeliveryNoteToEdit.OrderId;
             delNote.GarrilixOrderId = DeliveryNoteToEdit.GarrilixOrderId;
+            delNote.ActivityState = DeliveryNoteToEdit.ActivityState;
+            delNote.MailState = DeliveryNoteToEdit.MailState;
         }
 
         #endregion
@@ -857,13 +869,16 @@ namespace NortaTro.ViewModels
             };
 
             // Only positions linked to an article look it up to copy its single-use mode. An id
-            // that is not found leaves article null and the property read throws.
+            // that is not found leaves article null and the mode unset.
             if (delNotePos.ArticleId != null)
             {
                 //Prepare SingleUsedMode
                 var articleId = Convert.ToInt32(delNotePos.ArticleId);
                 var article = await _articleDataService.GetArticleById(articleId);
-                delNotePosModel.ArticleSingleUsedMode = article.SingleUsedMode;
+                if (article != null)
+                {
+                    delNotePosModel.ArticleSingleUsedMode = article.SingleUsedMode;
+                }
             }
 
             //bool value for the question if the article can be deleted
@@ -972,11 +987,11 @@ namespace NortaTro.ViewModels
         /// <summary>
         /// Saves all positions
         /// </summary>
-        /// <returns>always <c>1</c></returns>
+        /// <returns><c>1</c> on success, <c>0</c> on error</returns>
         private async Task<int> SaveDeliveryNotePositions()
         {
-            // Always returns 1 and reports errors only by dialog, so the caller cannot tell
-            // whether positions were saved. The header row is already stored by then.
+            // Returns 0 after an error, which is also reported by dialog. The header row is
+            // already stored by then.
             try
             {
                 IsBusy = true;
@@ -1041,6 +1056,7 @@ namespace NortaTro.ViewModels
                 await _logService.WriteLogAsync(ex);
                 await _dialogService.ShowAlertAsync("Fehler beim Speichern der Lieferscheinpositionen", "Fehler", "OK");
                 IsBusy = false;
+                return 0;
             }
             return 1;
         }
