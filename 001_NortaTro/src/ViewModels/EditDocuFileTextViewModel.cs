@@ -52,10 +52,14 @@ namespace NortaTro.ViewModels
         }
         private async Task EditTextSaveAsync()
         {
+            if (_docuFile == null)
+            {
+                return;
+            }
             IsBusy = true;
             // Order matters: the title is stored locally first so the following sync can carry it
             // to the server. _docuFile is null unless InitializeAsync found the record, so a save
-            // without it throws here.
+            // without it returns without storing anything.
             await _docuDataService.UpdateDocuFileSetSubject(_docuFile,ImageText);
             await _syncDataService.SyncToGarrilixMobile();
             // The model passed back is updated only after the save and sync finish, so the media
