@@ -242,7 +242,8 @@ namespace NortaTro.ViewModels
             List<StaffModel> staffsWithPasswordAndSettingProfileId = new List<StaffModel>();
             staffsWithPasswordAndSettingProfileId = staffs?.Where(p => p.Password != null && p.Valid == true).ToList();
 
-            await App.SetProperties("client_id", SelectedClient.Id.ToString());
+            if (SelectedClient != null)
+                await App.SetProperties("client_id", SelectedClient.Id.ToString());
             
             if (string.IsNullOrEmpty(UserName))
             {
