@@ -226,7 +226,12 @@ namespace NortaTro.ViewModels
                 var wageToEdit = (WageModel)wageObjToEdit;
 
                 
-                // A null GarrilixOrderId converts to 0, which goes to the lookup as id 0.
+                // Entries without an order have nothing to re-read and open directly.
+                if (wageToEdit.GarrilixOrderId == null || wageToEdit.GarrilixOrderId <= 0)
+                {
+                    await _navigationService.NavigateToAsync<WagesViewModel>(wageToEdit);
+                    return;
+                }
                 int orderGarrilixId = Convert.ToInt32(wageToEdit.GarrilixOrderId);
                 var wageOrder = await _getOrderDataService.GetOrderByGarrilixIdAsync(orderGarrilixId);
 
@@ -275,9 +280,10 @@ namespace NortaTro.ViewModels
                             return;
                         }
 
-                        // Unlike the edit path, this check does not block state 3. An entry on a
-                        // state-3 order can reach the delete prompt here.
-                        if (wageOrder.State == 1 && !settingAllowBookingOnCompletedOrders)
+                        // Like the edit path, state 3 always blocks and state 1 blocks unless
+                        // booking on completed orders is allowed.
+                        if ((wageOrder.State == 1 && !settingAllowBookingOnCompletedOrders) ||
+                        wageOrder.State == 3)
                         {
                             await _dialogService.ShowAlertAsync($"Auftrag {wageOrder.DocumentNumber} ist bereits abgeschlossen und kann nicht mehr verändert werden", "Auftrag abgeschlossen", "OK");
                             return;
