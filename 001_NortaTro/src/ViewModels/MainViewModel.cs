@@ -56,9 +56,8 @@ namespace NortaTro.ViewModels
                     {
                         if (secondLastRecord.GarrilixOrderId != null)
                         {
-                            // The order id goes through Convert.ToInt16, so an id above 32767
-                            // throws OverflowException. Nothing in this loop catches it.
-                            var orderToStart = await _getOrderDataService.GetOrderByGarrilixIdAsync(Convert.ToInt16(secondLastRecord.GarrilixOrderId));
+                            // The order id goes through Convert.ToInt32 before the lookup.
+                            var orderToStart = await _getOrderDataService.GetOrderByGarrilixIdAsync(Convert.ToInt32(secondLastRecord.GarrilixOrderId));
                             // Passing the interrupted record makes the new booking copy its wage
                             // type, descriptions, groups and billing instead of the wage-type
                             // defaults.
@@ -455,7 +454,8 @@ namespace NortaTro.ViewModels
                                     break;
 
                                 default:
-                                    break;
+                                    IsBusy = false;
+                                    return;
                             }
                         }
                         else if (teamMembersWithOpenWages.Count > 0)
@@ -545,7 +545,7 @@ namespace NortaTro.ViewModels
                         {
                             if (secondLastRecord.GarrilixOrderId != null)
                             {
-                                var orderToResume = await _getOrderDataService.GetOrderByGarrilixIdAsync(Convert.ToInt16(secondLastRecord.GarrilixOrderId));
+                                var orderToResume = await _getOrderDataService.GetOrderByGarrilixIdAsync(Convert.ToInt32(secondLastRecord.GarrilixOrderId));
                                 // clientId is the field here, not the staff member's own client id
                                 // as in the team path.
                                 int newWageId = await PrepareTransferStackStartBooking(orderToResume, garrilixStaffId, clientId, secondLastRecord);
