@@ -392,7 +392,7 @@ namespace NortaTro.ViewModels
                               // The order number clause is added only when the document's order
                               // was found with a positive GarrilixId. It is inserted by replacing the
                               // trailing " zu." of the fixed German sentence.
-                              if (orderToDocument.GarrilixId > 0) {
+                              if (orderToDocument != null && orderToDocument.GarrilixId > 0) {
                                   emailModel.Body = emailModel.Body.Replace(" zu.", " zum Auftrag Nr. " + orderToDocument.DocumentNumber + " zu.");
                               }
                             }
@@ -439,7 +439,7 @@ namespace NortaTro.ViewModels
                                   }
                             }
                         }
-                        var orderMemberComObjectList = await _comObjectDataService.GetEmailComObjectsForOrderMembers(orderToDocument.GarrilixId);
+                        var orderMemberComObjectList = await _comObjectDataService.GetEmailComObjectsForOrderMembers(orderToDocument?.GarrilixId ?? 0);
                         if (orderMemberComObjectList != null && orderMemberComObjectList.Count > 0) {
                             foreach (var memberComObj in orderMemberComObjectList) {
                                 // Order member email objects are merged in unless one with the
@@ -545,11 +545,11 @@ namespace NortaTro.ViewModels
                   {
                       // [OrderSubject] and [OrderName1] read ActiveOrderModel, which is only
                       // loaded when an active order id exists.
-                      template = template.Replace("[OrderSubject]", ActiveOrderModel.Subject);
+                      template = template.Replace("[OrderSubject]", ActiveOrderModel?.Subject);
                   }
                   if (template.Contains("[OrderName1]")) 
                   {
-                      template = template.Replace("[OrderName1]", ActiveOrderModel.Name1);
+                      template = template.Replace("[OrderName1]", ActiveOrderModel?.Name1);
                   }
                   
                   return template;
@@ -622,7 +622,7 @@ namespace NortaTro.ViewModels
         private async Task SendEmailAsync(object e) {
           // When the link text is shown, an empty AttachmentName is allowed because the PDF is
           // sent as a link. Otherwise an attachment name is required before sending.
-          if (!AttachmentTextIsVisible && string.IsNullOrEmpty(NewEmail.AttachmentName))
+          if (AttachmentTextIsVisible && string.IsNullOrEmpty(NewEmail.AttachmentName))
           {
             await _dialogService.ShowAlertAsync("Anhang ist leer.", "Warnung", "OK");
           }
