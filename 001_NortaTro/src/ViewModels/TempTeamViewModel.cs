@@ -255,10 +255,10 @@ namespace NortaTro.ViewModels
                     BaseWageStaff = Staffs.Where(i => i.GarrilixId == BaseWage.GarrilixStaffId).FirstOrDefault();
 
 
-                    // An existing temp team is reused as it is. Only when none is returned is a
-                    // new one created for today.
+                    // An existing temp team is reused as it is. Only when none is returned and
+                    // temp teams are enabled is a new one created for today.
                     TempTeam = await _teamDataService.GetTempTeamAsync();
-                    if (TempTeam == null)
+                    if (TempTeam == null && settingEnableTempTeams)
                     {
                         // GarrilixId -1 marks a team created locally. That value is what becomes
                         // the active team id in AddStaffToTempTeam.
