@@ -47,7 +47,7 @@ namespace NortaTro.Views
             // This sets the grid's BindingContext itself, so the grid binds to
             // RecentlyUsedItemToActiveOrder, reached through the parent's context, rather than to
             // the item data.
-            grid.SetBinding(BindingContextProperty, new TemplateBinding("Parent.BindingContext.RecentlyUsedItemToActiveOrder"));
+            grid.SetBinding(BindingContextProperty, new Binding("Parent.BindingContext.RecentlyUsedItemToActiveOrder", source: RelativeBindingSource.Self));
             return grid;
         });
     }
