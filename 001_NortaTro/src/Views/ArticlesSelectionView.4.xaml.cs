@@ -50,9 +50,9 @@ namespace NortaTro.Views
 				BackgroundColor = Color.White,
 				Margin = boxMargin
 			};
-			// One-way on purpose: typed quantities reach the view model only through the command
-			// on Completed or Unfocused, never by writing back through this binding.
-			amountBox.SetBinding(SfNumericTextBox.ValueProperty, new Binding("PositionAmount", BindingMode.OneWay));
+			// Two-way so typed quantities are written back to the row, which the command on
+			// Completed or Unfocused then receives.
+			amountBox.SetBinding(SfNumericTextBox.ValueProperty, new Binding("PositionAmount", BindingMode.TwoWay));
 			// Null is allowed so the box can be cleared, which means the changed command can
 			// receive a row whose quantity is null.
 			amountBox.SetValue(SfNumericTextBox.AllowNullProperty, true);
