@@ -48,9 +48,19 @@ namespace NortaTro.Views
             OnBackButtonPressed();
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            MessagingCenter.Unsubscribe<IKeyboardListener, string>(this, "KeyboardListener");
+            MessagingCenter.Subscribe<IKeyboardListener, string>(this, "KeyboardListener", (sender, args) =>
+            {
+                viewModel.OnKeyDown(args);
+            });
+        }
+
         protected override void OnDisappearing()
         {
-            MessagingCenter.Unsubscribe<ViewModelBase, string>(this, "KeyboardListener");
+            MessagingCenter.Unsubscribe<IKeyboardListener, string>(this, "KeyboardListener");
         }
 
         private void DbDataGrid_SelectionChanged(object sender, Syncfusion.SfDataGrid.XForms.GridSelectionChangedEventArgs e)
