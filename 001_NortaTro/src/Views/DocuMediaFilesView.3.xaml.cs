@@ -157,6 +157,7 @@ namespace NortaTro.Views {
                         MessagingCenter.Unsubscribe<App, List<ImageData>>((App)Xamarin.Forms.Application.Current, "ImagesSelectedAndroid");
 
                         MessagingCenter.Subscribe<App, List<ImageData>>((App)Xamarin.Forms.Application.Current, "ImagesSelectedAndroid", async (s, images) => {
+                          try {
                             if (images.Count > 0) {
                                 List<string> photoList = new List<string>();
 
@@ -184,6 +185,9 @@ namespace NortaTro.Views {
                                 // exist.
                                 await this.viewModel.SaveMultipleImagesFromLibrary(photoList);
                             }
+                          } catch (Exception selectionEx) {
+                              await this._logService.WriteLogAsync(selectionEx);
+                          }
                         });
                     } else if (Device.RuntimePlatform == "UWP") {
                         List<string> files = await DependencyService.Get<IMediaService>().PickMultipleFilesAsync(this.viewModel._localDocumentFilePath);
