@@ -147,6 +147,7 @@ namespace NortaTro.Views
                             if (!CrossMedia.Current.IsPickPhotoSupported)
                             {
                                 await DisplayAlert("Fotoauswahl nicht möglich", "Fehlende Berechtigung.", "OK");
+                                IsBusy = false;
                                 return;
                             }
 
@@ -155,7 +156,10 @@ namespace NortaTro.Views
                             var file = await CrossMedia.Current.PickPhotoAsync(pickmediaOptions);
 
                             if (file == null)
+                            {
+                                IsBusy = false;
                                 return;
+                            }
 
                             await viewModel.SaveImageFromLibrary(file.Path);
                         }
@@ -197,33 +201,40 @@ namespace NortaTro.Views
                             MessagingCenter.Unsubscribe<App, List<ImageData>>((App)Xamarin.Forms.Application.Current, "ImagesSelectedAndroid");
                             MessagingCenter.Subscribe<App, List<ImageData>>((App)Xamarin.Forms.Application.Current, "ImagesSelectedAndroid", async (s, images) =>
                             {
-                                if (images.Count > 0)
+                                try
                                 {
-                                    List<string> imagesForSaving = new List<string>();
-                                    foreach (ImageData image in images)
+                                    if (images.Count > 0)
                                     {
-                                        // Paths that no longer exist are dropped silently, so the
-                                        // saved list can be shorter than the selection or even
-                                        // empty.
-                                        if (File.Exists(image.Path))
+                                        List<string> imagesForSaving = new List<string>();
+                                        foreach (ImageData image in images)
                                         {
-                                            int rotation = image.Rotation;
-                                            string datatype = Path.GetExtension(image.Path);
+                                            // Paths that no longer exist are dropped silently, so
+                                            // the saved list can be shorter than the selection or
+                                            // even empty.
+                                            if (File.Exists(image.Path))
+                                            {
+                                                int rotation = image.Rotation;
+                                                string datatype = Path.GetExtension(image.Path);
 
-                                            //rotate image if necessary
-                                            if (rotation == 6 && (datatype == ".jpg" || datatype == ".jpeg"))
-                                            {
-                                                var rotatedImagefilepath = RotateImage(image.Path);
-                                                imagesForSaving.Add(rotatedImagefilepath);
-                                            }
-                                            else
-                                            {
-                                                imagesForSaving.Add(image.Path);
+                                                //rotate image if necessary
+                                                if (rotation == 6 && (datatype == ".jpg" || datatype == ".jpeg"))
+                                                {
+                                                    var rotatedImagefilepath = RotateImage(image.Path);
+                                                    imagesForSaving.Add(rotatedImagefilepath);
+                                                }
+                                                else
+                                                {
+                                                    imagesForSaving.Add(image.Path);
+                                                }
                                             }
                                         }
-                                    }
 
-                                    await viewModel.SaveMultipleImagesFromLibrary(imagesForSaving);
+                                        await viewModel.SaveMultipleImagesFromLibrary(imagesForSaving);
+                                    }
+                                }
+                                catch (Exception selectionEx)
+                                {
+                                    await _logService.WriteLogAsync(selectionEx);
                                 }
                                 return;
                             });
@@ -255,7 +266,7 @@ namespace NortaTro.Views
                 }               
 
                 // Reached after the catch as well, so the busy flag is cleared after errors too.
-                // Early returns inside the iOS branch skip it and leave the page busy.
+                // Early returns inside the iOS branch clear the flag themselves.
                 IsBusy = false;
             };
 
@@ -356,9 +367,12 @@ namespace NortaTro.Views
             try
             {
                 // A null result covers both cancellation and a picker exception logged above, and
-                // both end without a message. That return also skips resetting the busy flag.
+                // both end without a message. That return clears the busy flag itself.
                 if (fileData == null)
-                return; // user canceled file picking
+                {
+                    IsBusy = false;
+                    return; // user canceled file picking
+                }
 
                 if (fileData != null)
                 {
@@ -520,6 +534,13 @@ namespace NortaTro.Views
             var str2 = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), filename);
             using (var stream = new FileStream(str2, FileMode.OpenOrCreate, FileAccess.Write))
                 data.SaveTo(stream);
+
+            data.Dispose();
+            bitmap.Dispose();
+            rotatedBitmap.Dispose();
+            sourceBitmap.Dispose();
+            webStream.Dispose();
+            memoryStream.Dispose();
 
             return str2;
         }
