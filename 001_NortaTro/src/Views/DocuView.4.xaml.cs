@@ -60,6 +60,10 @@ namespace NortaTro.Views
         {
 			base.OnAppearing();
 
+            if (PageBackButton != null)
+            {
+                PageBackButton.Clicked -= CloseFormButton_ButtonClicked;
+            }
             PageBackButton = this.GetPageBackButton();
 
             // Loads only when the list is empty, so returning to the page keeps the rows already
@@ -69,8 +73,8 @@ namespace NortaTro.Views
                 await viewmodel.LoadDataAsync();
             }
 
-            // The handler is attached on every appearance and detached only when it fires, so a
-            // second appearance before a click adds it twice.
+            // The handler is attached on every appearance after being detached from the previous
+            // button, so it is never attached twice.
             if (PageBackButton != null)
             {
                 PageBackButton.Clicked += CloseFormButton_ButtonClicked;
