@@ -81,6 +81,7 @@ namespace NortaTro.Views
             viewModel.CloseDetailViews();
             MessagingCenter.Unsubscribe<EditPositionView, bool>(this, "RearrangeEditPositionView");
             MessagingCenter.Unsubscribe<EditPositionView, bool>(this, "RearrangeEditPositionViewAmount");
+            MessagingCenter.Unsubscribe<IKeyboardListener, string>(this, "KeyboardListener");
         }
     }
 }
