@@ -62,6 +62,7 @@ namespace NortaTro.Views
         {
             viewModel.VmInitialized += InitTabItems;
 
+            MessagingCenter.Unsubscribe<IKeyboardListener, string>(this, "KeyboardListener");
             MessagingCenter.Subscribe<IKeyboardListener, string>(this, "KeyboardListener", (sender, args) =>
             {
                 viewModel.OnKeyDown(args);
