@@ -122,8 +122,9 @@ namespace NortaTro.Views
             deliveryCountryPicker.SetBinding(Picker.SelectedItemProperty, "AddressDeliveryCountry");
             deliveryAddressFields.Children.Add(deliveryCountryPicker);
 
-            // The delivery block has no Location entry, unlike the client block.
+            // The delivery block ends with zip code and location entries, like the client block.
             deliveryAddressFields.Children.Add(CreateEntry("AddressDelivery.ZipCode"));
+            deliveryAddressFields.Children.Add(CreateEntry("AddressDelivery.Location"));
             section.Children.Add(deliveryAddressFields);
 
             return section;
