@@ -137,6 +137,9 @@ namespace NortaTro.Views
                 viewModel.ProofOfPerformancePositions.Add(pos);
             }
 
+            // Re-apply the active filters so the grid no longer lists the added rows
+            EvaluatePossitionsFilters();
+
             // Auto assign position numbers
             viewModel.ExecuteAutoAssignPositionNumbers();
 
