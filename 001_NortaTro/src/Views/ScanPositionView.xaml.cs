@@ -42,7 +42,7 @@ namespace NortaTro.Views
         private void AutoFocusTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // Runs on a timer thread, not the UI thread.
-            this.scannerView.AutoFocus();
+            Device.BeginInvokeOnMainThread(() => this.scannerView.AutoFocus());
         }
     }
 }
