@@ -26,7 +26,6 @@ using Syncfusion.XForms.TextInputLayout;
 
 namespace NortaTro.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SchedulerView : ContentView
     {
         public SchedulerView()
