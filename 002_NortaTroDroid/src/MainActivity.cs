@@ -236,6 +236,10 @@ namespace NortaTro.Droid
                 // Any failure while reading the result is shown as a toast instead of crashing the
                 // activity.
                 Toast.MakeText(global::Xamarin.Forms.Forms.Context, "Fehler\n\n" + ex.ToString() + "\n" + ex.Message + "\n" + ex.InnerException?.ToString() + "\n" + ex.InnerException?.Message, ToastLength.Long).Show();
+                if (requestCode == PickImageId)
+                {
+                    PickImageTaskCompletionSource?.TrySetResult(null);
+                }
             }
         }
 
