@@ -166,11 +166,12 @@ namespace NortaTro.Services.Data
                     }
 
                     // TimeToDate stays null when the server sends no end time, so an open booking
-                    // is stored without an end.
+                    // is stored without an end. Otherwise it is the server date plus the time of
+                    // day of TimeTo, as the start below.
                     DateTime? TimeToDate = null;
                     if (garrilixWage.TimeTo != null)
                     {
-                        TimeToDate = Convert.ToDateTime(garrilixWage.TimeTo);
+                        TimeToDate = new DateTime(garrilixWage.Date.Value.Ticks + Convert.ToDateTime(garrilixWage.TimeTo).Ticks - DateTime.Today.Ticks);
                     }
                     wage.ClientId = garrilixWage.ClientId;
                     wage.Valid = garrilixWage.Valid;
