@@ -173,6 +173,10 @@ namespace NortaTro.Tests
                 host.Store.Rows("Email").Select(r => (ConnectorStore.Str(r["Recipient"]), ConnectorStore.Int(r["BaseDocumentType"]))));
             Assert.Equal(3, host.Store.Rows("Activities", r => ConnectorStore.Str(r["Subject"]).StartsWith("E-Mail gesendet")).Count);
             Assert.Empty(device.Platform.Run(() => ViewModelLocator.Resolve<IDbService>().GetDbTable<TransferStack>()));
+            // the server ids reach the local rows
+            Assert.All(device.Platform.Run(() => ViewModelLocator.Resolve<IDbService>().GetDbTable<Activity>()), a => Assert.True(a.GarrilixId > 0));
+            Assert.NotEmpty(device.Platform.Run(() => ViewModelLocator.Resolve<IDbService>().GetDbTable<StaffLocalSetting>()));
+            Assert.All(device.Platform.Run(() => ViewModelLocator.Resolve<IDbService>().GetDbTable<StaffLocalSetting>()), s => Assert.True(s.GarrilixId > 0));
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using NortaTro.Data.Entities;
 using NortaTro.Enums;
@@ -76,6 +77,14 @@ namespace NortaTro.Tests
             await sync.SyncGetData(App.garrilixStaffId, SyncType.SyncCommon);
             Assert.Single(await db.GetDbTable<DeliveryNote>(), d => d.GarrilixId == note.GarrilixId);
             Assert.Single(await db.GetDbTable<Wage>(), w => w.GarrilixId == wage.GarrilixId);
+            // a wage of another day ends on that day, both when it is updated and when it is pulled anew
+            var yesterdayTen = System.DateTime.Today.AddDays(-1).AddHours(10);
+            host.Store.Upsert("Wages", new JsonObject { ["Id"] = wage.GarrilixId, ["Date"] = yesterdayTen.Date.ToString("s") });
+            await sync.SyncGetData(App.garrilixStaffId, SyncType.SyncCommon);
+            Assert.Equal(yesterdayTen, (await db.GetItemByLocalIdAsync<Wage>(wageId)).TimeToDate);
+            await db.DeleteDbEntry(await db.GetItemByLocalIdAsync<Wage>(wageId));
+            await sync.SyncGetData(App.garrilixStaffId, SyncType.SyncCommon);
+            Assert.Equal(yesterdayTen, (await db.GetDbTable<Wage>()).Single(w => w.GarrilixId == wage.GarrilixId).TimeToDate);
 
             host.Store.RefuseToken = true;
             host.Store.RevokeTokens();
