@@ -84,9 +84,9 @@ namespace NortaTro.Services.Data.Transfer
                     // counts as a failure and is only logged.
                     if (xResult.Success && xResult.GarrilixId > 0 && string.IsNullOrEmpty(xResult.ErrorString))
                     {
-                        // These back-links run in sequence, and each one catches and logs its own
-                        // errors, so a failed step does not stop the steps after it or keep the
-                        // queue item.
+                        // These back-links run in sequence. A failure to store the header's server
+                        // id is thrown on and keeps the queue item; each later step catches and logs
+                        // its own errors, so it does not stop the steps after it or keep the item.
                         await ProofOfPerformanceSetGarrilixId(proofOfPerformanceEntity, xResult.GarrilixId);
 
                         await ProofOfPerformancePositionSetGarrilixHeaderId(saveId, xResult.GarrilixId);
@@ -203,6 +203,7 @@ namespace NortaTro.Services.Data.Transfer
             catch (Exception ex)
             {
                 await _logService.WriteLogAsync(ex);
+                throw;
             }
         }
 
