@@ -13,8 +13,8 @@ using Xunit;
 namespace NortaTro.Tests
 {
     /// <summary>
-    /// Issue 16: J20 on the device stand-in from the main screen's appointments, behind the licence rows the
-    /// test adds, against the connector stand-in.
+    /// The appointments on the device stand-in from the main screen, behind the licence rows the test adds,
+    /// against the connector stand-in.
     /// </summary>
     [Collection("app")]
     public class AppointmentTests
@@ -26,7 +26,7 @@ namespace NortaTro.Tests
             OnDevice(device, db => db.GetDbTable<Appointment>()).Single(a => a.Subject == subject);
 
         [Fact]
-        public async Task J20_StateStaffAndEditGoUp_ANewOneIsNotified_BookedOn_AndDeleted()
+        public async Task StateStaffAndEditGoUp_ANewOneIsNotified_BookedOn_AndDeleted()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;
@@ -87,7 +87,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J20_AnAppointmentDeletedOnTheServer_IsDeletedOnTheDevice()
+        public async Task AnAppointmentDeletedOnTheServer_IsDeletedOnTheDevice()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;

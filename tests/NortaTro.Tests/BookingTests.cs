@@ -17,7 +17,7 @@ using static ConnectorServer.ConnectorStore;
 namespace NortaTro.Tests
 {
     /// <summary>
-    /// Issue 11: a booking (J10), teams and the day team (J12) and NFC staff badges (J26) on the device stand-in
+    /// A booking, teams and the day team and NFC staff badges on the device stand-in
     /// from the main screen, behind the licence rows the test adds, against the connector stand-in.
     /// </summary>
     [Collection("app")]
@@ -44,7 +44,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J10_NewBookingWithOrderTimesWageTypeAndInfo_ReachesTheServer_IsEditedAndDeleted()
+        public async Task NewBookingWithOrderTimesWageTypeAndInfo_ReachesTheServer_IsEditedAndDeleted()
         {
             var (device, host) = await StartLicensedAsync();
             await using var _ = host;
@@ -100,7 +100,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J12_TheLeaderBooksForTheChosenMembers_AHeldBookingGetsAScannedMembersCopy_AndTheDayTeamListsThem()
+        public async Task TheLeaderBooksForTheChosenMembers_AHeldBookingGetsAScannedMembersCopy_AndTheDayTeamListsThem()
         {
             var (device, host) = await StartLicensedAsync();
             await using var _ = host;
@@ -148,7 +148,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J26_AnUnknownBadgeIsGivenToAStaffMember_ThenTheirBadgeOpensTheirOpenBooking()
+        public async Task AnUnknownBadgeIsGivenToAStaffMember_ThenTheirBadgeOpensTheirOpenBooking()
         {
             var (device, host) = await StartLicensedAsync();
             await using var _ = host;

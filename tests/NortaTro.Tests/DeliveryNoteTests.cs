@@ -13,7 +13,7 @@ using ZXing.Net.Mobile.Forms;
 namespace NortaTro.Tests
 {
     /// <summary>
-    /// Issue 12: delivery notes with articles (J13) and order sections (J17), from the main screen's
+    /// Delivery notes with articles and order sections, from the main screen's
     /// actions on the device stand-in with the real head against the connector stand-in.
     /// </summary>
     [Collection("app")]
@@ -48,7 +48,7 @@ namespace NortaTro.Tests
             device.Platform.Run(() => ViewModelLocator.Resolve<IDbService>().GetDbTable<T>());
 
         [Fact]
-        public async Task J13_NewDeliveryNote_PositionsFromSelectionAndScan_Pushed_ThenFoundEditedAndAPositionDeleted()
+        public async Task NewDeliveryNote_PositionsFromSelectionAndScan_Pushed_ThenFoundEditedAndAPositionDeleted()
         {
             var (device, host) = await StartWithActiveOrderAsync(SysLicenseEnum.DeliveryNotes);
             await using var _ = host;
@@ -97,7 +97,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J17_OrderSection_NameRequired_PositionsFromSelectionAndScan_RenamedAndPositionDeleted_ReachTheServerWithTheNextSync()
+        public async Task OrderSection_NameRequired_PositionsFromSelectionAndScan_RenamedAndPositionDeleted_ReachTheServerWithTheNextSync()
         {
             var (device, host) = await StartWithActiveOrderAsync(SysLicenseEnum.OrderPartialGroups);
             await using var _ = host;

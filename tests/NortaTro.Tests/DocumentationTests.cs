@@ -18,7 +18,7 @@ using Xunit;
 namespace NortaTro.Tests
 {
     /// <summary>
-    /// J15 documentation and J16 its files: the screens on the device, and the rules of their
+    /// Documentation and its files: the screens on the device, and the rules of their
     /// rows and transfer queue against the connector stand-in.
     /// </summary>
     [Collection("app")]
@@ -41,7 +41,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J15_CreateWithTextsAttributeAndMember_SubDocu_LeaveAsks_Filter_Reorder_Delete()
+        public async Task CreateWithTextsAttributeAndMember_SubDocu_LeaveAsks_Filter_Reorder_Delete()
         {
             var (device, host) = await StartOnDocumentationAsync();
             await using var _ = host;
@@ -106,7 +106,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J15_AChecklistAnswerEditedTwice_IsOneServerRow()
+        public async Task AChecklistAnswerEditedTwice_IsOneServerRow()
         {
             var (device, host) = await StartOnDocumentationAsync();
             await using var _ = host;
@@ -127,7 +127,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J15_TheCreator_StaysAfterAPull()
+        public async Task TheCreator_StaysAfterAPull()
         {
             var (device, host) = await StartOnDocumentationAsync();
             await using var _ = host;
@@ -144,7 +144,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J16_PhotoAndFile_Caption_EditImage_UploadDownloadAndDelete()
+        public async Task PhotoAndFile_Caption_EditImage_UploadDownloadAndDelete()
         {
             var (device, host) = await StartOnDocumentationAsync();
             await using var _ = host;

@@ -18,7 +18,7 @@ using Xunit;
 namespace NortaTro.Tests
 {
     /// <summary>
-    /// Issue 15: PDF reports (J19) and e-mails (J18) of delivery notes, proofs of performance and
+    /// PDF reports and e-mails of delivery notes, proofs of performance and
     /// documentation, on the device stand-in with the real head against the connector stand-in.
     /// </summary>
     [Collection("app")]
@@ -80,7 +80,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J19_PdfOfADocumentationAProofAndADeliveryNote_UnsentGoesUpFirst_MadeDownloadedOpened_ThenOffered_NoNewOneWithoutConnection()
+        public async Task PdfOfADocumentationAProofAndADeliveryNote_UnsentGoesUpFirst_MadeDownloadedOpened_ThenOffered_NoNewOneWithoutConnection()
         {
             var (device, host) = await StartWithDocumentsAsync();
             await using var _ = host;
@@ -129,7 +129,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J18_MailOfADeliveryNoteADocumentationAndAProof_FromTheTemplatesToCustomerAndMembers_NoneWithoutRecipient_SentWithItsActivity()
+        public async Task MailOfADeliveryNoteADocumentationAndAProof_FromTheTemplatesToCustomerAndMembers_NoneWithoutRecipient_SentWithItsActivity()
         {
             var (device, host) = await StartWithDocumentsAsync();
             await using var _ = host;

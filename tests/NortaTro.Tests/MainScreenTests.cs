@@ -16,7 +16,7 @@ using Xunit;
 namespace NortaTro.Tests
 {
     /// <summary>
-    /// Issue 9: the main screen and its tabs (J5, the lists of J6, J9, J11, J20, J21) on the device stand-in
+    /// The main screen, its tabs and their lists on the device stand-in
     /// with the real head against the connector stand-in, then the rules they rest on.
     /// </summary>
     [Collection("app")]
@@ -42,7 +42,7 @@ namespace NortaTro.Tests
         };
 
         [Fact]
-        public async Task J5_MainScreen_InfoPanel_SyncUpload_LogoutAndLoginAgain_StoredLoginStart()
+        public async Task MainScreen_InfoPanel_SyncUpload_LogoutAndLoginAgain_StoredLoginStart()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;
@@ -86,7 +86,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J6_OrdersList_SearchFilterSort_ContextMenu_ActiveOrder_Overlays_ArchiveLink()
+        public async Task OrdersList_SearchFilterSort_ContextMenu_ActiveOrder_Overlays_ArchiveLink()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;
@@ -141,7 +141,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J9_DayBegin_Pause_Resume_DayEnd_UploadedWithTheNextSync_DeleteABooking()
+        public async Task DayBegin_Pause_Resume_DayEnd_UploadedWithTheNextSync_DeleteABooking()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;
@@ -196,7 +196,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J11_WageAccountSummary_Month_StaffDayDetail()
+        public async Task WageAccountSummary_Month_StaffDayDetail()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;
@@ -216,7 +216,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J20_AppointmentsList_Filters_Search_Detail_Calendar()
+        public async Task AppointmentsList_Filters_Search_Detail_Calendar()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;
@@ -254,7 +254,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J21_RecentlyUsedItems_TypeFilter_FavouriteOrder()
+        public async Task RecentlyUsedItems_TypeFilter_FavouriteOrder()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;

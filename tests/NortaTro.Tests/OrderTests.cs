@@ -14,7 +14,7 @@ using ZXing.Net.Mobile.Forms;
 namespace NortaTro.Tests
 {
     /// <summary>
-    /// Issue 10: barcode scan to an order (J7), a new order (J8) and an order's members (J6) on the device
+    /// Barcode scan to an order, a new order and an order's members on the device
     /// stand-in with the real head against the connector stand-in.
     /// </summary>
     [Collection("app")]
@@ -24,7 +24,7 @@ namespace NortaTro.Tests
             device.Platform.Run(() => query(ViewModelLocator.Resolve<IDbService>()));
 
         [Fact]
-        public async Task J7_ScannedOrderIsShown_AndSetActive()
+        public async Task ScannedOrderIsShown_AndSetActive()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;
@@ -41,7 +41,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J7_BarcodeRules_LocalPrefixes_UnknownCodesAskTheServer_NotInOfflineMode()
+        public async Task BarcodeRules_LocalPrefixes_UnknownCodesAskTheServer_NotInOfflineMode()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;
@@ -74,7 +74,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J3_TheOrdersListShowsTheDatabasesOrders_AfterTheSyncButton_AndAfterAPullToRefresh()
+        public async Task TheOrdersListShowsTheDatabasesOrders_AfterTheSyncButton_AndAfterAPullToRefresh()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;
@@ -95,7 +95,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J8_NewOrderFromTheTemplate_WithClientAndDeliveryAddress_IsListed_KeptBySync_AndCanBeActive()
+        public async Task NewOrderFromTheTemplate_WithClientAndDeliveryAddress_IsListed_KeptBySync_AndCanBeActive()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;
@@ -124,7 +124,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J6_EditOrderMembers_RemoveAndAddWithType_SavedAndQueued_ReachTheServerWithTheNextSync()
+        public async Task EditOrderMembers_RemoveAndAddWithType_SavedAndQueued_ReachTheServerWithTheNextSync()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;

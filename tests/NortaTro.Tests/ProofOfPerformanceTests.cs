@@ -15,7 +15,7 @@ using Xunit;
 namespace NortaTro.Tests
 {
     /// <summary>
-    /// Issue 13: proofs of performance (J14) on the device stand-in with the real head against the
+    /// Proofs of performance on the device stand-in with the real head against the
     /// connector stand-in, behind the licence rows the test adds.
     /// </summary>
     [Collection("app")]
@@ -42,7 +42,7 @@ namespace NortaTro.Tests
             device.Run(() => SignaturePadView.DrawStroke(device.TopPage, new Point(10, 60), new Point(40, 20), new Point(70, 60)));
 
         [Fact]
-        public async Task J14_NewProofWithTextsPositionsChecklistsIsSavedAndSent_SignedItIsLocked_DocumentationFromIt()
+        public async Task NewProofWithTextsPositionsChecklistsIsSavedAndSent_SignedItIsLocked_DocumentationFromIt()
         {
             var (device, host) = await StartOnProofsAsync();
             await using var _ = host;
@@ -114,7 +114,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J14_AnswersSavedBeforeARestart_AreHeldOnceAfterTheSyncs_TheNumberIsTheDevices()
+        public async Task AnswersSavedBeforeARestart_AreHeldOnceAfterTheSyncs_TheNumberIsTheDevices()
         {
             var (device, host) = await StartOnProofsAsync();
             await using var _ = host;

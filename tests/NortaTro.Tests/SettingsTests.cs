@@ -14,7 +14,7 @@ using Xunit;
 namespace NortaTro.Tests
 {
     /// <summary>
-    /// Issue 17: the settings page and the tools behind it (J22–J25, J27–J29) on the device stand-in with the real
+    /// The settings page and the tools behind it on the device stand-in with the real
     /// head against the connector stand-in, from the main screen's info panel.
     /// </summary>
     [Collection("app")]
@@ -30,7 +30,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J22_SettingsShowTheLicenceData_PickTheTeam_EditAndDeleteTextBlocks_SetPhotoCompression_AndGoBack()
+        public async Task SettingsShowTheLicenceData_PickTheTeam_EditAndDeleteTextBlocks_SetPhotoCompression_AndGoBack()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;
@@ -81,7 +81,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J23_WithLoggingOn_TheLogListsWhatTheServicesWrote_AndDeletesItAfterTheQuestion()
+        public async Task WithLoggingOn_TheLogListsWhatTheServicesWrote_AndDeletesItAfterTheQuestion()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;
@@ -105,7 +105,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J24_TheDatabaseViewShowsAPickedTable_AndDeletesTheSelectedRow_DbBereinigenAndTheCommandEntryWorkOnTheSameDatabase()
+        public async Task TheDatabaseViewShowsAPickedTable_AndDeletesTheSelectedRow_DbBereinigenAndTheCommandEntryWorkOnTheSameDatabase()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;
@@ -146,7 +146,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J25_WithTrackingOn_ASavedDeliveryNoteStoresTheFix_ThatGoesUpAndIsRemoved_AndWithoutPermissionTheSaveIsRefused()
+        public async Task WithTrackingOn_ASavedDeliveryNoteStoresTheFix_ThatGoesUpAndIsRemoved_AndWithoutPermissionTheSaveIsRefused()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;
@@ -190,7 +190,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J27_ChangedPasswordIsQueued_ReachesTheServer_AndTheNextLoginTakesIt()
+        public async Task ChangedPasswordIsQueued_ReachesTheServer_AndTheNextLoginTakesIt()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;
@@ -221,7 +221,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J27Rules_AWrongOldPassword_OrTwoNewOnesThatDiffer_ChangeNothing()
+        public async Task Rules_AWrongOldPassword_OrTwoNewOnesThatDiffer_ChangeNothing()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;
@@ -245,7 +245,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J28_TheDatabaseIsSaved_AndTheBackupSentToTheServer()
+        public async Task TheDatabaseIsSaved_AndTheBackupSentToTheServer()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;
@@ -266,7 +266,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J29_AnErrorTheLogServiceWrites_ReachesCrashesTrackError()
+        public async Task AnErrorTheLogServiceWrites_ReachesCrashesTrackError()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;

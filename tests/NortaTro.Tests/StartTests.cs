@@ -10,8 +10,8 @@ using ZXing.Net.Mobile.Forms;
 namespace NortaTro.Tests
 {
     /// <summary>
-    /// J1 and J2: the app started on the device stand-in the way Android starts it, against the
-    /// connector stand-in.
+    /// The connector address and the login: the app started on the device stand-in the way Android
+    /// starts it, against the connector stand-in.
     /// </summary>
     [Collection("app")]
     public class StartTests
@@ -20,7 +20,7 @@ namespace NortaTro.Tests
             AndroidDevice.Start(typeof(NortaTro.Droid.MainActivity).Assembly, Path.Combine(host.Folder, "device"));
 
         [Fact]
-        public async Task J1_AFreshDeviceAsksForTheServer_RefusesAnUnreachableOne_AndTheScannedStandInLeadsToTheLogin()
+        public async Task AFreshDeviceAsksForTheServer_RefusesAnUnreachableOne_AndTheScannedStandInLeadsToTheLogin()
         {
             await using var host = await AppHost.StartServerOnlyAsync();
             var device = StartDevice(host);
@@ -41,7 +41,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J2_LoginChecksNameAndPassword_ThenRunsTheFirstSync()
+        public async Task LoginChecksNameAndPassword_ThenRunsTheFirstSync()
         {
             await using var host = await AppHost.StartServerOnlyAsync();
             var device = StartDevice(host);
@@ -60,7 +60,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J5_AfterTheLogout_TheNextStartAsksForThePassword()
+        public async Task AfterTheLogout_TheNextStartAsksForThePassword()
         {
             var (device, host) = await AppHost.StartOnMainScreenAsync();
             await using var _ = host;

@@ -10,14 +10,14 @@ using Xunit;
 namespace NortaTro.Tests
 {
     /// <summary>
-    /// J3 and J4: pulling the company's data and pushing local changes, through the app's own
+    /// Pulling the company's data and pushing local changes, through the app's own
     /// services against the connector stand-in.
     /// </summary>
     [Collection("app")]
     public class SyncTests
     {
         [Fact]
-        public async Task J3_FirstSyncFillsTheTables_AndAServerDeleteRemovesTheOrderLocally()
+        public async Task FirstSyncFillsTheTables_AndAServerDeleteRemovesTheOrderLocally()
         {
             await using var host = await AppHost.StartAsync();
             var sync = AppHost.Get<SyncDataService>();
@@ -40,7 +40,7 @@ namespace NortaTro.Tests
         }
     
         [Fact]
-        public async Task J4_QueuedWageAndDeliveryNoteGoUp_GetTheirServerIds_AndComeBack_ButNotWithARefusedToken()
+        public async Task QueuedWageAndDeliveryNoteGoUp_GetTheirServerIds_AndComeBack_ButNotWithARefusedToken()
         {
             await using var host = await AppHost.StartAsync();
             var sync = AppHost.Get<SyncDataService>();
@@ -95,7 +95,7 @@ namespace NortaTro.Tests
         }
 
         [Fact]
-        public async Task J17_PositionsTheDevicePosted_AreNotPulledAgainAsNewRows()
+        public async Task PositionsTheDevicePosted_AreNotPulledAgainAsNewRows()
         {
             await using var host = await AppHost.StartAsync();
             var sync = AppHost.Get<SyncDataService>();
