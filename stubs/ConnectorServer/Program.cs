@@ -1,5 +1,5 @@
 // Stand-in for the company's connector server (the ERP's web API) that the NortaTro app calls:
-// exactly the endpoints the app uses (notes/jobs.md §3). Start it with
+// exactly the endpoints the app uses. Start it with
 //   dotnet run --project stubs/ConnectorServer -- --urls http://127.0.0.1:5080 [--data DIR]
 // Tests call Connector.Build(args), start the app on http://127.0.0.1:0, read app.Urls and steer it
 // through Connector.StoreOf(app) (drop rows, refuse tokens, revoke tokens, add rows).

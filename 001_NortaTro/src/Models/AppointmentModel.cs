@@ -27,7 +27,7 @@ namespace NortaTro.Models
         #region Appointment fields
         /// <summary>
         /// Server id of the appointment as read by one of the two sync update variants
-        /// (SyncDataService.10); the others use Id.
+        /// (SyncDataService.GetData); the others use Id.
         /// </summary>
         public int AppointmentId { get; set; }
         public int? TypeId { get; set; }
@@ -227,7 +227,7 @@ namespace NortaTro.Models
         }
 
         /// <summary>
-        /// Builds the local appointment the way SyncDataService.10 updates one: server ids go into
+        /// Builds the local appointment the way SyncDataService.GetData updates one: server ids go into
         /// the Garrilix columns and the local order, importance and owner ids are looked up from
         /// them (null when not stored locally). A missing ModUserId is stored as 0.
         /// </summary>

@@ -126,7 +126,7 @@ namespace NortaTro.Views
                 ItemTemplate = new DataTemplate(LoadDataTemplate)
             };
             Grid.SetRow(listView, 2);
-            // .4's row template finds the list by its name, as a XAML x:Name would register it.
+            // The row template (.RowTemplate) finds the list by its name, as a XAML x:Name would register it.
             NameScope.SetNameScope(this, new NameScope());
             ((INameScope)this).RegisterName("listView", listView);
             listView.SetBinding(SfListView.ItemsSourceProperty, new Binding("Articles"));
