@@ -24,8 +24,8 @@ namespace NortaTro.ContentViews
                     // The parent must be the SfTabView whose BindingContext is an
                     // EditDocuViewModel; otherwise the resulting exception is swallowed and the
                     // type change goes unreported.
-                    Syncfusion.XForms.TabView.SfTabView sft = Parent as Syncfusion.XForms.TabView.SfTabView;
-                    (sft.BindingContext as EditDocuViewModel).DocuTypeChanged(sft);
+                    Syncfusion.XForms.TabView.SfTabView tabView = Parent as Syncfusion.XForms.TabView.SfTabView;
+                    (tabView.BindingContext as EditDocuViewModel).DocuTypeChanged(tabView);
                 }
                 catch (Exception)
                 {

@@ -264,22 +264,22 @@ namespace NortaTro.Models
             EmailComObjects = new ObservableCollection<AddressComObjectModel>();
             foreach (var comObject in ComObjects)
             {
-                // tempSyscom is read with no null check, so every entry's SysComTypeId must exist
+                // sysComType is read with no null check, so every entry's SysComTypeId must exist
                 // in allSysComTypes.
-                SysComType tempSyscom = allSysComTypes.Where(i => i.GarrilixId == comObject.SysComTypeId).FirstOrDefault();
+                SysComType sysComType = allSysComTypes.Where(i => i.GarrilixId == comObject.SysComTypeId).FirstOrDefault();
 
                 // SysComType ids 1 and 2 both count as phone and 3 as e-mail; 5 only sets
                 // hasWebsite. Any other id is left out of both lists.
-                if (tempSyscom.GarrilixId == 1 || tempSyscom.GarrilixId == 2)
+                if (sysComType.GarrilixId == 1 || sysComType.GarrilixId == 2)
                 {
                     PhoneComObjects.Add(comObject);
 
                 }
-                else if (tempSyscom.GarrilixId == 3)
+                else if (sysComType.GarrilixId == 3)
                 {
                     EmailComObjects.Add(comObject);
                 }
-                else if (tempSyscom.GarrilixId == 5)
+                else if (sysComType.GarrilixId == 5)
                 {
                     if (!hasWebsite)
                     {

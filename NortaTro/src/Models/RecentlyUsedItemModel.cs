@@ -191,13 +191,13 @@ namespace NortaTro.Models
                     }
                     break;
                 case RecentlyUsedItemType.Appointment:
-                    var appiointment = (await dbService.GetItemByLocalIdAsync<Data.Entities.Appointment>(result.ItemLocalId));
+                    var appointment = (await dbService.GetItemByLocalIdAsync<Data.Entities.Appointment>(result.ItemLocalId));
 
-                    if (appiointment != null)
+                    if (appointment != null)
                     {
-                        result.Description = appiointment.Subject;
-                        result.DateString = AppointmentModel.GetAppointmentDateString(appiointment);
-                        garrilixOrderId = appiointment.GarrilixOrderId != null ? Convert.ToInt32(appiointment.GarrilixOrderId) : 0;
+                        result.Description = appointment.Subject;
+                        result.DateString = AppointmentModel.GetAppointmentDateString(appointment);
+                        garrilixOrderId = appointment.GarrilixOrderId != null ? Convert.ToInt32(appointment.GarrilixOrderId) : 0;
                     }
 
                     result.ItemName = "Termin";

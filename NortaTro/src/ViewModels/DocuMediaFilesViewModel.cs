@@ -254,7 +254,7 @@ namespace NortaTro.ViewModels
                         File.Delete(path);
                     }
 
-                    var fileInfo1 = new FileInfo(destFileName);
+                    var destFileInfo = new FileInfo(destFileName);
 
 
                     // FileType 0 marks a still image, which is the only type that later gets the
@@ -265,7 +265,7 @@ namespace NortaTro.ViewModels
                         Filename = destFileName,
                         GarrilixFileName = string.Empty,
                         ClientId = _clientId,
-                        Subject = fileInfo1.Name,
+                        Subject = destFileInfo.Name,
                         DocuId = _docuId,
                         GarrilixDocuId = _garrilixDocuId,
 
@@ -407,14 +407,14 @@ namespace NortaTro.ViewModels
 
             await _imageCompressionService.SaveCompressedImage(path, destFileName, _logService);
 
-            var fileInfo1 = new FileInfo(destFileName);
+            var destFileInfo = new FileInfo(destFileName);
 
             var docuFile = new DocuFile
             {
                 Filename = destFileName,
                 GarrilixFileName = string.Empty,
                 ClientId = _clientId,
-                Subject = fileInfo1.Name,
+                Subject = destFileInfo.Name,
                 DocuId = _docuId,
                 GarrilixDocuId = _garrilixDocuId,
 
@@ -451,7 +451,7 @@ namespace NortaTro.ViewModels
 
             await _imageCompressionService.SaveCompressedImage(path, destFileName, _logService);
 
-            var fileInfo1 = new FileInfo(destFileName);
+            var destFileInfo = new FileInfo(destFileName);
 
 
             var docuFile = new DocuFile
@@ -459,7 +459,7 @@ namespace NortaTro.ViewModels
                 Filename = destFileName,
                 GarrilixFileName = string.Empty,
                 ClientId = _clientId,
-                Subject = fileInfo1.Name,
+                Subject = destFileInfo.Name,
                 DocuId = _docuId,
                 GarrilixDocuId = _garrilixDocuId,
 
@@ -517,14 +517,14 @@ namespace NortaTro.ViewModels
                 // throws if a file with that name already exists in the docu folder.
                 File.Copy(path, destFileName);
 
-                var fileInfo1 = new FileInfo(destFileName);
+                var destFileInfo = new FileInfo(destFileName);
 
                 var docuFile = new DocuFile
                 {
                     Filename = destFileName,
                     GarrilixFileName = string.Empty,
                     ClientId = _clientId,
-                    Subject = fileInfo1.Name,
+                    Subject = destFileInfo.Name,
                     DocuId = _docuId,
                     GarrilixDocuId = _garrilixDocuId,
 
@@ -560,14 +560,14 @@ namespace NortaTro.ViewModels
 
                 File.Copy(path, destFileName);
 
-                var fileInfo1 = new FileInfo(destFileName);
+                var destFileInfo = new FileInfo(destFileName);
 
                 var docuFile = new DocuFile
                 {
                     Filename = destFileName,
                     GarrilixFileName = string.Empty,
                     ClientId = _clientId,
-                    Subject = fileInfo1.Name,
+                    Subject = destFileInfo.Name,
                     DocuId = _docuId,
                     GarrilixDocuId = _garrilixDocuId,
 
@@ -612,7 +612,7 @@ namespace NortaTro.ViewModels
 
                     string ext = fileInfo.Extension;
 
-                    var fileInfo1 = new FileInfo(filePath);
+                    var destFileInfo = new FileInfo(filePath);
 
                     var docuFile = new DocuFile
                     {
@@ -621,7 +621,7 @@ namespace NortaTro.ViewModels
                         Filename = filePath,
                         GarrilixFileName = string.Empty,
                         ClientId = _clientId,
-                        Subject = fileInfo1.Name,
+                        Subject = destFileInfo.Name,
                         DocuId = _docuId,
                         GarrilixDocuId = _garrilixDocuId,
 

@@ -239,8 +239,8 @@ namespace NortaTro.ViewModels
             bool isAuthenticated = false;
 
             // Get all valid staffs of selected client with password
-            List<StaffModel> staffsWithPasswordAndSettingProfileId = new List<StaffModel>();
-            staffsWithPasswordAndSettingProfileId = staffs?.Where(p => p.Password != null && p.Valid == true).ToList();
+            List<StaffModel> validStaffsWithPassword = new List<StaffModel>();
+            validStaffsWithPassword = staffs?.Where(p => p.Password != null && p.Valid == true).ToList();
 
             if (SelectedClient != null)
                 await App.SetProperties("client_id", SelectedClient.Id.ToString());
@@ -255,17 +255,17 @@ namespace NortaTro.ViewModels
                 try
                 {
                     var trimUserName = UserName.Trim();
-                    var ex_staff = staffsWithPasswordAndSettingProfileId.FirstOrDefault(u => u.LoginName.ToLower().Equals(trimUserName.ToLower()) && u.Valid == true);
-                    var ex_mobil = staffsWithPasswordAndSettingProfileId.FirstOrDefault(u => u.LoginName.ToLower().Equals(trimUserName.ToLower()) && u.MobileSettingProfileId != null && u.Valid == true);
+                    var staffWithLoginName = validStaffsWithPassword.FirstOrDefault(u => u.LoginName.ToLower().Equals(trimUserName.ToLower()) && u.Valid == true);
+                    var staffWithMobileProfile = validStaffsWithPassword.FirstOrDefault(u => u.LoginName.ToLower().Equals(trimUserName.ToLower()) && u.MobileSettingProfileId != null && u.Valid == true);
                     string encrPW = Cryptography.EncryptLoginPassword(password);
-                    staff = staffsWithPasswordAndSettingProfileId.Where(u => u.LoginName.ToLower() == trimUserName.ToLower() && u.Password == encrPW && u.MobileSettingProfileId != null && u.Valid == true).FirstOrDefault();
+                    staff = validStaffsWithPassword.Where(u => u.LoginName.ToLower() == trimUserName.ToLower() && u.Password == encrPW && u.MobileSettingProfileId != null && u.Valid == true).FirstOrDefault();
 
-                    if (ex_staff == null)
+                    if (staffWithLoginName == null)
                     {
                         UserNameHasError = true;
                         UserNameErrorText = "Benutzername nicht vorhanden oder inaktiv.";
                     }
-                    else if (ex_mobil == null)
+                    else if (staffWithMobileProfile == null)
                     {
                         UserNameHasError = true;
                         UserNameErrorText = "Benutzer hat keine Berechtigung für Garrilix mobil.";

@@ -199,8 +199,8 @@ namespace NortaTro.ViewModels
             // the fixed label. Because that label has no '@', the sender sent later is empty.
             if (!string.IsNullOrEmpty(emailSenderAddressFromStaff))
             {
-              bool _esafs = (bool)_string2boolConverter.Convert(emailSenderAddressFromStaff, null, null, null);
-              if (_esafs)
+              bool senderFromStaff = (bool)_string2boolConverter.Convert(emailSenderAddressFromStaff, null, null, null);
+              if (senderFromStaff)
                 EmailSenderAddress = "lt. Benutzer";
             }
             

@@ -211,8 +211,8 @@ namespace NortaTro.ViewModels
                 {
                     await base.InitializeAsync(navigationData);
 
-                    var settEnableTemptTeams = await _mobileProfileDataService.GetMobileSettingProfileSettingValue(SysMobileSettingEnum.EnableTempTeams);
-                    this.settingEnableTempTeams = (bool)_string2boolConverter.Convert(settEnableTemptTeams, null, null, null);
+                    var enableTempTeamsSetting = await _mobileProfileDataService.GetMobileSettingProfileSettingValue(SysMobileSettingEnum.EnableTempTeams);
+                    this.settingEnableTempTeams = (bool)_string2boolConverter.Convert(enableTempTeamsSetting, null, null, null);
 
                     var setEditTime = await _mobileProfileDataService.GetMobileSettingProfileSettingValue(SysMobileSettingEnum.EditTime);
                     // A value that does not parse as a bool turns time editing off. Through the

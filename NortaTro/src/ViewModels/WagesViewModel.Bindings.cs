@@ -212,14 +212,14 @@ namespace NortaTro.ViewModels
 
                         // The team-member ids are the selected members' GarrilixId, matched
                         // against GarrilixStaffId on the wages that have no end time.
-                        var expressionresult = wagesWithoutEnd
+                        var distinctStartTimeCount = wagesWithoutEnd
                             .Where(i => SelectedTeamMembersForBooking.Select(j => j.GarrilixId).Contains(i.GarrilixStaffId)) //If the input list contains the element's ID
                             .ToList()
                             .Select(i => i.TimeFrom)
                             .Distinct()
                             .Count();
 
-                        if (expressionresult == 1)
+                        if (distinctStartTimeCount == 1)
                         {
                             TimeFromIsEnabled = true;
                         }

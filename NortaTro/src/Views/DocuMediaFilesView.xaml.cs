@@ -531,8 +531,8 @@ namespace NortaTro.Views
             // The rotated copy keeps the source file name but goes to the personal documents
             // folder, so the gallery original is left untouched and a later rotation of a
             // same-named file overwrites it here.
-            var str2 = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), filename);
-            using (var stream = new FileStream(str2, FileMode.OpenOrCreate, FileAccess.Write))
+            var rotatedFilePath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), filename);
+            using (var stream = new FileStream(rotatedFilePath, FileMode.OpenOrCreate, FileAccess.Write))
                 data.SaveTo(stream);
 
             data.Dispose();
@@ -542,7 +542,7 @@ namespace NortaTro.Views
             webStream.Dispose();
             memoryStream.Dispose();
 
-            return str2;
+            return rotatedFilePath;
         }
 
         private void SwipeDelete_Tapped(object sender, EventArgs e)

@@ -85,8 +85,8 @@ namespace NortaTro.Views
                {
                   if (Device.RuntimePlatform == Device.UWP)
                   {
-                     var newVal2 = (SearchBar)((SfTabView)sender).Items[e.Index].Content?.FindByName("OrderFilterText");
-                     newVal2?.Focus();
+                     var orderFilterSearchBar = (SearchBar)((SfTabView)sender).Items[e.Index].Content?.FindByName("OrderFilterText");
+                     orderFilterSearchBar?.Focus();
                   }
                }
             }

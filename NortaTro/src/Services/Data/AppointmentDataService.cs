@@ -117,10 +117,10 @@ namespace NortaTro.Services.Data
 		/// </summary>
 		public async Task<Appointment> GetAppointmentByLocalIdAsync(int id)
 		{
-			Appointment kpApp = null;
+			Appointment appointment = null;
 			try
 			{
-                kpApp = await _dbService.AttemptAndRetry(() => {
+                appointment = await _dbService.AttemptAndRetry(() => {
                     return database.Table<Appointment>()
                        .FirstOrDefaultAsync(i => i.Id == id);
                 }, 10);
@@ -129,15 +129,15 @@ namespace NortaTro.Services.Data
 			{
 				await _logService.WriteLogAsync(ex, "AppointmentDataService.cs", "GetAppointmentByLocalIdAsync");
 			}
-			return kpApp;
+			return appointment;
 		}
 
 		public async Task<Appointment> GetAppointmentByGarrilixIdAsync(int garrilixId)
         {
-            Appointment kpApp = null;
+            Appointment appointment = null;
             try
             {
-                kpApp = await _dbService.AttemptAndRetry(() => {
+                appointment = await _dbService.AttemptAndRetry(() => {
                     return database.Table<Appointment>()
                        .Where(i => i.GarrilixId == garrilixId)
                        .FirstOrDefaultAsync();
@@ -147,7 +147,7 @@ namespace NortaTro.Services.Data
             {
                 await _logService.WriteLogAsync(ex, "AppointmentDataService.cs", "GetAppointmentByGarrilixIdAsync");
             }
-            return kpApp;
+            return appointment;
         }
 
         private string GetAppointmentDateString(Appointment appointment)
@@ -190,7 +190,7 @@ namespace NortaTro.Services.Data
 
                 // Nothing is shown unless notifications are enabled and the appointment license
                 // string parses as true. A missing or malformed value counts as unlicensed.
-                if (!App.showAppointmentNotifications || !bool.TryParse(App.LicenseAppointments, out var hasAppointmentLicene) || !hasAppointmentLicene)
+                if (!App.showAppointmentNotifications || !bool.TryParse(App.LicenseAppointments, out var hasAppointmentLicense) || !hasAppointmentLicense)
 					return;
 
                 var appointmentState = await GetAppointmentStateByGarrilixIdAsync(appointment.StateId);

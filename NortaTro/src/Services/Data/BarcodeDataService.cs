@@ -65,12 +65,12 @@ namespace NortaTro.Services.Data
 							var resultStr = await httpResponseMessage.Content.ReadAsStringAsync();
 							// The server answers with the same model type; its ReturnMessage
 							// carries the outcome text.
-							var anlfd = JsonConvert.DeserializeObject<BarcodeSearchModel>(resultStr);
+							var barcodeSearchResult = JsonConvert.DeserializeObject<BarcodeSearchModel>(resultStr);
 
-                            returnValue.ErrorString = anlfd.ReturnMessage;
+                            returnValue.ErrorString = barcodeSearchResult.ReturnMessage;
 							// Success is decided by the "<Error>" marker inside the message text,
 							// not by the HTTP status.
-							if (!string.IsNullOrEmpty(anlfd.ReturnMessage) && anlfd.ReturnMessage.Contains("<Error>"))
+							if (!string.IsNullOrEmpty(barcodeSearchResult.ReturnMessage) && barcodeSearchResult.ReturnMessage.Contains("<Error>"))
 							{
 								
 								returnValue.Success = false;

@@ -129,15 +129,15 @@ namespace NortaTro.Services.Data
         {
             try
             {
-                MajorSetting majorSserial = await _dbService.AttemptAndRetry<MajorSetting>(() =>
+                MajorSetting serialNumberSetting = await _dbService.AttemptAndRetry<MajorSetting>(() =>
                 {
                     return database.Table<MajorSetting>()
                            .Where(i => i.SettingId == 1)
                            .FirstOrDefaultAsync();
                 }, 10);
-                if (majorSserial != null)
+                if (serialNumberSetting != null)
                 {
-                    return majorSserial.Value;
+                    return serialNumberSetting.Value;
                 }
                 else
                 {
@@ -158,16 +158,16 @@ namespace NortaTro.Services.Data
         {
             try
             {
-                MajorSetting majorSserial = await _dbService.AttemptAndRetry<MajorSetting>(() =>
+                MajorSetting serverDbVersionSetting = await _dbService.AttemptAndRetry<MajorSetting>(() =>
                 {
                     return database.Table<MajorSetting>()
                            .Where(i => i.SettingId == 2)
                            .FirstOrDefaultAsync();
                 }, 10);
 
-                if (majorSserial != null)
+                if (serverDbVersionSetting != null)
                 {
-                    return majorSserial.nValue;
+                    return serverDbVersionSetting.nValue;
                 }
                 else
                 {
@@ -188,15 +188,15 @@ namespace NortaTro.Services.Data
         {
             try
             {
-                MajorSetting majorSserial = await _dbService.AttemptAndRetry<MajorSetting>(() =>
+                MajorSetting licenseNameSetting = await _dbService.AttemptAndRetry<MajorSetting>(() =>
                 {
                     return database.Table<MajorSetting>()
                            .Where(i => i.SettingId == 6)
                            .FirstOrDefaultAsync();
                 }, 10);
-                if (majorSserial != null)
+                if (licenseNameSetting != null)
                 {
-                    return majorSserial.Value;
+                    return licenseNameSetting.Value;
                 }
                 else
                 {

@@ -273,20 +273,20 @@ namespace NortaTro.Services.Data
                 var httpClientUrl = garrilixConnectorUrl;
                 HttpClientHandler clientHandler = new HttpClientHandler();
                 // Passing true means disposing the client also disposes clientHandler.
-                using (HttpClient httpCLient = new HttpClient(clientHandler, true))
+                using (HttpClient httpClient = new HttpClient(clientHandler, true))
                 {
-                    httpCLient.BaseAddress = new Uri(httpClientUrl);
+                    httpClient.BaseAddress = new Uri(httpClientUrl);
                     var accessToken = await _httpRequestService.GetAccessToken();
 
                     // The request is only sent when a non-empty token was obtained; otherwise the
                     // empty result is returned.
                     if (accessToken != string.Empty)
                     {
-                        httpCLient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+                        httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
                         // This sets the process-wide protocol for ServicePointManager, not just
                         // this client.
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                        var response = await httpCLient.GetAsync("/api/StaffForLogin?clientId=" + clientId.ToString());
+                        var response = await httpClient.GetAsync("/api/StaffForLogin?clientId=" + clientId.ToString());
 
                         if (response.StatusCode == HttpStatusCode.OK)
                         {

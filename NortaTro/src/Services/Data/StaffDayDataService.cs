@@ -30,7 +30,7 @@ namespace NortaTro.Services.Data
         {
             // This starts as an empty list so that a failed read returns an empty list rather than
             // null.
-            List<StaffDay> stavDays = new List<StaffDay>();
+            List<StaffDay> staffDays = new List<StaffDay>();
 
             try
             {
@@ -38,7 +38,7 @@ namespace NortaTro.Services.Data
                 // Passing both flags as true, or both as false, returns every day of the staff.
                 if (proofedOnly && !unproofedOnly)
                 {
-                    stavDays = await _dbService.AttemptAndRetry<List<StaffDay>>(() => 
+                    staffDays = await _dbService.AttemptAndRetry<List<StaffDay>>(() => 
                     {
                         return database.Table<StaffDay>().Where(i => 
                             i.GarrilixStaffId == garrilixStaffId 
@@ -47,7 +47,7 @@ namespace NortaTro.Services.Data
                 }
                 else if (unproofedOnly && !proofedOnly)
                 {
-                    stavDays = await _dbService.AttemptAndRetry<List<StaffDay>>(() => 
+                    staffDays = await _dbService.AttemptAndRetry<List<StaffDay>>(() => 
                     {
                         return database.Table<StaffDay>().Where(i => 
                             i.GarrilixStaffId == garrilixStaffId 
@@ -56,7 +56,7 @@ namespace NortaTro.Services.Data
                 }
                 else
                 {
-                    stavDays = await _dbService.AttemptAndRetry<List<StaffDay>>(() => 
+                    staffDays = await _dbService.AttemptAndRetry<List<StaffDay>>(() => 
                     {
                         return database.Table<StaffDay>().Where(i => 
                             i.GarrilixStaffId == garrilixStaffId).ToListAsync(); 
@@ -65,9 +65,9 @@ namespace NortaTro.Services.Data
 
                 // An empty list is returned instead of null, so callers can enumerate the result
                 // without a null check.
-                if (stavDays == null)
+                if (staffDays == null)
                 {
-                    stavDays = new List<StaffDay>();
+                    staffDays = new List<StaffDay>();
                 }
             }
             catch (Exception ex)
@@ -75,7 +75,7 @@ namespace NortaTro.Services.Data
                 await _logService.WriteLogAsync(ex, "C:\\TFS_Projects\\GarrilixMobilApp\\NortaTro\\Services\\Data\\StaffDayDataService.cs", "GetStaffDaysAsync");
             }
 
-            return stavDays;
+            return staffDays;
         }
 
         /// <summary>

@@ -123,10 +123,10 @@ namespace NortaTro.Services.Data
                     // treats as nothing to restore.
                     if (recentOrders.Count > 0)
                     {
-                        using (System.Xml.XmlWriter xmw = System.Xml.XmlWriter.Create(writer))
+                        using (System.Xml.XmlWriter xmlWriter = System.Xml.XmlWriter.Create(writer))
                         {
                             /*Serialization of the orders.*/
-                            ser.Serialize(xmw, recentOrders);
+                            ser.Serialize(xmlWriter, recentOrders);
                             // The XmlWriter has not been disposed yet at this point, so the text
                             // read here is whatever it has flushed to the StringWriter so far.
                             setting.Data = writer.ToString();
@@ -191,10 +191,10 @@ namespace NortaTro.Services.Data
                 {
                     if (appProperties.Count > 0)
                     {
-                        using (System.Xml.XmlWriter xmw = System.Xml.XmlWriter.Create(writer))
+                        using (System.Xml.XmlWriter xmlWriter = System.Xml.XmlWriter.Create(writer))
                         {
                             /*Serialization of the app properties.*/
-                            ser.Serialize(xmw, appProperties);
+                            ser.Serialize(xmlWriter, appProperties);
                             setting.Data = writer.ToString();
                         }
                     }
@@ -232,10 +232,10 @@ namespace NortaTro.Services.Data
                 {
                     if (textBlocks.Count > 0)
                     {
-                        using (System.Xml.XmlWriter xmw = System.Xml.XmlWriter.Create(writer))
+                        using (System.Xml.XmlWriter xmlWriter = System.Xml.XmlWriter.Create(writer))
                         {
                             /*Serialization of the text blocks.*/
-                            ser.Serialize(xmw, textBlocks);
+                            ser.Serialize(xmlWriter, textBlocks);
                             setting.Data = writer.ToString();
                         }
 

@@ -343,9 +343,9 @@ namespace NortaTro.Services.Data
 
                     // Deletes the order's report folder and everything in it recursively. It is
                     // only reached when the database cleanup succeeded.
-                    var foldePath = ReportHelper.GetFolderPathToOrder(order.DocumentNumber);
-                    if(Directory.Exists(foldePath))
-                        Directory.Delete(foldePath, true);
+                    var folderPath = ReportHelper.GetFolderPathToOrder(order.DocumentNumber);
+                    if(Directory.Exists(folderPath))
+                        Directory.Delete(folderPath, true);
 
                 }
             }

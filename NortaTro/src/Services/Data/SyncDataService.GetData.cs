@@ -58,8 +58,8 @@ namespace NortaTro.Services.Data
                             {
                                 // Staff changes can affect the signed-in user, so their record is
                                 // read again and checked against the stored login password.
-                                var garrilixSTaff = Convert.ToInt32(App.garrilixStaffId);
-                                var staff = await _staffDataService.GetStaffByGarrilixIdAsync(garrilixSTaff);
+                                var garrilixStaffId = Convert.ToInt32(App.garrilixStaffId);
+                                var staff = await _staffDataService.GetStaffByGarrilixIdAsync(garrilixStaffId);
                                 if (staff != null)
                                 {
                                     //Kennwort wurde geändert -> der/die Feldmitarbeiter(in) muss sich neu anmelden

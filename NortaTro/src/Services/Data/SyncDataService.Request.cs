@@ -98,9 +98,9 @@ namespace NortaTro.Services.Data
                     else if (tableName == "StaffWageAccounts")
                     {
                         var staffAccounts = await _wageAccountDataService.GetLocalDBStaffWageAccountsAsync(garrilixStaffId);
-                        foreach (var item2 in staffAccounts)
+                        foreach (var staffAccount in staffAccounts)
                         {
-                            builder.Append("<id>" + item2.GarrilixStaffId.ToString() + "," + item2.AccountId.ToString() + "</id>");
+                            builder.Append("<id>" + staffAccount.GarrilixStaffId.ToString() + "," + staffAccount.AccountId.ToString() + "</id>");
                         }
                     }
                     else if (tableName == "DocuAddressAssign")
@@ -108,9 +108,9 @@ namespace NortaTro.Services.Data
                         var assigns = await _docuDataService.GetAllDocuAddressAssigns();
                         if (assigns != null)
                         {
-                            foreach (var item2 in assigns)
+                            foreach (var assign in assigns)
                             {
-                                builder.Append("<id>" + item2.GarrilixDocuId.ToString() + "," + item2.GarrilixAddressId.ToString() + "</id>");
+                                builder.Append("<id>" + assign.GarrilixDocuId.ToString() + "," + assign.GarrilixAddressId.ToString() + "</id>");
                             }
                         }
                     }
@@ -143,9 +143,9 @@ namespace NortaTro.Services.Data
                         var assigns = await _docuDataService.GetTextBlockGroupAssigns();
                         if (assigns != null)
                         {
-                            foreach (var item2 in assigns)
+                            foreach (var assign in assigns)
                             {
-                                builder.Append("<id>" + item2.DocuTypeId.ToString() + "," + item2.TextBlockGroupId.ToString() + "</id>");
+                                builder.Append("<id>" + assign.DocuTypeId.ToString() + "," + assign.TextBlockGroupId.ToString() + "</id>");
                             }
                         }
                     }
@@ -154,9 +154,9 @@ namespace NortaTro.Services.Data
                         var assigns = await _docuDataService.GetAllDocuTypeChecklistAssigns();
                         if (assigns != null)
                         {
-                            foreach (var item2 in assigns)
+                            foreach (var assign in assigns)
                             {
-                                builder.Append("<id>" + item2.DocuTypeGarrilixId.ToString() + "," + item2.ChecklistGarrilixId.ToString() + "</id>");
+                                builder.Append("<id>" + assign.DocuTypeGarrilixId.ToString() + "," + assign.ChecklistGarrilixId.ToString() + "</id>");
                             }
                         }
                     }
@@ -165,9 +165,9 @@ namespace NortaTro.Services.Data
                         var assigns = await _docuDataService.GetAllDocuTypeDocumentHeaderGroupAssigns();
                         if (assigns != null)
                         {
-                            foreach (var item2 in assigns)
+                            foreach (var assign in assigns)
                             {
-                                builder.Append("<id>" + item2.DocuTypeGarrilixId.ToString() + "," + item2.DocumentHeaderGroupGarrilixId.ToString() + "</id>");
+                                builder.Append("<id>" + assign.DocuTypeGarrilixId.ToString() + "," + assign.DocumentHeaderGroupGarrilixId.ToString() + "</id>");
                             }
                         }
                     }
@@ -281,10 +281,10 @@ namespace NortaTro.Services.Data
                         string[] ids = (record.Id).Split(',');
                         var garrilixOrderId = ids[0];
                         var garrilixAddressId = ids[1];
-                        int kpOrderId, kpAddressId;
+                        int orderGarrilixId, addressGarrilixId;
                         // Pairs that are not numeric are skipped silently instead of throwing.
-                        if (int.TryParse(garrilixOrderId, out kpOrderId) && int.TryParse(garrilixAddressId, out kpAddressId))
-                            await _orderDataService.DeleteDocumentOrderMemberAssign(kpOrderId, kpAddressId);
+                        if (int.TryParse(garrilixOrderId, out orderGarrilixId) && int.TryParse(garrilixAddressId, out addressGarrilixId))
+                            await _orderDataService.DeleteDocumentOrderMemberAssign(orderGarrilixId, addressGarrilixId);
                     }
                     else if (record.Tablename == "DocuAttributeAssign")
                     {

@@ -526,23 +526,23 @@ namespace NortaTro.Services.Data
         {
             try
             {
-                var waType = await _dbService.AttemptAndRetry(() => database.Table<NortaTro.Data.Entities.WageAccountType>().Where(i => i.GarrilixId == garrilixWageAccountType.Id).FirstOrDefaultAsync());
-                if (waType != null)
+                var wageAccountType = await _dbService.AttemptAndRetry(() => database.Table<NortaTro.Data.Entities.WageAccountType>().Where(i => i.GarrilixId == garrilixWageAccountType.Id).FirstOrDefaultAsync());
+                if (wageAccountType != null)
                 {
-                    waType.ClientId = garrilixWageAccountType.ClientId;
-                    waType.Name = garrilixWageAccountType.Name;
-                    waType.Description = garrilixWageAccountType.Description;
-                    waType.AccountNumber = garrilixWageAccountType.AccountNumber;
-                    waType.FactorToAccount = garrilixWageAccountType.FactorToAccount;
-                    waType.FactorToHours = garrilixWageAccountType.FactorToHours;
-                    waType.ForwardingWageAccountId = garrilixWageAccountType.ForwardingWageAccountId;
-                    waType.ForwardingWageAccountTypeId = garrilixWageAccountType.ForwardingWageAccountTypeId;
-                    waType.ForwardingWageAccountFactor = garrilixWageAccountType.ForwardingWageAccountFactor;
-                    waType.ForwardingUseFieldAsFactor = garrilixWageAccountType.ForwardingUseFieldAsFactor;
-                    waType.Special = garrilixWageAccountType.Special;
-                    waType.Valid = garrilixWageAccountType.Valid;
-                    waType.Visible = garrilixWageAccountType.Visible;
-                    await _dbService.UpdateDbEntry(waType);
+                    wageAccountType.ClientId = garrilixWageAccountType.ClientId;
+                    wageAccountType.Name = garrilixWageAccountType.Name;
+                    wageAccountType.Description = garrilixWageAccountType.Description;
+                    wageAccountType.AccountNumber = garrilixWageAccountType.AccountNumber;
+                    wageAccountType.FactorToAccount = garrilixWageAccountType.FactorToAccount;
+                    wageAccountType.FactorToHours = garrilixWageAccountType.FactorToHours;
+                    wageAccountType.ForwardingWageAccountId = garrilixWageAccountType.ForwardingWageAccountId;
+                    wageAccountType.ForwardingWageAccountTypeId = garrilixWageAccountType.ForwardingWageAccountTypeId;
+                    wageAccountType.ForwardingWageAccountFactor = garrilixWageAccountType.ForwardingWageAccountFactor;
+                    wageAccountType.ForwardingUseFieldAsFactor = garrilixWageAccountType.ForwardingUseFieldAsFactor;
+                    wageAccountType.Special = garrilixWageAccountType.Special;
+                    wageAccountType.Valid = garrilixWageAccountType.Valid;
+                    wageAccountType.Visible = garrilixWageAccountType.Visible;
+                    await _dbService.UpdateDbEntry(wageAccountType);
                 }
             }
             catch (Exception ex)

@@ -50,25 +50,25 @@ namespace NortaTro.Services.Data
         {
             try
             {
-                int firstWageTypeKpusId = 0;
+                int firstWageTypeGarrilixId = 0;
 
                 // The setting holds a comma-separated list and only its first entry is used, e.g.
                 // "7,3,12" gives 7.
                 var ItemSetting = await _mobileProfileDataService.GetMobileSettingProfileSettingValue(SysMobileSettingEnum.WageTypeVisible);
                 if (!String.IsNullOrEmpty(ItemSetting))
-                    Int32.TryParse(ItemSetting.Split(',')[0], out firstWageTypeKpusId);
+                    Int32.TryParse(ItemSetting.Split(',')[0], out firstWageTypeGarrilixId);
 
-                if (firstWageTypeKpusId == 0)
+                if (firstWageTypeGarrilixId == 0)
                 {
                     // Without an ordering this takes whichever valid and visible row the query
                     // returns first, not the lowest Sort value.
                     var firstWageType = await _dbService.AttemptAndRetry(() => database.Table<WageType>().Where(i => i.Valid && i.Visible).FirstOrDefaultAsync(), 10);
                     if (firstWageType != null)
-                        firstWageTypeKpusId = firstWageType.GarrilixId;
+                        firstWageTypeGarrilixId = firstWageType.GarrilixId;
                 }
 
                 // 0 means no wage type was found in either the setting or the table.
-                return firstWageTypeKpusId;
+                return firstWageTypeGarrilixId;
             }
             catch (Exception ex)
             {

@@ -48,7 +48,7 @@ namespace NortaTro.Services.Navigation
         {
             _string2boolConverter = new StringToBoolConverter();
 
-            var kpluStaffId = App.garrilixStaffId;
+            var garrilixStaffId = App.garrilixStaffId;
             var clientId = App.clientId;
             var isLoggedIn = App.isLoggedIn;
             // The connector URL is null if "kplusconnectorurl" was never set.
@@ -63,14 +63,14 @@ namespace NortaTro.Services.Navigation
                         || clientId == 0
                         || string.IsNullOrEmpty(connectorUrl)
                         || ((bool)_string2boolConverter.Convert(isLoggedIn, null, null, null)
-                            && kpluStaffId == 0))
+                            && garrilixStaffId == 0))
                 {
                     //Wenn die Properties im Application.Current.Properties gelöscht wurden
                     //wird nochmals der Versuch unternommen die Infos aus dem File auszulesen
                     await this.LoadAppPropertiesFromFile();
                     // Values are read again because LoadAppPropertiesFromFile writes them back
                     // into App and Application.Current.Properties.
-                    kpluStaffId = App.garrilixStaffId;
+                    garrilixStaffId = App.garrilixStaffId;
                     clientId = App.clientId;
                     isLoggedIn = App.isLoggedIn;
                     connectorUrl = Application.Current.Properties.TryGetValue("kplusconnectorurl", out connectorUrlValue)
@@ -83,7 +83,7 @@ namespace NortaTro.Services.Navigation
             {
                 using (StreamWriter sw = new StreamWriter(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Log.log"), true))
                 {
-                    sw.WriteLine(DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss") + " - Navigation Service - Initialize Async - garrilixStaffId: " + kpluStaffId.ToString());
+                    sw.WriteLine(DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss") + " - Navigation Service - Initialize Async - kpluStaffId: " + garrilixStaffId.ToString());
                     sw.WriteLine(DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss") + " - Navigation Service - Initialize Async - clientId: " + clientId.ToString());
                     sw.WriteLine(DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss") + " - Navigation Service - Initialize Async - isLoggedIn: " + isLoggedIn);
                     sw.WriteLine(DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss") + " - Navigation Service - Initialize Async - connectorUrl: " + connectorUrl);
@@ -92,7 +92,7 @@ namespace NortaTro.Services.Navigation
 
             // The main page needs a staff id, a client id, a connector URL and isLoggedIn true;
             // it shows appointment notices as after a login.
-            if (kpluStaffId > 0 && clientId > 0 && !string.IsNullOrEmpty(connectorUrl)
+            if (garrilixStaffId > 0 && clientId > 0 && !string.IsNullOrEmpty(connectorUrl)
                 && (bool)_string2boolConverter.Convert(isLoggedIn, null, null, null))
             {
                 App.showAppointmentNotifications = true;

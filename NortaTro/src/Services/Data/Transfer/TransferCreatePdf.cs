@@ -364,8 +364,8 @@ namespace NortaTro.Services.Data.Transfer
 
                         if (!string.IsNullOrEmpty(documentReportUrl))
                         {
-                            int indxCnt = documentReportUrl.ToLower().IndexOf("content");
-                            string pdfUrlPath = transferResult.DocumentReportUrl.Substring(indxCnt, documentReportUrl.Length - indxCnt);
+                            int contentIndex = documentReportUrl.ToLower().IndexOf("content");
+                            string pdfUrlPath = transferResult.DocumentReportUrl.Substring(contentIndex, documentReportUrl.Length - contentIndex);
                             string baseAddress = _httpRequestService.GarrilixConnectorUrl;
                             pdfUrlPath = pdfUrlPath.Replace('\\', '/');
 

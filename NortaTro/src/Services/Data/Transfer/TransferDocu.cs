@@ -317,9 +317,9 @@ namespace NortaTro.Services.Data.Transfer
         {
             try
             {
-                var checklictAssigns = await _dbService.AttemptAndRetry(() =>
+                var checklistAssigns = await _dbService.AttemptAndRetry(() =>
                     database.Table<DocuChecklistAssign>().Where(i => i.DocuId == docuLocalId).ToListAsync(), 10);
-                foreach (var assign in checklictAssigns)
+                foreach (var assign in checklistAssigns)
                 {
                     assign.DocuGarrilixId = garrilixDocuId;
                     await _dbService.UpdateDbEntry(assign);
@@ -339,9 +339,9 @@ namespace NortaTro.Services.Data.Transfer
         {
             try
             {
-                var checklictAssigns = await _dbService.AttemptAndRetry(() =>
+                var popDocuAssigns = await _dbService.AttemptAndRetry(() =>
                     database.Table<ProofOfPerformanceDocuAssign>().Where(i => i.DocuLocalId == docuLocalId).ToListAsync(), 10);
-                foreach (var assign in checklictAssigns)
+                foreach (var assign in popDocuAssigns)
                 {
                     assign.DocuGarrilixId = garrilixId;
                     await _dbService.UpdateDbEntry(assign);
