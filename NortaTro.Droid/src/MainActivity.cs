@@ -276,7 +276,7 @@ namespace NortaTro.Droid
             try
             {
                 ICursor cursor = null;
-                string thePath = "";
+                string filePath = "";
                 cursor = ContentResolver.Query(contentURI, null, null, null, null);
                 cursor.MoveToFirst();
                 // The first lookup reads the data column straight from the given URI. If the
@@ -285,28 +285,28 @@ namespace NortaTro.Droid
                 int idx = cursor.GetColumnIndex(MediaStore.Images.ImageColumns.Data);
                 if (idx != -1)
                 {
-                    thePath = cursor.GetString(idx);
+                    filePath = cursor.GetString(idx);
                 }
                 else
                 {
-                    ICursor c2 = null;
+                    ICursor mediaStoreCursor = null;
                     string wholeID = DocumentsContract.GetDocumentId(contentURI);
                     // The document id has the form "type:id", for example "image:42", which gives
                     // "42".
                     string id = wholeID.Split(':')[1];
                     string[] column = { MediaStore.Images.Media.InterfaceConsts.Data };
-                    string sel = MediaStore.Images.Media.InterfaceConsts.Id + "=?";
+                    string selection = MediaStore.Images.Media.InterfaceConsts.Id + "=?";
                     const string MediaPath = "_data";
-                    c2 = ContentResolver.Query(MediaStore.Images.Media.InternalContentUri, column, sel, new string[] { id }, null);
+                    mediaStoreCursor = ContentResolver.Query(MediaStore.Images.Media.InternalContentUri, column, selection, new string[] { id }, null);
                     // Looks up the internal media store first and falls back to the external one
                     // when there is no match.
-                    if (c2.Count == 0)
-                        c2 = ContentResolver.Query(MediaStore.Images.Media.ExternalContentUri, column, sel, new string[] { id }, null);
-                    int columnIndex = c2.GetColumnIndexOrThrow(MediaPath);
-                    c2.MoveToFirst();
-                    thePath = c2.GetString(columnIndex);
+                    if (mediaStoreCursor.Count == 0)
+                        mediaStoreCursor = ContentResolver.Query(MediaStore.Images.Media.ExternalContentUri, column, selection, new string[] { id }, null);
+                    int columnIndex = mediaStoreCursor.GetColumnIndexOrThrow(MediaPath);
+                    mediaStoreCursor.MoveToFirst();
+                    filePath = mediaStoreCursor.GetString(columnIndex);
                 }
-                return thePath;
+                return filePath;
             }
             catch (Exception)
             {

@@ -919,19 +919,18 @@ namespace NortaTro.ViewModels
             IsBusy = true;
 
             int clientId = _clientId;
-            // Despite the local variable names, these hold the local and server docu ids. A
-            // download runs only when all three ids are positive, but the list is refreshed either
-            // way.
-            int orderId = _docuId;
-            int kplusorderId = _garrilixDocuId;
+            // A download runs only when all three ids are positive, but the list is refreshed
+            // either way.
+            int docuId = _docuId;
+            int garrilixDocuId = _garrilixDocuId;
 
             TransferResult transferResult = new TransferResult();
 
             if (IsConnected)
             {
-                if (clientId > 0 && orderId > 0 && kplusorderId > 0)
+                if (clientId > 0 && docuId > 0 && garrilixDocuId > 0)
                 {
-                    await _docuDataService.GetFilesFromServer(_docuId, kplusorderId);
+                    await _docuDataService.GetFilesFromServer(_docuId, garrilixDocuId);
 
                 }
 

@@ -69,7 +69,6 @@ namespace NortaTro.ViewModels
 
         private int clientId => _clientId;
         private static readonly System.Globalization.CultureInfo german = new System.Globalization.CultureInfo("de-DE");
-        private IMessageService cef => _messageService;
         #endregion
 
         #region SERVICES
@@ -603,7 +602,7 @@ namespace NortaTro.ViewModels
         public ICommand InlineAppointmentTapped => new Command<object>(async (e) => await ExecuteInlineAppointmentTapped(e));
         public ICommand CalendarTabViewDateChanged => new Command<object>((e) => PrepareCalendarAppointments());
         public ICommand EditAppointmentButtonClickedCommand => new Command(async () => { ClearOverlay(); await _navigationService.NavigateToAsync<EditAppointmentViewModel>(SelectedAppointmentListItem); });
-        public ICommand DeleteAppointmentButtonClickedCommand => new Command(async () => { if (await cef.ShowMessage("Löschen", "Termin löschen?", "Ja", "Nein")) { ClearOverlay(); await SaveAppointmentChange(_appointmentDataService.DeleteAppointmentAsync(SelectedAppointmentListItem.Id)); } });
+        public ICommand DeleteAppointmentButtonClickedCommand => new Command(async () => { if (await _messageService.ShowMessage("Löschen", "Termin löschen?", "Ja", "Nein")) { ClearOverlay(); await SaveAppointmentChange(_appointmentDataService.DeleteAppointmentAsync(SelectedAppointmentListItem.Id)); } });
         public ICommand SelectAppointmentStateButtonClicked => new Command(() => AppointmentStatePickerIsOpen = true);
         public ICommand SelectAppointmentStaffButtonClicked => new Command(() => AppointmentStaffPickerIsOpen = true);
 
@@ -1049,7 +1048,7 @@ namespace NortaTro.ViewModels
 
         private async Task ExecuteLogoutCommand()
         {
-            var logout = await cef.ShowMessage("Abmelden", "Wollen Sie sich wirklich abmelden?", "Ja", "Nein");
+            var logout = await _messageService.ShowMessage("Abmelden", "Wollen Sie sich wirklich abmelden?", "Ja", "Nein");
             if (logout)
             {
                 await Logout();

@@ -86,7 +86,7 @@ namespace NortaTro.ViewModels
                 var scannedStaff = await _staffDataService.GetStaffByRfidAsync(identifierByteArrayString);
                 if (scannedStaff == null)
                 {
-                    var shouldAssign = await cef.ShowMessage(
+                    var shouldAssign = await _messageService.ShowMessage(
                        "NFC-Tag entdeckt",
                        $"Unbekanntes Personal gescannt. Diesen Tag einem Personal zuweisen?",
                        "Personal zuweisen",

@@ -158,13 +158,13 @@ namespace NortaTro.ViewModels
             // Seconds are dropped, so 08:15:42 becomes 08:15.
             if (wage.TimeFrom == null && wage.TimeFromDate != null)
             {
-                var aux = Convert.ToDateTime(wage.TimeFromDate);
-                model.TimeFrom = new TimeSpan(aux.Hour, aux.Minute, 0);
+                var timeFromDate = Convert.ToDateTime(wage.TimeFromDate);
+                model.TimeFrom = new TimeSpan(timeFromDate.Hour, timeFromDate.Minute, 0);
             }
             if (wage.TimeTo == null && wage.TimeToDate != null)
             {
-                var aux = Convert.ToDateTime(wage.TimeToDate);
-                model.TimeTo = new TimeSpan(aux.Hour, aux.Minute, 0);
+                var timeToDate = Convert.ToDateTime(wage.TimeToDate);
+                model.TimeTo = new TimeSpan(timeToDate.Hour, timeToDate.Minute, 0);
             }
             model.CreateUserId = wage.CreateUserId;
             model.ModUserId = wage.ModUserId;
@@ -293,12 +293,12 @@ namespace NortaTro.ViewModels
 
                     // The local Id is looked up here; the log below records both Id and
                     // GarrilixId.
-                    var wageGarrilixId = wageToDelete.Id;
-                    var wageEntity = await _wageDataService.GetWageById(wageGarrilixId);
+                    var wageId = wageToDelete.Id;
+                    var wageEntity = await _wageDataService.GetWageById(wageId);
                     if (wageEntity != null)
                     {
                         // Nothing is changed unless the user confirms.
-                        var deleteWage = await cef.ShowMessage("Löschen", "Buchung löschen?", "Ja", "Nein");
+                        var deleteWage = await _messageService.ShowMessage("Löschen", "Buchung löschen?", "Ja", "Nein");
                         if (deleteWage)
                         {
                             wageEntity.Valid = false;
@@ -455,13 +455,13 @@ namespace NortaTro.ViewModels
             {
                 // Repeated spaces yield empty words. These match every row, because every string
                 // contains "".
-                var sources = SearchedAppointmentsText.ToLower().Split(' ');
-                var harga = AppointmentsSave;
-                foreach (var word in sources)
+                var searchWords = SearchedAppointmentsText.ToLower().Split(' ');
+                var filteredAppointments = AppointmentsSave;
+                foreach (var word in searchWords)
                 {
                     // Dates are matched against their current-culture text, so what a date search
                     // finds depends on the device's date format.
-                    harga = harga.Where(x => x.DateFrom.ToString().ToLower().Contains(word) ||
+                    filteredAppointments = filteredAppointments.Where(x => x.DateFrom.ToString().ToLower().Contains(word) ||
                                              x.DateTo.ToString().ToLower().Contains(word) ||
                                              (x.OrderName1 != null && x.OrderName1.ToString().ToLower().Contains(word)) ||
                                              (x.OrderNumber != null && x.OrderNumber.ToString().ToLower().Contains(word)) ||
@@ -473,7 +473,7 @@ namespace NortaTro.ViewModels
                                              (x.StateString != null && x.StateString.ToLower().Contains(word))
                     ).ToList();
                 }
-                Appointments = new ObservableCollection<AppointmentModel>(harga);
+                Appointments = new ObservableCollection<AppointmentModel>(filteredAppointments);
             }
             else if (SearchedAppointmentsText == string.Empty)
             {

@@ -46,12 +46,12 @@ namespace NortaTro.Views
                     BackgroundColor = Color.FromHex("#E1F1FA")
                 };
 
-                var title1 = new Label { FontSize = 10 };
+                var staffNameLabel = new Label { FontSize = 10 };
 
-                title1.SetBinding(Label.TextProperty, new Binding("StaffName", BindingMode.OneWay));
-                title1.HorizontalOptions = LayoutOptions.Start;
+                staffNameLabel.SetBinding(Label.TextProperty, new Binding("StaffName", BindingMode.OneWay));
+                staffNameLabel.HorizontalOptions = LayoutOptions.Start;
 
-                titleGrid.Children.Add(title1, 0, 0);
+                titleGrid.Children.Add(staffNameLabel, 0, 0);
 
                 var typeLabel = new Label
                 {
@@ -61,10 +61,10 @@ namespace NortaTro.Views
 
                 typeLabel.SetBinding(Label.TextProperty, new Binding("TypeString", BindingMode.OneWay));
 
-                var title22 = new Label { FontSize = 10 };
+                var stateLabel = new Label { FontSize = 10 };
 
-                title22.SetBinding(Label.TextProperty, new Binding("StateString", BindingMode.OneWay));
-                title22.HorizontalOptions = LayoutOptions.End;
+                stateLabel.SetBinding(Label.TextProperty, new Binding("StateString", BindingMode.OneWay));
+                stateLabel.HorizontalOptions = LayoutOptions.End;
 
                 // Type and state share one auto column as a horizontal stack, showing as "type -
                 // state"; the dash is always shown, even when both bindings are empty.
@@ -80,31 +80,31 @@ namespace NortaTro.Views
                             Text = "-",
                             HorizontalOptions = LayoutOptions.End
                         },
-                        title22
+                        stateLabel
                     }
                 }, 1, 0);
 
                 grid.Children.Add(titleGrid, 0, 0);
 
-                var title2 = new Label { FontSize = 14, TextColor = Color.Black, FontAttributes = FontAttributes.Bold };
+                var subjectLabel = new Label { FontSize = 14, TextColor = Color.Black, FontAttributes = FontAttributes.Bold };
 
-                title2.SetBinding(Label.TextProperty, new Binding("Subject", BindingMode.OneWay));
+                subjectLabel.SetBinding(Label.TextProperty, new Binding("Subject", BindingMode.OneWay));
 
-                var title33 = new Label { FontSize = 12, TextColor = Color.Black };
+                var dateLabel = new Label { FontSize = 12, TextColor = Color.Black };
 
-                title33.SetBinding(Label.TextProperty, new Binding("DateString", BindingMode.OneWay));
+                dateLabel.SetBinding(Label.TextProperty, new Binding("DateString", BindingMode.OneWay));
 
-                var title44 = new Label { FontSize = 10, TextColor = Color.Black };
+                var orderNumberLabel = new Label { FontSize = 10, TextColor = Color.Black };
 
-                title44.SetBinding(Label.TextProperty, new Binding("OrderNumber", BindingMode.OneWay));
+                orderNumberLabel.SetBinding(Label.TextProperty, new Binding("OrderNumber", BindingMode.OneWay));
 
-                var text5 = new Label { FontSize = 10, TextColor = Color.Black };
+                var orderNameLabel = new Label { FontSize = 10, TextColor = Color.Black };
 
-                text5.SetBinding(Label.TextProperty, new Binding("OrderName1", BindingMode.OneWay));
+                orderNameLabel.SetBinding(Label.TextProperty, new Binding("OrderName1", BindingMode.OneWay));
 
-                var title555 = new Label { FontSize = 10, TextColor = Color.Black };
+                var deliveryAddressLabel = new Label { FontSize = 10, TextColor = Color.Black };
 
-                title555.SetBinding(Label.TextProperty, new Binding("OrderAddressDeliveryTextLine", BindingMode.OneWay));
+                deliveryAddressLabel.SetBinding(Label.TextProperty, new Binding("OrderAddressDeliveryTextLine", BindingMode.OneWay));
 
                 // FillAndExpand lets the details stack take the star row, so the separator stays
                 // at the bottom of the card.
@@ -114,18 +114,18 @@ namespace NortaTro.Views
                     BackgroundColor = Color.FromHex("#E1F1FA"),
                     Children =
                     {
-                        title2,
-                        title33,
+                        subjectLabel,
+                        dateLabel,
                         new StackLayout
                         {
                             Orientation = StackOrientation.Horizontal,
                             Children =
                             {
-                                title44,
-                                text5
+                                orderNumberLabel,
+                                orderNameLabel
                             }
                         },
-                        title555
+                        deliveryAddressLabel
                     }
                 }, 0, 1);
 
