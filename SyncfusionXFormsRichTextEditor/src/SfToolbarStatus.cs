@@ -156,9 +156,9 @@ namespace Syncfusion.XForms.RichTextEditor
                 // Alpha is a 0–1 fraction scaled to 0–255 with invariant-culture parsing, so
                 // "rgba(255, 0, 0, 0.5)" gives round(127.5) = 128 and the result "FF000080".
                 int alpha = (int)Math.Round(double.Parse(rgbaParts[3], CultureInfo.InvariantCulture) * 255);
-                System.Drawing.Color ab = System.Drawing.Color.FromArgb(alpha, rgbaValues[0], rgbaValues[1], rgbaValues[2]);
+                System.Drawing.Color parsedColor = System.Drawing.Color.FromArgb(alpha, rgbaValues[0], rgbaValues[1], rgbaValues[2]);
                 // Alpha is appended after the color channels, not put in front.
-                return ab.R.ToString("X2") + ab.G.ToString("X2") + ab.B.ToString("X2")+ ab.A.ToString("X2");
+                return parsedColor.R.ToString("X2") + parsedColor.G.ToString("X2") + parsedColor.B.ToString("X2")+ parsedColor.A.ToString("X2");
 
             }
             else if (color != null && color.Contains("rgb"))
@@ -168,9 +168,9 @@ namespace Syncfusion.XForms.RichTextEditor
                 color = color.Replace("(", string.Empty);
                 color = color.Replace(")", string.Empty);
                 int[] rgbaValues = color.Split(new char[] { ',' }).Select(item => int.Parse(item)).ToArray();
-                System.Drawing.Color ab = System.Drawing.Color.FromArgb(rgbaValues[0], rgbaValues[1], rgbaValues[2]);
+                System.Drawing.Color parsedColor = System.Drawing.Color.FromArgb(rgbaValues[0], rgbaValues[1], rgbaValues[2]);
                 
-                string hexString = ab.R.ToString("X2") + ab.G.ToString("X2") + ab.B.ToString("X2");
+                string hexString = parsedColor.R.ToString("X2") + parsedColor.G.ToString("X2") + parsedColor.B.ToString("X2");
                 // rgb(51,51,51) maps to an empty string, the same as having no color set.
                 return hexString == "333333" ? string.Empty : hexString;
             }

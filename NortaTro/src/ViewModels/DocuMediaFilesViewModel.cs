@@ -734,11 +734,11 @@ namespace NortaTro.ViewModels
             }
         }
 
-        async Task OnImageTappedAsync(object par)
+        async Task OnImageTappedAsync(object eventArgs)
         {
-            var evtArgs = (Syncfusion.ListView.XForms.ItemTappedEventArgs)par;
+            var tappedArgs = (Syncfusion.ListView.XForms.ItemTappedEventArgs)eventArgs;
 
-            DocuFileModel docuFile = (DocuFileModel)evtArgs.ItemData;
+            DocuFileModel docuFile = (DocuFileModel)tappedArgs.ItemData;
             List<string> choices = new List<string>();
 
             choices.Add("Extern öffnen");

@@ -705,13 +705,13 @@ namespace NortaTro.ViewModels
         /// </summary>
         public void ExecuteRecipientsEntryUnfocusedCommand(object e)
         {
-          var it = (Syncfusion.SfAutoComplete.XForms.SfAutoComplete)((FocusEventArgs)e).VisualElement;
-          if (!string.IsNullOrEmpty(it.Text))
+          var autoComplete = (Syncfusion.SfAutoComplete.XForms.SfAutoComplete)((FocusEventArgs)e).VisualElement;
+          if (!string.IsNullOrEmpty(autoComplete.Text))
           {
-            var recArr = it.Text.Split(';').ToList();
-            foreach (var r in recArr)
+            var typedAddresses = autoComplete.Text.Split(';').ToList();
+            foreach (var typedAddress in typedAddresses)
             {
-              var validMail = r;
+              var validMail = typedAddress;
               validMail = validMail.Replace("ä", "ae");
               validMail = validMail.Replace("ö", "oe");
               validMail = validMail.Replace("ü", "ue");
@@ -721,7 +721,7 @@ namespace NortaTro.ViewModels
               {
                 // The control's StyleId decides whether the address goes to To or CC. Addresses
                 // already present are not added twice.
-                if (it.StyleId == "EmailRecipientsAutoComplete")
+                if (autoComplete.StyleId == "EmailRecipientsAutoComplete")
                 {
                   if (!EmailRecipients.Select(i => i.Value).ToList().Contains(validMail))
                   {
@@ -731,7 +731,7 @@ namespace NortaTro.ViewModels
                     });
                   }
                 }
-                if (it.StyleId == "EmailRecipientsCCAutoComplete")
+                if (autoComplete.StyleId == "EmailRecipientsCCAutoComplete")
                 {
                   if (!EmailRecipientsCC.Select(i => i.Value).ToList().Contains(validMail))
                   {

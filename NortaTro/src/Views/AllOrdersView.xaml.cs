@@ -12,7 +12,7 @@ namespace NortaTro.Views
         MainViewModel viewModel;
         MainView mainView;
 
-        public AllOrdersView(MainViewModel mainViewModel, MainView mainView1)
+        public AllOrdersView(MainViewModel mainViewModel, MainView mainView)
         {
             InitializeComponent();
             listView.ItemTemplate = new DataTemplate(LoadDataTemplate);
@@ -25,7 +25,7 @@ namespace NortaTro.Views
             }
             
             viewModel = mainViewModel;
-            this.mainView = mainView1;
+            this.mainView = mainView;
         }
 
         private void OrderFilterText_Focused(object sender, FocusEventArgs e)

@@ -450,16 +450,16 @@ namespace NortaTro.Views
 
         private async void editPhoto_Clicked(object sender, EventArgs e)
         {
-            var test = (sender as Button).CommandParameter;
+            var docuFileId = (sender as Button).CommandParameter;
 
-            await viewModel.EditImage(test);
+            await viewModel.EditImage(docuFileId);
         }
 
         private async void editText_Clicked(object sender, EventArgs e)
         {
-            var test = (sender as Button).CommandParameter;
+            var docuFileId = (sender as Button).CommandParameter;
 
-            await viewModel.EditText(test);
+            await viewModel.EditText(docuFileId);
         }
 
         /// <summary>

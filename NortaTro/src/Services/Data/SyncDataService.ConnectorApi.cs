@@ -64,9 +64,9 @@ namespace NortaTro.Services.Data
 
                             if (typeModel is DeliveryNoteModel)
                             {
-                                var cls = JsonConvert.DeserializeObject<List<DeliveryNoteModel>>(json);
+                                var deliveryNotes = JsonConvert.DeserializeObject<List<DeliveryNoteModel>>(json);
                                 posCount = 0;
-                                foreach (var item in cls)
+                                foreach (var item in deliveryNotes)
                                 {
                                     await SyncAddObject(item);
                                     posCount += item.Positions.Count;
@@ -78,14 +78,14 @@ namespace NortaTro.Services.Data
                                     }
                                 }
 
-                                await _dialogService.ShowAlertAsync("Lieferscheine: " + cls.Count.ToString() + "\nPositionen: " + posCount.ToString(), "Elemente empfangen", "OK");
+                                await _dialogService.ShowAlertAsync("Lieferscheine: " + deliveryNotes.Count.ToString() + "\nPositionen: " + posCount.ToString(), "Elemente empfangen", "OK");
                             }
                             else if (typeModel is ProofOfPerformanceModel)
                             {
-                                var cls = JsonConvert.DeserializeObject<List<ProofOfPerformanceModel>>(json);
+                                var proofsOfPerformance = JsonConvert.DeserializeObject<List<ProofOfPerformanceModel>>(json);
                                 posCount = 0;
                                 int assignCount = 0;
-                                foreach (var item in cls)
+                                foreach (var item in proofsOfPerformance)
                                 {
                                     posCount += item.Positions.Count;
                                     assignCount += item.ChecklistAssigns.Count;
@@ -99,7 +99,7 @@ namespace NortaTro.Services.Data
                                         await SyncAddObject(a);
                                     }
                                 }
-                                await _dialogService.ShowAlertAsync("Regieberichte: " + cls.Count.ToString() + "\nPositionen: " + posCount.ToString() + "\nZusatzinfos: " + assignCount.ToString(), "Elemente empfangen", "OK");
+                                await _dialogService.ShowAlertAsync("Regieberichte: " + proofsOfPerformance.Count.ToString() + "\nPositionen: " + posCount.ToString() + "\nZusatzinfos: " + assignCount.ToString(), "Elemente empfangen", "OK");
                             }
                             singleResult.Success = true;
                         }
@@ -126,9 +126,9 @@ namespace NortaTro.Services.Data
 
             try
             {
-                SyncModel sm = new SyncModel();
-                sm.ClientId = clientId;
-                sm.DatabaseSchema = xml;
+                SyncModel syncRequest = new SyncModel();
+                syncRequest.ClientId = clientId;
+                syncRequest.DatabaseSchema = xml;
 
                 
 
@@ -148,8 +148,8 @@ namespace NortaTro.Services.Data
 
                         string url = string.Format("/api/Sync");
 
-                        var a = JsonConvert.SerializeObject(sm);
-                        var content = new ByteArrayContent(Encoding.UTF8.GetBytes(a));
+                        var requestJson = JsonConvert.SerializeObject(syncRequest);
+                        var content = new ByteArrayContent(Encoding.UTF8.GetBytes(requestJson));
                         content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
 
@@ -157,18 +157,18 @@ namespace NortaTro.Services.Data
 
                         if (response.StatusCode == System.Net.HttpStatusCode.OK)
                         {
-                            string ret = await response.Content.ReadAsStringAsync();
-                            SyncModel r = JsonConvert.DeserializeObject<SyncModel>(ret);
+                            string responseJson = await response.Content.ReadAsStringAsync();
+                            SyncModel syncResponse = JsonConvert.DeserializeObject<SyncModel>(responseJson);
 
-                            if (string.IsNullOrEmpty(r.ErrorMessage))
+                            if (string.IsNullOrEmpty(syncResponse.ErrorMessage))
                             {
 
-                                singleResult.SyncModel = r;
+                                singleResult.SyncModel = syncResponse;
                                 singleResult.Success = true;
                             }
                             else
                             {
-                                singleResult.ErrorString = r.ErrorMessage;
+                                singleResult.ErrorString = syncResponse.ErrorMessage;
                                 singleResult.Success = false;
                             }
 

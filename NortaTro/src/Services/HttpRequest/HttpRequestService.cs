@@ -89,11 +89,11 @@ namespace NortaTro.Services.HttpRequest
                 {
                     httpClient.BaseAddress = new Uri(GarrilixConnectorUrl);
 
-                    string at = await GetAccessToken();
+                    string accessToken = await GetAccessToken();
 
-                    if (!String.IsNullOrEmpty(at))
+                    if (!String.IsNullOrEmpty(accessToken))
                     {
-                        httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", at);
+                        httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
 
                         // Set before the request because this is a process-wide setting that also
                         // affects every other connection.
@@ -105,8 +105,8 @@ namespace NortaTro.Services.HttpRequest
                         if (response.StatusCode == System.Net.HttpStatusCode.OK)
                         {
                             // Id vom Garrilix Backend bekommen
-                            string val = await response.Content.ReadAsStringAsync();
-                            T resultData = JsonConvert.DeserializeObject<T>(val);
+                            string responseJson = await response.Content.ReadAsStringAsync();
+                            T resultData = JsonConvert.DeserializeObject<T>(responseJson);
 
                             // Reconciles the two ids the server may echo back, e.g. Id 0 and
                             // GarrilixId 42 gives 42; the type and local id take no part.
@@ -259,10 +259,10 @@ namespace NortaTro.Services.HttpRequest
                     var response = await httpClient.PostAsync(baseAddress + "/Token", form);
                     if (response.StatusCode == System.Net.HttpStatusCode.OK)
                     {
-                        string val = await response.Content.ReadAsStringAsync();
+                        string responseJson = await response.Content.ReadAsStringAsync();
                         // On OK the server's JSON is returned as is, so ErrorMessage is whatever
                         // it carries, usually null.
-                        return JsonConvert.DeserializeObject<TokenResult>(val);
+                        return JsonConvert.DeserializeObject<TokenResult>(responseJson);
                     }
                     else
                     {
@@ -293,19 +293,19 @@ namespace NortaTro.Services.HttpRequest
                 {
                     httpClient.BaseAddress = new Uri(GarrilixConnectorUrl);
 
-                    string at = await GetAccessToken();
+                    string accessToken = await GetAccessToken();
 
-                    if (!string.IsNullOrEmpty(at))
+                    if (!string.IsNullOrEmpty(accessToken))
                     {
-                        httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", at);
+                        httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
 
                         // Relative urls resolve against GarrilixConnectorUrl, so a base without a
                         // trailing slash drops its last path segment.
                         var response = await httpClient.GetAsync(url);
                         if (response.StatusCode == System.Net.HttpStatusCode.OK)
                         {
-                            string val = await response.Content.ReadAsStringAsync();
-                            return JsonConvert.DeserializeObject<T>(val);
+                            string responseJson = await response.Content.ReadAsStringAsync();
+                            return JsonConvert.DeserializeObject<T>(responseJson);
                         }
                         else
                         {
