@@ -80,7 +80,7 @@ namespace NortaTro.Models
         {
             // The downloaded Id is stored as GarrilixId. A missing team leader becomes 0. Members,
             // ForeignId and the audit fields are not carried over.
-            var _Entity = new Data.Entities.Team()
+            var entity = new Data.Entities.Team()
             {
                 GarrilixId = this.Id,
                 ClientId = this.ClientId,
@@ -93,7 +93,7 @@ namespace NortaTro.Models
                 Visible = this.Visible
             };
 
-            return _Entity;
+            return entity;
         }
     }
 }

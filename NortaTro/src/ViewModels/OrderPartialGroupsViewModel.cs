@@ -99,12 +99,12 @@ namespace NortaTro.ViewModels
                 // rebinds before the items are added one by one.
                 this.OrderPartialGroups = new ObservableCollection<OrderPartialGroupModel>();
 
-                var _articleDataService = ViewModelLocator.Resolve<ArticleDataService>();
+                var articleDataService = ViewModelLocator.Resolve<ArticleDataService>();
                 foreach (var entity in orderPartialGroupEntities)
                 {
                     // Each entity is converted and awaited in turn, so the list keeps the order
                     // the data service returns and grows while the page is showing.
-                    this.OrderPartialGroups.Add(await new OrderPartialGroupModel().ConvertFromEntity(entity, _orderPartialGroupDataService, _articleDataService));
+                    this.OrderPartialGroups.Add(await new OrderPartialGroupModel().ConvertFromEntity(entity, _orderPartialGroupDataService, articleDataService));
                 }
             }
             IsBusy = false;

@@ -281,9 +281,9 @@ namespace NortaTro.Views
                 }
                 catch (Exception e)
                 {
-                    var _log = ViewModelLocator.Resolve<LogService>();
-                    if (_log != null)
-                        await _log.WriteLogAsync(e, "C:\\TFS_Projects\\GarrilixMobilApp\\NortaTro\\Views\\MainView.xaml.cs", "OnAppearing");
+                    var log = ViewModelLocator.Resolve<LogService>();
+                    if (log != null)
+                        await log.WriteLogAsync(e, "C:\\TFS_Projects\\GarrilixMobilApp\\NortaTro\\Views\\MainView.xaml.cs", "OnAppearing");
                 }
                 // This runs whether or not the reload threw, so the loading state is always
                 // released.

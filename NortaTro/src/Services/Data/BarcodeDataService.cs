@@ -34,11 +34,11 @@ namespace NortaTro.Services.Data
 
 			try
 			{
-                string _garrilixConnectorUrl = _httpRequestService.GarrilixConnectorUrl;
+                string connectorUrl = _httpRequestService.GarrilixConnectorUrl;
 				var httpClientHandler = new HttpClientHandler();
 				using (HttpClient httpClient = new HttpClient(httpClientHandler))
 				{
-					httpClient.BaseAddress = new Uri(_garrilixConnectorUrl);
+					httpClient.BaseAddress = new Uri(connectorUrl);
 
 					var accessToken = await _httpRequestService.GetAccessToken();
 

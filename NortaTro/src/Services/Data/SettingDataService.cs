@@ -256,8 +256,8 @@ namespace NortaTro.Services.Data
             {
                 // FileInfo does not check that the file exists; a missing file throws when it is
                 // opened during the upload, and that is logged here.
-                FileInfo _fileInfo = new FileInfo(backupPath);
-                var response = await PostBackupFile(companyNumber, _fileInfo, backupPath);
+                FileInfo fileInfo = new FileInfo(backupPath);
+                var response = await PostBackupFile(companyNumber, fileInfo, backupPath);
                 if (response.Success == true)
                 {
                     result.Success = true;
@@ -294,11 +294,11 @@ namespace NortaTro.Services.Data
                 string accessToken = await _httpRequestService.GetAccessToken();
                 // A new client is created for each upload and disposed at the end; if an exception
                 // is thrown, the dispose call is skipped.
-                HttpClient _httpClient = new HttpClient();
-                _httpClient.BaseAddress = new Uri(BaseAddress);
-                _httpClient.DefaultRequestHeaders.Accept.Clear();
-                _httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+                HttpClient httpClient = new HttpClient();
+                httpClient.BaseAddress = new Uri(BaseAddress);
+                httpClient.DefaultRequestHeaders.Accept.Clear();
+                httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
 
                 MultipartFormDataContent formData = new MultipartFormDataContent();
                 FileInfo file = fileInfo;
@@ -312,7 +312,7 @@ namespace NortaTro.Services.Data
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 // The relative URL combines with BaseAddress; a leading slash replaces any path
                 // already in BaseAddress.
-                HttpResponseMessage response = await _httpClient.PostAsync(webApiUrl, formData);
+                HttpResponseMessage response = await httpClient.PostAsync(webApiUrl, formData);
 
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
@@ -337,7 +337,7 @@ namespace NortaTro.Services.Data
                     // the HTTP status code name.
                     uploadResult.ErrorMessage = "Dateiübertragung nicht erfolgreich \n" + response.StatusCode.ToString();
                 }
-                _httpClient.Dispose();
+                httpClient.Dispose();
             }
             catch (Exception ex)
             {

@@ -330,10 +330,10 @@ namespace NortaTro.Services.Data
                             // order is not stored locally.
                             syncReturnResult.OrdersModified = true;
 
-                            int _garrilixId = 0;
-                            if (int.TryParse(record.Id, out _garrilixId))
+                            int garrilixId = 0;
+                            if (int.TryParse(record.Id, out garrilixId))
                             {
-                                var order = await _dbService.GetItemByGarrilixIdAsync<Order>(_garrilixId);
+                                var order = await _dbService.GetItemByGarrilixIdAsync<Order>(garrilixId);
                                 if (order != null)
                                 {
                                     // When DeleteRecordsByOrderId returns false, the loop moves on

@@ -75,8 +75,8 @@ namespace NortaTro.Services.HttpRequest
         {
             // Success stays false on every path except an OK response, including an empty token
             // and any thrown exception.
-            TransferResult _result = new TransferResult();
-            _result.Success = false;
+            TransferResult result = new TransferResult();
+            result.Success = false;
             try
             {
                 // The server addresses records by GarrilixId, so the local Id is swapped out before
@@ -110,19 +110,19 @@ namespace NortaTro.Services.HttpRequest
 
                             // Reconciles the two ids the server may echo back, e.g. Id 0 and
                             // GarrilixId 42 gives 42; the type and local id take no part.
-                            _result.GarrilixId = GetConnectorSpecificGarrilixId(typeof(T), saveLocalId, resultData.Id, resultData.GarrilixId);
-                            _result.Success = true;
-                            _result.GarrilixDocumentNumber = resultData.DocumentNumber;
+                            result.GarrilixId = GetConnectorSpecificGarrilixId(typeof(T), saveLocalId, resultData.Id, resultData.GarrilixId);
+                            result.Success = true;
+                            result.GarrilixDocumentNumber = resultData.DocumentNumber;
                         }
                         else
                         {
                             await LogService.WriteLogAsync("PostData api: " + api, $"Statuscode: {response.StatusCode}", LogLevel.Error);
-                            _result.ErrorString = "Übertragung nicht erfolgreich \n" + response.StatusCode.ToString();
+                            result.ErrorString = "Übertragung nicht erfolgreich \n" + response.StatusCode.ToString();
                             // The body is only extra detail for the message, so a failure reading
                             // it must not hide the status code already recorded.
                             try
                             {
-                                _result.ErrorString = _result.ErrorString + "\n" + await response.Content.ReadAsStringAsync();
+                                result.ErrorString = result.ErrorString + "\n" + await response.Content.ReadAsStringAsync();
                             }
                             catch {; }
                         }
@@ -138,7 +138,7 @@ namespace NortaTro.Services.HttpRequest
             {
                 await LogService.WriteLogAsync(ex);
             }
-            return _result;
+            return result;
         }
 
         private int GetConnectorSpecificGarrilixId(Type type, int saveLocalId, int newId, int garrilixId)
@@ -235,7 +235,7 @@ namespace NortaTro.Services.HttpRequest
 
         private async Task<TokenResult> GetTokenResultAsync(string url, string userName, string password)
         {
-            TokenResult _result = new TokenResult();
+            TokenResult result = new TokenResult();
 
             try
             {
@@ -266,7 +266,7 @@ namespace NortaTro.Services.HttpRequest
                     }
                     else
                     {
-                        _result.ErrorMessage = response.StatusCode.ToString();
+                        result.ErrorMessage = response.StatusCode.ToString();
                     }
                 }
             }
@@ -275,9 +275,9 @@ namespace NortaTro.Services.HttpRequest
                 await LogService.WriteLogAsync(ex);
                 // Folds the inner exception into the message so the caller's error check sees a
                 // non-empty text.
-                _result.ErrorMessage = ex.Message + "\n" + ex.InnerException?.ToString();
+                result.ErrorMessage = ex.Message + "\n" + ex.InnerException?.ToString();
             }
-            return _result;
+            return result;
         }
 
         /// <summary>

@@ -16,8 +16,8 @@ namespace NortaTro.Services.Location
         public async Task<object> GetUserLocation()
         {
             Xamarin.Essentials.Location currentLocation = null;
-            var _logService = ViewModelLocator.Resolve<LogService>();
-            var _dialogService = ViewModelLocator.Resolve<IDialogService>();
+            var logService = ViewModelLocator.Resolve<LogService>();
+            var dialogService = ViewModelLocator.Resolve<IDialogService>();
             try
             {
                 // Waits at most 5 seconds for a high-accuracy fix.
@@ -25,16 +25,16 @@ namespace NortaTro.Services.Location
 
                 if (currentLocation != null)
                 {
-                    await _logService.WriteLogAsync("Location found", $"lat: {currentLocation.Latitude} / long: {currentLocation.Longitude} / accuracy: {currentLocation.Accuracy}m / {currentLocation.Timestamp.LocalDateTime.ToString("dd.MM.yyyy HH:mm:ss")}");
+                    await logService.WriteLogAsync("Location found", $"lat: {currentLocation.Latitude} / long: {currentLocation.Longitude} / accuracy: {currentLocation.Accuracy}m / {currentLocation.Timestamp.LocalDateTime.ToString("dd.MM.yyyy HH:mm:ss")}");
                     // Mock locations are logged but still returned.
                     if (currentLocation.IsFromMockProvider)
                     {
-                        await _logService.WriteLogAsync("Location found", $"Location IsFromMockProvider = true");
+                        await logService.WriteLogAsync("Location found", $"Location IsFromMockProvider = true");
                     }
                 }
                 else
                 {
-                    await _logService.WriteLogAsync("Location not found");
+                    await logService.WriteLogAsync("Location not found");
                 }
 
                 return currentLocation;
@@ -42,27 +42,27 @@ namespace NortaTro.Services.Location
             catch (FeatureNotSupportedException fnsEx)
             {
                 // Handle not supported on device exception
-                await _logService.WriteLogAsync(fnsEx);
+                await logService.WriteLogAsync(fnsEx);
                 return currentLocation;
             }
             catch (FeatureNotEnabledException fneEx)
             {
-                await _dialogService.ShowAlertAsync("Bitte aktivieren Sie die Ortungsdienste in den Einstellungen Ihres Geräts.", "Ortungsdienste deaktiviert", "OK");
+                await dialogService.ShowAlertAsync("Bitte aktivieren Sie die Ortungsdienste in den Einstellungen Ihres Geräts.", "Ortungsdienste deaktiviert", "OK");
                 // Handle not enabled on device exception
-                await _logService.WriteLogAsync(fneEx);
+                await logService.WriteLogAsync(fneEx);
                 return fneEx;
             }
             catch (PermissionException pEx)
             {
-                await _dialogService.ShowAlertAsync("Bitte erlauben Sie die Garrilix mobil Zugriff auf die Ortungsdienste in den Einstellungen Ihres Geräts.", "Zugriff verweigert", "OK");
+                await dialogService.ShowAlertAsync("Bitte erlauben Sie die Garrilix mobil Zugriff auf die Ortungsdienste in den Einstellungen Ihres Geräts.", "Zugriff verweigert", "OK");
                 // Handle permission exception
-                await _logService.WriteLogAsync(pEx);
+                await logService.WriteLogAsync(pEx);
                 return pEx;
             }
             catch (Exception ex)
             {
                 // Unable to get location
-                await _logService.WriteLogAsync(ex);
+                await logService.WriteLogAsync(ex);
                 return currentLocation;
             }
         }

@@ -307,7 +307,7 @@ namespace NortaTro.Services.Data.Transfer
                         }
                     }
 
-                    string _localDocumentFilePath = string.Empty;
+                    string localDocumentFilePath = string.Empty;
 
                     if (order == null)
                     {
@@ -319,9 +319,9 @@ namespace NortaTro.Services.Data.Transfer
                         await _logService.WriteLogAsync("Auftrag konnte nicht geladen werden: " + model.OrderGarrilixId, "");
                     }
 
-                    _localDocumentFilePath = ReportHelper.GetLocalReportFilePath(model.DocumentNumber, order?.DocumentNumber, type);
+                    localDocumentFilePath = ReportHelper.GetLocalReportFilePath(model.DocumentNumber, order?.DocumentNumber, type);
 
-                    string localSignatureFileName = Path.Combine(_localDocumentFilePath, model.SignatureFilePath);
+                    string localSignatureFileName = Path.Combine(localDocumentFilePath, model.SignatureFilePath);
 
                     FileUploadResult signatureResult = null;
 
@@ -375,9 +375,9 @@ namespace NortaTro.Services.Data.Transfer
 
                             string path = ReportHelper.GetFullReportPath(model.DocumentNumber, order?.DocumentNumber, type, docu, order);
                           
-                            if (!Directory.Exists(_localDocumentFilePath))
+                            if (!Directory.Exists(localDocumentFilePath))
                             {
-                                Directory.CreateDirectory(_localDocumentFilePath);
+                                Directory.CreateDirectory(localDocumentFilePath);
                             }
                           
                             using (Stream pdfStream = DownloadPdfStream(result.PdfUrl))
