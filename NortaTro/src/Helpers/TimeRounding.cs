@@ -82,7 +82,7 @@ namespace NortaTro.Helpers
 
                     // Math.Round rounds midpoints to even. With a 10-minute step, minute 5 gives
                     // 0.5, which becomes 0; minute 15 gives 1.5, which becomes 2, so 20.
-                    tempMinutes = RoundMinutes(Convert.ToInt32(orgTime.Minute), settingRoundingToMinutes);
+                    tempMinutes = RoundMinutes(orgTime.Minute, settingRoundingToMinutes);
 
                     var tempHours = 0;
 
@@ -90,7 +90,7 @@ namespace NortaTro.Helpers
                     // step, 9:53 gives 53/15 = 3.53, which becomes 4, so 60 and then 10:00.
                     if (tempMinutes == 60)
                     {
-                        tempHours = Convert.ToInt32(orgTime.Hour + 1);
+                        tempHours = orgTime.Hour + 1;
                         tempMinutes = 0;
                     }
                     else

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Collections.ObjectModel;
 using NortaTro.Converters;
+using NortaTro.Enums;
 
 namespace NortaTro.Models
 {
@@ -121,15 +122,15 @@ namespace NortaTro.Models
             // Buchungen
             if ((bool)String2boolConverter.Convert(App.LicenseWage, null, null, null))
             {
-                filterCollection.Add(new FilterItem { Id = 1, Name = "Buchungen" });
+                filterCollection.Add(new FilterItem { Id = (int)RecentlyUsedItemType.Wage, Name = "Buchungen" });
             }
 
             // Dokumentationen
             if ((bool)String2boolConverter.Convert(App.LicenseDocumentation, null, null, null))
             {
                 // A documentation license enables both documentations and files.
-                filterCollection.Add(new FilterItem { Id = 4, Name = "Dokumentationen" });
-                filterCollection.Add(new FilterItem { Id = 6, Name = "Dateien" });
+                filterCollection.Add(new FilterItem { Id = (int)RecentlyUsedItemType.Documentation, Name = "Dokumentationen" });
+                filterCollection.Add(new FilterItem { Id = (int)RecentlyUsedItemType.DocuFile, Name = "Dateien" });
             }
 
             
@@ -137,25 +138,25 @@ namespace NortaTro.Models
             // Lieferscheine
             if ((bool)String2boolConverter.Convert(App.LicenseDeliveryNote, null, null, null))
             {
-                filterCollection.Add(new FilterItem { Id = 2, Name = "Lieferscheine" });
+                filterCollection.Add(new FilterItem { Id = (int)RecentlyUsedItemType.DeliveryNote, Name = "Lieferscheine" });
             }
 
             // Regieberichte
             if ((bool)String2boolConverter.Convert(App.LicenseProofOfPerformance, null, null, null))
             {
-                filterCollection.Add(new FilterItem { Id = 3, Name = "Regieberichte" });
+                filterCollection.Add(new FilterItem { Id = (int)RecentlyUsedItemType.ProofOfPerformance, Name = "Regieberichte" });
             }
 
             // Termine
             if ((bool)String2boolConverter.Convert(App.LicenseAppointments, null, null, null))
             {
-                filterCollection.Add(new FilterItem { Id = 5, Name = "Termine" });
+                filterCollection.Add(new FilterItem { Id = (int)RecentlyUsedItemType.Appointment, Name = "Termine" });
             }
             
             // Auftragsabschnitte
             if ((bool)String2boolConverter.Convert(App.LicenseOrderPartialGroups, null, null, null))
             {
-                filterCollection.Add(new FilterItem { Id = 7, Name = "Abschnitte" });
+                filterCollection.Add(new FilterItem { Id = (int)RecentlyUsedItemType.OrderPartialGroup, Name = "Abschnitte" });
             }
 
             // With exactly one licensed type, "Alle" would show the same items as that type, so it

@@ -131,7 +131,7 @@ namespace NortaTro.Models
                     // Adds the time of day from TimeFrom to Date by subtracting today's ticks,
                     // e.g. Date 05.03 plus "07:30" gives 05.03 07:30. Date must not be null here
                     // or the cast throws.
-                    timeFromDate = new DateTime(((DateTime)Date).Ticks + Convert.ToDateTime((string)TimeFrom).Ticks - DateTime.Today.Ticks);
+                    timeFromDate = new DateTime(((DateTime)Date).Ticks + Convert.ToDateTime(TimeFrom).Ticks - DateTime.Today.Ticks);
                 }
 
                 DateTime? timeToDate = null;
@@ -140,8 +140,8 @@ namespace NortaTro.Models
                     // Like TimeFrom, the time of day from TimeTo is added to Date; without Date it
                     // is parsed on its own, so its date part is today.
                     timeToDate = Date != null
-                        ? new DateTime(((DateTime)Date).Ticks + Convert.ToDateTime((string)TimeTo).Ticks - DateTime.Today.Ticks)
-                        : Convert.ToDateTime((string)TimeTo);
+                        ? new DateTime(((DateTime)Date).Ticks + Convert.ToDateTime(TimeTo).Ticks - DateTime.Today.Ticks)
+                        : Convert.ToDateTime(TimeTo);
                 }
 
                 // The server Id becomes GarrilixId; order name, number and subject are taken from

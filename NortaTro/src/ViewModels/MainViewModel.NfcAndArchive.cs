@@ -88,7 +88,7 @@ namespace NortaTro.ViewModels
                 {
                     var shouldAssign = await _messageService.ShowMessage(
                        "NFC-Tag entdeckt",
-                       $"Unbekanntes Personal gescannt. Diesen Tag einem Personal zuweisen?",
+                       "Unbekanntes Personal gescannt. Diesen Tag einem Personal zuweisen?",
                        "Personal zuweisen",
                        "Abbrechen");
 

@@ -139,7 +139,7 @@ namespace NortaTro.ViewModels
                         // state is neither 1 nor 3.
                         wageCanBeEdited =  model.Date >= minDateToEdit && 
                         string.IsNullOrEmpty(staffDay?.ProofedIcon) &&
-                        settingEditWages && (wageOrder.State != 1 && wageOrder.State != 3);
+                        settingEditWages && (wageOrder.State != (int)OrderState.Completed && wageOrder.State != (int)OrderState.Canceled);
                     }
                     else
                     {
@@ -158,12 +158,12 @@ namespace NortaTro.ViewModels
             // Seconds are dropped, so 08:15:42 becomes 08:15.
             if (wage.TimeFrom == null && wage.TimeFromDate != null)
             {
-                var timeFromDate = Convert.ToDateTime(wage.TimeFromDate);
+                var timeFromDate = wage.TimeFromDate.Value;
                 model.TimeFrom = new TimeSpan(timeFromDate.Hour, timeFromDate.Minute, 0);
             }
             if (wage.TimeTo == null && wage.TimeToDate != null)
             {
-                var timeToDate = Convert.ToDateTime(wage.TimeToDate);
+                var timeToDate = wage.TimeToDate.Value;
                 model.TimeTo = new TimeSpan(timeToDate.Hour, timeToDate.Minute, 0);
             }
             model.CreateUserId = wage.CreateUserId;
@@ -241,8 +241,8 @@ namespace NortaTro.ViewModels
                 }
                 else
                 {
-                    if ((wageOrder.State == 1 && !settingAllowBookingOnCompletedOrders) ||
-                    wageOrder.State == 3)
+                    if ((wageOrder.State == (int)OrderState.Completed && !settingAllowBookingOnCompletedOrders) ||
+                    wageOrder.State == (int)OrderState.Canceled)
                     {
                         await _dialogService.ShowAlertAsync($"Auftrag {wageOrder.DocumentNumber} ist bereits abgeschlossen und kann nicht mehr verändert werden", "Auftrag abgeschlossen", "OK");
                     }
@@ -282,8 +282,8 @@ namespace NortaTro.ViewModels
 
                         // Like the edit path, state 3 always blocks and state 1 blocks unless
                         // booking on completed orders is allowed.
-                        if ((wageOrder.State == 1 && !settingAllowBookingOnCompletedOrders) ||
-                        wageOrder.State == 3)
+                        if ((wageOrder.State == (int)OrderState.Completed && !settingAllowBookingOnCompletedOrders) ||
+                        wageOrder.State == (int)OrderState.Canceled)
                         {
                             await _dialogService.ShowAlertAsync($"Auftrag {wageOrder.DocumentNumber} ist bereits abgeschlossen und kann nicht mehr verändert werden", "Auftrag abgeschlossen", "OK");
                             return;

@@ -113,7 +113,7 @@ namespace NortaTro.ViewModels
                     OrderNumber = orderToStart.DocumentNumber,
                     OrderSubject = orderToStart.Subject,
                     GarrilixOrderId = orderToStart.GarrilixId,
-                    TimeFrom = new TimeSpan(Convert.ToInt32(DateTime.Now.Hour), Convert.ToInt32(DateTime.Now.Minute), 0),
+                    TimeFrom = new TimeSpan(DateTime.Now.Hour, DateTime.Now.Minute, 0),
                     TimeFromDate = DateTime.Now.AddSeconds(-DateTime.Now.Second),
                     Valid = true,
                     Visible = true,
@@ -147,8 +147,8 @@ namespace NortaTro.ViewModels
                 DateTime? roundedTimeFrom = TimeRounding.CheckRounding(wage.TimeFrom, RoundingOrigin.TimeFrom, _logService);
                 if (roundedTimeFrom != null)
                 {
-                    DateTime roundedTime = Convert.ToDateTime(roundedTimeFrom);
-                    wage.TimeFrom = new TimeSpan(Convert.ToInt32(roundedTime.Hour), Convert.ToInt32(roundedTime.Minute), 0);
+                    DateTime roundedTime = roundedTimeFrom.Value;
+                    wage.TimeFrom = new TimeSpan(roundedTime.Hour, roundedTime.Minute, 0);
                     // The date part is rebuilt from wage.Date, which is today, so the rounded time
                     // always falls on the booking day. For example, 09:41 rounded to 09:45 gives
                     // today 09:45.
@@ -170,7 +170,7 @@ namespace NortaTro.ViewModels
                 // The appointment is marked as started only after the wage was actually inserted.
                 if (wageId > 0 && IsWageOnAppointment)
                 {
-                    Appointment localAppointment = await _appointmentDataService.GetAppointmentByLocalIdAsync(Convert.ToInt32(SelectedAppointmentListItem.Id));
+                    Appointment localAppointment = await _appointmentDataService.GetAppointmentByLocalIdAsync(SelectedAppointmentListItem.Id);
                     if (AppointmentStates.Count > 0)
                     {
                         // StateType 1 is taken as the started state. When no such state is
@@ -321,7 +321,7 @@ namespace NortaTro.ViewModels
                 if (openBookingRecords.Any() && openBookingRecords.ToList().Count > 0)
                 {
                     DateTime tmpTime = DateTime.Now;
-                    TimeSpan timeTo = new TimeSpan(Convert.ToInt32(tmpTime.Hour), Convert.ToInt32(tmpTime.Minute), 0);
+                    TimeSpan timeTo = new TimeSpan(tmpTime.Hour, tmpTime.Minute, 0);
                     // Seconds are cut using a second call to DateTime.Now; across a second
                     // boundary this can leave one second on timeToDate.
                     DateTime timeToDate = tmpTime.AddSeconds(-DateTime.Now.Second);
@@ -339,8 +339,8 @@ namespace NortaTro.ViewModels
                     DateTime? roundedTimeTo = TimeRounding.CheckRounding(lastOpenBooking.TimeTo, RoundingOrigin.TimeTo, _logService, lastOpenBooking.TimeFrom);
                     if (roundedTimeTo != null)
                     {
-                        DateTime roundedTime = Convert.ToDateTime(roundedTimeTo);
-                        lastOpenBooking.TimeTo = new TimeSpan(Convert.ToInt32(roundedTime.Hour), Convert.ToInt32(roundedTime.Minute), 0);
+                        DateTime roundedTime = roundedTimeTo.Value;
+                        lastOpenBooking.TimeTo = new TimeSpan(roundedTime.Hour, roundedTime.Minute, 0);
                         lastOpenBooking.TimeToDate = Convert.ToDateTime(lastOpenBooking.Date).AddHours(roundedTime.Hour).AddMinutes(roundedTime.Minute);
                     }
 
@@ -562,7 +562,7 @@ namespace NortaTro.ViewModels
 
                                     // The recent-orders list is updated for the logged-in user,
                                     // even when booking for a selected member.
-                                    await _orderDataService.UpdateRecentOrders(_garrilixStaffId, Convert.ToInt32(orderToResume.GarrilixId), "Wage");
+                                    await _orderDataService.UpdateRecentOrders(_garrilixStaffId, orderToResume.GarrilixId, "Wage");
 
                                     await LoadWages();
                                     StartPause = null;

@@ -679,8 +679,8 @@ namespace NortaTro.ViewModels
             {
               if (NewEmail.BaseDocumentType == BaseDocumentType.DeliveryNote)
               {
-                // Delivery notes return to the material record screen with parameter 1.
-                await _navigationService.NavigateToAsync<MaterialRecordViewModel>(1);
+                // Delivery notes return to the material record screen with the Back parameter.
+                await _navigationService.NavigateToAsync<MaterialRecordViewModel>((int)NavigationParameterEnum.Back);
               }
               else if (NewEmail.BaseDocumentType == BaseDocumentType.ProofOfPerformance)
               {

@@ -866,7 +866,7 @@ namespace NortaTro.ViewModels
             {
                 return $"Der {CalendarSelectedDate:dd.MM.yyyy} ist bereits geprüft, Buchungen sind nicht mehr möglich.";
             }
-            if (SelectedOrderModel != null && (SelectedOrderModel.State == 1 || SelectedOrderModel.State == 3))
+            if (SelectedOrderModel != null && (SelectedOrderModel.State == (int)OrderState.Completed || SelectedOrderModel.State == (int)OrderState.Canceled))
             {
                 return $"Auftrag {SelectedOrderModel.DocumentNumber} ist bereits abgeschlossen und kann nicht mehr verändert werden";
             }

@@ -48,7 +48,7 @@ namespace NortaTro.Services.Data
 					{
 						httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
 
-						var url = string.Format($"/api/BarcodeSearch");
+						var url = "/api/BarcodeSearch";
 
 						var jsonString = JsonConvert.SerializeObject(model);
 

@@ -65,7 +65,6 @@ namespace NortaTro.Services.Data
                             if (typeModel is DeliveryNoteModel)
                             {
                                 var deliveryNotes = JsonConvert.DeserializeObject<List<DeliveryNoteModel>>(json);
-                                posCount = 0;
                                 foreach (var item in deliveryNotes)
                                 {
                                     await SyncAddObject(item);
@@ -83,7 +82,6 @@ namespace NortaTro.Services.Data
                             else if (typeModel is ProofOfPerformanceModel)
                             {
                                 var proofsOfPerformance = JsonConvert.DeserializeObject<List<ProofOfPerformanceModel>>(json);
-                                posCount = 0;
                                 int assignCount = 0;
                                 foreach (var item in proofsOfPerformance)
                                 {
@@ -121,8 +119,7 @@ namespace NortaTro.Services.Data
             TransferResult singleResult = new TransferResult();
             singleResult.Success = false;
 
-            int clientId = 0;
-            clientId = System.Convert.ToInt32(App.clientId);
+            int clientId = App.clientId;
 
             try
             {
@@ -146,7 +143,7 @@ namespace NortaTro.Services.Data
                     {
                         http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
 
-                        string url = string.Format("/api/Sync");
+                        string url = "/api/Sync";
 
                         var requestJson = JsonConvert.SerializeObject(syncRequest);
                         var content = new ByteArrayContent(Encoding.UTF8.GetBytes(requestJson));

@@ -58,7 +58,7 @@ namespace NortaTro.Services.Data
                             {
                                 // Staff changes can affect the signed-in user, so their record is
                                 // read again and checked against the stored login password.
-                                var garrilixStaffId = Convert.ToInt32(App.garrilixStaffId);
+                                var garrilixStaffId = App.garrilixStaffId;
                                 var staff = await _staffDataService.GetStaffByGarrilixIdAsync(garrilixStaffId);
                                 if (staff != null)
                                 {

@@ -104,7 +104,7 @@ namespace NortaTro.Services.Data
                 if(staff != null)
                 {
                     if (staff.WageTypeDefault != null)
-                        return (int)staff.WageTypeDefault;
+                        return staff.WageTypeDefault;
                 }
 
                 var appSettingValue = await _mobileProfileDataService.GetMobileSettingProfileSettingValue(SysMobileSettingEnum.WageTypeDefault);

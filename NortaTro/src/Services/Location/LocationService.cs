@@ -29,7 +29,7 @@ namespace NortaTro.Services.Location
                     // Mock locations are logged but still returned.
                     if (currentLocation.IsFromMockProvider)
                     {
-                        await logService.WriteLogAsync("Location found", $"Location IsFromMockProvider = true");
+                        await logService.WriteLogAsync("Location found", "Location IsFromMockProvider = true");
                     }
                 }
                 else

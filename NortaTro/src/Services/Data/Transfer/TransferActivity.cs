@@ -46,7 +46,6 @@ namespace NortaTro.Services.Data.Transfer
                     // the in-memory entity, and the local Id is restored before it is saved.
                     activityEntity.Id = 0; //Neu anlegen
 
-                    var xResult = new TransferResult();
                     // ActivityTime is built from the time of day of the creation date and time.
                     var activity = new ActivityModel { ActivityDate = activityEntity.ActivityDate, ActivityTime = (activityEntity.CreatedLocal == null ? DateTime.Now.TimeOfDay : ((DateTime)activityEntity.CreatedLocal).TimeOfDay)
                       , ActivityTypeId = activityEntity.ActivityTypeId, BaseDocumentId = activityEntity.BaseDocumentId, BaseDocumentType = activityEntity.BaseDocumentType
@@ -55,7 +54,7 @@ namespace NortaTro.Services.Data.Transfer
                       , Subject = activityEntity.Subject, Type = activityEntity.Type, Valid = activityEntity.Valid, Visible = activityEntity.Visible
                     };
 
-                    xResult = await PostGarrilixActivity(activity);
+                    var xResult = await PostGarrilixActivity(activity);
                     transferResult.ErrorString = xResult.ErrorString;
                     if (xResult.Success)
                     {
@@ -67,10 +66,10 @@ namespace NortaTro.Services.Data.Transfer
                             // The local row is stored with the server id before the queue entry is
                             // deleted, so a failure between the two steps leaves the item queued.
                             activityEntity.Id = activityId;
-                            await ActivitySetGarrilixId(activityEntity, (int)xResult.GarrilixId);
+                            await ActivitySetGarrilixId(activityEntity, xResult.GarrilixId);
                             await _transferStackDataService.DeleteTransferStackItem(item);
                             transferResult.Success = true;
-                            transferResult.GarrilixId = (int)xResult.GarrilixId;
+                            transferResult.GarrilixId = xResult.GarrilixId;
                             
                         }
                         else

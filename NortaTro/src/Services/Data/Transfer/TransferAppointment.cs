@@ -46,8 +46,7 @@ namespace NortaTro.Services.Data.Transfer
                        , ModUserId = App.garrilixStaffId
                     };
 
-                    TransferResult xResult = new TransferResult();
-                    xResult = await _httpRequestService.PostData(appointmentModel, "/api/Appointments");
+                    TransferResult xResult = await _httpRequestService.PostData(appointmentModel, "/api/Appointments");
                     transferResult.ErrorString = xResult.ErrorString;
                     if (xResult.Success)
                     {
@@ -58,7 +57,7 @@ namespace NortaTro.Services.Data.Transfer
                         {
                             // The server id and the sync time are saved locally before the queue
                             // entry is removed.
-                            await AppointmentSetGarrilixId(appointment, (int)xResult.GarrilixId);
+                            await AppointmentSetGarrilixId(appointment, xResult.GarrilixId);
                             await _transferStackDataService.DeleteTransferStackItem(item);
                             transferResult.Success = true;
                         }
@@ -123,8 +122,7 @@ namespace NortaTro.Services.Data.Transfer
                     // row already holds the new staff id.
                     appointmentStaffAssignModel.OldGarrilixStaffId = item.GarrilixStaffId;
 
-                    TransferResult xResult = new TransferResult();
-                    xResult = await _httpRequestService.PostData(appointmentStaffAssignModel, "/api/AppointmentStaffAssign");
+                    TransferResult xResult = await _httpRequestService.PostData(appointmentStaffAssignModel, "/api/AppointmentStaffAssign");
                     transferResult.ErrorString = xResult.ErrorString;
                     if (xResult.Success)
                     {

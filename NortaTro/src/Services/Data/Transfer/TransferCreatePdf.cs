@@ -464,7 +464,7 @@ namespace NortaTro.Services.Data.Transfer
 
                 FileInfo file = fileInfo;
 
-                string apiUrl = $"/api/FileUpload";
+                string apiUrl = "/api/FileUpload";
                
                 string fileParameterName;
 
@@ -579,7 +579,7 @@ namespace NortaTro.Services.Data.Transfer
                     {
                         httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
 
-                        string apiUrl = string.Format("/api/apireport");
+                        string apiUrl = "/api/apireport";
 
                         string connectorObj = JsonConvert.SerializeObject(model);
 

@@ -82,8 +82,7 @@ namespace NortaTro.Services.Data.Transfer
 
                     deliveryNote.Created = DateTime.Now;
                     deliveryNote.ModTime = DateTime.Now;
-                    TransferResult xResult = new TransferResult();
-                    xResult = await _httpRequestService.PostData<DeliveryNoteModel>(deliveryNote, "/api/DeliveryNotes/PostDeliveryNote");
+                    TransferResult xResult = await _httpRequestService.PostData<DeliveryNoteModel>(deliveryNote, "/api/DeliveryNotes/PostDeliveryNote");
                     transferResult.ErrorString = xResult.ErrorString;
                     // Success needs all three: the Success flag, a positive server id and no error
                     // text. In any other case the queue item stays and only the failure is logged,
@@ -93,7 +92,7 @@ namespace NortaTro.Services.Data.Transfer
                         await DeliveryNoteSetGarrilixIdAndDocumentNumber(deliveryNoteEntity, xResult.GarrilixId, xResult.GarrilixDocumentNumber);
                         // The last argument tells SetStaffLocationGarrilixRecordId what kind of
                         // record it is: 2 for a delivery note header, 3 for a delivery note line.
-                        await _locationTrackingService.SetStaffLocationGarrilixRecordId(saveId, xResult.GarrilixId, 2);
+                        await _locationTrackingService.SetStaffLocationGarrilixRecordId(saveId, xResult.GarrilixId, (int)StaffLocationType.DeliveryNote);
                         await _activityDataService.ActivitySetBaseDocumentGarrilixId(BaseDocumentType.DeliveryNote, saveId, xResult.GarrilixId);
                         // The queue item is removed only after the server id and the links are
                         // stored locally. If an earlier step throws, the catch below leaves the
@@ -168,8 +167,7 @@ namespace NortaTro.Services.Data.Transfer
 
                     deliveryNotePosModel.Created = DateTime.Now;
                     deliveryNotePosModel.ModTime = DateTime.Now;
-                    TransferResult xResult = new TransferResult();
-                    xResult = await _httpRequestService.PostData<DeliveryNotePositionModel>(deliveryNotePosModel, "/api/DeliveryNotes/PostDeliveryNotePosition");
+                    TransferResult xResult = await _httpRequestService.PostData<DeliveryNotePositionModel>(deliveryNotePosModel, "/api/DeliveryNotes/PostDeliveryNotePosition");
                     transferResult.ErrorString = xResult.ErrorString;
                     if (xResult.Success && xResult.GarrilixId > 0 && string.IsNullOrEmpty(xResult.ErrorString))
                     {

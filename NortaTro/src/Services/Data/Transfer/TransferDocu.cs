@@ -558,7 +558,7 @@ namespace NortaTro.Services.Data.Transfer
                     docuFileModel.GarrilixId = docuFile.GarrilixId;
                     docuFileModel.DocuId = docuFile.DocuId;
                     docuFileModel.GarrilixDocuId = docuFile.GarrilixDocuId;
-                    docuFileModel.GarrilixStaffId = Convert.ToInt32(App.garrilixStaffId);
+                    docuFileModel.GarrilixStaffId = App.garrilixStaffId;
                     docuFileModel.Subject = docuFile.Subject;
                     docuFileModel.FileName = docuFile.GarrilixFileName;
                     docuFileModel.Type = docuFile.Type;

@@ -40,10 +40,9 @@ namespace NortaTro.Services.Data.Transfer
                     // The local ID is kept here because it is also passed to the activity record
                     // after the upload.
                     int saveId = email.Id;
-                    TransferResult xResult = new TransferResult();
                     EmailModel e = PrepareEmailModel(email);
                     e.Id = saveId;
-                    xResult = await _httpRequestService.PostData<EmailModel>(e, "/api/Email");
+                    TransferResult xResult = await _httpRequestService.PostData<EmailModel>(e, "/api/Email");
                     transferResult.ErrorString = xResult.ErrorString;
                     // All three conditions must hold, because a zero ID would leave nothing to
                     // link the local row to.

@@ -45,8 +45,7 @@ namespace NortaTro.Services.Data.Transfer
                     }
                     // Used only in the error log entry.
                     int saveId = groupModel.Id;
-                    TransferResult xResult = new TransferResult();
-                    xResult = await _httpRequestService.PostData<OrderPartialGroupModel>(groupModel, "/api/DocumentOrderPartialGroups");
+                    TransferResult xResult = await _httpRequestService.PostData<OrderPartialGroupModel>(groupModel, "/api/DocumentOrderPartialGroups");
                     transferResult.ErrorString = xResult.ErrorString;
                     if (xResult.Success && xResult.GarrilixId > 0 && string.IsNullOrEmpty(xResult.ErrorString))
                     {
@@ -117,8 +116,7 @@ namespace NortaTro.Services.Data.Transfer
                     posModel.GroupId = posModel.GroupGarrilixId;
 
                     int saveId = posModel.Id;
-                    TransferResult xResult = new TransferResult();
-                    xResult = await _httpRequestService.PostData<OrderPartialGroupPositionModel>(posModel, "/api/DocumentOrderPartialGroupPositions");
+                    TransferResult xResult = await _httpRequestService.PostData<OrderPartialGroupPositionModel>(posModel, "/api/DocumentOrderPartialGroupPositions");
                     transferResult.ErrorString = xResult.ErrorString;
                     if (xResult.Success && xResult.GarrilixId > 0 && string.IsNullOrEmpty(xResult.ErrorString))
                     {

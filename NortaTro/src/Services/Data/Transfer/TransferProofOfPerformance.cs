@@ -74,9 +74,8 @@ namespace NortaTro.Services.Data.Transfer
                     proofOfPerformance.Created = DateTime.Now;
                     proofOfPerformance.ModTime = DateTime.Now;
 
-                    var xResult = new TransferResult();
 
-                    xResult = await _httpRequestService.PostData(proofOfPerformance,
+                    var xResult = await _httpRequestService.PostData(proofOfPerformance,
                                 "/api/ProofOfPerformance/PostProofOfPerformance");
 
                     result.ErrorString = xResult.ErrorString;
@@ -98,7 +97,7 @@ namespace NortaTro.Services.Data.Transfer
 
                         // Mode 4 marks staff locations recorded for a header; positions use 5 and
                         // checklist answers use 6.
-                        await _locationTrackingService.SetStaffLocationGarrilixRecordId(saveId, xResult.GarrilixId, 4);
+                        await _locationTrackingService.SetStaffLocationGarrilixRecordId(saveId, xResult.GarrilixId, (int)StaffLocationType.ProofOfPerformance);
 
                         await ProofOfPerformanceDocuChecklistAssignSetPoPGarrilixId(saveId, xResult.GarrilixId);
 
@@ -384,9 +383,8 @@ namespace NortaTro.Services.Data.Transfer
                     proofOfPerformancePosModel.Created = DateTime.Now;
                     proofOfPerformancePosModel.ModTime = DateTime.Now;
 
-                    var xResult = new TransferResult();
 
-                    xResult = await _httpRequestService.PostData(proofOfPerformancePosModel,
+                    var xResult = await _httpRequestService.PostData(proofOfPerformancePosModel,
                                 "/api/ProofOfPerformance/PostProofOfPerformancePosition");
 
                     result.ErrorString = xResult.ErrorString;
@@ -550,9 +548,8 @@ namespace NortaTro.Services.Data.Transfer
                 {
                     var saveId = proofOfPerformanceChecklistAssignModel.Id;
 
-                    var xResult = new TransferResult();
 
-                    xResult = await _httpRequestService.PostData(proofOfPerformanceChecklistAssignModel,
+                    var xResult = await _httpRequestService.PostData(proofOfPerformanceChecklistAssignModel,
                                 "/api/ProofOfPerformance/PostProofOfPerformanceChecklistAssign");
 
                     result.ErrorString = xResult.ErrorString;

@@ -50,9 +50,8 @@ namespace NortaTro.Services.Data.Transfer
                     // Valid is always sent as true, whatever the local record holds.
                     staffModel.Valid = true;
 
-                    TransferResult xResult = new TransferResult();
 
-                    xResult = await _httpRequestService.PostData(staffModel, "/api/Staffs");
+                    TransferResult xResult = await _httpRequestService.PostData(staffModel, "/api/Staffs");
 
                     result.ErrorString = xResult.ErrorString;
                     // No positive server id is required here and none is stored locally; success

@@ -33,11 +33,10 @@ public class TransferStaffLocation : BaseDataService
                 // The entity's Id is zeroed before the model is built, so the posted model carries
                 // Id 0 and the server assigns its own id.
                 staffLocationEntity.Id = 0;
-                var xResult = new TransferResult();
                 var staffLocation = this.PrepareStaffLocationModel(staffLocationEntity);
                 // The row itself keeps its local id, so the update and the delete below find it.
                 staffLocationEntity.Id = saveId;
-                xResult = await this._httpRequestService.PostData(staffLocation, "/api/StaffLocation");
+                var xResult = await this._httpRequestService.PostData(staffLocation, "/api/StaffLocation");
                 transferResult.ErrorString = xResult.ErrorString;
                 // A positive server id is required as well, because the local row is deleted right
                 // after and the id could not be recovered.
