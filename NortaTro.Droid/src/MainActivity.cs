@@ -275,9 +275,8 @@ namespace NortaTro.Droid
         {
             try
             {
-                ICursor cursor = null;
                 string filePath = "";
-                cursor = ContentResolver.Query(contentURI, null, null, null, null);
+                ICursor cursor = ContentResolver.Query(contentURI, null, null, null, null);
                 cursor.MoveToFirst();
                 // The first lookup reads the data column straight from the given URI. If the
                 // provider has no such column, GetColumnIndex returns -1 and the document-id
@@ -289,7 +288,6 @@ namespace NortaTro.Droid
                 }
                 else
                 {
-                    ICursor mediaStoreCursor = null;
                     string wholeID = DocumentsContract.GetDocumentId(contentURI);
                     // The document id has the form "type:id", for example "image:42", which gives
                     // "42".
@@ -297,7 +295,7 @@ namespace NortaTro.Droid
                     string[] column = { MediaStore.Images.Media.InterfaceConsts.Data };
                     string selection = MediaStore.Images.Media.InterfaceConsts.Id + "=?";
                     const string MediaPath = "_data";
-                    mediaStoreCursor = ContentResolver.Query(MediaStore.Images.Media.InternalContentUri, column, selection, new string[] { id }, null);
+                    ICursor mediaStoreCursor = ContentResolver.Query(MediaStore.Images.Media.InternalContentUri, column, selection, new string[] { id }, null);
                     // Looks up the internal media store first and falls back to the external one
                     // when there is no match.
                     if (mediaStoreCursor.Count == 0)

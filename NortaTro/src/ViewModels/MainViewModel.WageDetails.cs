@@ -463,10 +463,10 @@ namespace NortaTro.ViewModels
                     // finds depends on the device's date format.
                     filteredAppointments = filteredAppointments.Where(x => x.DateFrom.ToString().ToLower().Contains(word) ||
                                              x.DateTo.ToString().ToLower().Contains(word) ||
-                                             (x.OrderName1 != null && x.OrderName1.ToString().ToLower().Contains(word)) ||
-                                             (x.OrderNumber != null && x.OrderNumber.ToString().ToLower().Contains(word)) ||
-                                             (x.OrderSubject != null && x.OrderSubject.ToString().ToLower().Contains(word)) ||
-                                             (x.Street != null && x.Street.ToString().ToLower().Contains(word)) ||
+                                             (x.OrderName1 != null && x.OrderName1.ToLower().Contains(word)) ||
+                                             (x.OrderNumber != null && x.OrderNumber.ToLower().Contains(word)) ||
+                                             (x.OrderSubject != null && x.OrderSubject.ToLower().Contains(word)) ||
+                                             (x.Street != null && x.Street.ToLower().Contains(word)) ||
                                              (x.Subject != null && x.Subject.ToLower().Contains(word)) ||
                                              (x.Info != null && x.Info.ToLower().Contains(word)) ||
                                              (x.StaffName != null && x.StaffName.ToLower().Contains(word)) ||

@@ -734,7 +734,7 @@ namespace NortaTro.ViewModels
                     {
                         // Each word narrows the result of the previous word, so all words must
                         // match (AND), though each word may match a different field.
-                        proofsOfPerformance = proofsOfPerformance.Where(x => (x.DocumentNumber != null && x.DocumentNumber.ToString().ToLower().Contains(word)) ||
+                        proofsOfPerformance = proofsOfPerformance.Where(x => (x.DocumentNumber != null && x.DocumentNumber.ToLower().Contains(word)) ||
                                                                              (x.Name1 != null && x.Name1.ToLower().Contains(word)) ||
                                                                              (x.Name2 != null && x.Name2.ToLower().Contains(word)) ||
                                                                              (x.Name3 != null && x.Name3.ToLower().Contains(word)) ||
@@ -956,8 +956,8 @@ namespace NortaTro.ViewModels
                 {
                     // Matches Value or Info case-insensitively as one substring. The text is not
                     // split into words here, unlike the report search.
-                    var comObjectsList = MailContacts.Where(x => (x.Value != null && x.Value.ToString().ToLower().Contains(SearchedMailContactsText.ToLower())) ||
-                                                                 (!string.IsNullOrEmpty(x.Info) && x.Info.ToString().ToLower().Contains(SearchedMailContactsText.ToLower()))
+                    var comObjectsList = MailContacts.Where(x => (x.Value != null && x.Value.ToLower().Contains(SearchedMailContactsText.ToLower())) ||
+                                                                 (!string.IsNullOrEmpty(x.Info) && x.Info.ToLower().Contains(SearchedMailContactsText.ToLower()))
                                                                  );
                     var comObjects = new ObservableCollection<AddressComObjectModel>();
                     foreach (var comObject in comObjectsList)
@@ -976,9 +976,9 @@ namespace NortaTro.ViewModels
                     }
                 }
             }
-            catch (Exception ex4)
+            catch (Exception ex)
             {
-                await _logService.WriteLogAsync(ex4);
+                await _logService.WriteLogAsync(ex);
             }
         }
         #endregion

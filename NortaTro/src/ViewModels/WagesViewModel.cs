@@ -61,8 +61,7 @@ namespace NortaTro.ViewModels
                 // When no list is set, each read returns a new empty collection that is not
                 // stored. Items added to that returned collection are lost, and bindings receive a
                 // different instance on every read.
-                var allOrdersVar = _allOrders;
-                if (allOrdersVar == null)
+                if (_allOrders == null)
                 {
                     // The returned empty collection lets list bindings show nothing instead of
                     // failing on null.
@@ -70,7 +69,7 @@ namespace NortaTro.ViewModels
                 }
                 else
                 {
-                    return allOrdersVar;
+                    return _allOrders;
                 }
             }
             set
@@ -1017,9 +1016,7 @@ namespace NortaTro.ViewModels
         {
             get
             {
-                var calendarSelectedDateVar = _calendarSelectedDate;
-
-                return calendarSelectedDateVar;
+                return _calendarSelectedDate;
             }
             set
             {

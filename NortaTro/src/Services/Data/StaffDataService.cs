@@ -270,12 +270,11 @@ namespace NortaTro.Services.Data
 
             try
             {
-                var httpClientUrl = garrilixConnectorUrl;
                 HttpClientHandler clientHandler = new HttpClientHandler();
                 // Passing true means disposing the client also disposes clientHandler.
                 using (HttpClient httpClient = new HttpClient(clientHandler, true))
                 {
-                    httpClient.BaseAddress = new Uri(httpClientUrl);
+                    httpClient.BaseAddress = new Uri(garrilixConnectorUrl);
                     var accessToken = await _httpRequestService.GetAccessToken();
 
                     // The request is only sent when a non-empty token was obtained; otherwise the

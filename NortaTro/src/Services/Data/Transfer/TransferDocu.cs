@@ -457,14 +457,13 @@ namespace NortaTro.Services.Data.Transfer
 
                 using var form = new MultipartFormDataContent();
 
-                var fileGereral = fileInfo;
                 const string url = "/api/DocuFileUpload";
                 // Special characters are removed the same way as in the caller's fallback name, so
                 // both name forms match.
-                var fileName = StringHelper.RemoveSpecialCharacters(fileGereral.Name);
+                var fileName = StringHelper.RemoveSpecialCharacters(fileInfo.Name);
                 var fileParam = clientId + "_" + garrilixOrderId + "_" + garrilixDocuId + "_" + fileName;
 
-                form.Add(new StreamContent(fileGereral.OpenRead()), "FileParam", fileParam);
+                form.Add(new StreamContent(fileInfo.OpenRead()), "FileParam", fileParam);
                 // This sets the allowed TLS versions process-wide for ServicePointManager, not
                 // just for this client.
                 System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
