@@ -447,299 +447,308 @@ namespace NortaTro.Services.Data
                 foreach (var item in syncList)
                 {
                     itemCount++;
-                    var tblName = item.Tablename;
-                    var data = item.Data;
+                    try
+                    {
+                        var tblName = item.Tablename;
+                        var data = item.Data;
 
 
-                    // Delete entries and entries without data are skipped entirely. Deletes are
-                    // handled elsewhere, and every case below needs data to deserialize.
-                    if (item.Type == "Delete" || data == null)
-                    {
-                        continue;
-                    }
-                    else if (item.Type != "Update" && item.Type != "New" && data.Contains("<Id>") && data.Contains("</Id>"))
-                    {
+                        // Delete entries and entries without data are skipped entirely. Deletes are
+                        // handled elsewhere, and every case below needs data to deserialize.
+                        if (item.Type == "Delete" || data == null)
+                        {
+                            continue;
+                        }
+                        else if (item.Type != "Update" && item.Type != "New" && data.Contains("<Id>") && data.Contains("</Id>"))
+                        {
                       
-                            var from = data.IndexOf("<Id>", StringComparison.InvariantCulture);
-                            var to = data.IndexOf("</Id>", StringComparison.InvariantCulture);
+                                var from = data.IndexOf("<Id>", StringComparison.InvariantCulture);
+                                var to = data.IndexOf("</Id>", StringComparison.InvariantCulture);
 
-                            // Moves past the four characters of "<Id>". For data
-                            // "<Data><Id>17</Id></Data>", from = 6 + 4 = 10 and to = 12, so recId
-                            // is "17". Only the first <Id> tag is read.
-                            from = from + 4;
+                                // Moves past the four characters of "<Id>". For data
+                                // "<Data><Id>17</Id></Data>", from = 6 + 4 = 10 and to = 12, so recId
+                                // is "17". Only the first <Id> tag is read.
+                                from = from + 4;
 
-                            string recId = data.Substring(from, to - from);
+                                string recId = data.Substring(from, to - from);
 
-                            // A separate Microsoft.Data.Sqlite connection is used just for this
-                            // count, apart from the sqlite-net "database" connection. The using
-                            // block closes it for each item.
-                            using (var db = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={App.DbPath}"))
-                            {
-
-                                db.Open();
-
-                                Microsoft.Data.Sqlite.SqliteCommand selectCommand = db.CreateCommand();
-                                // The table name is quoted as an identifier with embedded double
-                                // quotes doubled, so a name from the sync list cannot end the
-                                // quoted name early. Only the record id goes in as a parameter,
-                                // because SQLite cannot bind a table name.
-                                selectCommand.CommandText = $"select count(*) from \"{tblName?.Replace("\"", "\"\"")}\" where GarrilixId = $recId";
-                                selectCommand.Parameters.AddWithValue("$recId", recId);
-                                Microsoft.Data.Sqlite.SqliteDataReader query;
-
-                                query = selectCommand.ExecuteReader();
-                                while (query.Read())
+                                // A separate Microsoft.Data.Sqlite connection is used just for this
+                                // count, apart from the sqlite-net "database" connection. The using
+                                // block closes it for each item.
+                                using (var db = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={App.DbPath}"))
                                 {
 
-                                    var obj = query.GetValue(0);
+                                    db.Open();
 
-                                    // A count above zero means the server record is already stored
-                                    // locally, so it is treated as an update; zero means it is
-                                    // inserted as new.
-                                    if (obj != null && Convert.ToInt64(obj) > 0)
+                                    Microsoft.Data.Sqlite.SqliteCommand selectCommand = db.CreateCommand();
+                                    // The table name is quoted as an identifier with embedded double
+                                    // quotes doubled, so a name from the sync list cannot end the
+                                    // quoted name early. Only the record id goes in as a parameter,
+                                    // because SQLite cannot bind a table name.
+                                    selectCommand.CommandText = $"select count(*) from \"{tblName?.Replace("\"", "\"\"")}\" where GarrilixId = $recId";
+                                    selectCommand.Parameters.AddWithValue("$recId", recId);
+                                    Microsoft.Data.Sqlite.SqliteDataReader query;
+
+                                    query = selectCommand.ExecuteReader();
+                                    while (query.Read())
                                     {
-                                        item.Type = "Update";
+
+                                        var obj = query.GetValue(0);
+
+                                        // A count above zero means the server record is already stored
+                                        // locally, so it is treated as an update; zero means it is
+                                        // inserted as new.
+                                        if (obj != null && Convert.ToInt64(obj) > 0)
+                                        {
+                                            item.Type = "Update";
+
+                                        }
+                                        else
+                                        {
+                                            item.Type = "New";
+                                        }
 
                                     }
-                                    else
-                                    {
-                                        item.Type = "New";
-                                    }
-
+                                    query.Close();
                                 }
-                                query.Close();
-                            }
                         
                         
+                        }
+
+
+                        // Table names with no matching case are ignored. A flag is set before the item
+                        // is applied, so it stays set even if applying that item throws.
+                        switch (tblName)
+                        {
+                            case "Clients":
+                                await SyncAddOrUpdateItem<ClientModel>(item, data);
+                                break;
+                            case "Staffs":
+                                syncReturnResult.StaffsModified = true;
+                                await SyncAddOrUpdateItem<StaffModel>(item, data);
+                                break;
+                            case "StaffTypes":
+                                syncReturnResult.StaffsModified = true;
+                                await SyncAddOrUpdateItem<StaffTypeModel>(item, data);
+                                break;
+                            case "SysMobileSettings":
+                                syncReturnResult.MobileSettingsModified = true;
+                                await SyncAddOrUpdateItem<SysMobileSettingModel>(item, data);
+                                break;
+                            case "MobileSettingProfiles":
+                                await SyncAddOrUpdateItem<MobileSettingProfileModel>(item, data);
+                                break;
+                            case "MobileSettingProfileSettings":
+                                syncReturnResult.MobileSettingsModified = true;
+                                await SyncAddOrUpdateItem<MobileSettingProfileSettingModel>(item, data);
+                                break;
+                            case "Countries":
+                                await SyncAddOrUpdateItem<CountryModel>(item, data);
+                                break;
+                            case "AddressComObjects":
+                                await SyncAddOrUpdateItem<AddressComObjectModel>(item, data);
+                                break;
+                            case "Addresses":
+                                await SyncAddOrUpdateItem<AddressModel>(item, data);
+                                break;
+                            case "ArticleGroups":
+                                await SyncAddOrUpdateItem<ArticleGroupModel>(item, data);
+                                break;
+                            case "ArticleGroupAssigns":
+                                await SyncAddOrUpdateItem<ArticleGroupAssignModel>(item, data);
+                                break;
+                            case "Articles":
+                                await SyncAddOrUpdateItem<ArticleModel>(item, data);
+                                break;
+                            case "Teams":
+                                syncReturnResult.TeamsModified = true;
+                                await SyncAddOrUpdateItem<TeamModel>(item, data);
+                                break;
+                            case "TeamAssigns":
+                                syncReturnResult.TeamsModified = true;
+                                await SyncAddOrUpdateItem<TeamAssignModel>(item, data);
+                                break;
+                            case "AppointmentImportants":
+                                syncReturnResult.AppointmentsModified = true;
+                                await SyncAddOrUpdateItem<AppointmentImportantModel>(item, data);
+                                break;
+                            case "AppointmentResources":
+                                syncReturnResult.AppointmentsModified = true;
+                                await SyncAddOrUpdateItem<AppointmentResourceModel>(item, data);
+                                break;
+                            case "AppointmentStates":
+                                syncReturnResult.AppointmentsModified = true;
+                                await SyncAddOrUpdateItem<AppointmentStateModel>(item, data);
+                                break;
+                            case "AppointmentTypes":
+                                syncReturnResult.AppointmentsModified = true;
+                                await SyncAddOrUpdateItem<AppointmentTypeModel>(item, data);
+                                break;
+                            case "Appointments":
+                                syncReturnResult.AppointmentsModified = true;
+                                await SyncAddOrUpdateItem<AppointmentModel>(item, data);
+                                break;
+                            case "DeliveryNotes":
+                                await SyncAddOrUpdateItem<DeliveryNoteModel>(item, data);
+                                break;
+                            case "DeliveryNotePos":
+                                await SyncAddOrUpdateItem<DeliveryNotePositionModel>(item, data);
+                                break;
+                            case "Orders":
+                                syncReturnResult.OrdersModified = true;
+                                await SyncAddOrUpdateItem<OrderModel>(item, data);
+                                break;
+                            case "OrderPos":
+                                await SyncAddOrUpdateItem<OrderPositionModel>(item, data);
+                                break;
+                            case "ProofOfPerformances":
+                                await SyncAddOrUpdateItem<ProofOfPerformanceModel>(item, data);
+                                break;
+                            case "ProofOfPerformancePos":
+                                await SyncAddOrUpdateItem<ProofOfPerformancePositionModel>(item, data);
+                                break;
+                            case "ActivityTypes":
+                                await SyncAddOrUpdateItem<ActivityTypeModel>(item, data);
+                                break;
+                            case "StaffWageAccounts":
+                                syncReturnResult.StaffWageAccountModified = true;
+                                await SyncAddOrUpdateItem<StaffWageAccountModel>(item, data);
+                                break;
+                            case "StaffDays":
+                                syncReturnResult.StaffWageAccountModified = true;
+                                await SyncAddOrUpdateItem<StaffDayModel>(item, data);
+                                break;
+                            case "StaffMonths":
+                                syncReturnResult.StaffWageAccountModified = true;
+                                await SyncAddOrUpdateItem<StaffMonthModel>(item, data);
+                                break;
+                            case "WageAccountTypes":
+                                await SyncAddOrUpdateItem<WageAccountTypeModel>(item, data);
+                                break;
+                            case "WageGroups":
+                                syncReturnResult.WagesModified = true;
+                                await SyncAddOrUpdateItem<WageGroupModel>(item, data);
+                                break;
+                            case "WageTypes":
+                                syncReturnResult.WagesModified = true;
+                                await SyncAddOrUpdateItem<WageTypeModel>(item, data);
+                                break;
+                            case "Wages":
+                                syncReturnResult.WagesModified = true;
+                                await SyncAddOrUpdateItem<ReduceWageModel>(item, data);
+                                break;
+                            case "ComTypes":
+                                await SyncAddOrUpdateItem<ComTypeModel>(item, data);
+                                break;
+                            case "SysComTypes":
+                                await SyncAddOrUpdateItem<SysComTypeModel>(item, data);
+                                break;
+                            case "Checklists":
+                                await SyncAddOrUpdateItem<ChecklistModel>(item, data);
+                                break;
+                            case "ChecklistFields":
+                                await SyncAddOrUpdateItem<ChecklistFieldModel>(item, data);
+                                break;
+                            case "ProofOfPerformanceChecklistAssigns":
+                                await SyncAddOrUpdateItem<ProofOfPerformanceChecklistAssignModel>(item, data);
+                                break;
+                            case "ProofOfPerformanceDocuAssign":
+                                await SyncAddOrUpdateItem<ProofOfPerformanceDocuAssignModel>(item, data);
+                                break;
+                            case "Setting":
+                                await SyncAddOrUpdateItem<GarrilixSettingModel>(item, data);
+                                break;
+                            case "StaffLicense":
+                                syncReturnResult.LicensesModified = true;
+                                await SyncAddOrUpdateItem<StaffLicenseModel>(item, data);
+                                break;
+                            case "OrderPartialGroups":
+                                await SyncAddOrUpdateItem<OrderPartialGroupModel>(item, data);
+                                break;
+                            case "OrderPartialGroupPositions":
+                                await SyncAddOrUpdateItem<OrderPartialGroupPositionModel>(item, data);
+                                break;
+                            case "TimeModels":
+                                await SyncAddOrUpdateItem<TimeModelModel>(item, data);
+                                break;
+                            case "StaffLocalSetting":
+                                // StaffLocalSetting does not go through SyncAddOrUpdateItem. It is
+                                // saved regardless of the item type.
+                                var staffLocalSettingModel = DeserializeData<StaffLocalSettingModel>(data);
+                                await SyncUpdateOrSaveStaffLocalSetting(staffLocalSettingModel);
+                                break;
+                            case "TextBlockGroup":
+                                await SyncAddOrUpdateItem<TextBlockGroupModel>(item, data);
+                                break;
+                            case "TextBlock":
+                                await SyncAddOrUpdateItem<TextBlockModel>(item, data);
+                                break;
+                            case "DocuAttribute":
+                                await SyncAddOrUpdateItem<DocuAttributeModel>(item, data);
+                                break;
+                            case "MemberType":
+                                await SyncAddOrUpdateItem<MemberTypeModel>(item, data);
+                                break;
+                            case "DocuType":
+                                await SyncAddOrUpdateItem<DocuTypeModel>(item, data);
+                                break;
+                            case "DocuState":
+                                await SyncAddOrUpdateItem<DocuStateModel>(item, data);
+                                break;
+                            case "Docu":
+                                // Only sets a flag; the parent links are recomputed after the loop.
+                                updateDocuParentIds = true;
+                                await SyncAddOrUpdateItem<DocuModel>(item, data);
+                                break;
+                            case "DocuAttributeAssign":
+                                await SyncAddOrUpdateItem<DocuAttributeAssignModel>(item, data);
+                                break;
+                            case "DocuAddressAssign":
+                                // Only sets a flag; the address assigns are refreshed after the loop.
+                                updateDocuAddressAssigns = true;
+                                await SyncAddOrUpdateItem<DocuAddressAssignModel>(item, data);
+                                break;
+                            case "DocuFile":
+                                await SyncAddOrUpdateItem<DocuFileModel>(item, data);
+                                break;
+                            case "DocuTypeChecklistAssign":
+                                await SyncAddOrUpdateItem<DocuTypeChecklistAssignModel>(item, data);
+                                break;
+                            case "DocuTypeDocumentHeaderGroupAssign":
+                                await SyncAddOrUpdateItem<DocuTypeDocumentHeaderGroupAssignModel>(item, data);
+                                break;
+                            case "DocuChecklistAssign":
+                                await SyncAddOrUpdateItem<DocuChecklistAssignModel>(item, data);
+                                break;
+                            case "DocuTypeTextBlockGroupAssign":
+                                await SyncAddOrUpdateItem<DocuTypeTextBlockGroupAssignModel>(item, data);
+                                break;
+                            case "DocumentOrderMemberAssign":
+                                // Only sets a flag; the member assigns are refreshed after the loop.
+                                updateDocumentOrderMemberAssigns = true;
+                                await SyncAddOrUpdateItem<DocumentOrderMemberAssignModel>(item, data);
+                                break;
+                            case "MajorSetting":
+                                // MajorSetting is handled like SyncAddOrUpdateItem but without the
+                                // IModelForSyncDown constraint, so the update and insert overloads for
+                                // MajorSetting are called directly.
+                                var deserializedModel = DeserializeData<MajorSetting>(data);
+                                if (item.Type == "Update")
+                                {
+                                    await SyncUpdateMajorSetting(deserializedModel);
+                                }
+                                if (item.Type == "New")
+                                {
+                                    await SyncAddMajorSetting(deserializedModel);
+                                }
+                                break;
+                        }
                     }
-
-
-                    // Table names with no matching case are ignored. A flag is set before the item
-                    // is applied, so it stays set even if applying that item throws.
-                    switch (tblName)
+                    catch (Exception e)
                     {
-                        case "Clients":
-                            await SyncAddOrUpdateItem<ClientModel>(item, data);
-                            break;
-                        case "Staffs":
-                            syncReturnResult.StaffsModified = true;
-                            await SyncAddOrUpdateItem<StaffModel>(item, data);
-                            break;
-                        case "StaffTypes":
-                            syncReturnResult.StaffsModified = true;
-                            await SyncAddOrUpdateItem<StaffTypeModel>(item, data);
-                            break;
-                        case "SysMobileSettings":
-                            syncReturnResult.MobileSettingsModified = true;
-                            await SyncAddOrUpdateItem<SysMobileSettingModel>(item, data);
-                            break;
-                        case "MobileSettingProfiles":
-                            await SyncAddOrUpdateItem<MobileSettingProfileModel>(item, data);
-                            break;
-                        case "MobileSettingProfileSettings":
-                            syncReturnResult.MobileSettingsModified = true;
-                            await SyncAddOrUpdateItem<MobileSettingProfileSettingModel>(item, data);
-                            break;
-                        case "Countries":
-                            await SyncAddOrUpdateItem<CountryModel>(item, data);
-                            break;
-                        case "AddressComObjects":
-                            await SyncAddOrUpdateItem<AddressComObjectModel>(item, data);
-                            break;
-                        case "Addresses":
-                            await SyncAddOrUpdateItem<AddressModel>(item, data);
-                            break;
-                        case "ArticleGroups":
-                            await SyncAddOrUpdateItem<ArticleGroupModel>(item, data);
-                            break;
-                        case "ArticleGroupAssigns":
-                            await SyncAddOrUpdateItem<ArticleGroupAssignModel>(item, data);
-                            break;
-                        case "Articles":
-                            await SyncAddOrUpdateItem<ArticleModel>(item, data);
-                            break;
-                        case "Teams":
-                            syncReturnResult.TeamsModified = true;
-                            await SyncAddOrUpdateItem<TeamModel>(item, data);
-                            break;
-                        case "TeamAssigns":
-                            syncReturnResult.TeamsModified = true;
-                            await SyncAddOrUpdateItem<TeamAssignModel>(item, data);
-                            break;
-                        case "AppointmentImportants":
-                            syncReturnResult.AppointmentsModified = true;
-                            await SyncAddOrUpdateItem<AppointmentImportantModel>(item, data);
-                            break;
-                        case "AppointmentResources":
-                            syncReturnResult.AppointmentsModified = true;
-                            await SyncAddOrUpdateItem<AppointmentResourceModel>(item, data);
-                            break;
-                        case "AppointmentStates":
-                            syncReturnResult.AppointmentsModified = true;
-                            await SyncAddOrUpdateItem<AppointmentStateModel>(item, data);
-                            break;
-                        case "AppointmentTypes":
-                            syncReturnResult.AppointmentsModified = true;
-                            await SyncAddOrUpdateItem<AppointmentTypeModel>(item, data);
-                            break;
-                        case "Appointments":
-                            syncReturnResult.AppointmentsModified = true;
-                            await SyncAddOrUpdateItem<AppointmentModel>(item, data);
-                            break;
-                        case "DeliveryNotes":
-                            await SyncAddOrUpdateItem<DeliveryNoteModel>(item, data);
-                            break;
-                        case "DeliveryNotePos":
-                            await SyncAddOrUpdateItem<DeliveryNotePositionModel>(item, data);
-                            break;
-                        case "Orders":
-                            syncReturnResult.OrdersModified = true;
-                            await SyncAddOrUpdateItem<OrderModel>(item, data);
-                            break;
-                        case "OrderPos":
-                            await SyncAddOrUpdateItem<OrderPositionModel>(item, data);
-                            break;
-                        case "ProofOfPerformances":
-                            await SyncAddOrUpdateItem<ProofOfPerformanceModel>(item, data);
-                            break;
-                        case "ProofOfPerformancePos":
-                            await SyncAddOrUpdateItem<ProofOfPerformancePositionModel>(item, data);
-                            break;
-                        case "ActivityTypes":
-                            await SyncAddOrUpdateItem<ActivityTypeModel>(item, data);
-                            break;
-                        case "StaffWageAccounts":
-                            syncReturnResult.StaffWageAccountModified = true;
-                            await SyncAddOrUpdateItem<StaffWageAccountModel>(item, data);
-                            break;
-                        case "StaffDays":
-                            syncReturnResult.StaffWageAccountModified = true;
-                            await SyncAddOrUpdateItem<StaffDayModel>(item, data);
-                            break;
-                        case "StaffMonths":
-                            syncReturnResult.StaffWageAccountModified = true;
-                            await SyncAddOrUpdateItem<StaffMonthModel>(item, data);
-                            break;
-                        case "WageAccountTypes":
-                            await SyncAddOrUpdateItem<WageAccountTypeModel>(item, data);
-                            break;
-                        case "WageGroups":
-                            syncReturnResult.WagesModified = true;
-                            await SyncAddOrUpdateItem<WageGroupModel>(item, data);
-                            break;
-                        case "WageTypes":
-                            syncReturnResult.WagesModified = true;
-                            await SyncAddOrUpdateItem<WageTypeModel>(item, data);
-                            break;
-                        case "Wages":
-                            syncReturnResult.WagesModified = true;
-                            await SyncAddOrUpdateItem<ReduceWageModel>(item, data);
-                            break;
-                        case "ComTypes":
-                            await SyncAddOrUpdateItem<ComTypeModel>(item, data);
-                            break;
-                        case "SysComTypes":
-                            await SyncAddOrUpdateItem<SysComTypeModel>(item, data);
-                            break;
-                        case "Checklists":
-                            await SyncAddOrUpdateItem<ChecklistModel>(item, data);
-                            break;
-                        case "ChecklistFields":
-                            await SyncAddOrUpdateItem<ChecklistFieldModel>(item, data);
-                            break;
-                        case "ProofOfPerformanceChecklistAssigns":
-                            await SyncAddOrUpdateItem<ProofOfPerformanceChecklistAssignModel>(item, data);
-                            break;
-                        case "ProofOfPerformanceDocuAssign":
-                            await SyncAddOrUpdateItem<ProofOfPerformanceDocuAssignModel>(item, data);
-                            break;
-                        case "Setting":
-                            await SyncAddOrUpdateItem<GarrilixSettingModel>(item, data);
-                            break;
-                        case "StaffLicense":
-                            syncReturnResult.LicensesModified = true;
-                            await SyncAddOrUpdateItem<StaffLicenseModel>(item, data);
-                            break;
-                        case "OrderPartialGroups":
-                            await SyncAddOrUpdateItem<OrderPartialGroupModel>(item, data);
-                            break;
-                        case "OrderPartialGroupPositions":
-                            await SyncAddOrUpdateItem<OrderPartialGroupPositionModel>(item, data);
-                            break;
-                        case "TimeModels":
-                            await SyncAddOrUpdateItem<TimeModelModel>(item, data);
-                            break;
-                        case "StaffLocalSetting":
-                            // StaffLocalSetting does not go through SyncAddOrUpdateItem. It is
-                            // saved regardless of the item type.
-                            var staffLocalSettingModel = DeserializeData<StaffLocalSettingModel>(data);
-                            await SyncUpdateOrSaveStaffLocalSetting(staffLocalSettingModel);
-                            break;
-                        case "TextBlockGroup":
-                            await SyncAddOrUpdateItem<TextBlockGroupModel>(item, data);
-                            break;
-                        case "TextBlock":
-                            await SyncAddOrUpdateItem<TextBlockModel>(item, data);
-                            break;
-                        case "DocuAttribute":
-                            await SyncAddOrUpdateItem<DocuAttributeModel>(item, data);
-                            break;
-                        case "MemberType":
-                            await SyncAddOrUpdateItem<MemberTypeModel>(item, data);
-                            break;
-                        case "DocuType":
-                            await SyncAddOrUpdateItem<DocuTypeModel>(item, data);
-                            break;
-                        case "DocuState":
-                            await SyncAddOrUpdateItem<DocuStateModel>(item, data);
-                            break;
-                        case "Docu":
-                            // Only sets a flag; the parent links are recomputed after the loop.
-                            updateDocuParentIds = true;
-                            await SyncAddOrUpdateItem<DocuModel>(item, data);
-                            break;
-                        case "DocuAttributeAssign":
-                            await SyncAddOrUpdateItem<DocuAttributeAssignModel>(item, data);
-                            break;
-                        case "DocuAddressAssign":
-                            // Only sets a flag; the address assigns are refreshed after the loop.
-                            updateDocuAddressAssigns = true;
-                            await SyncAddOrUpdateItem<DocuAddressAssignModel>(item, data);
-                            break;
-                        case "DocuFile":
-                            await SyncAddOrUpdateItem<DocuFileModel>(item, data);
-                            break;
-                        case "DocuTypeChecklistAssign":
-                            await SyncAddOrUpdateItem<DocuTypeChecklistAssignModel>(item, data);
-                            break;
-                        case "DocuTypeDocumentHeaderGroupAssign":
-                            await SyncAddOrUpdateItem<DocuTypeDocumentHeaderGroupAssignModel>(item, data);
-                            break;
-                        case "DocuChecklistAssign":
-                            await SyncAddOrUpdateItem<DocuChecklistAssignModel>(item, data);
-                            break;
-                        case "DocuTypeTextBlockGroupAssign":
-                            await SyncAddOrUpdateItem<DocuTypeTextBlockGroupAssignModel>(item, data);
-                            break;
-                        case "DocumentOrderMemberAssign":
-                            // Only sets a flag; the member assigns are refreshed after the loop.
-                            updateDocumentOrderMemberAssigns = true;
-                            await SyncAddOrUpdateItem<DocumentOrderMemberAssignModel>(item, data);
-                            break;
-                        case "MajorSetting":
-                            // MajorSetting is handled like SyncAddOrUpdateItem but without the
-                            // IModelForSyncDown constraint, so the update and insert overloads for
-                            // MajorSetting are called directly.
-                            var deserializedModel = DeserializeData<MajorSetting>(data);
-                            if (item.Type == "Update")
-                            {
-                                await SyncUpdateMajorSetting(deserializedModel);
-                            }
-                            if (item.Type == "New")
-                            {
-                                await SyncAddMajorSetting(deserializedModel);
-                            }
-                            break;
+                        // An item that cannot be read or stored is logged and skipped; the items after it and
+                        // the follow-up passes below still run.
+                        await _logService.WriteLogAsync(e.ToString(), $"itemCount: {itemCount}" + "\n" + e.Message + "\n" + e.InnerException + "\n" + e.InnerException?.Message, LogLevel.Error);
                     }
                 }
 
