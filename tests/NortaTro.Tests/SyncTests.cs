@@ -37,6 +37,13 @@ namespace NortaTro.Tests
 
             Assert.DoesNotContain(await db.GetDbTable<Order>(), o => o.GarrilixId == order.GarrilixId);
             Assert.Equal(orders.Count - 1, (await db.GetDbTable<Order>()).Count);
+
+            // a record the app cannot read is skipped; the records after it still come
+            var serverOrders = host.Store.Rows("Orders");
+            host.Store.Upsert("Orders", new JsonObject { ["Id"] = serverOrders.First()["Id"].DeepClone(), ["DebitorId"] = "unbekannt" });
+            host.Store.Upsert("Orders", new JsonObject { ["Id"] = serverOrders.Last()["Id"].DeepClone(), ["Subject"] = "Neu" });
+            await sync.SyncGetData(App.garrilixStaffId, SyncType.SyncCommon);
+            Assert.Equal("Neu", (await db.GetDbTable<Order>()).Single(o => o.GarrilixId.ToString() == serverOrders.Last()["Id"].ToString()).Subject);
         }
     
         [Fact]
@@ -85,6 +92,10 @@ namespace NortaTro.Tests
             await db.DeleteDbEntry(await db.GetItemByLocalIdAsync<Wage>(wageId));
             await sync.SyncGetData(App.garrilixStaffId, SyncType.SyncCommon);
             Assert.Equal(yesterdayTen, (await db.GetDbTable<Wage>()).Single(w => w.GarrilixId == wage.GarrilixId).TimeToDate);
+            // a server wage that no longer names its staff member is still updated
+            host.Store.Upsert("Wages", new JsonObject { ["Id"] = wage.GarrilixId, ["StaffId"] = null, ["GarrilixStaffId"] = App.garrilixStaffId, ["Info"] = "Büro" });
+            await sync.SyncGetData(App.garrilixStaffId, SyncType.SyncCommon);
+            Assert.Equal("Büro", (await db.GetDbTable<Wage>()).Single(w => w.GarrilixId == wage.GarrilixId).Info);
 
             host.Store.RefuseToken = true;
             host.Store.RevokeTokens();

@@ -187,7 +187,7 @@ namespace NortaTro.Services.Data
                     wage.CostsProofed = garrilixWage.CostsProofed;
                     wage.Price = garrilixWage.Price;
                     wage.PriceProofed = garrilixWage.PriceProofed;
-                    wage.GarrilixStaffId = garrilixWage.StaffId.Value;
+                    wage.GarrilixStaffId = garrilixWage.StaffId ?? 0;
                     wage.StaffId = localStaffId;
                     // The start is the server date plus the time of day of TimeFrom (its parsed
                     // value less today's ticks), as ReduceWageModel builds it for a new booking.
