@@ -128,6 +128,52 @@ namespace NortaTro.Tests
             device.Answer("OK");
         }
 
+        /// <summary>
+        /// The proof's mail overlay: a checked contact that the search hides still goes into the mail, a shorter search
+        /// finds again, an order member's contact stays when the search is cleared, and a proof without a customer starts
+        /// its mail with no recipient left from another proof.
+        /// </summary>
+        [Fact]
+        public async Task Rules_ProofMailOverlay_HiddenCheckedContactsAreSent_TheSearchFindsAgain_MembersStay_NoRecipientsFromAnotherProof()
+        {
+            var (device, host) = await StartWithDocumentsAsync();
+            await using var _ = host;
+            // an order member who is no contact person of the customer, and a proof without a customer
+            host.Store.AddRow("Addresses", new JsonObject { ["Id"] = 4, ["ClientId"] = 1, ["Name1"] = "Planungsbüro Berger", ["IsMember"] = true, ["Valid"] = true, ["Visible"] = true });
+            host.Store.AddRow("AddressComObjects", new JsonObject { ["Id"] = 4, ["ClientId"] = 1, ["AddressId"] = 4, ["ComTypeId"] = 5, ["Value"] = "berger@planung.example", ["Sort"] = 1 });
+            host.Store.AddRow("DocumentOrderMemberAssign", new JsonObject { ["ClientId"] = 1, ["OrderId"] = 11, ["AddressId"] = 4, ["MemberTypeId"] = 1, ["EmailList"] = true, ["Member"] = true });
+            device.Tap("SyncButton");
+            AppHost.AddLicenses(device, SysLicenseEnum.ProofsOfPerformance);
+            device.Run(async () =>
+            {
+                var order = (await ViewModelLocator.Resolve<IDbService>().GetDbTable<Order>()).First(o => o.GarrilixId == 11);
+                await ViewModelLocator.Resolve<ProofOfPerformanceDataService>().InsertProofOfPerformanceAsync(new ProofOfPerformanceModel
+                {
+                    ClientId = 1, DocumentNumber = "RB1002", OrderId = order.Id, GarrilixOrderId = 11, Subject = "Kontrolle", Date = DateTime.Today, Valid = true, Visible = true
+                });
+            });
+            device.Tap("Aktionen");
+            device.Tap("Regieberichte");
+            device.Tap("Wartung Therme");
+            device.Tap("MailBtn");
+            device.Type("Email an...", "office");
+            device.Tap("Alle");
+            Assert.DoesNotContain("office@baeckerei-huber.example", device.Type("Email an...", "officex"));
+            Assert.Contains("office@baeckerei-huber.example\n[x]", device.Type("Email an...", "office").Replace("\r", ""));
+            device.Type("Email an...", "eva");
+            Assert.Contains("An\n[office@baeckerei-huber.example]\n[✕]", device.Tap("1 Empfänger").Replace("\r", ""));
+
+            device.Back();
+            device.Tap("Wartung Therme");
+            device.Tap("MailBtn");
+            device.Type("Email an...", "eva");
+            Assert.Contains("berger@planung.example", device.Type("Email an...", ""));
+            device.Tap("Alle");
+            device.Tap("CloseOverlayButton");
+            device.Tap("Kontrolle");
+            Assert.DoesNotContain("[✕]", device.Tap("MailBtn"));
+        }
+
         [Fact]
         public async Task MailOfADeliveryNoteADocumentationAndAProof_FromTheTemplatesToCustomerAndMembers_NoneWithoutRecipient_SentWithItsActivity()
         {

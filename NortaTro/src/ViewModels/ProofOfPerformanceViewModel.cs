@@ -127,6 +127,9 @@ namespace NortaTro.ViewModels
 
         private List<int> saveSelectedMailContactIds { get; set; }
 
+        // The full contact list of the mail overlay; MailContacts shows the part the search leaves.
+        private ObservableCollection<AddressComObjectModel> MailContactsSave { get; set; }
+
         private string _goToMailButtonText;
 
         public string GoToMailButtonText
@@ -549,6 +552,7 @@ namespace NortaTro.ViewModels
                     // Stored so ExecuteGoToMailButtonClicked can find the report after the overlay
                     // is closed and reopened. ExecuteCloseMailSelectionViewCommand resets it to 0.
                     ProofOfPerformanceIdForMail = SelectedProofOfPerformance.Id;
+                    MailContactsSave = null;
                     var mailContactsList = new List<AddressComObjectModel>();
 
                     var allSymbols = await _dbService.GetDbTable<Symbol>();
@@ -593,6 +597,7 @@ namespace NortaTro.ViewModels
                             // Sorted by the email value so the overlay lists recipients
                             // alphabetically.
                             MailContacts = new ObservableCollection<AddressComObjectModel>(mailContactsList.OrderBy(i => i.Value));
+                            MailContactsSave = MailContacts;
                             SelectAllMailContactsButtonIsEnabled = true;
                             mailSelectionView = ShowOverlay(mailSelectionView);
                         }
@@ -761,7 +766,7 @@ namespace NortaTro.ViewModels
         private void ExecuteMailContactCheckboxClickedCommand()
         {
             //update intern coounter and button texts for selection!
-            SelectedMailContacts = new ObservableCollection<AddressComObjectModel>(MailContacts.Where(i => i.IsSelectedForContact == true).ToList());
+            SelectedMailContacts = new ObservableCollection<AddressComObjectModel>(MailContactsSave.Where(i => i.IsSelectedForContact == true).ToList());
             var count = SelectedMailContacts.Count();
             if (count == 0)
             {
@@ -779,8 +784,8 @@ namespace NortaTro.ViewModels
             {
                 SelectNoMailContactsButtonIsEnabled = false;
             }
-            // Select all stays enabled while at least one shown contact is unchecked.
-            if (count < MailContacts.Count)
+            // Select all stays enabled while at least one contact is unchecked.
+            if (count < MailContactsSave.Count)
             {
                 SelectAllMailContactsButtonIsEnabled = true;
             }
@@ -801,11 +806,12 @@ namespace NortaTro.ViewModels
                 return;
             }
             var recipients = new List<AddressComObjectModel>();
-            // MailContacts is null when the mail screen is opened directly without the selection
-            // overlay, which leaves the recipient list empty for manual entry.
-            if (MailContacts != null)
+            // The checked contacts of the full list, also those the search hides. It is null when
+            // the mail screen is opened directly without the selection overlay, which leaves the
+            // recipient list empty for manual entry.
+            if (MailContactsSave != null)
             {
-                recipients = MailContacts?.Where(i => i.IsSelectedForContact == true).ToList();
+                recipients = MailContactsSave.Where(i => i.IsSelectedForContact == true).ToList();
             }
 
             var sender = await _mobileProfileDataService.GetMobileSettingProfileSettingValue(SysMobileSettingEnum.EmailSenderAddress);
@@ -868,9 +874,8 @@ namespace NortaTro.ViewModels
                 {
                     return;
                 }
-                // An empty search text rebuilds the full contact list from the order's debitor.
-                // Any other text filters the currently shown MailContacts, so each new word
-                // filters the result of the previous search, not the full list.
+                // An empty search text rebuilds the full contact list from the order's debitor and
+                // members. Any other text filters the full list, so a shorter text finds again.
                 if (string.IsNullOrEmpty(SearchedMailContactsText) && ProofsOfPerformance != null)
                 {
                     if (SelectedMailContacts != null)
@@ -907,6 +912,7 @@ namespace NortaTro.ViewModels
                     // Replaces the collection, so every IsSelectedForContact flag starts from a
                     // new model and must be restored from saveSelectedMailContactIds below.
                     MailContacts = new ObservableCollection<AddressComObjectModel>();
+                    MailContactsSave = MailContacts;
                     var allSymbols = await _dbService.GetDbTable<Symbol>();
                     var allComTypes = await _dbService.GetDbTable<ComType>();
 
@@ -948,15 +954,25 @@ namespace NortaTro.ViewModels
                                     }
                                 }
                             }
+
+                            // The order members' contacts, as the mail button adds them in
+                            // ExecuteMailProofOfPerformanceButtonClicked.
+                            foreach (var memberComObj in await _comObjectDataService.GetEmailComObjectsForOrderMembers(order.GarrilixId))
+                            {
+                                if (!MailContacts.Where(i => i.GarrilixId == memberComObj.GarrilixId).Any())
+                                {
+                                    MailContacts.Add(memberComObj);
+                                }
+                            }
                         }
                     }
 
                 }
-                else if (MailContacts != null && MailContacts.Count > 0)
+                else if (MailContactsSave != null && MailContactsSave.Count > 0)
                 {
                     // Matches Value or Info case-insensitively as one substring. The text is not
                     // split into words here, unlike the report search.
-                    var comObjectsList = MailContacts.Where(x => (x.Value != null && x.Value.ToLower().Contains(SearchedMailContactsText.ToLower())) ||
+                    var comObjectsList = MailContactsSave.Where(x => (x.Value != null && x.Value.ToLower().Contains(SearchedMailContactsText.ToLower())) ||
                                                                  (!string.IsNullOrEmpty(x.Info) && x.Info.ToLower().Contains(SearchedMailContactsText.ToLower()))
                                                                  );
                     var comObjects = new ObservableCollection<AddressComObjectModel>();
