@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using NortaTro.Data.Entities;
 using NortaTro.Device;
@@ -46,7 +47,13 @@ namespace NortaTro.Tests
         {
             var (device, host) = await StartOnProofsAsync();
             await using var _ = host;
-            Assert.Contains("Regieberichte (0)", device.Screen());
+            // a time-only field in the checklist
+            host.Store.AddRow("ChecklistFields", new JsonObject { ["Id"] = 7, ["ClientId"] = 1, ["ChecklistId"] = 1, ["Name"] = "Uhrzeit Messung", ["Type"] = 5, ["Sort"] = 4, ["Valid"] = true, ["Deleted"] = false });
+            device.Tap("HomeButton");
+            device.Tap("SyncButton");
+            AppHost.AddLicenses(device, SysLicenseEnum.ProofsOfPerformance);
+            device.Tap("Aktionen");
+            Assert.Contains("Regieberichte (0)", device.Tap("Regieberichte"));
 
             var screen = device.Tap("neuer Regiebericht");
             Assert.Contains("Neuer Regiebericht", screen);
@@ -65,6 +72,7 @@ namespace NortaTro.Tests
             device.Tap("Wartungsprotokoll Therme");
             device.Type("CO-Wert", "12");
             device.Type("Bemerkung", "Therme gereinigt");
+            device.Type("Uhrzeit Messung", "07:45");
 
             device.Tap("Zusatz");
             device.Web("checklist://value?field=5&value=alles bestens");
@@ -83,6 +91,7 @@ namespace NortaTro.Tests
             Assert.Contains(answers, a => (string)a["ValueCharacter"] == "12");
             Assert.Contains(answers, a => (string)a["ValueCharacter"] == "Therme gereinigt");
             Assert.Contains(answers, a => (string)a["ValueCharacter"] == "alles bestens");
+            Assert.Contains(answers, a => (string)a["ValueCharacter"] == "07:45");
             Assert.Contains(answers, a => a["ValueBinary"] != null && (string)a["ValueBinaryType"] == "image/png");
 
             device.Tap("Heizungswartung");

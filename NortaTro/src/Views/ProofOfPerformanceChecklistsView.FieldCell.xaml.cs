@@ -139,7 +139,7 @@ namespace NortaTro.Views
 						},
 						Children =
 						{
-							{ CreateTimeEntry(BindingMode.OneWay), 0, 0 },
+							{ CreateTimeEntry(BindingMode.Default), 0, 0 },
 							{ timeButton, 1, 0 },
 						},
 					},
@@ -325,8 +325,8 @@ namespace NortaTro.Views
 					CreateCommandBehavior("Completed", "BindingContext.TimeEditorUnfocusedCommand"),
 				},
 			};
-			// Date-with-time rows pass Default and time-only rows pass OneWay, so only in the
-			// second case is typed text never written back to SelectTimeButtonName.
+			// Both rows pass Default, which is two-way for an entry's text, so typed text reaches
+			// SelectTimeButtonName before the unfocus command checks it.
 			entry.SetBinding(Entry.TextProperty, "SelectTimeButtonName", textMode);
 			return entry;
 		}
