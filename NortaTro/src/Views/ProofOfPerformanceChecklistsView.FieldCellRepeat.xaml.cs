@@ -1,4 +1,5 @@
 using NortaTro.Models;
+using NortaTro.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -25,6 +26,8 @@ namespace NortaTro.Views
             return new DataTemplate(() =>
             {
                 var layout = new StackLayout();
+                // The buttons' commands are the screen's, found on the page's binding context.
+                var screen = new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(EditProofOfPerformanceViewModel));
 
                 // Text field
                 var stringEntry = new Entry();
@@ -57,8 +60,10 @@ namespace NortaTro.Views
                 // Passes the bound field item itself, so one shared command can handle every row's
                 // date button.
                 dateButton.SetBinding(Button.CommandParameterProperty, ".");
+                dateButton.SetBinding(Button.CommandProperty, new Binding(nameof(EditProofOfPerformanceViewModel.OpenCalendarButtonClickedCommand), source: screen));
                 var clearDateButton = CreateClearButton();
                 clearDateButton.SetBinding(Button.CommandParameterProperty, ".");
+                clearDateButton.SetBinding(Button.CommandProperty, new Binding(nameof(EditProofOfPerformanceViewModel.EvaluateIsEmptyCheckbox), source: screen));
                 dateLayout.Children.Add(dateLabel);
                 dateLayout.Children.Add(dateButton);
                 dateLayout.Children.Add(clearDateButton);
@@ -74,11 +79,14 @@ namespace NortaTro.Views
                 var dateTimeDateButton = new Button();
                 dateTimeDateButton.SetBinding(Button.TextProperty, nameof(ChecklistFieldModel.SelectDateButtonName));
                 dateTimeDateButton.SetBinding(Button.CommandParameterProperty, ".");
+                dateTimeDateButton.SetBinding(Button.CommandProperty, new Binding(nameof(EditProofOfPerformanceViewModel.OpenCalendarButtonClickedCommand), source: screen));
                 var clearDateTimeButton = CreateClearButton();
                 clearDateTimeButton.SetBinding(Button.CommandParameterProperty, ".");
+                clearDateTimeButton.SetBinding(Button.CommandProperty, new Binding(nameof(EditProofOfPerformanceViewModel.EvaluateIsEmptyCheckbox), source: screen));
                 var dateTimeTimeButton = new Button();
                 dateTimeTimeButton.SetBinding(Button.TextProperty, nameof(ChecklistFieldModel.SelectTimeButtonName));
                 dateTimeTimeButton.SetBinding(Button.CommandParameterProperty, ".");
+                dateTimeTimeButton.SetBinding(Button.CommandProperty, new Binding(nameof(EditProofOfPerformanceViewModel.TimeButtonClicked), source: screen));
                 dateTimeLayout.Children.Add(dateTimeLabel);
                 dateTimeLayout.Children.Add(dateTimeDateButton);
                 dateTimeLayout.Children.Add(clearDateTimeButton);
@@ -94,6 +102,7 @@ namespace NortaTro.Views
                 var timeButton = new Button();
                 timeButton.SetBinding(Button.TextProperty, nameof(ChecklistFieldModel.SelectTimeButtonName));
                 timeButton.SetBinding(Button.CommandParameterProperty, ".");
+                timeButton.SetBinding(Button.CommandProperty, new Binding(nameof(EditProofOfPerformanceViewModel.TimeButtonClicked), source: screen));
                 timeLayout.Children.Add(timeLabel);
                 timeLayout.Children.Add(timeButton);
                 layout.Children.Add(timeLayout);
