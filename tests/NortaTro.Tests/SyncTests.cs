@@ -92,7 +92,10 @@ namespace NortaTro.Tests
             await db.DeleteDbEntry(await db.GetItemByLocalIdAsync<Wage>(wageId));
             await sync.SyncGetData(App.garrilixStaffId, SyncType.SyncCommon);
             Assert.Equal(yesterdayTen, (await db.GetDbTable<Wage>()).Single(w => w.GarrilixId == wage.GarrilixId).TimeToDate);
-            // a server wage that no longer names its staff member is still updated
+            // a server wage without a start time, then one that no longer names its staff member, is still updated
+            host.Store.Upsert("Wages", new JsonObject { ["Id"] = wage.GarrilixId, ["TimeFrom"] = null, ["Info"] = "ohne Beginn" });
+            await sync.SyncGetData(App.garrilixStaffId, SyncType.SyncCommon);
+            Assert.Equal("ohne Beginn", (await db.GetDbTable<Wage>()).Single(w => w.GarrilixId == wage.GarrilixId).Info);
             host.Store.Upsert("Wages", new JsonObject { ["Id"] = wage.GarrilixId, ["StaffId"] = null, ["GarrilixStaffId"] = App.garrilixStaffId, ["Info"] = "Büro" });
             await sync.SyncGetData(App.garrilixStaffId, SyncType.SyncCommon);
             Assert.Equal("Büro", (await db.GetDbTable<Wage>()).Single(w => w.GarrilixId == wage.GarrilixId).Info);

@@ -190,8 +190,9 @@ namespace NortaTro.Services.Data
                     wage.GarrilixStaffId = garrilixWage.StaffId ?? 0;
                     wage.StaffId = localStaffId;
                     // The start is the server date plus the time of day of TimeFrom (its parsed
-                    // value less today's ticks), as ReduceWageModel builds it for a new booking.
-                    wage.TimeFromDate = new DateTime(garrilixWage.Date.Value.Ticks + Convert.ToDateTime(garrilixWage.TimeFrom).Ticks - DateTime.Today.Ticks);
+                    // value less today's ticks), and none without TimeFrom, as ReduceWageModel
+                    // builds it for a new booking.
+                    wage.TimeFromDate = garrilixWage.TimeFrom == null ? (DateTime?)null : new DateTime(garrilixWage.Date.Value.Ticks + Convert.ToDateTime(garrilixWage.TimeFrom).Ticks - DateTime.Today.Ticks);
                     wage.TimeToDate = TimeToDate;
                     wage.AppointmentId = garrilixWage.AppointmentId;
                     wage.GarrilixOrderId = garrilixWage.OrderId;
